@@ -1,0 +1,11 @@
+/*
+ * Chooses whether an operation on nodes applies consistency side effects or none.
+ */
+namespace Ixvatro.Flow.FlowFramework.Engine
+{
+    public enum AstSideEffectMode
+    {
+        NoSideEffects,
+        ConsistencySideEffects
+    }
+}

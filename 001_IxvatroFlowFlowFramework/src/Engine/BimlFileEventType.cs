@@ -1,0 +1,19 @@
+/*
+ * Paired start and end markers for script expansion, compile, merge and project update, plus a
+ * fatal-error event.
+ */
+namespace Ixvatro.Flow.FlowFramework.Engine
+{
+    public enum BimlFileEventType
+    {
+        StartBimlScriptExpansion,
+        EndBimlScriptExpansion,
+        StartCompile,
+        EndCompile,
+        StartMerge,
+        EndMerge,
+        FatalError,
+        StartProjectUpdate,
+        EndProjectUpdate
+    }
+}

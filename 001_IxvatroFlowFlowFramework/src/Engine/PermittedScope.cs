@@ -1,0 +1,15 @@
+/*
+ * Scopes where something is permitted: anywhere, self, self and ancestors, ancestors only, or
+ * root.
+ */
+namespace Ixvatro.Flow.FlowFramework.Engine
+{
+    public enum PermittedScope
+    {
+        Any,
+        Self,
+        SelfAndAncestor,
+        Ancestor,
+        Root
+    }
+}

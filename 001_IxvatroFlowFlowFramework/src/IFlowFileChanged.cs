@@ -1,0 +1,32 @@
+/*
+ * Declares the kinds of markup document and where a text change came from, plus the events a file
+ * raises when its parse state, template origin or text changes.
+ */
+using System;
+
+namespace Ixvatro.Flow.FlowFramework
+{
+    public enum XmlIRDocumentType
+    {
+        Source,
+        Include,
+        Template,
+    }
+
+    public enum BimlFileTextChangedSource
+    {
+        RawText,
+        XDocument,
+    }
+}
+
+namespace Ixvatro.Flow.FlowFramework.Model
+{
+    public interface IFlowFileChanged
+    {
+        event EventHandler<EventArgs> ParseableChanged;
+        event EventHandler<EventArgs> ParsePendingChanged;
+        event EventHandler<EventArgs> FromTemplateChanged;
+        event EventHandler<BimlFileTextChangedEventArgs> TextChanged;
+    }
+}

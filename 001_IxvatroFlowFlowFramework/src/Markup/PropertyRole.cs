@@ -1,0 +1,11 @@
+/*
+ * Marks whether a markup property defines an item or refers to one.
+ */
+namespace Ixvatro.Flow.FlowFramework.Markup
+{
+    public enum PropertyRole
+    {
+        Definition,
+        Reference
+    }
+}

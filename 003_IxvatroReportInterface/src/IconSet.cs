@@ -1,0 +1,9 @@
+namespace Ixvatro.ReportInterface
+{
+    /// <summary>
+    /// 
+    /// </summary>
+    public abstract class IconSet
+    {
+    }
+}

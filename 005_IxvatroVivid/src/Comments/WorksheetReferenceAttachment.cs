@@ -1,0 +1,46 @@
+/*
+ * A serializable comment attachment that reopens a worksheet: Display activates the stored sheet
+ * and, if that throws, shows a message box naming the sheet as no longer available.
+ */
+using System;
+using System.Windows;
+using Ixvatro.ReportInterface;
+using System.Windows.Forms;
+
+namespace Ixvatro.Vivid.Comments
+{
+    [Serializable]
+    public class WorksheetReferenceAttachment : Attachment
+    {
+        /// <summary>
+        /// Excluded from serialization, so after a round trip only WorksheetName remains and
+        /// Display falls into its catch branch.
+        /// </summary>
+        [NonSerialized]
+        private Worksheet _worksheet;
+
+        public Worksheet Worksheet
+        {
+            get { return _worksheet; }
+            set { _worksheet = value; }
+        }
+
+        public string WorksheetName
+        {
+            get; set;
+        }
+
+        public override void Display()
+        {
+            try
+            {
+                Worksheet.Activate();
+            }
+            catch (Exception)
+            {
+                var error = WorksheetName + " is no longer available.";
+                System.Windows.Forms.MessageBox.Show(error, WorksheetName + " is no longer available.");
+            }
+        }
+    }
+}

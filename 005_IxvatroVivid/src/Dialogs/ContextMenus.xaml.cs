@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Ixvatro.Vivid.Dialogs
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    public partial class ContextMenus : ResourceDictionary
+    {
+    }
+}

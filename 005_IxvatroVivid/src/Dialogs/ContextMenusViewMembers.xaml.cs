@@ -1,0 +1,9 @@
+namespace Ixvatro.Vivid.Dialogs
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    public partial class ContextMenusViewMembers : ResourceDictionary
+    {
+    }
+}

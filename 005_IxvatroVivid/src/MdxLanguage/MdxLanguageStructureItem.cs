@@ -1,0 +1,35 @@
+/*
+ * A plain data item for binding to lists. It pairs a display name with a Construct, its own
+ * MdxType and a preceding MdxType.
+ */
+namespace Ixvatro.Vivid.MdxLanguage
+{
+    /// <summary>
+    /// An easy item to bind to various controls that need descriptions, a value, and
+    /// an icon representing the MdxType of the item.
+    /// </summary>
+    internal class MdxLanguageStructureItem
+    {
+        public string Name { get; set; }
+        public Construct Construct { get; set; }
+        public MdxType MyType { get; set; }
+        public MdxType PreceedingType { get; set; }
+
+
+        /// <summary>
+        /// The shorter constructor sets PreceedingType to MdxType.Empty.
+        /// </summary>
+        internal MdxLanguageStructureItem(string name, Construct construct, MdxType myType)
+            : this(name, construct, myType, MdxType.Empty)
+        {
+        }
+
+        internal MdxLanguageStructureItem(string name, Construct construct, MdxType myType, MdxType preceedingType)
+        {
+            Name = name;
+            Construct = construct;
+            MyType = myType;
+            PreceedingType = preceedingType;
+        }
+    }
+}

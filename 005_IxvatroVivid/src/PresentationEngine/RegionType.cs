@@ -1,0 +1,13 @@
+/*
+ * Pivot table regions: measure, row, column and filter.
+ */
+namespace Ixvatro.Vivid.PresentationEngine
+{
+    public enum RegionType
+    {
+        Measure,
+        Row,
+        Column,
+        Filter
+    }
+}

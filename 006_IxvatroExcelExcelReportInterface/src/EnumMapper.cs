@@ -1,0 +1,933 @@
+/*
+ * Converts option values between the spreadsheet automation library's enumerations and the
+ * reporting layer's own enumerations. Each conversion is one static method built around a single
+ * switch with one case per known member. The methods hold no state and call nothing else, so they
+ * can be called in any order and need no setup. Methods named Xl...To... read a spreadsheet value
+ * into the reporting type, and methods named ...ToXl... or ...ToMso... turn a reporting value into
+ * the spreadsheet's type. For an unlisted value, some methods throw and others fall back to a
+ * fixed member, so a round trip is exact only for the listed members.
+ */
+using System;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Excel;
+using Ixvatro.ReportInterface;
+
+namespace Ixvatro.Excel.ExcelReportInterface {
+    /// <summary>
+    /// Every member is static and keeps no fields, so the same input always gives the same output.
+    /// Being internal, it can be reached only from code in the same assembly.
+    /// </summary>
+    internal static class EnumMapper {
+        /// <summary>
+        /// Reads a slicer's sort order. Each of the three spreadsheet members has exactly one
+        /// reporting counterpart, and SlicerSortToXlSlicerSort maps them back. For example,
+        /// xlSlicerSortDescending becomes SlicerSortItemsDescending and returns to
+        /// xlSlicerSortDescending unchanged.
+        /// </summary>
+        public static SlicerSort XlSlicerSortToSlicerSort(XlSlicerSort type) {
+            switch (type) {
+                case XlSlicerSort.xlSlicerSortAscending:
+                    return SlicerSort.SlicerSortItemsAscending;
+                case XlSlicerSort.xlSlicerSortDataSourceOrder:
+                    return SlicerSort.SlicerSortDataSourceOrder;
+                case XlSlicerSort.xlSlicerSortDescending:
+                    return SlicerSort.SlicerSortItemsDescending;
+                // A C# enum variable can hold any integer through a cast, so a value outside the
+                // three named members lands here. It is rejected rather than given a guessed
+                // order.
+                default:
+                    // The exception names the parameter "type", which matches this method's
+                    // argument, so the message points the caller at the bad input.
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Reads a slicer's cross-filter setting: items with data shown at the top, items without
+        /// data shown, or no cross filtering. SlicerCrossFilterTypeToXlSlicerCrossFilterType
+        /// converts the same three members back one to one.
+        /// </summary>
+        public static SlicerCrossFilterType XlSlicerCrossFilterTypeToSlicerCrossFilterType(
+            XlSlicerCrossFilterType type) {
+            switch (type) {
+                case XlSlicerCrossFilterType.xlSlicerCrossFilterShowItemsWithDataAtTop:
+                    return
+                        SlicerCrossFilterType.SlicerCrossFilterShowItemsWithDataAtTop;
+                case XlSlicerCrossFilterType.xlSlicerCrossFilterShowItemsWithNoData:
+                    return SlicerCrossFilterType.SlicerCrossFilterShowItemsWithNoData;
+                case XlSlicerCrossFilterType.xlSlicerNoCrossFilter:
+                    return SlicerCrossFilterType.SlicerNoCrossFilter;
+                // An unlisted filter value throws, as the slicer sort mapping does, instead of
+                // silently switching the slicer to another filtering mode.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Reads the extra calculation applied to a pivot data field. All fifteen listed members
+        /// map one to one, and each pair differs only by the xl prefix, except for the
+        /// no-calculation pair. For example, xlPercentOfParentRow becomes PercentOfParentRow, and
+        /// PivotFieldCalculationToXlPivotFieldCalculation turns it back into xlPercentOfParentRow.
+        /// </summary>
+        public static PivotFieldCalculation XlPivotFieldCalculationToPivotFieldCalculation(
+            XlPivotFieldCalculation type) {
+            switch (type) {
+                // This is the one pair whose names differ beyond the prefix.
+                // xlNoAdditionalCalculation becomes NoCalculation, and the reverse method maps
+                // NoCalculation back to it.
+                case XlPivotFieldCalculation.xlNoAdditionalCalculation:
+                    return PivotFieldCalculation.NoCalculation;
+                case XlPivotFieldCalculation.xlIndex:
+                    return PivotFieldCalculation.Index;
+                case XlPivotFieldCalculation.xlDifferenceFrom:
+                    return PivotFieldCalculation.DifferenceFrom;
+                case XlPivotFieldCalculation.xlRankAscending:
+                    return PivotFieldCalculation.RankAscending;
+                // Case labels must match the enumeration members exactly, spelling included.
+                // RankDecending is written this way on both sides, in this switch and in the
+                // reverse one.
+                case XlPivotFieldCalculation.xlRankDecending:
+                    return PivotFieldCalculation.RankDecending;
+                case XlPivotFieldCalculation.xlPercentOfParent:
+                    return PivotFieldCalculation.PercentOfParent;
+                case XlPivotFieldCalculation.xlPercentOfParentColumn:
+                    return PivotFieldCalculation.PercentOfParentColumn;
+                case XlPivotFieldCalculation.xlPercentOfParentRow:
+                    return PivotFieldCalculation.PercentOfParentRow;
+                case XlPivotFieldCalculation.xlRunningTotal:
+                    return PivotFieldCalculation.RunningTotal;
+                case XlPivotFieldCalculation.xlPercentOfTotal:
+                    return PivotFieldCalculation.PercentOfTotal;
+                case XlPivotFieldCalculation.xlPercentOfRow:
+                    return PivotFieldCalculation.PercentOfRow;
+                case XlPivotFieldCalculation.xlPercentOfColumn:
+                    return PivotFieldCalculation.PercentOfColumn;
+                case XlPivotFieldCalculation.xlPercentOf:
+                    return PivotFieldCalculation.PercentOf;
+                case XlPivotFieldCalculation.xlPercentDifferenceFrom:
+                    return PivotFieldCalculation.PercentDifferenceFrom;
+                case XlPivotFieldCalculation.xlPercentRunningTotal:
+                    return PivotFieldCalculation.PercentRunningTotal;
+                // Any value outside the fifteen cases throws ArgumentOutOfRangeException naming
+                // "type", so an unknown calculation never reaches the reporting layer as a
+                // different calculation.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Classifies a cell inside a pivot table, such as a value, an item label, a subtotal, a
+        /// grand total, a field header, a page-field item or a blank cell. Each of the ten
+        /// spreadsheet members maps to exactly one reporting member.
+        /// </summary>
+        public static PivotCellType XlPivotCellTypeToPivotCellType(XlPivotCellType type) {
+            switch (type) {
+                // A value cell becomes PivotCellType.Data, not a member named Value. Reporting
+                // code that tests for data cells must therefore compare against Data.
+                case XlPivotCellType.xlPivotCellValue:
+                    return PivotCellType.Data;
+                case XlPivotCellType.xlPivotCellPivotItem:
+                    return PivotCellType.PivotItem;
+                case XlPivotCellType.xlPivotCellSubtotal:
+                    return PivotCellType.Subtotal;
+                case XlPivotCellType.xlPivotCellGrandTotal:
+                    return PivotCellType.GrandTotal;
+                case XlPivotCellType.xlPivotCellDataField:
+                    return PivotCellType.DataField;
+                case XlPivotCellType.xlPivotCellPivotField:
+                    return PivotCellType.PivotField;
+                case XlPivotCellType.xlPivotCellPageFieldItem:
+                    return PivotCellType.PageFieldItem;
+                case XlPivotCellType.xlPivotCellCustomSubtotal:
+                    return PivotCellType.CustomSubtotal;
+                case XlPivotCellType.xlPivotCellDataPivotField:
+                    return PivotCellType.DataPivotField;
+                case XlPivotCellType.xlPivotCellBlankCell:
+                    return PivotCellType.BlankCell;
+                // An unlisted cell type throws instead of being treated as blank, so callers that
+                // walk pivot cells stop on input they cannot classify.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Distinguishes a calculated member from a calculated set. There are only two cases, and
+        /// any other value throws.
+        /// </summary>
+        public static CalculatedMemberType XlCalculatedMemberTypeToCalculatedMemberType(
+            XlCalculatedMemberType type) {
+            switch (type) {
+                case XlCalculatedMemberType.xlCalculatedMember:
+                    return CalculatedMemberType.CalculatedMember;
+                case XlCalculatedMemberType.xlCalculatedSet:
+                    return CalculatedMemberType.CalculatedSet;
+                // An unlisted value is rejected with the parameter name "type", the same way as in
+                // the other throwing mappings above.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Reads the kind of value behind a conditional-format threshold: none, a fixed number, the
+        /// lowest or highest value, a percent, a formula or a percentile.
+        /// ConditionValueTypesToXlConditionValueTypes maps the same seven members back.
+        /// </summary>
+        public static ConditionValueTypes XlConditionValueTypesToConditionValueTypes(
+            XlConditionValueTypes types) {
+            switch (types) {
+                case XlConditionValueTypes.xlConditionValueNone:
+                    return ConditionValueTypes.None;
+                case XlConditionValueTypes.xlConditionValueNumber:
+                    return ConditionValueTypes.Number;
+                case XlConditionValueTypes.xlConditionValueLowestValue:
+                    return ConditionValueTypes.LowestValue;
+                case XlConditionValueTypes.xlConditionValueHighestValue:
+                    return ConditionValueTypes.HighestValue;
+                case XlConditionValueTypes.xlConditionValuePercent:
+                    return ConditionValueTypes.Percent;
+                case XlConditionValueTypes.xlConditionValueFormula:
+                    return ConditionValueTypes.Formula;
+                case XlConditionValueTypes.xlConditionValuePercentile:
+                    return ConditionValueTypes.Percentile;
+                // The parameter here is named "types", and the exception passes that exact name,
+                // so the message matches the argument.
+                default:
+                    throw new ArgumentOutOfRangeException("types");
+            }
+        }
+
+        /// <summary>
+        /// Reads the comparison operator of a format condition. Each of the eight spreadsheet
+        /// operators maps to a reporting member with the same meaning, prefixed
+        /// FormatConditionOperator. FormatConditionOperatorToXlFormatConditionOperator reverses
+        /// this member by member.
+        /// </summary>
+        public static FormatConditionOperator XlFormatConditionOperatorToFormatConditionOperator
+            (XlFormatConditionOperator conditionOperator) {
+            switch (conditionOperator) {
+                case XlFormatConditionOperator.xlBetween:
+                    return FormatConditionOperator.FormatConditionOperatorBetween;
+                case XlFormatConditionOperator.xlNotBetween:
+                    return FormatConditionOperator.FormatConditionOperatorNotBetween;
+                case XlFormatConditionOperator.xlEqual:
+                    return FormatConditionOperator.FormatConditionOperatorEqual;
+                case XlFormatConditionOperator.xlNotEqual:
+                    return FormatConditionOperator.FormatConditionOperatorNotEqual;
+                case XlFormatConditionOperator.xlGreater:
+                    return FormatConditionOperator.FormatConditionOperatorGreater;
+                case XlFormatConditionOperator.xlLess:
+                    return FormatConditionOperator.FormatConditionOperatorLess;
+                case XlFormatConditionOperator.xlGreaterEqual:
+                    return FormatConditionOperator.FormatConditionOperatorGreaterEqual;
+                case XlFormatConditionOperator.xlLessEqual:
+                    return FormatConditionOperator.FormatConditionOperatorLessEqual;
+                // An unlisted operator throws with the name "conditionOperator" rather than
+                // defaulting to a comparison that would change which cells are formatted.
+                default:
+                    throw new ArgumentOutOfRangeException("conditionOperator");
+            }
+        }
+
+        /// <summary>
+        /// Reads where a list object's data comes from: XML, a cell range, a query or an external
+        /// source. The four members map one to one, and
+        /// ListObjectSourceTypeToXlListObjectSourceType reverses them.
+        /// </summary>
+        public static ListObjectSourceType XlListObjectSourceTypeToListObjectSourceType(XlListObjectSourceType type) {
+            switch (type) {
+                case XlListObjectSourceType.xlSrcXml:
+                    return ListObjectSourceType.SourceXml;
+                case XlListObjectSourceType.xlSrcRange:
+                    return ListObjectSourceType.SourceRange;
+                case XlListObjectSourceType.xlSrcQuery:
+                    return ListObjectSourceType.SourceQuery;
+                case XlListObjectSourceType.xlSrcExternal:
+                    return ListObjectSourceType.SourceExternal;
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+
+        /// <summary>
+        /// Maps the three-state setting Guess, No or Yes by name. YesNoGuessToXlYesNoGuess provides
+        /// the opposite direction with the same three pairs.
+        /// </summary>
+        public static YesNoGuess XlYesNoGuessToYesNoGuess(XlYesNoGuess yesNoGuess) {
+            switch (yesNoGuess) {
+                case XlYesNoGuess.xlGuess:
+                    return YesNoGuess.Guess;
+                case XlYesNoGuess.xlNo:
+                    return YesNoGuess.No;
+                case XlYesNoGuess.xlYes:
+                    return YesNoGuess.Yes;
+                // Unlike the fallbacks further down, this mapping throws for an unknown value,
+                // using the parameter name "yesNoGuess".
+                default:
+                    throw new ArgumentOutOfRangeException("yesNoGuess");
+            }
+        }
+
+        /// <summary>
+        /// Reads a command type (cube, SQL, default or table). From here on, several mappings no
+        /// longer throw and instead return a fixed member for unknown input.
+        /// </summary>
+        public static CmdType XlCmdTypeToCmdType(XlCmdType cmdType) {
+            switch (cmdType) {
+                case XlCmdType.xlCmdCube:
+                    return CmdType.Cube;
+                case XlCmdType.xlCmdSql:
+                    return CmdType.Sql;
+                case XlCmdType.xlCmdDefault:
+                    return CmdType.Default;
+                case XlCmdType.xlCmdTable:
+                    return CmdType.Table;
+                // Any unlisted command type returns CmdType.Default, the same result as the
+                // explicit xlCmdDefault case. After conversion, a caller cannot tell an unknown
+                // value from a real default.
+                default:
+                    return CmdType.Default;
+            }
+        }
+
+        /// <summary>
+        /// Reads a sheet's visibility: visible, hidden or very hidden.
+        /// SheetVisibilityToXlSheetVisibility maps the same three members back.
+        /// </summary>
+        public static SheetVisibility XlSheetVisibilityToSheetVisibility(XlSheetVisibility visibility) {
+            switch (visibility) {
+                case XlSheetVisibility.xlSheetVisible:
+                    return SheetVisibility.Visible;
+                case XlSheetVisibility.xlSheetHidden:
+                    return SheetVisibility.Hidden;
+                case XlSheetVisibility.xlSheetVeryHidden:
+                    return SheetVisibility.VeryHidden;
+                // An unlisted visibility is reported as Visible rather than throwing. For example,
+                // an integer cast to XlSheetVisibility that matches none of the three cases comes
+                // out as Visible.
+                default:
+                    return SheetVisibility.Visible;
+            }
+        }
+
+        /// <summary>
+        /// Reads the pivot table version from the fixed set 10, 11, 12, 2000 and current. Each
+        /// named version maps to the reporting member with the same suffix.
+        /// </summary>
+        public static PivotTableVersionList XlVersionListToVersionList(XlPivotTableVersionList version) {
+            switch (version) {
+                case XlPivotTableVersionList.xlPivotTableVersion10:
+                    return PivotTableVersionList.Version10;
+                case XlPivotTableVersionList.xlPivotTableVersion11:
+                    return PivotTableVersionList.Version11;
+                case XlPivotTableVersionList.xlPivotTableVersion12:
+                    return PivotTableVersionList.Version12;
+                case XlPivotTableVersionList.xlPivotTableVersion2000:
+                    return PivotTableVersionList.Version2000;
+                case XlPivotTableVersionList.xlPivotTableVersionCurrent:
+                    return PivotTableVersionList.VersionCurrent;
+                // Any unlisted version becomes VersionCurrent. A version outside these five
+                // therefore reads as current, and VersionListToXlVersionList would later write it
+                // back as xlPivotTableVersionCurrent, not as the original value.
+                default:
+                    return PivotTableVersionList.VersionCurrent;
+            }
+        }
+
+        /// <summary>
+        /// Reads where a pivot field is placed: row, page, hidden, data or column. The case order
+        /// differs from the reverse method, but each label is a distinct constant, so the order has
+        /// no effect on the result.
+        /// </summary>
+        public static PivotFieldOrientation XlPivotFieldOrientationToPivotFieldOrientation(
+            XlPivotFieldOrientation orientation) {
+            switch (orientation) {
+                case XlPivotFieldOrientation.xlRowField:
+                    return PivotFieldOrientation.Row;
+                case XlPivotFieldOrientation.xlPageField:
+                    return PivotFieldOrientation.Page;
+                case XlPivotFieldOrientation.xlHidden:
+                    return PivotFieldOrientation.Hidden;
+                case XlPivotFieldOrientation.xlDataField:
+                    return PivotFieldOrientation.Data;
+                case XlPivotFieldOrientation.xlColumnField:
+                    return PivotFieldOrientation.Column;
+                // An unlisted orientation is reported as Hidden, the same result as xlHidden, so
+                // it cannot be told apart from a field that really is hidden.
+                default:
+                    return PivotFieldOrientation.Hidden;
+            }
+        }
+
+        /// <summary>
+        /// Reads whether a cube field is a set, a measure or a hierarchy.
+        /// CubeFieldTypeToXlCubeFieldType maps them back with the same fallback.
+        /// </summary>
+        public static CubeFieldType XlCubeFieldTypeToCubeFieldType(XlCubeFieldType type) {
+            switch (type) {
+                case XlCubeFieldType.xlSet:
+                    return CubeFieldType.Set;
+                case XlCubeFieldType.xlMeasure:
+                    return CubeFieldType.Measure;
+                case XlCubeFieldType.xlHierarchy:
+                    return CubeFieldType.Hierarchy;
+                // An unlisted cube field type becomes Hierarchy. In both directions the fallback
+                // is the hierarchy member, so an unknown value turns into a hierarchy after a
+                // round trip.
+                default:
+                    return CubeFieldType.Hierarchy;
+            }
+        }
+
+        /// <summary>
+        /// Reads a cube field's subtype: set, measure, the five KPI parts (weight, value, trend,
+        /// status, goal), hierarchy, calculated measure or attribute. The ten members map one to
+        /// one.
+        /// </summary>
+        public static CubeFieldSubtype XlCubeFieldSubTypeToCubeFieldSubType(XlCubeFieldSubType type) {
+            switch (type) {
+                case XlCubeFieldSubType.xlCubeSet:
+                    return CubeFieldSubtype.Set;
+                case XlCubeFieldSubType.xlCubeMeasure:
+                    return CubeFieldSubtype.Measure;
+                case XlCubeFieldSubType.xlCubeKPIWeight:
+                    return CubeFieldSubtype.KPIWeight;
+                case XlCubeFieldSubType.xlCubeKPIValue:
+                    return CubeFieldSubtype.KPIValue;
+                case XlCubeFieldSubType.xlCubeKPITrend:
+                    return CubeFieldSubtype.KPITrend;
+                case XlCubeFieldSubType.xlCubeKPIStatus:
+                    return CubeFieldSubtype.KPIStatus;
+                case XlCubeFieldSubType.xlCubeKPIGoal:
+                    return CubeFieldSubtype.KPIGoal;
+                case XlCubeFieldSubType.xlCubeHierarchy:
+                    return CubeFieldSubtype.Hierarchy;
+                case XlCubeFieldSubType.xlCubeCalculatedMeasure:
+                    return CubeFieldSubtype.CalculatedMeasure;
+                case XlCubeFieldSubType.xlCubeAttribute:
+                    return CubeFieldSubtype.Attribute;
+                // Any unlisted subtype becomes Attribute, the same result as xlCubeAttribute,
+                // rather than throwing.
+                default:
+                    return CubeFieldSubtype.Attribute;
+            }
+        }
+
+        /// <summary>
+        /// Reads what a pivot table is built from: consolidation, database, external data, another
+        /// pivot table or a scenario. xlPivotTable becomes Pivot, the only pair here whose names
+        /// differ beyond the prefix.
+        /// </summary>
+        public static PivotTableSourceType XlSourceTypeToSourceType(XlPivotTableSourceType type) {
+            switch (type) {
+                case XlPivotTableSourceType.xlConsolidation:
+                    return PivotTableSourceType.Consolidation;
+                case XlPivotTableSourceType.xlDatabase:
+                    return PivotTableSourceType.Database;
+                case XlPivotTableSourceType.xlExternal:
+                    return PivotTableSourceType.External;
+                case XlPivotTableSourceType.xlPivotTable:
+                    return PivotTableSourceType.Pivot;
+                case XlPivotTableSourceType.xlScenario:
+                    return PivotTableSourceType.Scenario;
+                // An unlisted source type is reported as External. SourceTypeToXlSourceType uses
+                // the same fallback, so an unknown source reads and writes back as external.
+                default:
+                    return PivotTableSourceType.External;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting sort order back into the slicer's sort setting. It is the exact
+        /// inverse of XlSlicerSortToSlicerSort for the three listed members.
+        /// </summary>
+        public static XlSlicerSort SlicerSortToXlSlicerSort(SlicerSort type) {
+            switch (type) {
+                case SlicerSort.SlicerSortItemsAscending:
+                    return XlSlicerSort.xlSlicerSortAscending;
+                case SlicerSort.SlicerSortDataSourceOrder:
+                    return XlSlicerSort.xlSlicerSortDataSourceOrder;
+                case SlicerSort.SlicerSortItemsDescending:
+                    return XlSlicerSort.xlSlicerSortDescending;
+                // An unlisted reporting value throws ArgumentOutOfRangeException naming "type"
+                // instead of picking a sort order.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Converts the reporting cross-filter choice back into the spreadsheet setting. It is the
+        /// exact inverse of XlSlicerCrossFilterTypeToSlicerCrossFilterType for the three members.
+        /// </summary>
+        public static XlSlicerCrossFilterType SlicerCrossFilterTypeToXlSlicerCrossFilterType(
+            SlicerCrossFilterType type) {
+            switch (type) {
+                case SlicerCrossFilterType.SlicerCrossFilterShowItemsWithDataAtTop:
+                    return
+                        XlSlicerCrossFilterType.xlSlicerCrossFilterShowItemsWithDataAtTop;
+                case SlicerCrossFilterType.SlicerCrossFilterShowItemsWithNoData:
+                    return XlSlicerCrossFilterType.xlSlicerCrossFilterShowItemsWithNoData;
+                case SlicerCrossFilterType.SlicerNoCrossFilter:
+                    return XlSlicerCrossFilterType.xlSlicerNoCrossFilter;
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting calculation into the spreadsheet's pivot field calculation. The
+        /// cases are listed in a different order from the forward method, but each of the fifteen
+        /// pairs matches it. For example, PercentRunningTotal becomes xlPercentRunningTotal.
+        /// </summary>
+        public static XlPivotFieldCalculation PivotFieldCalculationToXlPivotFieldCalculation(
+            PivotFieldCalculation type) {
+            switch (type) {
+                case PivotFieldCalculation.RunningTotal:
+                    return XlPivotFieldCalculation.xlRunningTotal;
+                case PivotFieldCalculation.PercentOfTotal:
+                    return XlPivotFieldCalculation.xlPercentOfTotal;
+                case PivotFieldCalculation.PercentOfRow:
+                    return XlPivotFieldCalculation.xlPercentOfRow;
+                case PivotFieldCalculation.PercentOfColumn:
+                    return XlPivotFieldCalculation.xlPercentOfColumn;
+                case PivotFieldCalculation.PercentOf:
+                    return XlPivotFieldCalculation.xlPercentOf;
+                case PivotFieldCalculation.PercentDifferenceFrom:
+                    return XlPivotFieldCalculation.xlPercentDifferenceFrom;
+                case PivotFieldCalculation.NoCalculation:
+                    return XlPivotFieldCalculation.xlNoAdditionalCalculation;
+                case PivotFieldCalculation.Index:
+                    return XlPivotFieldCalculation.xlIndex;
+                case PivotFieldCalculation.DifferenceFrom:
+                    return XlPivotFieldCalculation.xlDifferenceFrom;
+                case PivotFieldCalculation.RankAscending:
+                    return XlPivotFieldCalculation.xlRankAscending;
+                case PivotFieldCalculation.RankDecending:
+                    return XlPivotFieldCalculation.xlRankDecending;
+                case PivotFieldCalculation.PercentOfParent:
+                    return XlPivotFieldCalculation.xlPercentOfParent;
+                case PivotFieldCalculation.PercentOfParentColumn:
+                    return XlPivotFieldCalculation.xlPercentOfParentColumn;
+                case PivotFieldCalculation.PercentOfParentRow:
+                    return XlPivotFieldCalculation.xlPercentOfParentRow;
+                case PivotFieldCalculation.PercentRunningTotal:
+                    return XlPivotFieldCalculation.xlPercentRunningTotal;
+                // An unlisted calculation throws rather than falling back to
+                // xlNoAdditionalCalculation, so a data field is never silently stripped of its
+                // calculation.
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Picks which of the application's language settings is meant: install, user interface,
+        /// help, executable mode or previous user interface. It returns the matching Office Core
+        /// MsoAppLanguageID member.
+        /// </summary>
+        public static Microsoft.Office.Core.MsoAppLanguageID AppLanguageIdToMsoAppLanguageId(AppLanguageId id) {
+            switch (id) {
+                case AppLanguageId.Install:
+                    return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDInstall;
+                case AppLanguageId.Ui:
+                    return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI;
+                case AppLanguageId.Help:
+                    return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDHelp;
+                case AppLanguageId.ExeMode:
+                    return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDExeMode;
+                case AppLanguageId.UiPrevious:
+                    return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUIPrevious;
+                // An unlisted setting throws with the parameter name "id".
+                default:
+                    throw new ArgumentOutOfRangeException("id");
+            }
+        }
+
+        /// <summary>
+        /// Converts the access mode passed when saving a workbook under a new name: exclusive, no
+        /// change or shared. Each of the three members has one spreadsheet counterpart.
+        /// </summary>
+        public static XlSaveAsAccessMode SaveAsAccessModeToXlSaveAsAccessMode(SaveAsAccessMode mode) {
+            switch (mode) {
+                case SaveAsAccessMode.Exclusive:
+                    return XlSaveAsAccessMode.xlExclusive;
+                case SaveAsAccessMode.NoChange:
+                    return XlSaveAsAccessMode.xlNoChange;
+                case SaveAsAccessMode.Shared:
+                    return XlSaveAsAccessMode.xlShared;
+                // An unlisted access mode throws rather than defaulting to xlNoChange, so a save
+                // is never attempted with a mode the caller did not choose.
+                default:
+                    throw new ArgumentOutOfRangeException("mode");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting threshold value type back to the spreadsheet's. It covers the same
+        /// seven members as XlConditionValueTypesToConditionValueTypes and throws for anything
+        /// else.
+        /// </summary>
+        public static XlConditionValueTypes ConditionValueTypesToXlConditionValueTypes(
+            ConditionValueTypes types) {
+            switch (types) {
+                case ConditionValueTypes.None:
+                    return XlConditionValueTypes.xlConditionValueNone;
+                case ConditionValueTypes.Number:
+                    return XlConditionValueTypes.xlConditionValueNumber;
+                case ConditionValueTypes.LowestValue:
+                    return XlConditionValueTypes.xlConditionValueLowestValue;
+                case ConditionValueTypes.HighestValue:
+                    return XlConditionValueTypes.xlConditionValueHighestValue;
+                case ConditionValueTypes.Percent:
+                    return XlConditionValueTypes.xlConditionValuePercent;
+                case ConditionValueTypes.Formula:
+                    return XlConditionValueTypes.xlConditionValueFormula;
+                case ConditionValueTypes.Percentile:
+                    return XlConditionValueTypes.xlConditionValuePercentile;
+                default:
+                    throw new ArgumentOutOfRangeException("types");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting comparison operator into the spreadsheet's format condition
+        /// operator. The eight pairs are the exact inverse of
+        /// XlFormatConditionOperatorToFormatConditionOperator. For example,
+        /// FormatConditionOperatorNotBetween becomes xlNotBetween.
+        /// </summary>
+        public static XlFormatConditionOperator FormatConditionOperatorToXlFormatConditionOperator
+            (FormatConditionOperator conditionOperator) {
+            switch (conditionOperator) {
+                case FormatConditionOperator.FormatConditionOperatorBetween
+                    :
+                    return XlFormatConditionOperator.xlBetween;
+                case FormatConditionOperator.FormatConditionOperatorNotBetween
+                    :
+                    return XlFormatConditionOperator.xlNotBetween;
+                case FormatConditionOperator.FormatConditionOperatorEqual:
+                    return XlFormatConditionOperator.xlEqual;
+                case FormatConditionOperator.FormatConditionOperatorNotEqual
+                    :
+                    return XlFormatConditionOperator.xlNotEqual;
+                case FormatConditionOperator.FormatConditionOperatorGreater
+                    :
+                    return XlFormatConditionOperator.xlGreater;
+                case FormatConditionOperator.FormatConditionOperatorLess:
+                    return XlFormatConditionOperator.xlLess;
+                case FormatConditionOperator.FormatConditionOperatorGreaterEqual
+                    :
+                    return XlFormatConditionOperator.xlGreaterEqual;
+                case FormatConditionOperator.FormatConditionOperatorLessEqual
+                    :
+                    return XlFormatConditionOperator.xlLessEqual;
+                // As in the forward mapping, an unlisted operator throws with the name
+                // "conditionOperator".
+                default:
+                    throw new ArgumentOutOfRangeException("conditionOperator");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting icon set into the spreadsheet's icon set for conditional
+        /// formatting. The sixteen members map by name. The reporting members start with an
+        /// underscore because a C# identifier cannot begin with a digit, so _3Arrows pairs with
+        /// xl3Arrows.
+        /// </summary>
+        public static XlIconSet IconSetImagesToXlIconSet(IconSetImages image) {
+            switch (image) {
+                case IconSetImages._3Arrows:
+                    return XlIconSet.xl3Arrows;
+                case IconSetImages._3ArrowsGray:
+                    return XlIconSet.xl3ArrowsGray;
+                case IconSetImages._3Flags:
+                    return XlIconSet.xl3Flags;
+                case IconSetImages._3Signs:
+                    return XlIconSet.xl3Signs;
+                case IconSetImages._3Symbols:
+                    return XlIconSet.xl3Symbols;
+                case IconSetImages._3TrafficLights1:
+                    return XlIconSet.xl3TrafficLights1;
+                case IconSetImages._3TrafficLights2:
+                    return XlIconSet.xl3TrafficLights2;
+                case IconSetImages._4Arrows:
+                    return XlIconSet.xl4Arrows;
+                case IconSetImages._4ArrowsGray:
+                    return XlIconSet.xl4ArrowsGray;
+                case IconSetImages._4CRV:
+                    return XlIconSet.xl4CRV;
+                case IconSetImages._4RedToBlack:
+                    return XlIconSet.xl4RedToBlack;
+                case IconSetImages._4TrafficLights:
+                    return XlIconSet.xl4TrafficLights;
+                case IconSetImages._5Arrows:
+                    return XlIconSet.xl5Arrows;
+                case IconSetImages._5ArrowsGray:
+                    return XlIconSet.xl5ArrowsGray;
+                case IconSetImages._5CRV:
+                    return XlIconSet.xl5CRV;
+                case IconSetImages._5Quarters:
+                    return XlIconSet.xl5Quarters;
+                // An unlisted icon set throws with the parameter name "image" instead of drawing a
+                // different set of icons.
+                default:
+                    throw new ArgumentOutOfRangeException("image");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting list source back to the spreadsheet's source type, one to one for
+        /// the four members.
+        /// </summary>
+        public static XlListObjectSourceType ListObjectSourceTypeToXlListObjectSourceType
+            (ListObjectSourceType type) {
+            switch (type) {
+                case ListObjectSourceType.SourceXml:
+                    return XlListObjectSourceType.xlSrcXml;
+                case ListObjectSourceType.SourceRange:
+                    return XlListObjectSourceType.xlSrcRange;
+                case ListObjectSourceType.SourceQuery:
+                    return XlListObjectSourceType.xlSrcQuery;
+                case ListObjectSourceType.SourceExternal:
+                    return XlListObjectSourceType.xlSrcExternal;
+                default:
+                    throw new ArgumentOutOfRangeException("type");
+            }
+        }
+
+        /// <summary>
+        /// Converts the reporting Guess, No or Yes choice back to the spreadsheet's. It is the
+        /// inverse of XlYesNoGuessToYesNoGuess and throws for anything else.
+        /// </summary>
+        public static XlYesNoGuess YesNoGuessToXlYesNoGuess(YesNoGuess yesNoGuess) {
+            switch (yesNoGuess) {
+                case YesNoGuess.Guess:
+                    return XlYesNoGuess.xlGuess;
+                case YesNoGuess.No:
+                    return XlYesNoGuess.xlNo;
+                case YesNoGuess.Yes:
+                    return XlYesNoGuess.xlYes;
+                default:
+                    throw new ArgumentOutOfRangeException("yesNoGuess");
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting cube field type back into the spreadsheet's. An unlisted value
+        /// gives xlHierarchy, so the original value cannot be recovered from the result.
+        /// </summary>
+        public static XlCubeFieldType CubeFieldTypeToXlCubeFieldType(CubeFieldType type) {
+            switch (type) {
+                case CubeFieldType.Set:
+                    return XlCubeFieldType.xlSet;
+                case CubeFieldType.Measure:
+                    return XlCubeFieldType.xlMeasure;
+                case CubeFieldType.Hierarchy:
+                    return XlCubeFieldType.xlHierarchy;
+                default:
+                    return XlCubeFieldType.xlHierarchy;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting cube field subtype back into the spreadsheet's, one to one for the
+        /// ten members.
+        /// </summary>
+        public static XlCubeFieldSubType CubeFieldSubTypeToXlCubeFieldSubType(CubeFieldSubtype type) {
+            switch (type) {
+                case CubeFieldSubtype.Set:
+                    return XlCubeFieldSubType.xlCubeSet;
+                case CubeFieldSubtype.Measure:
+                    return XlCubeFieldSubType.xlCubeMeasure;
+                case CubeFieldSubtype.KPIWeight:
+                    return XlCubeFieldSubType.xlCubeKPIWeight;
+                case CubeFieldSubtype.KPIValue:
+                    return XlCubeFieldSubType.xlCubeKPIValue;
+                case CubeFieldSubtype.KPITrend:
+                    return XlCubeFieldSubType.xlCubeKPITrend;
+                case CubeFieldSubtype.KPIStatus:
+                    return XlCubeFieldSubType.xlCubeKPIStatus;
+                case CubeFieldSubtype.KPIGoal:
+                    return XlCubeFieldSubType.xlCubeKPIGoal;
+                case CubeFieldSubtype.Hierarchy:
+                    return XlCubeFieldSubType.xlCubeHierarchy;
+                case CubeFieldSubtype.CalculatedMeasure:
+                    return XlCubeFieldSubType.xlCubeCalculatedMeasure;
+                case CubeFieldSubtype.Attribute:
+                    return XlCubeFieldSubType.xlCubeAttribute;
+                // Any unlisted subtype becomes xlCubeAttribute, the same fallback used in the
+                // forward direction.
+                default:
+                    return XlCubeFieldSubType.xlCubeAttribute;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting field placement into the spreadsheet's pivot field orientation.
+        /// </summary>
+        public static XlPivotFieldOrientation PivotFieldOrientationToXlPivotFieldOrientation(
+            PivotFieldOrientation orientation) {
+            switch (orientation) {
+                case PivotFieldOrientation.Row:
+                    return XlPivotFieldOrientation.xlRowField;
+                case PivotFieldOrientation.Page:
+                    return XlPivotFieldOrientation.xlPageField;
+                case PivotFieldOrientation.Hidden:
+                    return XlPivotFieldOrientation.xlHidden;
+                case PivotFieldOrientation.Data:
+                    return XlPivotFieldOrientation.xlDataField;
+                case PivotFieldOrientation.Column:
+                    return XlPivotFieldOrientation.xlColumnField;
+                // An unlisted orientation becomes xlHidden rather than an error, so a caller
+                // passing an unknown placement gets the hidden orientation.
+                default:
+                    return XlPivotFieldOrientation.xlHidden;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting command type back into the spreadsheet's. It is the inverse of
+        /// XlCmdTypeToCmdType for cube, SQL, default and table.
+        /// </summary>
+        public static XlCmdType CmdTypeToXlCmdType(CmdType cmdType) {
+            switch (cmdType) {
+                case CmdType.Cube:
+                    return XlCmdType.xlCmdCube;
+                case CmdType.Sql:
+                    return XlCmdType.xlCmdSql;
+                case CmdType.Default:
+                    return XlCmdType.xlCmdDefault;
+                case CmdType.Table:
+                    return XlCmdType.xlCmdTable;
+                // An unlisted command type gives xlCmdDefault, the same as CmdType.Default, so
+                // both paths produce the same command type.
+                default:
+                    return XlCmdType.xlCmdDefault;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting pivot source into the spreadsheet's. The cases run in the reverse
+        /// order of XlSourceTypeToSourceType, but every pair matches it. For example, Pivot becomes
+        /// xlPivotTable.
+        /// </summary>
+        public static XlPivotTableSourceType SourceTypeToXlSourceType(PivotTableSourceType type) {
+            switch (type) {
+                case PivotTableSourceType.Scenario:
+                    return XlPivotTableSourceType.xlScenario;
+                case PivotTableSourceType.Pivot:
+                    return XlPivotTableSourceType.xlPivotTable;
+                case PivotTableSourceType.External:
+                    return XlPivotTableSourceType.xlExternal;
+                case PivotTableSourceType.Database:
+                    return XlPivotTableSourceType.xlDatabase;
+                case PivotTableSourceType.Consolidation:
+                    return XlPivotTableSourceType.xlConsolidation;
+                // Any unlisted source becomes xlExternal, matching the forward fallback to
+                // External.
+                default:
+                    return XlPivotTableSourceType.xlExternal;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting pivot version back into the spreadsheet's. An unlisted version
+        /// becomes xlPivotTableVersionCurrent, just as the forward method falls back to
+        /// VersionCurrent.
+        /// </summary>
+        public static XlPivotTableVersionList VersionListToXlVersionList(PivotTableVersionList version) {
+            switch (version) {
+                case PivotTableVersionList.Version10:
+                    return XlPivotTableVersionList.xlPivotTableVersion10;
+                case PivotTableVersionList.Version11:
+                    return XlPivotTableVersionList.xlPivotTableVersion11;
+                case PivotTableVersionList.Version12:
+                    return XlPivotTableVersionList.xlPivotTableVersion12;
+                case PivotTableVersionList.Version2000:
+                    return XlPivotTableVersionList.xlPivotTableVersion2000;
+                case PivotTableVersionList.VersionCurrent:
+                    return XlPivotTableVersionList.xlPivotTableVersionCurrent;
+                default:
+                    return XlPivotTableVersionList.xlPivotTableVersionCurrent;
+            }
+        }
+
+        /// <summary>
+        /// Converts the kind of command bar control to add. Menu becomes msoControlPopup, a pop-up
+        /// control, and Button becomes msoControlButton.
+        /// </summary>
+        public static Microsoft.Office.Core.MsoControlType ControlTypeToMsoControlType(ControlType type) {
+            switch (type) {
+                case ControlType.Menu:
+                    return Microsoft.Office.Core.MsoControlType.msoControlPopup;
+                case ControlType.Button:
+                    return Microsoft.Office.Core.MsoControlType.msoControlButton;
+                // Any other control type throws NotSupportedException without a parameter name,
+                // unlike the ArgumentOutOfRangeException used by the other throwing methods.
+                // Callers that catch one kind will not catch this one.
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+
+        /// <summary>
+        /// Converts the reporting cell reference style into the spreadsheet's A1 or R1C1 style.
+        /// </summary>
+        public static XlReferenceStyle ReferenceStyleToXlReferenceStyle(ReferenceStyle visibility) {
+            switch (visibility) {
+                case ReferenceStyle.A1:
+                    return XlReferenceStyle.xlA1;
+                case ReferenceStyle.R1C1:
+                    return XlReferenceStyle.xlR1C1;
+                // An unlisted style gives xlA1, so A1 notation is the result unless R1C1 is asked
+                // for explicitly.
+                default:
+                    return XlReferenceStyle.xlA1;
+            }
+        }
+
+        /// <summary>
+        /// Converts a reporting sheet visibility into the spreadsheet's. It is the inverse of
+        /// XlSheetVisibilityToSheetVisibility, with an unlisted value falling back to
+        /// xlSheetVisible.
+        /// </summary>
+        public static XlSheetVisibility SheetVisibilityToXlSheetVisibility(SheetVisibility visibility) {
+            switch (visibility) {
+                case SheetVisibility.Visible:
+                    return XlSheetVisibility.xlSheetVisible;
+                case SheetVisibility.Hidden:
+                    return XlSheetVisibility.xlSheetHidden;
+                case SheetVisibility.VeryHidden:
+                    return XlSheetVisibility.xlSheetVeryHidden;
+                default:
+                    return XlSheetVisibility.xlSheetVisible;
+            }
+        }
+
+        /// <summary>
+        /// Picks the kind of sheet to create. WorkSheet maps to xlWorksheet, Chart to xlChart,
+        /// ExcelMacro to xlExcel4MacroSheet, and International to xlExcel4IntlMacroSheet.
+        /// </summary>
+        public static XlSheetType SheetTypeToXlSheetType(SheetType sheetType) {
+            switch (sheetType) {
+                case SheetType.WorkSheet:
+                    return XlSheetType.xlWorksheet;
+                case SheetType.ExcelMacro:
+                    return XlSheetType.xlExcel4MacroSheet;
+                case SheetType.Chart:
+                    return XlSheetType.xlChart;
+                case SheetType.International:
+                    return XlSheetType.xlExcel4IntlMacroSheet;
+                // Every other value, including any SheetType member not among these four, becomes
+                // xlDialogSheet rather than a worksheet. For example, an integer cast to SheetType
+                // that matches no case produces a dialog sheet.
+                default:
+                    return XlSheetType.xlDialogSheet;
+            }
+        }
+    }
+}
