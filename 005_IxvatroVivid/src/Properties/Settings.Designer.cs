@@ -182,7 +182,7 @@ namespace Ixvatro.Vivid.Properties {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("pack://siteoforigin:,,,/Map/GeographicDataVisualizer.html")]
         public string GeoControlUri {
             get {
                 return ((string)(this["GeoControlUri"]));
