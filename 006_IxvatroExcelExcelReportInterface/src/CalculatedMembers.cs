@@ -33,6 +33,26 @@ namespace Ixvatro.Excel.ExcelReportInterface
             }
         }
 
+        public override ReportInterface.CalculatedMember this[int index]
+        {
+            get
+            {
+                if (_calculatedMembers == null)
+                    throw new ArgumentException(@"CalculatedMembers");
+                return new CalculatedMember(_calculatedMembers[index]);
+            }
+        }
+
+        public override ReportInterface.CalculatedMember this[string index]
+        {
+            get
+            {
+                if (_calculatedMembers == null)
+                    throw new ArgumentException(@"CalculatedMembers");
+                return new CalculatedMember(_calculatedMembers[index]);
+            }
+        }
+
         public override ReportInterface.CalculatedMember Add(
             string name, 
             string formula,

@@ -20,6 +20,40 @@ namespace Ixvatro.Excel.ExcelReportInterface
         private Microsoft.Office.Core.CommandBarButton _commandBarButton;
 
         /// <summary>
+        /// Wraps the Office button and forwards its clicks to OnClicked.
+        /// </summary>
+        public CommandBarButton(Microsoft.Office.Core.CommandBarButton commandBarButton)
+        {
+            Initialize(commandBarButton);
+            if (_commandBarButton != null)
+            {
+                _commandBarButton.Click += CommandBarButtonClick;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the control.
+        /// </summary>
+        public override void Delete()
+        {
+            if (_commandBarButton != null)
+            {
+                _commandBarButton.Delete();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the control; a temporary delete lasts until the application closes.
+        /// </summary>
+        public override void Delete(bool temporary)
+        {
+            if (_commandBarButton != null)
+            {
+                _commandBarButton.Delete(temporary);
+            }
+        }
+
+        /// <summary>
         ///  Initializes a new instance of the CommandBarButton class with the specified emulated command bar button item.
         /// </summary>
         /// <param name="commandBarButton">An emulated command bar button item used to create a new instance.</param>

@@ -11,6 +11,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
     {
         private readonly Microsoft.Office.Core.CommandBars _commandBars;
 
+        public CommandBars(Microsoft.Office.Core.CommandBars commandBars)
+        {
+            _commandBars = commandBars;
+        }
+
         /// <summary>
         /// Gives outside code a public way to raise the inherited OnUpdate.
         /// </summary>

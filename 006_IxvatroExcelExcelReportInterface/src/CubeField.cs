@@ -37,9 +37,9 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             get
             {
-                // The type and subtype fall back to the Unknown members of their own enums, which
-                // are spelled differently.
-                if (_cubeField == null) return ReportInterface.CubeFieldType.UNKNOWN;
+                // The type and subtype fall back to Hierarchy and Attribute, the same fallbacks as
+                // EnumMapper's.
+                if (_cubeField == null) return ReportInterface.CubeFieldType.Hierarchy;
                 return EnumMapper.XlCubeFieldTypeToCubeFieldType(_cubeField.CubeFieldType);
             }
         }
@@ -48,7 +48,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             get
             {
-                if (_cubeField == null) return ReportInterface.CubeFieldSubtype.Unknown;
+                if (_cubeField == null) return ReportInterface.CubeFieldSubtype.CubeAttribute;
                 return EnumMapper.XlCubeFieldSubTypeToCubeFieldSubType(_cubeField.CubeFieldSubType);
             }
         }
@@ -84,7 +84,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             {
                 // A missing field reads as xlHidden, the same value reported by a field that is
                 // not placed on any pivot axis.
-                if (_cubeField == null) return ReportInterface.PivotFieldOrientation.xlHidden;
+                if (_cubeField == null) return ReportInterface.PivotFieldOrientation.Hidden;
                 return EnumMapper.XlPivotFieldOrientationToPivotFieldOrientation(_cubeField.Orientation);
             }
             set

@@ -15,6 +15,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
             _customXmlParts = customXmlParts;
         }
 
+        public override Ixvatro.ReportInterface.CustomXmlPart Add(string xml)
+        {
+            return new CustomXmlPart(_customXmlParts.Add(xml, System.Type.Missing));
+        }
+
         public override Ixvatro.ReportInterface.CustomXmlPart SelectById(string id)
         {
             // The interop result is wrapped as returned, so a lookup that finds nothing still

@@ -27,11 +27,11 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static SlicerSort XlSlicerSortToSlicerSort(XlSlicerSort type) {
             switch (type) {
                 case XlSlicerSort.xlSlicerSortAscending:
-                    return SlicerSort.SlicerSortItemsAscending;
+                    return SlicerSort.SlicerSortAscending;
                 case XlSlicerSort.xlSlicerSortDataSourceOrder:
                     return SlicerSort.SlicerSortDataSourceOrder;
                 case XlSlicerSort.xlSlicerSortDescending:
-                    return SlicerSort.SlicerSortItemsDescending;
+                    return SlicerSort.SlicerSortDescending;
                 // A C# enum variable can hold any integer through a cast, so a value outside the
                 // three named members lands here. It is rejected rather than given a guessed
                 // order.
@@ -77,7 +77,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                 // xlNoAdditionalCalculation becomes NoCalculation, and the reverse method maps
                 // NoCalculation back to it.
                 case XlPivotFieldCalculation.xlNoAdditionalCalculation:
-                    return PivotFieldCalculation.NoCalculation;
+                    return PivotFieldCalculation.NoAdditionalCalculation;
                 case XlPivotFieldCalculation.xlIndex:
                     return PivotFieldCalculation.Index;
                 case XlPivotFieldCalculation.xlDifferenceFrom:
@@ -88,7 +88,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                 // RankDecending is written this way on both sides, in this switch and in the
                 // reverse one.
                 case XlPivotFieldCalculation.xlRankDecending:
-                    return PivotFieldCalculation.RankDecending;
+                    return PivotFieldCalculation.RankDescending;
                 case XlPivotFieldCalculation.xlPercentOfParent:
                     return PivotFieldCalculation.PercentOfParent;
                 case XlPivotFieldCalculation.xlPercentOfParentColumn:
@@ -108,7 +108,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                 case XlPivotFieldCalculation.xlPercentDifferenceFrom:
                     return PivotFieldCalculation.PercentDifferenceFrom;
                 case XlPivotFieldCalculation.xlPercentRunningTotal:
-                    return PivotFieldCalculation.PercentRunningTotal;
+                    return PivotFieldCalculation.PercentOfRunningTotal;
                 // Any value outside the fifteen cases throws ArgumentOutOfRangeException naming
                 // "type", so an unknown calculation never reaches the reporting layer as a
                 // different calculation.
@@ -124,28 +124,27 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static PivotCellType XlPivotCellTypeToPivotCellType(XlPivotCellType type) {
             switch (type) {
-                // A value cell becomes PivotCellType.Data, not a member named Value. Reporting
-                // code that tests for data cells must therefore compare against Data.
+                // A value cell becomes PivotCellType.PivotCellValue.
                 case XlPivotCellType.xlPivotCellValue:
-                    return PivotCellType.Data;
+                    return PivotCellType.PivotCellValue;
                 case XlPivotCellType.xlPivotCellPivotItem:
-                    return PivotCellType.PivotItem;
+                    return PivotCellType.PivotCellPivotItem;
                 case XlPivotCellType.xlPivotCellSubtotal:
-                    return PivotCellType.Subtotal;
+                    return PivotCellType.PivotCellSubtotal;
                 case XlPivotCellType.xlPivotCellGrandTotal:
-                    return PivotCellType.GrandTotal;
+                    return PivotCellType.PivotCellGrandTotal;
                 case XlPivotCellType.xlPivotCellDataField:
-                    return PivotCellType.DataField;
+                    return PivotCellType.PivotCellDataField;
                 case XlPivotCellType.xlPivotCellPivotField:
-                    return PivotCellType.PivotField;
+                    return PivotCellType.PivotCellPivotField;
                 case XlPivotCellType.xlPivotCellPageFieldItem:
-                    return PivotCellType.PageFieldItem;
+                    return PivotCellType.PivotCellPageFieldItem;
                 case XlPivotCellType.xlPivotCellCustomSubtotal:
-                    return PivotCellType.CustomSubtotal;
+                    return PivotCellType.PivotCellCustomSubtotal;
                 case XlPivotCellType.xlPivotCellDataPivotField:
-                    return PivotCellType.DataPivotField;
+                    return PivotCellType.PivotCellDataPivotField;
                 case XlPivotCellType.xlPivotCellBlankCell:
-                    return PivotCellType.BlankCell;
+                    return PivotCellType.PivotCellBlankCell;
                 // An unlisted cell type throws instead of being treated as blank, so callers that
                 // walk pivot cells stop on input they cannot classify.
                 default:
@@ -210,21 +209,21 @@ namespace Ixvatro.Excel.ExcelReportInterface {
             (XlFormatConditionOperator conditionOperator) {
             switch (conditionOperator) {
                 case XlFormatConditionOperator.xlBetween:
-                    return FormatConditionOperator.FormatConditionOperatorBetween;
+                    return FormatConditionOperator.Between;
                 case XlFormatConditionOperator.xlNotBetween:
-                    return FormatConditionOperator.FormatConditionOperatorNotBetween;
+                    return FormatConditionOperator.NotBetween;
                 case XlFormatConditionOperator.xlEqual:
-                    return FormatConditionOperator.FormatConditionOperatorEqual;
+                    return FormatConditionOperator.Equal;
                 case XlFormatConditionOperator.xlNotEqual:
-                    return FormatConditionOperator.FormatConditionOperatorNotEqual;
+                    return FormatConditionOperator.NotEqual;
                 case XlFormatConditionOperator.xlGreater:
-                    return FormatConditionOperator.FormatConditionOperatorGreater;
+                    return FormatConditionOperator.Greater;
                 case XlFormatConditionOperator.xlLess:
-                    return FormatConditionOperator.FormatConditionOperatorLess;
+                    return FormatConditionOperator.Less;
                 case XlFormatConditionOperator.xlGreaterEqual:
-                    return FormatConditionOperator.FormatConditionOperatorGreaterEqual;
+                    return FormatConditionOperator.GreaterEqual;
                 case XlFormatConditionOperator.xlLessEqual:
-                    return FormatConditionOperator.FormatConditionOperatorLessEqual;
+                    return FormatConditionOperator.LessEqual;
                 // An unlisted operator throws with the name "conditionOperator" rather than
                 // defaulting to a comparison that would change which cells are formatted.
                 default:
@@ -240,13 +239,13 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static ListObjectSourceType XlListObjectSourceTypeToListObjectSourceType(XlListObjectSourceType type) {
             switch (type) {
                 case XlListObjectSourceType.xlSrcXml:
-                    return ListObjectSourceType.SourceXml;
+                    return ListObjectSourceType.Xml;
                 case XlListObjectSourceType.xlSrcRange:
-                    return ListObjectSourceType.SourceRange;
+                    return ListObjectSourceType.Range;
                 case XlListObjectSourceType.xlSrcQuery:
-                    return ListObjectSourceType.SourceQuery;
+                    return ListObjectSourceType.Query;
                 case XlListObjectSourceType.xlSrcExternal:
-                    return ListObjectSourceType.SourceExternal;
+                    return ListObjectSourceType.External;
                 default:
                     throw new ArgumentOutOfRangeException("type");
             }
@@ -279,18 +278,18 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static CmdType XlCmdTypeToCmdType(XlCmdType cmdType) {
             switch (cmdType) {
                 case XlCmdType.xlCmdCube:
-                    return CmdType.Cube;
+                    return CmdType.CmdCube;
                 case XlCmdType.xlCmdSql:
-                    return CmdType.Sql;
+                    return CmdType.CmdSql;
                 case XlCmdType.xlCmdDefault:
-                    return CmdType.Default;
+                    return CmdType.CmdDefault;
                 case XlCmdType.xlCmdTable:
-                    return CmdType.Table;
-                // Any unlisted command type returns CmdType.Default, the same result as the
+                    return CmdType.CmdTable;
+                // Any unlisted command type returns CmdType.CmdDefault, the same result as the
                 // explicit xlCmdDefault case. After conversion, a caller cannot tell an unknown
                 // value from a real default.
                 default:
-                    return CmdType.Default;
+                    return CmdType.CmdDefault;
             }
         }
 
@@ -301,16 +300,16 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static SheetVisibility XlSheetVisibilityToSheetVisibility(XlSheetVisibility visibility) {
             switch (visibility) {
                 case XlSheetVisibility.xlSheetVisible:
-                    return SheetVisibility.Visible;
+                    return SheetVisibility.SheetVisible;
                 case XlSheetVisibility.xlSheetHidden:
-                    return SheetVisibility.Hidden;
+                    return SheetVisibility.SheetHidden;
                 case XlSheetVisibility.xlSheetVeryHidden:
-                    return SheetVisibility.VeryHidden;
+                    return SheetVisibility.SheetVeryHidden;
                 // An unlisted visibility is reported as Visible rather than throwing. For example,
                 // an integer cast to XlSheetVisibility that matches none of the three cases comes
                 // out as Visible.
                 default:
-                    return SheetVisibility.Visible;
+                    return SheetVisibility.SheetVisible;
             }
         }
 
@@ -321,20 +320,20 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static PivotTableVersionList XlVersionListToVersionList(XlPivotTableVersionList version) {
             switch (version) {
                 case XlPivotTableVersionList.xlPivotTableVersion10:
-                    return PivotTableVersionList.Version10;
+                    return PivotTableVersionList.PivotTableVersion10;
                 case XlPivotTableVersionList.xlPivotTableVersion11:
-                    return PivotTableVersionList.Version11;
+                    return PivotTableVersionList.PivotTableVersion11;
                 case XlPivotTableVersionList.xlPivotTableVersion12:
-                    return PivotTableVersionList.Version12;
+                    return PivotTableVersionList.PivotTableVersion12;
                 case XlPivotTableVersionList.xlPivotTableVersion2000:
-                    return PivotTableVersionList.Version2000;
+                    return PivotTableVersionList.PivotTableVersion2000;
                 case XlPivotTableVersionList.xlPivotTableVersionCurrent:
-                    return PivotTableVersionList.VersionCurrent;
+                    return PivotTableVersionList.PivotTableVersionCurrent;
                 // Any unlisted version becomes VersionCurrent. A version outside these five
                 // therefore reads as current, and VersionListToXlVersionList would later write it
                 // back as xlPivotTableVersionCurrent, not as the original value.
                 default:
-                    return PivotTableVersionList.VersionCurrent;
+                    return PivotTableVersionList.PivotTableVersionCurrent;
             }
         }
 
@@ -347,15 +346,15 @@ namespace Ixvatro.Excel.ExcelReportInterface {
             XlPivotFieldOrientation orientation) {
             switch (orientation) {
                 case XlPivotFieldOrientation.xlRowField:
-                    return PivotFieldOrientation.Row;
+                    return PivotFieldOrientation.RowField;
                 case XlPivotFieldOrientation.xlPageField:
-                    return PivotFieldOrientation.Page;
+                    return PivotFieldOrientation.PageField;
                 case XlPivotFieldOrientation.xlHidden:
                     return PivotFieldOrientation.Hidden;
                 case XlPivotFieldOrientation.xlDataField:
-                    return PivotFieldOrientation.Data;
+                    return PivotFieldOrientation.DataField;
                 case XlPivotFieldOrientation.xlColumnField:
-                    return PivotFieldOrientation.Column;
+                    return PivotFieldOrientation.ColumnField;
                 // An unlisted orientation is reported as Hidden, the same result as xlHidden, so
                 // it cannot be told apart from a field that really is hidden.
                 default:
@@ -391,35 +390,35 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static CubeFieldSubtype XlCubeFieldSubTypeToCubeFieldSubType(XlCubeFieldSubType type) {
             switch (type) {
                 case XlCubeFieldSubType.xlCubeSet:
-                    return CubeFieldSubtype.Set;
+                    return CubeFieldSubtype.CubeSet;
                 case XlCubeFieldSubType.xlCubeMeasure:
-                    return CubeFieldSubtype.Measure;
+                    return CubeFieldSubtype.CubeMeasure;
                 case XlCubeFieldSubType.xlCubeKPIWeight:
-                    return CubeFieldSubtype.KPIWeight;
+                    return CubeFieldSubtype.CubeKpiWeight;
                 case XlCubeFieldSubType.xlCubeKPIValue:
-                    return CubeFieldSubtype.KPIValue;
+                    return CubeFieldSubtype.CubeKpiValue;
                 case XlCubeFieldSubType.xlCubeKPITrend:
-                    return CubeFieldSubtype.KPITrend;
+                    return CubeFieldSubtype.CubeKpiTrend;
                 case XlCubeFieldSubType.xlCubeKPIStatus:
-                    return CubeFieldSubtype.KPIStatus;
+                    return CubeFieldSubtype.CubeKpiStatus;
                 case XlCubeFieldSubType.xlCubeKPIGoal:
-                    return CubeFieldSubtype.KPIGoal;
+                    return CubeFieldSubtype.CubeKpiGoal;
                 case XlCubeFieldSubType.xlCubeHierarchy:
-                    return CubeFieldSubtype.Hierarchy;
+                    return CubeFieldSubtype.CubeHierarchy;
                 case XlCubeFieldSubType.xlCubeCalculatedMeasure:
-                    return CubeFieldSubtype.CalculatedMeasure;
+                    return CubeFieldSubtype.CubeCalculatedMeasure;
                 case XlCubeFieldSubType.xlCubeAttribute:
-                    return CubeFieldSubtype.Attribute;
+                    return CubeFieldSubtype.CubeAttribute;
                 // Any unlisted subtype becomes Attribute, the same result as xlCubeAttribute,
                 // rather than throwing.
                 default:
-                    return CubeFieldSubtype.Attribute;
+                    return CubeFieldSubtype.CubeAttribute;
             }
         }
 
         /// <summary>
         /// Reads what a pivot table is built from: consolidation, database, external data, another
-        /// pivot table or a scenario. xlPivotTable becomes Pivot, the only pair here whose names
+        /// pivot table or a scenario. xlPivotTable becomes PivotTable, the only pair here whose names
         /// differ beyond the prefix.
         /// </summary>
         public static PivotTableSourceType XlSourceTypeToSourceType(XlPivotTableSourceType type) {
@@ -431,7 +430,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                 case XlPivotTableSourceType.xlExternal:
                     return PivotTableSourceType.External;
                 case XlPivotTableSourceType.xlPivotTable:
-                    return PivotTableSourceType.Pivot;
+                    return PivotTableSourceType.PivotTable;
                 case XlPivotTableSourceType.xlScenario:
                     return PivotTableSourceType.Scenario;
                 // An unlisted source type is reported as External. SourceTypeToXlSourceType uses
@@ -447,11 +446,11 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlSlicerSort SlicerSortToXlSlicerSort(SlicerSort type) {
             switch (type) {
-                case SlicerSort.SlicerSortItemsAscending:
+                case SlicerSort.SlicerSortAscending:
                     return XlSlicerSort.xlSlicerSortAscending;
                 case SlicerSort.SlicerSortDataSourceOrder:
                     return XlSlicerSort.xlSlicerSortDataSourceOrder;
-                case SlicerSort.SlicerSortItemsDescending:
+                case SlicerSort.SlicerSortDescending:
                     return XlSlicerSort.xlSlicerSortDescending;
                 // An unlisted reporting value throws ArgumentOutOfRangeException naming "type"
                 // instead of picking a sort order.
@@ -499,7 +498,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                     return XlPivotFieldCalculation.xlPercentOf;
                 case PivotFieldCalculation.PercentDifferenceFrom:
                     return XlPivotFieldCalculation.xlPercentDifferenceFrom;
-                case PivotFieldCalculation.NoCalculation:
+                case PivotFieldCalculation.NoAdditionalCalculation:
                     return XlPivotFieldCalculation.xlNoAdditionalCalculation;
                 case PivotFieldCalculation.Index:
                     return XlPivotFieldCalculation.xlIndex;
@@ -507,7 +506,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                     return XlPivotFieldCalculation.xlDifferenceFrom;
                 case PivotFieldCalculation.RankAscending:
                     return XlPivotFieldCalculation.xlRankAscending;
-                case PivotFieldCalculation.RankDecending:
+                case PivotFieldCalculation.RankDescending:
                     return XlPivotFieldCalculation.xlRankDecending;
                 case PivotFieldCalculation.PercentOfParent:
                     return XlPivotFieldCalculation.xlPercentOfParent;
@@ -515,7 +514,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                     return XlPivotFieldCalculation.xlPercentOfParentColumn;
                 case PivotFieldCalculation.PercentOfParentRow:
                     return XlPivotFieldCalculation.xlPercentOfParentRow;
-                case PivotFieldCalculation.PercentRunningTotal:
+                case PivotFieldCalculation.PercentOfRunningTotal:
                     return XlPivotFieldCalculation.xlPercentRunningTotal;
                 // An unlisted calculation throws rather than falling back to
                 // xlNoAdditionalCalculation, so a data field is never silently stripped of its
@@ -534,13 +533,13 @@ namespace Ixvatro.Excel.ExcelReportInterface {
             switch (id) {
                 case AppLanguageId.Install:
                     return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDInstall;
-                case AppLanguageId.Ui:
+                case AppLanguageId.UI:
                     return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI;
                 case AppLanguageId.Help:
                     return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDHelp;
                 case AppLanguageId.ExeMode:
                     return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDExeMode;
-                case AppLanguageId.UiPrevious:
+                case AppLanguageId.Previous:
                     return Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUIPrevious;
                 // An unlisted setting throws with the parameter name "id".
                 default:
@@ -603,26 +602,26 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static XlFormatConditionOperator FormatConditionOperatorToXlFormatConditionOperator
             (FormatConditionOperator conditionOperator) {
             switch (conditionOperator) {
-                case FormatConditionOperator.FormatConditionOperatorBetween
+                case FormatConditionOperator.Between
                     :
                     return XlFormatConditionOperator.xlBetween;
-                case FormatConditionOperator.FormatConditionOperatorNotBetween
+                case FormatConditionOperator.NotBetween
                     :
                     return XlFormatConditionOperator.xlNotBetween;
-                case FormatConditionOperator.FormatConditionOperatorEqual:
+                case FormatConditionOperator.Equal:
                     return XlFormatConditionOperator.xlEqual;
-                case FormatConditionOperator.FormatConditionOperatorNotEqual
+                case FormatConditionOperator.NotEqual
                     :
                     return XlFormatConditionOperator.xlNotEqual;
-                case FormatConditionOperator.FormatConditionOperatorGreater
+                case FormatConditionOperator.Greater
                     :
                     return XlFormatConditionOperator.xlGreater;
-                case FormatConditionOperator.FormatConditionOperatorLess:
+                case FormatConditionOperator.Less:
                     return XlFormatConditionOperator.xlLess;
-                case FormatConditionOperator.FormatConditionOperatorGreaterEqual
+                case FormatConditionOperator.GreaterEqual
                     :
                     return XlFormatConditionOperator.xlGreaterEqual;
-                case FormatConditionOperator.FormatConditionOperatorLessEqual
+                case FormatConditionOperator.LessEqual
                     :
                     return XlFormatConditionOperator.xlLessEqual;
                 // As in the forward mapping, an unlisted operator throws with the name
@@ -640,37 +639,37 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlIconSet IconSetImagesToXlIconSet(IconSetImages image) {
             switch (image) {
-                case IconSetImages._3Arrows:
+                case IconSetImages.Icon3Arrows:
                     return XlIconSet.xl3Arrows;
-                case IconSetImages._3ArrowsGray:
+                case IconSetImages.Icon3ArrowsGray:
                     return XlIconSet.xl3ArrowsGray;
-                case IconSetImages._3Flags:
+                case IconSetImages.Icon3Flags:
                     return XlIconSet.xl3Flags;
-                case IconSetImages._3Signs:
+                case IconSetImages.Icon3Signs:
                     return XlIconSet.xl3Signs;
-                case IconSetImages._3Symbols:
+                case IconSetImages.Icon3Symbols:
                     return XlIconSet.xl3Symbols;
-                case IconSetImages._3TrafficLights1:
+                case IconSetImages.Icon3TrafficLights1:
                     return XlIconSet.xl3TrafficLights1;
-                case IconSetImages._3TrafficLights2:
+                case IconSetImages.Icon3TrafficLights2:
                     return XlIconSet.xl3TrafficLights2;
-                case IconSetImages._4Arrows:
+                case IconSetImages.Icon4Arrows:
                     return XlIconSet.xl4Arrows;
-                case IconSetImages._4ArrowsGray:
+                case IconSetImages.Icon4ArrowsGray:
                     return XlIconSet.xl4ArrowsGray;
-                case IconSetImages._4CRV:
+                case IconSetImages.Icon4Crv:
                     return XlIconSet.xl4CRV;
-                case IconSetImages._4RedToBlack:
+                case IconSetImages.Icon4RedToBlack:
                     return XlIconSet.xl4RedToBlack;
-                case IconSetImages._4TrafficLights:
+                case IconSetImages.Icon4TrafficLights:
                     return XlIconSet.xl4TrafficLights;
-                case IconSetImages._5Arrows:
+                case IconSetImages.Icon5Arrows:
                     return XlIconSet.xl5Arrows;
-                case IconSetImages._5ArrowsGray:
+                case IconSetImages.Icon5ArrowsGray:
                     return XlIconSet.xl5ArrowsGray;
-                case IconSetImages._5CRV:
+                case IconSetImages.Icon5Crv:
                     return XlIconSet.xl5CRV;
-                case IconSetImages._5Quarters:
+                case IconSetImages.Icon5Quarters:
                     return XlIconSet.xl5Quarters;
                 // An unlisted icon set throws with the parameter name "image" instead of drawing a
                 // different set of icons.
@@ -686,13 +685,13 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static XlListObjectSourceType ListObjectSourceTypeToXlListObjectSourceType
             (ListObjectSourceType type) {
             switch (type) {
-                case ListObjectSourceType.SourceXml:
+                case ListObjectSourceType.Xml:
                     return XlListObjectSourceType.xlSrcXml;
-                case ListObjectSourceType.SourceRange:
+                case ListObjectSourceType.Range:
                     return XlListObjectSourceType.xlSrcRange;
-                case ListObjectSourceType.SourceQuery:
+                case ListObjectSourceType.Query:
                     return XlListObjectSourceType.xlSrcQuery;
-                case ListObjectSourceType.SourceExternal:
+                case ListObjectSourceType.External:
                     return XlListObjectSourceType.xlSrcExternal;
                 default:
                     throw new ArgumentOutOfRangeException("type");
@@ -739,25 +738,25 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlCubeFieldSubType CubeFieldSubTypeToXlCubeFieldSubType(CubeFieldSubtype type) {
             switch (type) {
-                case CubeFieldSubtype.Set:
+                case CubeFieldSubtype.CubeSet:
                     return XlCubeFieldSubType.xlCubeSet;
-                case CubeFieldSubtype.Measure:
+                case CubeFieldSubtype.CubeMeasure:
                     return XlCubeFieldSubType.xlCubeMeasure;
-                case CubeFieldSubtype.KPIWeight:
+                case CubeFieldSubtype.CubeKpiWeight:
                     return XlCubeFieldSubType.xlCubeKPIWeight;
-                case CubeFieldSubtype.KPIValue:
+                case CubeFieldSubtype.CubeKpiValue:
                     return XlCubeFieldSubType.xlCubeKPIValue;
-                case CubeFieldSubtype.KPITrend:
+                case CubeFieldSubtype.CubeKpiTrend:
                     return XlCubeFieldSubType.xlCubeKPITrend;
-                case CubeFieldSubtype.KPIStatus:
+                case CubeFieldSubtype.CubeKpiStatus:
                     return XlCubeFieldSubType.xlCubeKPIStatus;
-                case CubeFieldSubtype.KPIGoal:
+                case CubeFieldSubtype.CubeKpiGoal:
                     return XlCubeFieldSubType.xlCubeKPIGoal;
-                case CubeFieldSubtype.Hierarchy:
+                case CubeFieldSubtype.CubeHierarchy:
                     return XlCubeFieldSubType.xlCubeHierarchy;
-                case CubeFieldSubtype.CalculatedMeasure:
+                case CubeFieldSubtype.CubeCalculatedMeasure:
                     return XlCubeFieldSubType.xlCubeCalculatedMeasure;
-                case CubeFieldSubtype.Attribute:
+                case CubeFieldSubtype.CubeAttribute:
                     return XlCubeFieldSubType.xlCubeAttribute;
                 // Any unlisted subtype becomes xlCubeAttribute, the same fallback used in the
                 // forward direction.
@@ -772,15 +771,15 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         public static XlPivotFieldOrientation PivotFieldOrientationToXlPivotFieldOrientation(
             PivotFieldOrientation orientation) {
             switch (orientation) {
-                case PivotFieldOrientation.Row:
+                case PivotFieldOrientation.RowField:
                     return XlPivotFieldOrientation.xlRowField;
-                case PivotFieldOrientation.Page:
+                case PivotFieldOrientation.PageField:
                     return XlPivotFieldOrientation.xlPageField;
                 case PivotFieldOrientation.Hidden:
                     return XlPivotFieldOrientation.xlHidden;
-                case PivotFieldOrientation.Data:
+                case PivotFieldOrientation.DataField:
                     return XlPivotFieldOrientation.xlDataField;
-                case PivotFieldOrientation.Column:
+                case PivotFieldOrientation.ColumnField:
                     return XlPivotFieldOrientation.xlColumnField;
                 // An unlisted orientation becomes xlHidden rather than an error, so a caller
                 // passing an unknown placement gets the hidden orientation.
@@ -795,15 +794,15 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlCmdType CmdTypeToXlCmdType(CmdType cmdType) {
             switch (cmdType) {
-                case CmdType.Cube:
+                case CmdType.CmdCube:
                     return XlCmdType.xlCmdCube;
-                case CmdType.Sql:
+                case CmdType.CmdSql:
                     return XlCmdType.xlCmdSql;
-                case CmdType.Default:
+                case CmdType.CmdDefault:
                     return XlCmdType.xlCmdDefault;
-                case CmdType.Table:
+                case CmdType.CmdTable:
                     return XlCmdType.xlCmdTable;
-                // An unlisted command type gives xlCmdDefault, the same as CmdType.Default, so
+                // An unlisted command type gives xlCmdDefault, the same as CmdType.CmdDefault, so
                 // both paths produce the same command type.
                 default:
                     return XlCmdType.xlCmdDefault;
@@ -819,7 +818,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
             switch (type) {
                 case PivotTableSourceType.Scenario:
                     return XlPivotTableSourceType.xlScenario;
-                case PivotTableSourceType.Pivot:
+                case PivotTableSourceType.PivotTable:
                     return XlPivotTableSourceType.xlPivotTable;
                 case PivotTableSourceType.External:
                     return XlPivotTableSourceType.xlExternal;
@@ -841,15 +840,15 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlPivotTableVersionList VersionListToXlVersionList(PivotTableVersionList version) {
             switch (version) {
-                case PivotTableVersionList.Version10:
+                case PivotTableVersionList.PivotTableVersion10:
                     return XlPivotTableVersionList.xlPivotTableVersion10;
-                case PivotTableVersionList.Version11:
+                case PivotTableVersionList.PivotTableVersion11:
                     return XlPivotTableVersionList.xlPivotTableVersion11;
-                case PivotTableVersionList.Version12:
+                case PivotTableVersionList.PivotTableVersion12:
                     return XlPivotTableVersionList.xlPivotTableVersion12;
-                case PivotTableVersionList.Version2000:
+                case PivotTableVersionList.PivotTableVersion2000:
                     return XlPivotTableVersionList.xlPivotTableVersion2000;
-                case PivotTableVersionList.VersionCurrent:
+                case PivotTableVersionList.PivotTableVersionCurrent:
                     return XlPivotTableVersionList.xlPivotTableVersionCurrent;
                 default:
                     return XlPivotTableVersionList.xlPivotTableVersionCurrent;
@@ -862,7 +861,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static Microsoft.Office.Core.MsoControlType ControlTypeToMsoControlType(ControlType type) {
             switch (type) {
-                case ControlType.Menu:
+                case ControlType.Popup:
                     return Microsoft.Office.Core.MsoControlType.msoControlPopup;
                 case ControlType.Button:
                     return Microsoft.Office.Core.MsoControlType.msoControlButton;
@@ -879,9 +878,9 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlReferenceStyle ReferenceStyleToXlReferenceStyle(ReferenceStyle visibility) {
             switch (visibility) {
-                case ReferenceStyle.A1:
+                case ReferenceStyle.XlA1:
                     return XlReferenceStyle.xlA1;
-                case ReferenceStyle.R1C1:
+                case ReferenceStyle.XlR1C1:
                     return XlReferenceStyle.xlR1C1;
                 // An unlisted style gives xlA1, so A1 notation is the result unless R1C1 is asked
                 // for explicitly.
@@ -897,11 +896,11 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlSheetVisibility SheetVisibilityToXlSheetVisibility(SheetVisibility visibility) {
             switch (visibility) {
-                case SheetVisibility.Visible:
+                case SheetVisibility.SheetVisible:
                     return XlSheetVisibility.xlSheetVisible;
-                case SheetVisibility.Hidden:
+                case SheetVisibility.SheetHidden:
                     return XlSheetVisibility.xlSheetHidden;
-                case SheetVisibility.VeryHidden:
+                case SheetVisibility.SheetVeryHidden:
                     return XlSheetVisibility.xlSheetVeryHidden;
                 default:
                     return XlSheetVisibility.xlSheetVisible;
@@ -914,13 +913,13 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// </summary>
         public static XlSheetType SheetTypeToXlSheetType(SheetType sheetType) {
             switch (sheetType) {
-                case SheetType.WorkSheet:
+                case SheetType.Worksheet:
                     return XlSheetType.xlWorksheet;
-                case SheetType.ExcelMacro:
+                case SheetType.Excel4Macrosheet:
                     return XlSheetType.xlExcel4MacroSheet;
                 case SheetType.Chart:
                     return XlSheetType.xlChart;
-                case SheetType.International:
+                case SheetType.Excel4IntlMacrosheet:
                     return XlSheetType.xlExcel4IntlMacroSheet;
                 // Every other value, including any SheetType member not among these four, becomes
                 // xlDialogSheet rather than a worksheet. For example, an integer cast to SheetType

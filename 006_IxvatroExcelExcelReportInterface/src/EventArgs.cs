@@ -266,7 +266,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             get
             {
                 if (_worksheet == null)
-                    return R.SheetVisibility.Visible;
+                    return R.SheetVisibility.SheetVisible;
 
                 return EnumMapper.XlSheetVisibilityToSheetVisibility(_worksheet.Visible);
             }

@@ -1,6 +1,6 @@
 /*
- * Holds an icon-criteria object supplied at construction; no member of its own reads or changes
- * it.
+ * Holds an icon-criteria object supplied at construction and gives its criteria by position or
+ * name, each wrapped in a new IconCriterion.
  */
 namespace Ixvatro.Excel.ExcelReportInterface
 {
@@ -11,6 +11,16 @@ namespace Ixvatro.Excel.ExcelReportInterface
         public IconCriteria(Microsoft.Office.Interop.Excel.IconCriteria iconCriteria)
         {
             _iconCriteria = iconCriteria;
+        }
+
+        public override Ixvatro.ReportInterface.IconCriterion this[int index]
+        {
+            get { return _iconCriteria == null ? null : new IconCriterion(_iconCriteria[index]); }
+        }
+
+        public override Ixvatro.ReportInterface.IconCriterion this[string index]
+        {
+            get { return _iconCriteria == null ? null : new IconCriterion(_iconCriteria[index]); }
         }
     }
 }

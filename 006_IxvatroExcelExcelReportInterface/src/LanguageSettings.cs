@@ -1,6 +1,6 @@
 /*
- * Holds an Office language-settings object behind the reporting interface; it adds no members of
- * its own, and Initialize throws NotSupportedException.
+ * Holds an Office language-settings object behind the reporting interface and reads its language
+ * ids; Initialize throws NotSupportedException.
  */
 using M = Microsoft.Office.Core;
 using R = Ixvatro.ReportInterface;
@@ -17,6 +17,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
         public override R.LanguageSettings Initialize(object languageSettings)
         {
             throw new System.NotSupportedException();
+        }
+
+        public override int GetLanguageId(R.AppLanguageId appLanguageId)
+        {
+            return _languageSettings.get_LanguageID(EnumMapper.AppLanguageIdToMsoAppLanguageId(appLanguageId));
         }
 
         private readonly M.LanguageSettings _languageSettings;

@@ -29,6 +29,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
             _oleDBConnection = oleDBConnection;
         }
 
+        public override Ixvatro.ReportInterface.OleDBConnection Initialize(object oleDBConnection)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Gets or sets a System.String value indicating the Command Text property in a OleDbConnection.
         /// </summary>

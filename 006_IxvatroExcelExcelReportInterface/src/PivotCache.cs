@@ -1,7 +1,7 @@
 /*
  * Adapts an Excel interop pivot cache to the reporting interface. The cache is fixed at
  * construction because the field is readonly and Initialize is unsupported. With no cache, members
- * act in one of three ways: some getters return sentinels such as -1, null or CmdType.SQL;
+ * act in one of three ways: some getters return sentinels such as -1, null or CmdType.CmdSql;
  * IsConnected, IsOlap, MaintainConnection and WorkbookConnection throw; and RefreshOnFileOpen
  * reads the field without any guard. CreatePivotTable turns a report-level Range into an interop
  * range and maps the version enum before asking Excel to build the table.
@@ -164,7 +164,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             get
             {
                 if (_pivotCache == null)
-                    return R.CmdType.SQL;
+                    return R.CmdType.CmdSql;
 
                 return EnumMapper.XlCmdTypeToCmdType(_pivotCache.CommandType);
             }

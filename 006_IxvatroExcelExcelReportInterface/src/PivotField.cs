@@ -160,7 +160,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             {
                 // With no field, orientation reports xlHidden, so to callers a missing field looks
                 // like a hidden one.
-                if (_pivotField == null) return PivotFieldOrientation.xlHidden;
+                if (_pivotField == null) return PivotFieldOrientation.Hidden;
                 return EnumMapper.XlPivotFieldOrientationToPivotFieldOrientation(_pivotField.Orientation);
             }
             set

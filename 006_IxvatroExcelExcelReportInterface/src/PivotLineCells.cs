@@ -34,6 +34,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
             }
         }
 
+        public override Ixvatro.ReportInterface.PivotCell this[int index]
+        {
+            get { return _pivotLineCells == null ? null : new PivotCell(_pivotLineCells[index]); }
+        }
+
         public override IEnumerator GetEnumerator()
         {
             if(_pivotLineCells == null)

@@ -1,6 +1,6 @@
 /*
- * Wraps an interop pivot line collection, exposing only its count. Late initialization is
- * unsupported.
+ * Wraps an interop pivot line collection, exposing its count and its lines by position. Late
+ * initialization is unsupported.
  */
 using System;
 
@@ -22,6 +22,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             // There is no null guard, so a missing collection throws here.
             get { return _pivotLines.Count; }
+        }
+
+        public override Ixvatro.ReportInterface.PivotLine this[int index]
+        {
+            get { return new PivotLine(_pivotLines[index]); }
         }
 
         public override Ixvatro.ReportInterface.PivotLines Initialize(object pivotLines)

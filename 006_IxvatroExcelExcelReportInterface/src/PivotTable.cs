@@ -10,7 +10,6 @@
 using System;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Linq;
-using Microsoft.Vbe.Interop;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Core;
 using _Excel = Microsoft.Office.Interop.Excel;
@@ -522,6 +521,51 @@ namespace Ixvatro.Excel.ExcelReportInterface
         }
 
         /// <summary>
+        /// Selects the PivotFields in the PivotTable PivotColumnAxis object.
+        /// </summary>
+        public override Ixvatro.ReportInterface.PivotFields GetColumnFields
+        {
+            get
+            {
+                if (_pivotTable == null)
+                {
+                    return null;
+                }
+
+                try
+                {
+                    return new PivotFields(_pivotTable.ColumnFields as Microsoft.Office.Interop.Excel.PivotFields);
+                }
+                catch (Exception)
+                {
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Selects the PivotField object at the position specified from PivotTable ColumnFields collection.
+        /// </summary>
+        public override Ixvatro.ReportInterface.PivotField GetColumnField(string index)
+        {
+            if (_pivotTable == null)
+            {
+                return null;
+            }
+
+            try
+            {
+                return new PivotField(_pivotTable.ColumnFields[index] as Microsoft.Office.Interop.Excel.PivotField);
+            }
+            catch (Exception)
+            {
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Return a collection of page field items for the pivot field.
         /// </summary>
         public override Ixvatro.ReportInterface.PivotFields GetPageFields
@@ -578,7 +622,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
                 {
                     // With no table, the version reads as 2007 rather than failing; otherwise
                     // Excel's enum is translated through EnumMapper.
-                    return  Ixvatro.ReportInterface.PivotTableVersionList.xlPivotTableVersion2007;
+                    return  Ixvatro.ReportInterface.PivotTableVersionList.PivotTableVersion12;
                 }
 
                 return EnumMapper.XlVersionListToVersionList(_pivotTable.Version);

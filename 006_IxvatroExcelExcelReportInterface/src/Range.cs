@@ -145,6 +145,13 @@ namespace Ixvatro.Excel.ExcelReportInterface
             }
         }
 
+        public override string GetAddress(bool rowAbsolute, bool columnAbsolute, ReportInterface.ReferenceStyle referenceStyle, string external, string relativeTo)
+        {
+            if (_range == null) return null;
+            return _range.get_Address(rowAbsolute, columnAbsolute, EnumMapper.ReferenceStyleToXlReferenceStyle(referenceStyle),
+                (object)external ?? Missing.Value, (object)relativeTo ?? Missing.Value);
+        }
+
         public override ReportInterface.Range Cells
         {
             get

@@ -61,7 +61,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
                 // When no sheet matches, adds one worksheet at the default position and renames it
                 // only if a non-empty name was given. An empty or null name leaves the
                 // application's default sheet name.
-                worksheet = Add(null, null, 1, ReportInterface.SheetType.xlWorksheet) as Worksheet;
+                worksheet = Add(null, null, 1, ReportInterface.SheetType.Worksheet) as Worksheet;
 
                 if (!string.IsNullOrEmpty(name) && worksheet != null)
                 {

@@ -1,8 +1,7 @@
 /*
  * Declares local COM interface definitions for the Office menu objects the adapter uses: a command
  * bar, a single control, and the collection that adds and indexes controls. Each interface carries
- * a GUID and the TypeIdentifier attribute. The runtime therefore treats it as equivalent to the
- * library interface with that GUID, and only the members declared here are reachable through it.
+ * the library interface's GUID, and only the members declared here are reachable through it.
  * The DispId values identify each member to COM dispatch and must stay exactly as given.
  */
 using Microsoft.Office.Core;
@@ -11,7 +10,6 @@ namespace Microsoft.Office.Core
 {
     [global::System.Runtime.InteropServices.ComImport]
     [global::System.Runtime.InteropServices.Guid("000C0304-0000-0000-C000-000000000046")]
-    [global::System.Runtime.InteropServices.TypeIdentifier]
     public interface CommandBar : _IMsoOleAccDispObj, IAccessible
     {
         /// <summary>
@@ -28,7 +26,6 @@ namespace Microsoft.Office.Core
 
     [global::System.Runtime.InteropServices.ComImport]
     [global::System.Runtime.InteropServices.Guid("000C0308-0000-0000-C000-000000000046")]
-    [global::System.Runtime.InteropServices.TypeIdentifier]
     public interface CommandBarControl : _IMsoOleAccDispObj, IAccessible
     {
         /// <summary>
@@ -90,7 +87,6 @@ namespace Microsoft.Office.Core
     /// </summary>
     [global::System.Runtime.InteropServices.ComImport]
     [global::System.Runtime.InteropServices.Guid("000C0306-0000-0000-C000-000000000046")]
-    [global::System.Runtime.InteropServices.TypeIdentifier]
     public interface CommandBarControls : _IMsoDispObj, global::System.Collections.IEnumerable
     {
         /// <summary>

@@ -16,7 +16,6 @@ namespace Microsoft.Office.Core
     /// From http://stackoverflow.com/questions/16069378/type-mx-contentpart-must-match-a-primary-interop-assembly
     ///          http://msdn.microsoft.com/en-us/library/office/bb176410(v=office.15).aspx
     /// </remarks>
-    [TypeIdentifier]
     [ComImport]
     [Guid("000CDB09-0000-0000-C000-000000000046")]
     public interface _CustomXMLParts : _IMsoDispObj, IEnumerable

@@ -1,0 +1,13 @@
+/*
+ * Stand-in for Office interop (Microsoft.Office.Core): the _IMsoOleAccDispObj interface, with only the members that the
+ * add-in calls. The in-memory Excel in OfficeStandIn implements it.
+ */
+namespace Microsoft.Office.Core
+{
+    /// <summary>
+    /// Stands for the base of accessible Office objects.
+    /// </summary>
+    public interface _IMsoOleAccDispObj : _IMsoDispObj
+    {
+    }
+}

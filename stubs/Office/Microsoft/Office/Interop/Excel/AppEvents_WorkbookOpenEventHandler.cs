@@ -1,0 +1,11 @@
+/*
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the AppEvents_WorkbookOpenEventHandler event handler, with only the members that the
+ * add-in hooks; the in-memory Excel in OfficeStandIn raises it.
+ */
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// Handles the event raised when a workbook is opened.
+    /// </summary>
+    public delegate void AppEvents_WorkbookOpenEventHandler(Workbook Wb);
+}

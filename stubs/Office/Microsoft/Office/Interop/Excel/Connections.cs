@@ -1,0 +1,15 @@
+/*
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the Connections interface, with only the members that the
+ * add-in calls. The in-memory Excel in OfficeStandIn implements it.
+ */
+using System.Collections;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// Stands for the connections of a workbook.
+    /// </summary>
+    public interface Connections : IEnumerable
+    {
+    }
+}

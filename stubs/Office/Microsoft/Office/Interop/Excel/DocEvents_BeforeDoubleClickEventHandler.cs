@@ -1,0 +1,11 @@
+/*
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the DocEvents_BeforeDoubleClickEventHandler event handler, with only the members that the
+ * add-in hooks; the in-memory Excel in OfficeStandIn raises it.
+ */
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// Handles the event raised when the sheet is double-clicked.
+    /// </summary>
+    public delegate void DocEvents_BeforeDoubleClickEventHandler(Range Target, ref bool Cancel);
+}

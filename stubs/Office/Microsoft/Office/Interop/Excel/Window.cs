@@ -1,0 +1,14 @@
+/*
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the Window interface, with only the members that the
+ * add-in calls. The in-memory Excel in OfficeStandIn implements it.
+ */
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// Stands for a window.
+    /// </summary>
+    public interface Window
+    {
+        Range RangeSelection { get; }
+    }
+}
