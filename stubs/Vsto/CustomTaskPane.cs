@@ -1,0 +1,85 @@
+/*
+ * Stand-in for the add-in runtime's custom task pane: a user control docked beside the host's
+ * window under a title. It holds its visibility and width and raises VisibleChanged when the
+ * visibility changes, whether the add-in or the user (PerformClose) changes it.
+ */
+using System;
+using System.Windows.Forms;
+
+namespace Microsoft.Office.Tools
+{
+    /// <summary>
+    /// A task pane that an add-in shows in the host's window.
+    /// </summary>
+    public sealed class CustomTaskPane : IDisposable
+    {
+        private bool _visible;
+
+        internal CustomTaskPane(UserControl control, string title)
+        {
+            Control = control;
+            Title = title;
+            Width = control.Width;
+        }
+
+        /// <summary>
+        /// The user control the pane shows.
+        /// </summary>
+        public UserControl Control { get; private set; }
+
+        /// <summary>
+        /// The pane's title.
+        /// </summary>
+        public string Title { get; private set; }
+
+        /// <summary>
+        /// The pane's width in pixels.
+        /// </summary>
+        public int Width { get; set; }
+
+        /// <summary>
+        /// Whether the pane is shown; a new pane is hidden.
+        /// </summary>
+        public bool Visible
+        {
+            get
+            {
+                return _visible;
+            }
+
+            set
+            {
+                if (_visible != value)
+                {
+                    _visible = value;
+                    EventHandler handler = VisibleChanged;
+                    if (handler != null)
+                    {
+                        handler(this, EventArgs.Empty);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raised when the pane is shown or hidden.
+        /// </summary>
+        public event EventHandler VisibleChanged;
+
+        /// <summary>
+        /// Closes the pane as the user would with its close button: the pane is hidden.
+        /// </summary>
+        public void PerformClose()
+        {
+            Visible = false;
+        }
+
+        /// <summary>
+        /// Releases the pane's control.
+        /// </summary>
+        public void Dispose()
+        {
+            Control.Dispose();
+        }
+    }
+}
