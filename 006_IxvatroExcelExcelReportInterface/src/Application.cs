@@ -35,13 +35,30 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         /// <summary>
         /// The `as` cast stores null for any argument that is not a host application, null
-        /// included, instead of failing, which leaves the adapter unloaded. Returning this lets
-        /// creation and initialization be chained.
+        /// included, instead of failing, which leaves the adapter unloaded. A host application has
+        /// its events routed to the handlers below. Returning this lets creation and
+        /// initialization be chained.
         /// </summary>
         public sealed override ReportInterface.Application Initialize(object application)
         {
             Excel.Application excelApplication = application as Excel.Application;
             _application = excelApplication;
+
+            if (_application != null)
+            {
+                _application.SheetActivate += ApplicationSheetActivate;
+                _application.SheetSelectionChange += ApplicationSheetSelectionChange;
+                _application.SheetChange += ApplicationSheetChange;
+                _application.SheetPivotTableUpdate += ApplicationSheetPivotTableUpdate;
+                _application.SheetBeforeDoubleClick += ApplicationSheetBeforeDoubleClick;
+                _application.SheetBeforeRightClick += ApplicationSheetBeforeRightClick;
+                _application.WorkbookOpen += ApplicationWorkbookOpen;
+                _application.NewWorkbook += Application_NewWorkbook;
+                _application.WorkbookActivate += ApplicationWorkbookActivate;
+                _application.WorkbookBeforeSave += ApplicationWorkbookBeforeSave;
+                _application.WorkbookBeforeClose += ApplicationWorkbookBeforeClose;
+                _application.WorkbookPivotTableOpenConnection += ApplicationWorkbookPivotTableOpenConnection;
+            }
 
             return this;
         }

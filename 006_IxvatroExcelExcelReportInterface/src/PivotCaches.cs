@@ -25,7 +25,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
             // The sourceData must be this layer's WorkbookConnection. Any other object makes the
             // as-cast null, and ExcelWorkbookConnection then throws NullReferenceException.
-            var workbookConnection = (sourceData as WorkbookConnection).ExcelWorkbookConnection;
+            var workbookConnection = sourceData is WorkbookConnection ? ((WorkbookConnection)sourceData).ExcelWorkbookConnection : null;
             return
                 new PivotCache(_pivotCaches.Create(EnumMapper.SourceTypeToXlSourceType(pivotTableSourceType),
                     workbookConnection, EnumMapper.VersionListToXlVersionList(version)));
