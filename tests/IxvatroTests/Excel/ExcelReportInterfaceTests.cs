@@ -1,0 +1,153 @@
+/*
+ * Tests the report interface over Excel (part 006) on the in-memory Excel, the way the add-in
+ * calls it: the active workbook, sheet, cell and selection, cell values and formulas, names,
+ * hidden sheets, workbooks added, saved and opened, the host's events reaching the report
+ * interface's handlers, and context-menu items with their clicks.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using R = Ixvatro.ReportInterface;
+
+namespace IxvatroTests.Excel
+{
+    public class ExcelReportInterfaceTests
+    {
+        private static string Address(R.Range range)
+        {
+            return range.GetAddress(false, false, R.ReferenceStyle.XlA1, null, null);
+        }
+
+        [Fact]
+        public void ApplicationGivesTheActiveWorkbookSheetCellAndSelection()
+        {
+            var excel = new InMemoryExcel();
+            var app = excel.Application;
+
+            app.ActiveSheet.GetRange("B2", "C3").Select();
+
+            Assert.Equal("Book1", app.ActiveWorkbook.Name);
+            Assert.Equal("Sheet1", app.ActiveSheet.Name);
+            Assert.Equal("$B$2:$C$3", app.RangeSelection.GetAddress(true, true, R.ReferenceStyle.XlA1, null, null));
+            Assert.Equal("B2", Address(app.ActiveCell));
+            Assert.Equal("C3", Address(app.Intersect(app.RangeSelection, app.ActiveSheet.GetRange("C3:D9", null))));
+            Assert.Null(app.Intersect(app.RangeSelection, app.ActiveSheet.GetRange("A:A", null)));
+        }
+
+        [Fact]
+        public void RangesHoldValuesAndFormulasAndNamesReferToThem()
+        {
+            var excel = new InMemoryExcel();
+            var sheet = excel.Application.ActiveSheet;
+
+            sheet.GetRange("A1", null).Value = "Region";
+            sheet.GetRange("A1", null).GetOffset(1, 1).Formula = "=A1";
+            ((OfficeStandIn.ExcelNames)excel.Host.ActiveWorkbook.Names).Add("Header", "=Sheet1!$A$1");
+
+            Assert.Equal("Region", sheet.GetRange("A1:C3", null).Item(1).Value);
+            Assert.Equal("=A1", sheet.GetRange("A1:C3", null).Item("B2").Formula);
+            Assert.Null(sheet.GetRange("B2", null).Value);
+            var name = excel.Application.ActiveWorkbook.Names.Cast<R.Name>().Single();
+            Assert.Equal("Header", name.NameValue);
+            Assert.Equal("Region", name.RefersToRange.Value);
+
+            sheet.GetRange("A:B", null).ClearContents();
+            Assert.Null(sheet.GetRange("A1", null).Value);
+        }
+
+        [Fact]
+        public void HiddenSheetsLeaveOneVisibleSheetActive()
+        {
+            var excel = new InMemoryExcel();
+            var workbook = excel.Application.ActiveWorkbook;
+            var first = workbook.Sheets["Sheet1"];
+
+            var config = workbook.Sheets.Add("Config");
+            Assert.Equal(config, workbook.Sheets.Add("Config"));
+            config.Visible = R.SheetVisibility.SheetVeryHidden;
+            first.Visible = R.SheetVisibility.SheetHidden;
+
+            Assert.Equal(R.SheetVisibility.SheetVeryHidden, workbook.Sheets["Config"].Visible);
+            Assert.Equal(R.SheetVisibility.SheetVisible, first.Visible);
+            Assert.Equal("Sheet1", excel.Application.ActiveSheet.Name);
+        }
+
+        [Fact]
+        public void WorkbooksAreAddedSavedAndOpenedAgain()
+        {
+            var excel = new InMemoryExcel();
+            var app = excel.Application;
+            var events = new List<string>();
+            app.NewWorkbookEvent += workbook => events.Add("new " + workbook.Name);
+            app.WorkbookOpen += workbook => events.Add("open " + workbook.Name);
+            app.WorkbookBeforeSave += (R.Workbook workbook, bool saveAsUi, ref bool cancel) => events.Add("save " + workbook.Name);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+
+            excel.Workbooks.Add();
+            var book = app.ActiveWorkbook;
+            book.Sheets["Sheet1"].GetRange("A1", null).Value = "kept";
+            book.CustomXmlParts.Add("<state xmlns='urn:ixvatro-tests'>1</state>");
+            Assert.False(book.Saved);
+            book.SaveAs(path, null, null, null, null, null, R.SaveAsAccessMode.NoChange, null, null, null, null, null);
+            Assert.True(book.Saved);
+            book.Close();
+            var reopened = app.Workbooks.Open(path);
+            File.Delete(path);
+
+            Assert.Equal(new[] { "new Book2", "save Book2", "open " + Path.GetFileName(path) }, events);
+            Assert.Equal(path, reopened.FullName);
+            Assert.Equal("kept", reopened.Sheets["Sheet1"].GetRange("A1", null).Value);
+            Assert.Equal("1", reopened.CustomXmlParts.SelectByNamespace("urn:ixvatro-tests")[1].DocumentElement.Text);
+            Assert.Equal(reopened, app.ActiveWorkbook);
+            reopened.Close();
+            Assert.ThrowsAny<Exception>(() => app.Workbooks.Open(path));
+        }
+
+        [Fact]
+        public void SheetEventsReachTheReportInterfaceHandlers()
+        {
+            var excel = new InMemoryExcel();
+            var app = excel.Application;
+            var events = new List<string>();
+            app.SheetActivate += sheet => events.Add("activate " + sheet.Name);
+            app.SheetSelectionChange += (sheet, target) => events.Add("select " + Address(target));
+            app.SheetChange += (sheet, target) => events.Add("change " + sheet.Name + "!" + Address(target));
+            app.SheetPivotTableUpdate += (sheet, table) => events.Add("update " + table.Name);
+
+            var data = app.ActiveWorkbook.Sheets.Add("Data");
+            data.GetRange("C4", null).Select();
+            app.ActiveCell.Value = "x";
+            var table = PivotTableTests.CreateTable(excel, data);
+            table.Parent.PivotTableUpdate += (sheet, target) => events.Add("sheet update " + target.Name);
+            table.RefreshTable();
+            excel.Host.EnableEvents = false;
+            data.GetRange("C5", null).Value = "y";
+
+            // A new sheet is activated before it is renamed, as in Excel.
+            Assert.Equal(new[] { "activate Sheet2", "select C4", "change Data!C4", "sheet update Sales", "update Sales" }, events);
+        }
+
+        [Fact]
+        public void ContextMenuItemsAreAddedAndTheirClicksReachTheCaller()
+        {
+            var app = new InMemoryExcel().Application;
+            var menu = app.CommandBars["PivotTable Context Menu"].Controls;
+            var clicked = new List<string>();
+
+            var popup = menu.AddPopup(R.ControlType.Popup);
+            popup.Caption = "Vivid";
+            var button = popup.Controls.AddButton(R.ControlType.Button);
+            button.Caption = "Drill Into";
+            button.Tag = "drill-into";
+            button.Click += (R.CommandBarButton control, ref bool cancel) => clicked.Add(control.Caption);
+            app.CommandBars.FindControlButton(null, 1, "drill-into", null).Execute();
+
+            Assert.Equal(new[] { "Drill Into" }, clicked);
+            Assert.Equal("drill-into", popup.Controls["Drill Into"].Tag);
+            menu["Vivid"].Delete();
+            Assert.Null(app.CommandBars.FindControlButton(null, 1, "drill-into", null).Caption);
+        }
+    }
+}
