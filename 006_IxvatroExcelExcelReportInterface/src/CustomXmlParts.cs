@@ -1,8 +1,8 @@
 /*
- * Adapts an Office custom XML part collection: select a part by id, filter by namespace, index by
- * name or position, and count. SelectByNamespace wraps its filtered result in another
- * CustomXmlParts, so further lookups can be chained on it. None of the members guard against a
- * missing collection.
+ * Adapts an Office custom XML part collection: add a part, select a part by id, filter by
+ * namespace, index by name or position, and count. SelectByNamespace wraps its filtered result in
+ * another CustomXmlParts, so further lookups can be chained on it. None of the members guard
+ * against a missing collection.
  */
 namespace Ixvatro.Excel.ExcelReportInterface
 {

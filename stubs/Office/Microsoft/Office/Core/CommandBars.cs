@@ -1,6 +1,6 @@
 /*
- * Stand-in for Office interop (Microsoft.Office.Core): the CommandBars interface, with only the members that the
- * add-in calls. The in-memory Excel in OfficeStandIn implements it.
+ * Stand-in for Office interop (Microsoft.Office.Core): the CommandBars interface, with only the
+ * members that the add-in calls. The in-memory Excel in OfficeStandIn implements it.
  */
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,6 @@
 /*
- * Stand-in for Office interop (Microsoft.Office.Core): the MsoControlType enumeration, with only the members that the
- * add-in uses; values as in the Office type library.
+ * Stand-in for Office interop (Microsoft.Office.Core): the MsoControlType enumeration, with only
+ * the members that the add-in uses; values as in the Office type library.
  */
 namespace Microsoft.Office.Core
 {

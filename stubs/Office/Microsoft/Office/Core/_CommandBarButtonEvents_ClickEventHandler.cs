@@ -1,6 +1,7 @@
 /*
- * Stand-in for Office interop (Microsoft.Office.Core): the _CommandBarButtonEvents_ClickEventHandler event handler, with only the members that the
- * add-in hooks; the in-memory Excel in OfficeStandIn raises it.
+ * Stand-in for Office interop (Microsoft.Office.Core): the
+ * _CommandBarButtonEvents_ClickEventHandler event handler, with only the members that the add-in
+ * hooks; the in-memory Excel in OfficeStandIn raises it.
  */
 namespace Microsoft.Office.Core
 {

@@ -1,6 +1,7 @@
 /*
- * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the AppEvents_WorkbookPivotTableOpenConnectionEventHandler event handler, with only the members that the
- * add-in hooks; the in-memory Excel in OfficeStandIn raises it.
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the
+ * AppEvents_WorkbookPivotTableOpenConnectionEventHandler event handler, with only the members that
+ * the add-in hooks; the in-memory Excel in OfficeStandIn raises it.
  */
 namespace Microsoft.Office.Interop.Excel
 {

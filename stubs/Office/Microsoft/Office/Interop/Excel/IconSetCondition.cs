@@ -1,6 +1,6 @@
 /*
- * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the IconSetCondition interface, with only the members that the
- * add-in calls. The in-memory Excel in OfficeStandIn implements it.
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the IconSetCondition interface,
+ * with only the members that the add-in calls. The in-memory Excel in OfficeStandIn implements it.
  */
 namespace Microsoft.Office.Interop.Excel
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the XlIconSet enumeration, with only the members that the
- * add-in uses; values as in the Office type library.
+ * Stand-in for Excel interop (Microsoft.Office.Interop.Excel): the XlIconSet enumeration, with
+ * only the members that the add-in uses; values as in the Office type library.
  */
 namespace Microsoft.Office.Interop.Excel
 {
