@@ -2,11 +2,11 @@
  * The add-in's entry class, which the add-in runtime creates, initialises and starts. Its
  * generated part takes the host's Excel application, makes the task pane collection and the
  * ribbon, and hooks start-up and shut-down. Start-up runs VividAddIn's start-up over the host's
- * Excel (the licence check comes first; without an active licence the add-in stops there), hooks
- * edit-mode detection to the command bars' updates, and hosts the add-in's panes in task panes that
- * are shown and hidden with the ribbon's visibility properties and report back when the user
- * closes them. Shut-down releases the add-in. The COM API object is handed to the runtime on
- * request.
+ * Excel (the licence check comes first; without an active licence the add-in stops there), hands
+ * it the host's command bars with edit-mode detection on their updates, and hosts the add-in's
+ * panes in task panes that are shown and hidden with the ribbon's visibility properties and
+ * report back when the user closes them. Shut-down releases the add-in. The COM API object is
+ * handed to the runtime on request.
  */
 using System;
 using System.ComponentModel;
@@ -153,9 +153,12 @@ namespace Ixvatro.Vivid
                 return;
             }
 
-            // The save control is disabled while a cell is being edited, which the add-in checks on
-            // every command bar update.
-            addIn.CommandBars.Update += addIn.CommandBars_OnUpdate;
+            // Excel updates its command bars when cell editing starts or ends, among other times;
+            // the add-in then looks at the save control to tell whether a cell is being edited.
+            Ixvatro.Excel.ExcelReportInterface.CommandBars commandBars = new Ixvatro.Excel.ExcelReportInterface.CommandBars(this.Application.CommandBars);
+            this.Application.CommandBars.OnUpdate += commandBars.CommandBarsOnUpdate;
+            addIn.CommandBars = commandBars;
+            commandBars.Update += addIn.CommandBars_OnUpdate;
 
             InitializeTaskPanes(addIn);
             Ribbon.PropertyChanged += Ribbon_PropertyChanged;
