@@ -1,7 +1,7 @@
 /*
  * Stand-in for the add-in runtime's custom task pane: a user control docked beside the host's
- * window under a title. It holds its visibility and width and raises VisibleChanged when the
- * visibility changes, whether the add-in or the user (PerformClose) changes it.
+ * window under a title. It holds its visibility and raises VisibleChanged when the visibility
+ * changes, whether the add-in or the user (PerformClose) changes it.
  */
 using System;
 using System.Windows.Forms;
@@ -19,7 +19,6 @@ namespace Microsoft.Office.Tools
         {
             Control = control;
             Title = title;
-            Width = control.Width;
         }
 
         /// <summary>
@@ -31,11 +30,6 @@ namespace Microsoft.Office.Tools
         /// The pane's title.
         /// </summary>
         public string Title { get; private set; }
-
-        /// <summary>
-        /// The pane's width in pixels.
-        /// </summary>
-        public int Width { get; set; }
 
         /// <summary>
         /// Whether the pane is shown; a new pane is hidden.
