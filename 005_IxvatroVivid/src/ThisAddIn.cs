@@ -148,7 +148,8 @@ namespace Ixvatro.Vivid
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
             VividAddIn addIn = VividGlobals.VividAddIn;
-            if (!addIn.Startup(new Ixvatro.Excel.ExcelReportInterface.Application().Initialize(this.Application), new Ixvatro.Excel.ExcelReportInterface.Factory()))
+            Ixvatro.Excel.ExcelReportInterface.Factory factory = new Ixvatro.Excel.ExcelReportInterface.Factory();
+            if (!addIn.Startup(factory.GetApplication().Initialize(this.Application), factory))
             {
                 return;
             }

@@ -1,9 +1,9 @@
 /*
  * Stand-in for Excel as the add-in's host: a short program that plays Excel loading the add-in.
- * It creates the in-memory Excel with a new workbook and the add-in runtime, loads the add-in's
- * assembly (the path given, Vivid.dll by default) and its entry class ThisAddIn, starts it and shuts
- * it down. Without a licence key the add-in stops behind its licence check; under Mono the start
- * stops at the first WPF type it meets.
+ * It creates the in-memory Excel with a new workbook and the add-in listed among its COM add-ins,
+ * and the add-in runtime; it loads the add-in's assembly (the path given, Vivid.dll by default) and
+ * its entry class ThisAddIn, starts it and shuts it down. Without a licence key the add-in stops
+ * behind its licence check; under Mono the start stops at the first WPF type it meets.
  */
 using System;
 using System.ComponentModel.Design;
@@ -22,7 +22,8 @@ namespace ExcelHost
             string addInPath = args.Length > 0 ? args[0] : "Vivid.dll";
 
             ExcelApplication excel = new ExcelApplication();
-            excel.Workbooks.Add();
+            ((ExcelWorkbooks)excel.Workbooks).Add();
+            ((OfficeComAddIns)excel.COMAddIns).Add("Vivid", true);
             ServiceContainer hostItems = new ServiceContainer();
             hostItems.AddService(typeof(Microsoft.Office.Interop.Excel.Application), excel);
 
