@@ -19,7 +19,7 @@ namespace Microsoft.Office.Tools.Excel
         /// Host items by the host's worksheet object, compared by identity, so that controls added
         /// through one lookup are found through the next.
         /// </summary>
-        private readonly ConditionalWeakTable<object, Worksheet> _worksheets = new ConditionalWeakTable<object, Worksheet>();
+        private readonly ConditionalWeakTable<Microsoft.Office.Interop.Excel.Worksheet, Worksheet> _worksheets = new ConditionalWeakTable<Microsoft.Office.Interop.Excel.Worksheet, Worksheet>();
 
         public RibbonFactory GetRibbonFactory()
         {
@@ -34,9 +34,9 @@ namespace Microsoft.Office.Tools.Excel
         /// <summary>
         /// Returns the host item that stands for the host's worksheet, creating it on first use.
         /// </summary>
-        public Worksheet GetVstoObject(object worksheet)
+        public Worksheet GetVstoObject(Microsoft.Office.Interop.Excel.Worksheet worksheet)
         {
-            return _worksheets.GetValue(worksheet, key => new Worksheet());
+            return _worksheets.GetValue(worksheet, key => new HostWorksheet());
         }
     }
 }
