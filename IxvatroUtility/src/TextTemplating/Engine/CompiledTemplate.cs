@@ -1,9 +1,14 @@
 /*
  * A compiled template bound to the host that compiled it. Each run makes a new instance of the
- * template, which reads the host's current root item, target item and provided properties, so the
- * host's items can be changed between runs.
+ * template class, gives it the host, and transforms; the instance reads the host's current root
+ * item, target item and provided properties, so the host's items can be changed between runs.
  */
+using System;
+using System.CodeDom.Compiler;
+using System.Linq;
+using System.Reflection;
 using Ixvatro.Utility.TextTemplating.Hosts;
+using Microsoft.VisualStudio.TextTemplating;
 
 namespace Ixvatro.Utility.TextTemplating.Engine
 {
@@ -12,16 +17,16 @@ namespace Ixvatro.Utility.TextTemplating.Engine
     /// </summary>
     public class CompiledTemplate
     {
-        private readonly Mono.TextTemplating.CompiledTemplate _compiledTemplate;
+        private readonly Type _templateType;
 
         /// <summary>
-        /// Wraps the engine's compiled template.
+        /// Binds the compiled template class to its host and settings.
         /// </summary>
-        public CompiledTemplate(DefaultTemplateHost host, Mono.TextTemplating.CompiledTemplate compiledTemplate, TemplateSettings settings)
+        public CompiledTemplate(DefaultTemplateHost host, Type templateType, TemplateSettings settings)
         {
             Host = host;
             Settings = settings;
-            _compiledTemplate = compiledTemplate;
+            _templateType = templateType;
         }
 
         /// <summary>
@@ -35,12 +40,24 @@ namespace Ixvatro.Utility.TextTemplating.Engine
         public TemplateSettings Settings { get; private set; }
 
         /// <summary>
-        /// Runs the template and returns its text; exceptions of the template code reach the
-        /// caller.
+        /// Runs the template and returns its text. Exceptions of the template code reach the
+        /// caller; errors the template reports itself are thrown as one exception.
         /// </summary>
         public string Run()
         {
-            return _compiledTemplate.Process();
+            var template = (TextTransformation)Activator.CreateInstance(_templateType);
+            _templateType.GetProperty("Host").SetValue(template, Host, null);
+            template.Initialize();
+            string text = template.TransformText();
+
+            var errors = (CompilerErrorCollection)typeof(TextTransformation).GetProperty("Errors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(template, null);
+            CompilerError error = errors.Cast<CompilerError>().FirstOrDefault(e => !e.IsWarning);
+            if (error != null)
+            {
+                throw new InvalidOperationException(error.ErrorText);
+            }
+
+            return text;
         }
     }
 }

@@ -171,21 +171,20 @@ namespace Ixvatro.Utility.TextTemplating.Hosts
 
             Mono.TextTemplating.TemplateSettings engineSettings = TemplatingEngine.GetSettings(this, parsedTemplate);
             engineSettings.HostSpecific = true;
-            Mono.TextTemplating.CompiledTemplate compiledTemplate = null;
+            CompilerResults compilerResults = null;
             if (!parsedTemplate.Errors.HasErrors)
             {
-                compiledTemplate = new TemplatingEngine().CompileTemplate(parsedTemplate, content, this, engineSettings);
+                compilerResults = Compile(parsedTemplate, content, engineSettings);
             }
 
             results.Errors.AddRange(parsedTemplate.Errors);
-            if (compiledTemplate == null && !results.Errors.HasErrors)
+            if (compilerResults != null)
             {
-                results.Errors.Add(new CompilerError(templatePath, 0, 0, "NA", "The template could not be compiled."));
-            }
-
-            if (compiledTemplate != null && !results.Errors.HasErrors)
-            {
-                results.CompiledTemplate = new CompiledTemplate(this, compiledTemplate, TemplateSettings);
+                results.Errors.AddRange(compilerResults.Errors);
+                if (!results.Errors.HasErrors)
+                {
+                    results.CompiledTemplate = new CompiledTemplate(this, compilerResults.CompiledAssembly.GetType(engineSettings.GetFullName()), TemplateSettings);
+                }
             }
 
             return results;
@@ -218,6 +217,28 @@ namespace Ixvatro.Utility.TextTemplating.Hosts
             }
 
             return text.Length > 0 ? text.ToString() : exception.StackTrace;
+        }
+
+        /// <summary>
+        /// Turns the parsed template into code with the engine and compiles it in memory with the
+        /// platform's C# compiler, against the template's assemblies, the engine's own and the
+        /// basic framework assemblies.
+        /// </summary>
+        private CompilerResults Compile(MonoParsedTemplate parsedTemplate, string content, Mono.TextTemplating.TemplateSettings engineSettings)
+        {
+            System.CodeDom.CodeCompileUnit compileUnit = TemplatingEngine.GenerateCompileUnit(this, content, parsedTemplate, engineSettings);
+            var parameters = new CompilerParameters { GenerateInMemory = true, GenerateExecutable = false, IncludeDebugInformation = engineSettings.Debug };
+            var references = new[] { "System.dll", "System.Core.dll", typeof(Microsoft.VisualStudio.TextTemplating.TextTransformation).Assembly.Location }
+                .Concat(Refs.Concat(engineSettings.Assemblies).Select(ResolveAssemblyReference));
+            foreach (string reference in references.Where(r => !string.IsNullOrEmpty(r)).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                parameters.ReferencedAssemblies.Add(reference);
+            }
+
+            using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
+            {
+                return provider.CompileAssemblyFromDom(parameters, compileUnit);
+            }
         }
 
         /// <summary>
