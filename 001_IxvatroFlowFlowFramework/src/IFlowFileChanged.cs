@@ -11,6 +11,8 @@ namespace Ixvatro.Flow.FlowFramework
         Source,
         Include,
         Template,
+        InputDocument,
+        IncludeItem,
     }
 
     public enum BimlFileTextChangedSource

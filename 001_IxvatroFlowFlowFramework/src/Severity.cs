@@ -23,6 +23,15 @@ namespace Ixvatro.Flow.FlowFramework
         Message,
 
         [Description("debug")]
-        Debug
+        Debug,
+
+        [Description("validation error")]
+        ValidationError,
+
+        [Description("validation warning")]
+        ValidationWarning,
+
+        [Description("validation info")]
+        ValidationInfo
     }
 }

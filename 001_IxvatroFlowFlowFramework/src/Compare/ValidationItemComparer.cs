@@ -13,7 +13,6 @@ using System.Collections.Generic;
 
 using Ixvatro.Utility;
 using Ixvatro.Utility.Compare.Engine;
-using Ixvatro.Utility.Compare.Algorithms;
 
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;

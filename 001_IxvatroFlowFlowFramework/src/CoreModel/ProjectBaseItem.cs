@@ -20,6 +20,7 @@ using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.EventListener;
+using Ixvatro.Utility.Graph;
 using Ixvatro.Utility.Xml;
 using System;
 using System.Collections.Generic;

@@ -33,6 +33,11 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// </summary>
         readonly Dictionary<GraphNode<IDataflowItem>, GraphNodePair> _sourceNodeToPair;
 
+        /// <summary>
+        /// The graph this one flattens.
+        /// </summary>
+        public DataflowGraph SourceGraph { get; private set; }
+
         public FlattenedDataflowGraph(DataflowGraph dataflowGraph)
             : base(new DefaultGraphManager<IDataflowItem>())
         {
@@ -42,6 +47,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             _containerToPair = new Dictionary<IDataflowItem, GraphNodePair>();
             _sourceNodeToPair = new Dictionary<GraphNode<IDataflowItem>, GraphNodePair>();
             _dataflowGraphs = new List<DataflowGraph>();
+            SourceGraph = dataflowGraph;
 
             // The top graph gets null prefix and suffix, so its roots and leaves get no container
             // edges, and it has no pair of its own.

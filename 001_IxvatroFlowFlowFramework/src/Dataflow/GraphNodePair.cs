@@ -14,20 +14,20 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// Gets the source node of the dataflow section.
         /// </summary>
         /// <value>The node at the start of the dataflow section.</value>
-        public Utility.Graph.GraphNode<IDataflowItem> Source { get; private set; }
+        public Ixvatro.Utility.Graph.GraphNode<IDataflowItem> Source { get; private set; }
 
         /// <summary>
         /// Gets the sink node of the dataflow section.
         /// </summary>
         /// <value>The node at the end of the dataflow section</value>
-        public Utility.Graph.GraphNode<IDataflowItem> Sink { get; private set; }
+        public Ixvatro.Utility.Graph.GraphNode<IDataflowItem> Sink { get; private set; }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="GraphNodePair"/> class.
         /// </summary>
         /// <param name="source">The node at the start of the dataflow section.</param>
         /// <param name="sink">The node at the end of the dataflow section.</param>
-        public GraphNodePair(Utility.Graph.GraphNode<IDataflowItem> source, Utility.Graph.GraphNode<IDataflowItem> sink)
+        public GraphNodePair(Ixvatro.Utility.Graph.GraphNode<IDataflowItem> source, Ixvatro.Utility.Graph.GraphNode<IDataflowItem> sink)
         {
             // Neither argument is checked, so a null node is stored as given and only shows up
             // when a caller reads the property.

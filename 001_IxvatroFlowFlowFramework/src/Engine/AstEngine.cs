@@ -26,9 +26,7 @@ using System.Threading;
 using Ixvatro.Flow.FlowFramework;
 using System.Collections.Generic;
 using System.Collections;
-using Ixvatro.Flow.FlowFramework.Analyze;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Flow.FlowFramework.Validation.Route;
 
 namespace Ixvatro.Flow.FlowFramework.Engine
 {

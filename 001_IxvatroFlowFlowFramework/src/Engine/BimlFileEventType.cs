@@ -14,6 +14,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         EndMerge,
         FatalError,
         StartProjectUpdate,
-        EndProjectUpdate
+        EndProjectUpdate,
+        StartTemplateExpansion
     }
 }

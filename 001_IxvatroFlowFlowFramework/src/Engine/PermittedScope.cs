@@ -10,6 +10,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         Self,
         SelfAndAncestor,
         Ancestor,
-        Root
+        Root,
+        All,
+        Current,
+        Parent,
+        CurrentAndParents
     }
 }

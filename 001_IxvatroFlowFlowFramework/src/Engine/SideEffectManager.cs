@@ -7,7 +7,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.AST;
 
 #endregion
 

@@ -5,9 +5,7 @@
 using System;
 using System.Windows.Markup;
 
-using Ixvatro.Flow.FlowFramework.Ast;
 using Ixvatro.Flow.FlowFramework.Properties;
-using Ixvatro.Utility.Logging;
 
 namespace Ixvatro.Flow.FlowFramework.Markup
 {

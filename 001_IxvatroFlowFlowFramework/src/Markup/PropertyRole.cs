@@ -6,6 +6,20 @@ namespace Ixvatro.Flow.FlowFramework.Markup
     public enum PropertyRole
     {
         Definition,
-        Reference
+        Reference,
+        Default,
+        Singleton,
+        Simple,
+        Normal,
+        Attribute,
+        Property,
+        PropertyValue,
+        SingleProperty,
+        Common,
+        Child,
+        PrimaryValue,
+        StringReference,
+        ReferenceName,
+        AstCollectionProperty
     }
 }

@@ -8,6 +8,16 @@ namespace Ixvatro.Flow.FlowFramework.Markup
         Attribute,
         Child,
         Self,
-        None
+        None,
+        Element,
+        DerivedItem,
+        Default,
+        String,
+        Input,
+        Unserialized,
+        Annotation,
+        ImplicitProperty,
+        Node,
+        Required
     }
 }

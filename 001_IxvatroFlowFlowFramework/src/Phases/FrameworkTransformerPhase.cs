@@ -22,13 +22,10 @@ using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Lowering;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Stages;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Utility.Files;
-using Ixvatro.Utility.IO;
-using Ixvatro.Utility.Linq;
 using Ixvatro.Utility.TextTemplating.Engine;
 using Ixvatro.Utility.TextTemplating.Hosts;
 

@@ -132,7 +132,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
 
         public void Report(IFrameworkItem invalidAstNode, string propertyName,
                             Severity severity, ValidationCode validationCode,
-                            string message, string recommendation)
+                            string message, string recommendation = null)
         {
             // With no phase name given, the full name of the calling assembly is recorded as the
             // phase.
@@ -151,7 +151,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
 
         public void Report(string fileName, string filePath, int line,
                             int offset, Severity severity, Exception exception, string message,
-                            string recommendation)
+                            string recommendation = null)
         {
             Report(new ValidationItem(Assembly.GetCallingAssembly().FullName,
                 fileName, filePath, line, offset, severity, exception, message, recommendation));

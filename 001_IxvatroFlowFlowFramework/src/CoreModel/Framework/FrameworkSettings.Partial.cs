@@ -17,6 +17,11 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
     public partial class FrameworkSettings
     {
         /// <summary>
+        /// File name of the schema that describes framework settings markup.
+        /// </summary>
+        public const string SchemaFilePath = "FlowModel.xsd";
+
+        /// <summary>
         /// Gets the list of all items in and under this root item.
         /// </summary>
         [Browsable(false)]

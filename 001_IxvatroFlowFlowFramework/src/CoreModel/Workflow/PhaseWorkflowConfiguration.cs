@@ -19,14 +19,11 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Xml;
-    using Ixvatro.Utility.ComponentModel.Editors;
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Markup;
     using Ixvatro.Flow.FlowFramework.Model;
-    using Ixvatro.Flow.FlowFramework.Model.Properties;
-    using Ixvatro.Flow.FlowFramework.Security;
     using Ixvatro.Flow.FlowFramework.Validation;
     
     /// <summary>

@@ -10,7 +10,6 @@ using System.Linq;
 
 using Ixvatro.Utility.Collections;
 
-using Ixvatro.Flow.FlowFramework.Dataflow.Graphing;
 
 #endregion
 

@@ -7,7 +7,6 @@
 #region Using Directives
 
 using System.ComponentModel;
-using Ixvatro.Flow.FlowFramework.Dataflow.Ast;
 
 #endregion
 

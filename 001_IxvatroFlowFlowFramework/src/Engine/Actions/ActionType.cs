@@ -11,6 +11,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Actions
         CollectionClear,
         CollectionReplace,
         CollectionMove,
-        ActionGroup
+        ActionGroup,
+        Add,
+        Remove,
+        Clear,
+        Move,
+        Replace,
+        Insert,
+        AddRange,
+        RemoveRange
     }
 }

@@ -72,7 +72,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
 		{
 			// The merge uses RunnableContext and Name, so both must be available when this runs;
 			// subclasses that must see each input separately override this method.
-			return Execute(Utility.IRUtility.MergeIRList(RunnableContext, Name, predecessorIRs));
+			return Execute(FlowFramework.Utility.IRUtility.MergeIRList(RunnableContext, Name, predecessorIRs));
 		}
     }
 }

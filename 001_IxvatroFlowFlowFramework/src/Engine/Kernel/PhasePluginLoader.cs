@@ -20,7 +20,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         public PhasePluginLoader(RunnableContext runnableContext)
         {
             this.runnableContext = runnableContext;
-            this.pluginLoader = new PluginLoader<IPhase, PhaseFriendlyNameAttribute>(runnableContext, String.Empty);
+            this.pluginLoader = new PluginLoader<IPhase, PhaseFriendlyNameAttribute>(runnableContext, String.Empty, 1, 1);
             // Loading here guarantees both lookup tables are populated before RetrievePhaseType
             // reads them.
             this.pluginLoader.LoadPlugins();

@@ -1,0 +1,10 @@
+/*
+ * An item that carries a name.
+ */
+namespace Ixvatro.Flow.FlowFramework.Model
+{
+    public interface INamedItem
+    {
+        string Name { get; }
+    }
+}
