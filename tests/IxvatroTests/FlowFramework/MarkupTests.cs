@@ -1,0 +1,159 @@
+/*
+ * Jobs on markup and its findings: parsing markup into bound items, validating a file against an
+ * XSD, reporting references that bind to nothing, printing findings, tier-filtered views of a
+ * model, and dataflow analysis binding uses to definitions.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Schema;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.CoreModel.Workflow;
+using Ixvatro.Flow.FlowFramework.Dataflow;
+using Ixvatro.Flow.FlowFramework.Dataflow.Tuples;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Xunit;
+using ConsoleTracer = Ixvatro.Flow.FlowFramework.Utility.ConsoleTracer;
+using Tuple = Ixvatro.Flow.FlowFramework.Dataflow.Tuple;
+
+namespace IxvatroTests.FlowFramework
+{
+    public class MarkupTests
+    {
+        private static XmlSchemaSet LoadSchema()
+        {
+            var schemaSet = new XmlSchemaSet();
+            schemaSet.Add(null, FlowTestData.PathOf("Model.xsd"));
+            return schemaSet;
+        }
+
+        private static PhaseWorkflowConfiguration Parse(string fileName, UnboundReferences unboundReferences)
+        {
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source, FlowTestData.PathOf(fileName));
+            var root = (PhaseWorkflowConfiguration)Transformer.ParseRoot(bimlFile, bimlFile.Text, FlowTestData.Namespace, typeof(PhaseWorkflowConfiguration), unboundReferences, true, null, null);
+            unboundReferences.ResolveAll(root.SymbolTable);
+            return root;
+        }
+
+        [Fact]
+        public void ParsedMarkupBindsItemsToTheirElementsAndResolvesReferences()
+        {
+            var unboundReferences = new UnboundReferences();
+            var root = Parse("Model.biml", unboundReferences);
+
+            PhaseWorkflow deploy = root.PhaseWorkflows[1];
+            Assert.Equal(0, unboundReferences.Count);
+            Assert.Same(root.PhaseWorkflows[0], root.DefaultPhaseWorkflow);
+            Assert.Same(deploy, root.SymbolTable[typeof(PhaseWorkflow), "Deploy"]);
+            Assert.Equal(4, deploy.BoundXObject.LineNumber);
+            Assert.Equal("Build", XmlEmitter.GetLeastQualifiedName(root.DefaultPhaseWorkflow, root));
+        }
+
+        [Fact]
+        public void ValidatorAcceptsAValidFileAndReportsAnInvalidOneWithItsLine()
+        {
+            var schemaSet = LoadSchema();
+            var valid = new ValidationReporter();
+            var invalid = new ValidationReporter();
+
+            BimlFileValidator.Validate(valid, new BimlFile(XmlIRDocumentType.Source, FlowTestData.PathOf("Model.biml")), schemaSet);
+            BimlFileValidator.Validate(invalid, "Invalid.biml", "Invalid.biml", File.ReadAllText(FlowTestData.PathOf("Invalid.biml")), schemaSet);
+
+            Assert.False(valid.HasErrors);
+            Assert.Contains(invalid.Errors, item => item.Line == 3 && item.FileName == "Invalid.biml");
+        }
+
+        [Fact]
+        public void BadlyFormedMarkupIsReportedAtItsLine()
+        {
+            var reporter = new ValidationReporter();
+
+            var document = BimlFileValidator.Validate(reporter, "Broken.biml", "Broken.biml", "<PhaseWorkflowConfiguration>\n  <PhaseWorkflows>\n</PhaseWorkflowConfiguration>", LoadSchema());
+
+            Assert.Null(document);
+            Assert.Equal(3, reporter.Errors.Single().Line);
+        }
+
+        [Fact]
+        public void UnboundReferenceIsReportedOnTheReferringItem()
+        {
+            var unboundReferences = new UnboundReferences();
+            var root = Parse("Invalid.biml", unboundReferences);
+            var reporter = new ValidationReporter();
+
+            UnboundReferencesValidator.Validate(reporter, unboundReferences);
+
+            ValidationItem error = reporter.Errors.Single();
+            Assert.Same(root, error.InvalidItem);
+            Assert.Equal("DefaultPhaseWorkflow", error.PropertyName);
+            Assert.Contains("'Missing'", error.Message);
+        }
+
+        [Fact]
+        public void TracerPrintsEveryCollectedFinding()
+        {
+            var reporter = new ValidationReporter(new ConsoleTracer(), false);
+            reporter.Report("a.biml", "a.biml", 2, 5, Severity.Error, null, "FirstProblem");
+            reporter.Report(Severity.Warning, "Second{0}", "Problem");
+            TextWriter original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                reporter.TraceAll();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+
+            Assert.True(reporter.HasErrors && reporter.HasWarnings);
+            Assert.Contains("FirstProblem", output.ToString());
+            Assert.Contains("SecondProblem", output.ToString());
+        }
+
+        [Fact]
+        public void TierFilteredViewShowsOnlyItemsOfLowerTierFiles()
+        {
+            var root = new PhaseWorkflowConfiguration(null);
+            var plainFile = new BimlFile(XmlIRDocumentType.Source, null, true, false) { StaticText = "<Biml />" };
+            var scriptFile = new BimlFile(XmlIRDocumentType.Source, null, true, false) { StaticText = "<#@ template tier=\"2\" #><Biml />" };
+            root.PhaseWorkflows.Add(new PhaseWorkflow(root) { Name = "Plain", BimlFile = plainFile });
+            root.PhaseWorkflows.Add(new PhaseWorkflow(root) { Name = "Scripted", BimlFile = scriptFile });
+
+            var view = new TierFilteredPhaseWorkflowConfiguration(root) { Tier = 1 };
+
+            Assert.Equal(new[] { "Plain" }, view.PhaseWorkflows.Select(workflow => workflow.Name));
+            Assert.Equal(new[] { "Plain" }, view.SymbolTable.Select(item => item.ScopedName));
+            view.Tier = 3;
+            Assert.Equal(2, view.SymbolTable.Count());
+        }
+
+        [Fact]
+        public void DataflowBindsEachUseToTheNearestEarlierDefinition()
+        {
+            var sequence = new TupleSequence();
+            var first = new Tuple(Opcode.AssignNew, null);
+            first.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var second = new Tuple(Opcode.AssignReplace, null);
+            second.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var reader = new Tuple(Opcode.StoreIntoDestination, null);
+            var use = new Use(new Identifier("x"));
+            reader.RightHandSide.Add(use);
+
+            sequence.Add(first);
+            sequence.Add(second);
+            sequence.Add(reader);
+            Assert.Same(second.LeftHandSide[0], use.Definition);
+
+            sequence.Remove(second);
+            Assert.Same(first.LeftHandSide[0], use.Definition);
+            sequence.Remove(first);
+            Assert.Null(use.Definition);
+        }
+    }
+}
