@@ -1,7 +1,8 @@
 /*
  * Set of distinct items that raises CollectionChanged and PropertyChanged (Count) when an item is
  * added or removed or the set is cleared. Adding an item already present changes nothing and
- * raises nothing.
+ * raises nothing; unions and differences go item by item, so each item that joins or leaves is
+ * reported.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -75,6 +76,28 @@ namespace Ixvatro.Utility.Collections
 
             OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item));
             return true;
+        }
+
+        /// <summary>
+        /// Adds every item of other that the set does not hold yet, each with its own change.
+        /// </summary>
+        public void UnionWith(IEnumerable<T> other)
+        {
+            foreach (T item in new List<T>(other))
+            {
+                Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Removes every item of other that the set holds, each with its own change.
+        /// </summary>
+        public void ExceptWith(IEnumerable<T> other)
+        {
+            foreach (T item in new List<T>(other))
+            {
+                Remove(item);
+            }
         }
 
         /// <summary>
