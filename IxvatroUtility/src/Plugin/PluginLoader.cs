@@ -79,7 +79,7 @@ namespace Ixvatro.Utility.Plugin
             {
                 foreach (Type type in GetTypes(assembly))
                 {
-                    if (type.IsClass && !type.IsAbstract && typeof(TPlugin).IsAssignableFrom(type))
+                    if (IsPluginType(type))
                     {
                         PluginTypesByFullName[type.FullName] = type;
                         PopulatePluginTypesLists(type.GetCustomAttributes(typeof(TPluginAttribute), false), type);
@@ -147,6 +147,26 @@ namespace Ixvatro.Utility.Plugin
             }
 
             return assemblies;
+        }
+
+        /// <summary>
+        /// True for a concrete TPlugin class; false for a type whose members' types cannot be
+        /// loaded, such as a WPF control where the runtime has no WPF.
+        /// </summary>
+        private static bool IsPluginType(Type type)
+        {
+            try
+            {
+                return type.IsClass && !type.IsAbstract && typeof(TPlugin).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+            catch (FileNotFoundException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
