@@ -74,6 +74,7 @@ namespace Ixvatro.Windows.Controls.DataGrid
         /// and Unloaded removes the same instances.
         /// </summary>
         private EventHandler<DataGridCellEditEndingEventArgs> _cellEditEndingEventHandler;
+        private NotifyCollectionChangedEventHandler _collectionChangedEventHandler;
         private DependencyPropertyChangedEventHandler _isEnabledChangedEventHandler;
         /// <summary>
         /// Decided at left-button down from the cell under the pointer; mouse movement can mark a

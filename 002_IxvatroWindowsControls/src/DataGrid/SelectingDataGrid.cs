@@ -36,11 +36,15 @@ namespace Ixvatro.Windows.Controls.DataGrid
         /// Handler delegates are created once in the constructor and kept in fields, so Loaded and
         /// Unloaded attach and detach the same instances.
         /// </summary>
+        private NotifyCollectionChangedEventHandler _columnsCollectionChangedEventHandler;
+
         private EventHandler<DataGridColumnEventArgs> _columnReorderedEventHandler;
 
         private DependencyPropertyChangedEventHandler _dataContextChangedEventHandler;
 
         private EventHandler _itemContainerGeneratorStatusChangedEventHandler;
+
+        private NotifyCollectionChangedEventHandler _itemsCollectionChangedEventHandler;
 
         private SelectedCellsChangedEventHandler _selectedCellsChangedEventHandler;
 

@@ -196,6 +196,18 @@ namespace Ixvatro.Windows.Controls.ViewModel
             }
         }
 
+        protected void AddWeakEventListener(INotifyCollectionChanged source, NotifyCollectionChangedEventHandler handler)
+        {
+            if (_collectionChangedListeners == null)
+                _collectionChangedListeners = new List<CollectionChangedEventListener>();
+
+            var listener = new CollectionChangedEventListener(source, handler);
+
+            _collectionChangedListeners.Add(listener);
+
+            CollectionChangedEventManager.AddListener(source, listener);
+        }
+
         protected void RemoveWeakEventListener(INotifyCollectionChanged source, NotifyCollectionChangedEventHandler handler)
         {
             if (_collectionChangedListeners != null)

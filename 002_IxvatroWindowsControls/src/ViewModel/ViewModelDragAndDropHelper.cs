@@ -6,9 +6,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
-using Ixvatro.Flow.FlowLanguage.ViewModel;
-using Ixvatro.Windows.Controls.Executable;
-using Ixvatro.Windows.Controls.Icons;
 
 namespace Ixvatro.Windows.Controls.ViewModel
 {

@@ -19,7 +19,6 @@ using System.Windows.Threading;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Utility.Misc;
 
 namespace Ixvatro.Windows.Controls.AstFramework.Controls
 {

@@ -1,0 +1,39 @@
+/*
+ * DelegateCommand: its predicate decides CanExecute, Execute runs the action, and CanExecuteChanged
+ * handlers (held weakly) are called on RaiseCanExecuteChanged until they are removed.
+ */
+using System;
+using System.Windows.Input;
+using Ixvatro.Windows.Controls.Command;
+using Xunit;
+
+namespace IxvatroTests.WindowsControls
+{
+    public class DelegateCommandTests
+    {
+        [Fact]
+        public void RaisesCanExecuteChangedToSubscribedHandlersOnly()
+        {
+            bool enabled = false;
+            int executed = 0;
+            var command = new DelegateCommand(() => executed++, () => enabled);
+            object sender = null;
+            int raised = 0;
+            EventHandler handler = (s, e) => { sender = s; raised++; };
+
+            command.CanExecuteChanged += handler;
+            Assert.False(((ICommand)command).CanExecute(null));
+            enabled = true;
+            command.RaiseCanExecuteChanged();
+            Assert.Equal(1, raised);
+            Assert.Same(command, sender);
+            Assert.True(command.CanExecute());
+            ((ICommand)command).Execute(null);
+            Assert.Equal(1, executed);
+
+            command.CanExecuteChanged -= handler;
+            command.RaiseCanExecuteChanged();
+            Assert.Equal(1, raised);
+        }
+    }
+}
