@@ -23,10 +23,10 @@ namespace Ixvatro.Windows.Controls.Dialogs
             ProductName = assemblyName.Name;
             Version version = deployment != null ? deployment.CurrentVersion : assemblyName.Version;
             VersionText = string.Format(CultureInfo.CurrentCulture, "Version {0}", version);
-            Title = "About " + ProductName;
             ImageUri = imageUri;
             DataContext = this;
             InitializeComponent();
+            Title = "About " + ProductName;
         }
 
         public string ProductName { get; private set; }
