@@ -1,0 +1,50 @@
+/*
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the properties of a metadata object, found by
+ * position or by name.
+ */
+namespace Microsoft.AnalysisServices.AdomdClient
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+
+    /// <summary>
+    /// A read-only list of properties, also found by name (ignoring case).
+    /// </summary>
+    public sealed class PropertyCollection : ReadOnlyCollection<Property>
+    {
+        /// <summary>
+        /// Wraps the given items.
+        /// </summary>
+        internal PropertyCollection(IList<Property> items)
+            : base(items)
+        {
+        }
+
+        /// <summary>
+        /// Returns the item with the given name; throws when there is none.
+        /// </summary>
+        public Property this[string index]
+        {
+            get
+            {
+                Property item = Find(index);
+                if (item == null)
+                {
+                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
+                }
+
+                return item;
+            }
+        }
+
+        /// <summary>
+        /// Returns the item with the given name, or null when there is none.
+        /// </summary>
+        public Property Find(string index)
+        {
+            return this.FirstOrDefault(item => string.Equals(item.Name, index, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}
