@@ -41,15 +41,30 @@
  *     </cube>
  *   </database>
  *
- * Unique names: dimension [D], hierarchy [D].[H], level [D].[H].[L], the All level [D].[H].[(All)]
- * and All member [D].[H].[All]; a member is [D].[H].&[key] in an attribute hierarchy and
- * [D].[H].[L].&[key] in a user hierarchy (key defaults to the name). The [Measures] dimension
- * holds every measure. Dimension and level types are the enum names; dataType is the OLE DB type
- * number (5 double) and aggregator the MDMEASURE_AGGR number (1 sum, 127 calculated). Statements
- * may stand in any cube; their MDX is matched whitespace-normalised and ignoring case. Axes and
- * cells answer cell sets and XML readers (cells in ordinal order, numbers read as double, an empty
- * cell as null); columns and rows answer data adapters. "CREATE MEASURE [cube].'table'[name]=expr;"
- * statements in the script (which the AMO stand-in writes) add measures of group "table". */
+ * Attributes: type names a DimensionTypeEnum or LevelTypeEnum value (default Other, Regular);
+ * folder is the display folder; default is the unique name of the default member (else All);
+ * all is the All member's caption; origin overrides the hierarchy's kind; attribute names the
+ * attribute a level is built on; dimensions lists the measure group's dimensions by name;
+ * dataType is the OLE DB type number (default 5, double) and aggregator the MDMEASURE_AGGR number
+ * (default 1, sum; 127, calculated, when there is an expression); visible="false" hides an item
+ * from the schema rowsets unless a visibility restriction asks for hidden ones. A kpi may also
+ * stand directly in the cube, without a measure group.
+ *
+ * Unique names: dimension [D], hierarchy [D].[H], level [D].[H].[L], the (All) level
+ * [D].[H].[(All)] and its member [D].[H].[All], which every hierarchy has at depth 0; a member is
+ * [D].[H].&[key] in an attribute hierarchy and [D].[H].[L].&[key] in a user hierarchy (key
+ * defaults to the name). The [Measures] dimension comes first and holds every measure in its
+ * hierarchy [Measures], level [Measures].[MeasuresLevel]. "CREATE MEASURE [cube].'table'[name]=
+ * expression;" statements in the script (which the AMO stand-in writes) add measures of group
+ * "table".
+ *
+ * Statements may stand anywhere in the file; their mdx is matched whitespace-normalised and
+ * ignoring case. For a cell set or an XML reader, each axis lists its positions (p) and each
+ * position the unique names of its members (m), found in the cube; the cells follow in ordinal
+ * order (axis 0 fastest), a number read as a double and an empty cell as null. For a data adapter
+ * (DRILLTHROUGH), the columns give names and .NET types (default System.String) and each row its
+ * values (v) in column order, an empty v being DBNull.
+ */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
     using System;

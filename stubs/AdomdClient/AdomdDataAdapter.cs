@@ -23,7 +23,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The command whose rows fill the data set.
         /// </summary>
-        public AdomdCommand SelectCommand { get; set; }
+        internal AdomdCommand SelectCommand { get; set; }
 
         /// <summary>
         /// Adds the command's rows to the data set as a table named Table and returns their

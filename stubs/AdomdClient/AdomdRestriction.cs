@@ -21,11 +21,11 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The restricted column.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The value asked for.
         /// </summary>
-        public object Value { get; private set; }
+        internal object Value { get; private set; }
     }
 }

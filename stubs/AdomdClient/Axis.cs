@@ -20,7 +20,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The axis's name, Axis0, Axis1 and so on.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The positions on the axis.

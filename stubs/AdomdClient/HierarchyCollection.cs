@@ -23,23 +23,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
         }
 
         /// <summary>
-        /// Returns the item with the given name; throws when there is none.
-        /// </summary>
-        public Hierarchy this[string index]
-        {
-            get
-            {
-                Hierarchy item = Find(index);
-                if (item == null)
-                {
-                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
-                }
-
-                return item;
-            }
-        }
-
-        /// <summary>
         /// Returns the item with the given name, or null when there is none.
         /// </summary>
         public Hierarchy Find(string index)

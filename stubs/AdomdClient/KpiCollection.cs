@@ -1,16 +1,13 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the key performance indicators of a cube, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the key performance indicators of a cube.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
-    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Linq;
 
     /// <summary>
-    /// A read-only list of key performance indicators, also found by name (ignoring case).
+    /// A read-only list of key performance indicators.
     /// </summary>
     public sealed class KpiCollection : ReadOnlyCollection<Kpi>
     {
@@ -20,31 +17,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
         internal KpiCollection(IList<Kpi> items)
             : base(items)
         {
-        }
-
-        /// <summary>
-        /// Returns the item with the given name; throws when there is none.
-        /// </summary>
-        public Kpi this[string index]
-        {
-            get
-            {
-                Kpi item = Find(index);
-                if (item == null)
-                {
-                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
-                }
-
-                return item;
-            }
-        }
-
-        /// <summary>
-        /// Returns the item with the given name, or null when there is none.
-        /// </summary>
-        public Kpi Find(string index)
-        {
-            return this.FirstOrDefault(item => string.Equals(item.Name, index, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

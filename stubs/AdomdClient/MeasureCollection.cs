@@ -1,16 +1,13 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the measures of a cube, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the measures of a cube.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
-    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Linq;
 
     /// <summary>
-    /// A read-only list of measures, also found by name (ignoring case).
+    /// A read-only list of measures.
     /// </summary>
     public sealed class MeasureCollection : ReadOnlyCollection<Measure>
     {
@@ -20,31 +17,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
         internal MeasureCollection(IList<Measure> items)
             : base(items)
         {
-        }
-
-        /// <summary>
-        /// Returns the item with the given name; throws when there is none.
-        /// </summary>
-        public Measure this[string index]
-        {
-            get
-            {
-                Measure item = Find(index);
-                if (item == null)
-                {
-                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
-                }
-
-                return item;
-            }
-        }
-
-        /// <summary>
-        /// Returns the item with the given name, or null when there is none.
-        /// </summary>
-        public Measure Find(string index)
-        {
-            return this.FirstOrDefault(item => string.Equals(item.Name, index, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

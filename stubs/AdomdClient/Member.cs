@@ -68,7 +68,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The member's parent, or null at the top.
         /// </summary>
-        public Member Parent { get; private set; }
+        internal Member Parent { get; private set; }
 
         /// <summary>
         /// The member's level; null for a name that the cube file does not hold.

@@ -21,7 +21,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The property's name.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The property's value.

@@ -29,7 +29,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         {
             get
             {
-                Property item = Find(index);
+                Property item = this.FirstOrDefault(property => string.Equals(property.Name, index, StringComparison.OrdinalIgnoreCase));
                 if (item == null)
                 {
                     throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
@@ -37,14 +37,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
 
                 return item;
             }
-        }
-
-        /// <summary>
-        /// Returns the item with the given name, or null when there is none.
-        /// </summary>
-        public Property Find(string index)
-        {
-            return this.FirstOrDefault(item => string.Equals(item.Name, index, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// Creates the error with its message.
         /// </summary>
-        public AmoException(string message)
+        internal AmoException(string message)
             : base(message)
         {
         }
@@ -23,7 +23,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// Creates the error with its message and cause.
         /// </summary>
-        public AmoException(string message, Exception innerException)
+        internal AmoException(string message, Exception innerException)
             : base(message, innerException)
         {
         }

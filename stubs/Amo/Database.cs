@@ -25,7 +25,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// The database's name.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The database's cubes.

@@ -15,7 +15,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// Creates the error with its message.
         /// </summary>
-        public OperationException(string message)
+        internal OperationException(string message)
             : base(message)
         {
         }
@@ -23,7 +23,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// Creates the error with its message and cause.
         /// </summary>
-        public OperationException(string message, Exception innerException)
+        internal OperationException(string message, Exception innerException)
             : base(message, innerException)
         {
         }
