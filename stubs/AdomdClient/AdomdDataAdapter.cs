@@ -1,7 +1,7 @@
 /*
  * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): fills a data set with the
- * tabular answer to a command (a DRILLTHROUGH statement, say): the columns and rows that the
- * cube file lists for its statement.
+ * tabular answer to a command (a DRILLTHROUGH statement, say): the columns and rows that the cube
+ * file lists for its statement.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,8 +1,8 @@
 /*
  * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the multidimensional answer to
- * a command, built from the axes and cells that the cube file lists for its statement. Members
- * on the axes are looked up in the cube by unique name; a member that drills into the member of
- * the next position is marked DrilledDown.
+ * a command, built from the axes and cells that the cube file lists for its statement. Members on
+ * the axes are looked up in the cube by unique name; a member that drills into the member of the
+ * next position is marked DrilledDown.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

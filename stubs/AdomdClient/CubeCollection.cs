@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the cubes of a connection's cube file, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the cubes of a connection's
+ * cube file, found by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,7 +1,7 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the metadata of one cube,
- * built from a cube element of the cube file: its dimensions ([Measures] first), measures, KPIs
- * and named sets, and the lookup of its members by unique name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the metadata of one cube, built
+ * from a cube element of the cube file: its dimensions ([Measures] first), measures, KPIs and
+ * named sets, and the lookup of its members by unique name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

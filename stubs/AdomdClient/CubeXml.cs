@@ -1,7 +1,7 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient) and the Analysis Services
- * server behind it: helpers that read the cube file (its format is described in
- * AdomdConnection.cs) and connection strings.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient) and the Analysis Services server
+ * behind it: helpers that read the cube file (its format is described in AdomdConnection.cs) and
+ * connection strings.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

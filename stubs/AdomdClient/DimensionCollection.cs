@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the dimensions of a cube, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the dimensions of a cube, found
+ * by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

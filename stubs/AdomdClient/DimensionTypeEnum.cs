@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the type of a dimension, with the
- * names the add-in uses and the MD_DIMTYPE numbers of the DIMENSION_TYPE column.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the type of a dimension, with
+ * the names the add-in uses and the MD_DIMTYPE numbers of the DIMENSION_TYPE column.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

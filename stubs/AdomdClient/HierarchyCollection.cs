@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the hierarchies of a dimension, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the hierarchies of a dimension,
+ * found by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,7 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the origin of a hierarchy. The numbers
- * are the HIERARCHY_ORIGIN bits (1 user, 2 attribute); a parent-child hierarchy carries both.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the origin of a hierarchy. The
+ * numbers are the HIERARCHY_ORIGIN bits (1 user, 2 attribute); a parent-child hierarchy carries
+ * both.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,5 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the key performance indicators of a cube.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the key performance indicators
+ * of a cube.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the levels of a hierarchy, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the levels of a hierarchy,
+ * found by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a measure of a cube, built
- * from a measure element of the cube file or from a CREATE MEASURE statement of its script.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a measure of a cube, built from
+ * a measure element of the cube file or from a CREATE MEASURE statement of its script.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

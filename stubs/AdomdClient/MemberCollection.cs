@@ -1,5 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the members of a level or of a position on an axis.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the members of a level or of a
+ * position on an axis.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

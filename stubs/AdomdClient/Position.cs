@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a position on an axis of a
- * cell set, one tuple of members.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a position on an axis of a cell
+ * set, one tuple of members.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a named property of a
- * metadata object.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a named property of a metadata
+ * object.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the properties of a metadata object, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the properties of a metadata
+ * object, found by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the commands
- * of an MDX script.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the commands of an
+ * MDX script.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a cube of the
- * cube file, with its MDX script.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a cube of the cube
+ * file, with its MDX script.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the cubes
- * of a database, found by name.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the cubes of a
+ * database, found by name.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a database of
- * the cube file, with its cubes.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a database of the
+ * cube file, with its cubes.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the MDX script
- * of a cube, its commands edited locally and written back to the cube file by Update.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the MDX script of a
+ * cube, its commands edited locally and written back to the cube file by Update.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the error the
- * server reports when an operation on it fails.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the error the server
+ * reports when an operation on it fails.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,9 +1,9 @@
 /*
  * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): the server. No
- * Analysis Services server can be had, so Connect opens the cube file that the connection
- * string names as Data Source, the same file the ADOMD.NET stand-in serves (its format is
- * described in stubs/AdomdClient/AdomdConnection.cs): a database element holding cube elements,
- * each with its MDX script as <script><command>text</command></script>.
+ * Analysis Services server can be had, so Connect opens the cube file that the connection string
+ * names as Data Source, the same file the ADOMD.NET stand-in serves (its format is described in
+ * stubs/AdomdClient/AdomdConnection.cs): a database element holding cube elements, each with its
+ * MDX script as <script><command>text</command></script>.
  */
 namespace Microsoft.AnalysisServices
 {

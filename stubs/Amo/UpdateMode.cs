@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): whether an
- * update creates or changes the object; the stand-in has only the default.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): whether an update
+ * creates or changes the object; the stand-in has only the default.
  */
 namespace Microsoft.AnalysisServices
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): how an update
- * treats dependent objects; the stand-in has only the default.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): how an update treats
+ * dependent objects; the stand-in has only the default.
  */
 namespace Microsoft.AnalysisServices
 {
