@@ -1,7 +1,7 @@
 /*
  * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): fills a data set with the
- * tabular answer to a command (a DRILLTHROUGH statement, say): the columns and rows that the
- * cube file lists for its statement.
+ * tabular answer to a command (a DRILLTHROUGH statement, say): the columns and rows that the cube
+ * file lists for its statement.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -23,7 +23,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The command whose rows fill the data set.
         /// </summary>
-        public AdomdCommand SelectCommand { get; set; }
+        internal AdomdCommand SelectCommand { get; set; }
 
         /// <summary>
         /// Adds the command's rows to the data set as a table named Table and returns their

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the dimensions of a cube, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the dimensions of a cube, found
+ * by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -20,23 +20,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
         internal DimensionCollection(IList<Dimension> items)
             : base(items)
         {
-        }
-
-        /// <summary>
-        /// Returns the item with the given name; throws when there is none.
-        /// </summary>
-        public Dimension this[string index]
-        {
-            get
-            {
-                Dimension item = Find(index);
-                if (item == null)
-                {
-                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
-                }
-
-                return item;
-            }
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the hierarchies of a dimension, found by
- * position or by name.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): the hierarchies of a dimension,
+ * found by position or by name.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -20,23 +20,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
         internal HierarchyCollection(IList<Hierarchy> items)
             : base(items)
         {
-        }
-
-        /// <summary>
-        /// Returns the item with the given name; throws when there is none.
-        /// </summary>
-        public Hierarchy this[string index]
-        {
-            get
-            {
-                Hierarchy item = Find(index);
-                if (item == null)
-                {
-                    throw new ArgumentException("The collection holds no item named '" + index + "'.", "index");
-                }
-
-                return item;
-            }
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a measure of a cube, built
- * from a measure element of the cube file or from a CREATE MEASURE statement of its script.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a measure of a cube, built from
+ * a measure element of the cube file or from a CREATE MEASURE statement of its script.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -65,7 +65,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The measure's caption.
         /// </summary>
-        public string Caption { get; private set; }
+        internal string Caption { get; private set; }
 
         /// <summary>
         /// The measure's description.

@@ -1,6 +1,6 @@
 /*
- * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a named property of a
- * metadata object.
+ * Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient): a named property of a metadata
+ * object.
  */
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -21,7 +21,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The property's name.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The property's value.

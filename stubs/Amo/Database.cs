@@ -1,6 +1,6 @@
 /*
- * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a database of
- * the cube file, with its cubes.
+ * Stand-in for AMO, Analysis Management Objects (Microsoft.AnalysisServices): a database of the
+ * cube file, with its cubes.
  */
 namespace Microsoft.AnalysisServices
 {
@@ -25,7 +25,7 @@ namespace Microsoft.AnalysisServices
         /// <summary>
         /// The database's name.
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// The database's cubes.
