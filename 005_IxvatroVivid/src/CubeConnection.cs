@@ -200,7 +200,7 @@ namespace Ixvatro.Vivid
         /// </summary>
         private bool IsExcel2007OrHigherPivotTableVersion
         {
-            get { return _pivotTable != null && _pivotTable.Version >= XlPivotTableVersionList.xlPivotTableVersion12; }
+            get { return _pivotTable != null && _pivotTable.Version >= PivotTableVersionList.PivotTableVersion12; }
         }
 
         /// <summary>

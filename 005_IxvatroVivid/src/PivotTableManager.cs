@@ -13,27 +13,21 @@ using System.Text;
 using Microsoft.AnalysisServices.AdomdClient;
 using Microsoft.Office.Tools.Excel;
 using Ixvatro.Vivid.Model;
-using Ixvatro.Utility.Common.Engine.Messaging;
 using Microsoft.AnalysisServices;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.SharePoint;
 using System.Windows.Forms;
 using Ixvatro.Vivid.ViewModel;
 using System.ComponentModel;
 using System.Threading;
 using System.IO;
 using System.Globalization;
-using Ixvatro.Vivid.Presentation;
 using Ixvatro.Vivid.Properties;
 using System.Globalization;
 using Ixvatro.Excel.ExcelDataStore;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.InMemory;
 using System.Text.RegularExpressions;
-using Ixvatro.Vivid.TabularModel;
-using Ixvatro.Utilities.SpatialUtility;
 using Ixvatro.Flow.FlowFramework.Engine;
-using SSAS_Tabular_Vertipaq_DotNet_Adomd_Client_Sample;
 namespace Ixvatro.Vivid
 {
     using Excel = Ixvatro.ReportInterface;

@@ -10,9 +10,7 @@
 using System;
 using System.Collections.Generic;
 using Ixvatro.ReportInterface;
-using Ixvatro.Vivid.PresentationView;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.ViewUtility;
 
 namespace Ixvatro.Vivid
 {

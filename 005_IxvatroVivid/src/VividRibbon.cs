@@ -22,7 +22,6 @@ namespace Ixvatro.Vivid
    using System.Windows.Media;
    using System.Globalization;
    using Utility;
-   using Utility.Collections;
    using DataContracts;
    using Microsoft.Office.Tools.Ribbon;
    using System.ComponentModel;

@@ -23,8 +23,6 @@ using Ixvatro.Excel.ExcelDataStore;
 using Ixvatro.ReportInterface;
 using Ixvatro.Utility.ActiveDirectory;
 using Ixvatro.Vivid.PresentationEngine;
-using Ixvatro.Vivid.PresentationView;
-using Ixvatro.Vivid.Resources;
 using Ixvatro.Vivid.Transformations;
 using Ixvatro.Vivid.Utility;
 using Point=System.Windows.Point;

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using System.Windows.Controls;
-using Ixvatro.Vivid.Utility.Application;
 using Ixvatro.Vivid.ViewModel;
 
 namespace Ixvatro.Vivid.Converters

@@ -9,7 +9,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Ixvatro.Vivid.Model;
-using Ixvatro.Vivid.ReportInterface;
 
 namespace Ixvatro.Vivid.Dialogs
 {

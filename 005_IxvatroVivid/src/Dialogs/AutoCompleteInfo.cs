@@ -5,10 +5,8 @@
  * falls back to the base rule when nothing matches.
  */
 using System;
-using ActiproSoftware.SyntaxEditor;
 using Ixvatro.Vivid.MdxLanguage;
 
-using Ixvatro.Vivid.Ribbon;
 
 namespace Ixvatro.Vivid.Dialogs
 {

@@ -8,7 +8,6 @@ namespace Ixvatro.Vivid.Dialogs
     using System.Windows.Threading;
     using Ixvatro.Utility;
     using Ixvatro.Utility.Collections;
-    using Ixvatro.Utility.Windows.Collections;
 
     using Ixvatro.Vivid.DataContracts;
     using Ixvatro.Vivid.Model;

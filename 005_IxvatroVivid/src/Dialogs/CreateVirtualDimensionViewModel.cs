@@ -11,8 +11,8 @@ namespace Ixvatro.Vivid.Dialogs
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Controls;
-    using Ixvatro.Vivid.Interface2007;
     using Ixvatro.Vivid.Model;
+    using Ixvatro.Vivid.ViewModel;
 
     /// <summary>
     /// Implements the interaction logic for the CreateVirtualDimensionView for a view model.

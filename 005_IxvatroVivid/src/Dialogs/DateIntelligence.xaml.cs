@@ -8,7 +8,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using VividDataContracts.Dialogs;
 
 namespace Ixvatro.Vivid.Dialogs
 {

@@ -25,6 +25,7 @@ namespace Ixvatro.Vivid.Dialogs
     using Ixvatro.Vivid.Transforms;
     using Ixvatro.Vivid.Utility;
     using Ixvatro.Vivid.ViewModel;
+    using PivotFieldCalculation = Ixvatro.ReportInterface.PivotFieldCalculation;
 
     public class PivotTableOverlayViewModel : INotifyPropertyChanged, IContextSensitiveHelpProvider
     {
@@ -98,13 +99,13 @@ namespace Ixvatro.Vivid.Dialogs
             this.OnPropertyChanged("RowsAndColumns");
         }
 
-        public static ObservableCollection<Ixvatro.Vivid.Utility.ContextMenuItem> CrossDrillMenuItems
+        public static ObservableCollection<Ixvatro.Vivid.ContextMenuItem> CrossDrillMenuItems
         {
             get
             {
                 // Builds the cross-drill menu root with no target item and an empty name, and
                 // exposes only its children.
-                Ixvatro.Vivid.Utility.ContextMenuItem context = CrossDrill.CreateCrossDrillMenuItems(null, string.Empty);
+                Ixvatro.Vivid.ContextMenuItem context = CrossDrill.CreateCrossDrillMenuItems(null, string.Empty);
                 return context.Children;
             }
         }
@@ -897,15 +898,15 @@ namespace Ixvatro.Vivid.Dialogs
             {
                 case "% Of Grand Total":
                 case "% of Grand Total":
-                    return PivotFieldCalculation.PercentOfGrandTotal;
+                    return PivotFieldCalculation.PercentOfTotal;
                 case "No Calculation":
-                    return PivotFieldCalculation.NoCalculation;
+                    return PivotFieldCalculation.NoAdditionalCalculation;
                 case "% Of Column Total":
                 case "% of Column Total":
-                    return PivotFieldCalculation.PercentOfAllColumn;
+                    return PivotFieldCalculation.PercentOfColumn;
                 case "% Of Row Total":
                 case "% of Row Total":
-                    return PivotFieldCalculation.PercentOfAllRow;
+                    return PivotFieldCalculation.PercentOfRow;
                 case "% Of":
                     return PivotFieldCalculation.PercentOf;
                 case "% Of Parent Row Total":
@@ -915,7 +916,7 @@ namespace Ixvatro.Vivid.Dialogs
                 case "% of Parent Column Total":
                     return PivotFieldCalculation.PercentOfParentColumn;
                 case "% Of Parent Total":
-                    return PivotFieldCalculation.PercentOfGrandTotal;
+                    return PivotFieldCalculation.PercentOfTotal;
                 case "Difference From":
                     return PivotFieldCalculation.DifferenceFrom;
                 case "% Difference From":
@@ -923,15 +924,15 @@ namespace Ixvatro.Vivid.Dialogs
                 case "Running Total In":
                     return PivotFieldCalculation.RunningTotal;
                 case "% Running Total In":
-                    return PivotFieldCalculation.PercentRunningTotal;
+                    return PivotFieldCalculation.PercentOfRunningTotal;
                 case "Rank Smallest to Largest":
                     return PivotFieldCalculation.RankAscending;
                 case "Rank Largest to Smallest":
-                    return PivotFieldCalculation.RankDecending;
+                    return PivotFieldCalculation.RankDescending;
                 case "Index":
                     return PivotFieldCalculation.Index;
                 default:
-                    return PivotFieldCalculation.NoCalculation;
+                    return PivotFieldCalculation.NoAdditionalCalculation;
             }
         }
 

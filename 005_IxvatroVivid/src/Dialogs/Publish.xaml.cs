@@ -14,10 +14,9 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Ixvatro.ReportInterface;
 using Ixvatro.Vivid.Comments;
-using VividGlobals = Ixvatro.Vivid.VividAddIn.VividGlobals;
+using VividGlobals = Ixvatro.Vivid.VividGlobals;
 using Helper = Ixvatro.Vivid.Utility.Helper;
 using Ixvatro.Excel.ExcelDataStore;
-using Ixvatro.Vivid.VividAddIn;
 using Ixvatro.Vivid.DataContracts;
 using Ixvatro.Vivid;
 using System.Windows;
@@ -174,7 +173,7 @@ namespace Ixvatro.Vivid.Dialogs
             Ixvatro.Vivid.Comments.AllCommentRoots commentRoots;
             // Looks up the comment roots of the active workbook; a missing entry is handled by the
             // null check below.
-            Ixvatro.Vivid.VividAddIn.WorkbookContext.TryGetValue(Ixvatro.Vivid.VividAddIn.VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook, out commentRoots); 
+            Ixvatro.Vivid.VividAddIn.WorkbookContext.TryGetValue(Ixvatro.Vivid.VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook, out commentRoots); 
 
             if (commentRoots != null)
             {

@@ -13,16 +13,12 @@ namespace Ixvatro.Vivid.Dialogs
     using System.Windows;
     using Ixvatro.Vivid.DataContracts;
     using System.Windows.Input;
-    using Ixvatro.Languages;
-    using Ixvatro.Languages.SqlDomDataSource;
-    using Ixvatro.Utilities.Logging;
-    using Ixvatro.Utilities;
     using System.ComponentModel;
     using System.Globalization;
     using System.Windows.Data;
     using System.Linq;
     using System.ServiceModel;
-    using Vivid.VividService;
+    using global::Vivid.VividService;
 using System.IO.Packaging;
 
     /// <summary>

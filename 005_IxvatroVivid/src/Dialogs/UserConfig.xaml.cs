@@ -9,7 +9,6 @@ namespace Ixvatro.Vivid.Dialogs
     using System.Windows.Controls;
     using System.Security.Authentication;
     using System.Windows;
-    using Ixvatro.Languages;
     using System;
 
     /// <summary>

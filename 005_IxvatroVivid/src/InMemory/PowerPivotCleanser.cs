@@ -15,7 +15,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
-using Utility;
 using Ixvatro.ReportInterface;
 
 namespace Ixvatro.Vivid.InMemory

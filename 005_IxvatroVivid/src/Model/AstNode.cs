@@ -28,11 +28,6 @@ using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.EventListener;
 using Ixvatro.Flow.FlowFramework.Model.Common;
-using Ixvatro.Vivid.Model.Authoring;
-using Ixvatro.Vivid.Model.Cubes;
-using Ixvatro.Vivid.Model.Data;
-using Ixvatro.Vivid.Model.Database;
-using Ixvatro.Vivid.Model.RelationalQuerying;
 using System.Windows;
 using System.Collections.Specialized;
 

@@ -10,9 +10,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.ReportInterface;
     using Ixvatro.Utility;
     using Ixvatro.Utility.Collections;
-    using Ixvatro.Utility.Windows.Collections;
     using Ixvatro.Vivid.DataContracts;
-    using Ixvatro.Vivid.PivotTable;
     using Excel = Microsoft.Office.Interop.Excel;
 
     /// <summary>

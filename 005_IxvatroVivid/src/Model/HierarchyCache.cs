@@ -30,11 +30,8 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;  
     using Ixvatro.Utility; 
-    using Ixvatro.Utility.CodeDom;
     using Ixvatro.Utility.ComponentModel; 
     using Ixvatro.Utility.Collections;
-    using Ixvatro.Utility.Services; 
-    using Ixvatro.Utility.ComponentModel.Warehouse;
     using System.CodeDom;
     using System.CodeDom.Compiler;
     using Microsoft.CSharp;

@@ -25,8 +25,6 @@ namespace Ixvatro.Vivid.Model {
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Flow.FlowFramework.Serialization;
     using Ixvatro.Flow.FlowFramework.Validation;
-    using Ixvatro.Model;
-    using Ixvatro.Model.Xml.Serialization;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.ComponentModel;
     

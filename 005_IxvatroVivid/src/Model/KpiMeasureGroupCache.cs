@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using Ixvatro.Utility.Collections;
-using Ixvatro.Vivid.Interfaces;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
@@ -20,7 +19,6 @@ using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using System.Xml.Schema;
 using System.Xml;
 using System.Xml.Linq;
-using Ixvatro.Utility.Framework;
 using Ixvatro.Flow.FlowFramework.Reporting;
 using Ixvatro.Vivid.Model;
 

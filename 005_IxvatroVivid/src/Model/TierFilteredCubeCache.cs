@@ -80,7 +80,7 @@ namespace Ixvatro.Vivid.Model
         public Ixvatro.Flow.FlowFramework.Utility.TierFilteredVulcanCollection<Ixvatro.Vivid.Model.DimensionCache> Dimensions { get { return _dimensions ?? (_dimensions = new TierFilteredVulcanCollection<DimensionCache>(_cubeCache.Dimensions) { Tier = Tier }); } }
         public Ixvatro.ReportInterface.Workbook Workbook { get { return _cubeCache.Workbook; } }
         public Ixvatro.ReportInterface.Worksheet Worksheet { get { return _cubeCache.Worksheet; } }
-        public Ixvatro.Vivid.Model.PivotTableManager PivotTableManager { get { return _cubeCache.PivotTableManager; } }
+        public Ixvatro.Vivid.PivotTableManager PivotTableManager { get { return _cubeCache.PivotTableManager; } }
         public int MajorVersion { get { return _cubeCache.MajorVersion; } }
         public int MinorVersion { get { return _cubeCache.MinorVersion; } }
         public int CubeFieldsCount { get { return _cubeCache.CubeFieldsCount; } }

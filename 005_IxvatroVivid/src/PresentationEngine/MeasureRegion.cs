@@ -13,8 +13,6 @@ using System.Linq;
 using System.Windows;
 using Ixvatro.ReportInterface;
 using Ixvatro.Vivid.Model;
-using Ixvatro.Vivid.ReportInterface;
-using Ixvatro.Vivid.Ribbon;
 using Ixvatro.Vivid.ViewModel;
 using Ixvatro.Vivid.Utility;
 

@@ -26,7 +26,6 @@ using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Hierarchy = Ixvatro.Vivid.Model.HierarchyCache;
 using DataGrid = System.Windows.Controls.DataGrid;
-using WPFControls;
 #endregion
 
 namespace Ixvatro.Vivid.PresentationEngine

@@ -11,13 +11,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixvatro.Vivid.DataContracts;
-using Ixvatro.Vivid.ServiceModels.Services;
-using Ixvatro.Vivid.ServiceProxies;
 using Ixvatro.ReportInterface;
-using Ixvatro.Vivid.Exceptions;
 using System.Security.Principal;
 using MessageBox = System.Windows.MessageBox;
-using Ixvatro.Vivid.Common;
 using System.Windows;
 
 namespace Ixvatro.Vivid.Security

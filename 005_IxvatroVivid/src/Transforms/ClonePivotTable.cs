@@ -6,7 +6,6 @@
 namespace Ixvatro.Vivid.Transforms
 {
     using Ixvatro.ReportInterface;
-    using Ixvatro.Vivid.Environment;
     using Ixvatro.Vivid.Transformations;
 
     public static class ClonePivotTable

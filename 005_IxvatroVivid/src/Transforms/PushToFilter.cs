@@ -8,8 +8,6 @@
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Utility;
 using Ixvatro.Vivid.Transformations;
-using Ixvatro.Vivid.Interfaces;
-using Ixvatro.Vivid.AnalysisServicesRetrieving;
 using Ixvatro.ReportInterface;
 
 namespace Ixvatro.Vivid.Transforms

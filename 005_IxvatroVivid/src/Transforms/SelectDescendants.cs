@@ -10,11 +10,9 @@
 using System;
 using System.Globalization;
 using System.Windows;
-using Ixvatro.Controls.v3.PivotTables;
 using Ixvatro.ReportInterface;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
-using Ixvatro.Vivid.PresentationView;
 using Ixvatro.Vivid.Transformations;
 using Ixvatro.Vivid.Utility;
 

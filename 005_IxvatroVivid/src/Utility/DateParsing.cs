@@ -14,7 +14,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-using Ixvatro.Languages.Ixvatro.Utility;
 
 namespace Ixvatro.Vivid.Utility
 {

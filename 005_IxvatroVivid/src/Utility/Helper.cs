@@ -54,20 +54,16 @@ using Ixvatro.Vivid.Properties;
 namespace Ixvatro.Vivid.Utility
 {
     /// <summary>
-    /// Holds only static members; being sealed with a private constructor, it can be neither
-    /// instantiated nor subclassed.
+    /// Holds only static members; being static, it can be neither instantiated nor subclassed,
+    /// and its helpers on strings, elements, workbooks and tables can be called as extensions.
     /// </summary>
-    public sealed class Helper
+    public static class Helper
     {
         /// <summary>
         /// GetSigmaField compares each PivotField.SourceName with this exact string, using ordinal
         /// case-sensitive equality, to pick out one special field of a pivot table.
         /// </summary>
         internal const string SigmaSourceName = "-2146826246";
-
-        private Helper()
-        {
-        }
 
         #region Collection Helpers
 
@@ -450,7 +446,7 @@ namespace Ixvatro.Vivid.Utility
         /// stops with null at the root or at the first ancestor that is not a UIElement, because
         /// the cast then yields null.
         /// </summary>
-        public static T FindVisualParent<T>(UIElement element) where T : UIElement
+        public static T FindVisualParent<T>(this UIElement element) where T : UIElement
         {
             UIElement parent = element;
             while (parent != null)
@@ -1133,7 +1129,7 @@ namespace Ixvatro.Vivid.Utility
             return GetLogicalParentWithInterface(LogicalTreeHelper.GetParent(child), interfaceName);
         }
 
-        public static Recordset ConvertToRecordset(DataTable inputTable)
+        public static Recordset ConvertToRecordset(this DataTable inputTable)
         {
             // Builds a disconnected client-side recordset. Columns are appended to Fields before
             // Open, because ADO only allows fields to be defined on a closed recordset; opening
@@ -1605,7 +1601,7 @@ namespace Ixvatro.Vivid.Utility
             return result;
         }
 
-        public static string GetHierarchyPath(string fullPathName)
+        public static string GetHierarchyPath(this string fullPathName)
         {
             int currIndex = 0;
             try
@@ -1633,7 +1629,7 @@ namespace Ixvatro.Vivid.Utility
             }
         }
 
-        public static string GetLevelWithHierarchyName(string fullPathName)
+        public static string GetLevelWithHierarchyName(this string fullPathName)
         {
             // Same walk as GetHierarchyPath but past three dots, so
             // '[Product].[Color].[Color].&[Red]' gives '[Product].[Color].[Color]'. A failed
@@ -1715,7 +1711,7 @@ namespace Ixvatro.Vivid.Utility
             return fullPathName.Count(character => character == '&');
         }
 
-        public static string GetMembersString(string fullPath)
+        public static string GetMembersString(this string fullPath)
         {
             // Returns everything from the first '&' to the end, so '[Date].[Year].&[2001].&[2]'
             // gives '&[2001].&[2]'. The result is null when there is no '&'; null input throws.
@@ -2162,7 +2158,7 @@ namespace Ixvatro.Vivid.Utility
         /// Writes the value in A1 of the named sheet, creating the sheet as a very hidden
         /// sheet if it does not exist yet.
         /// </summary>
-        public static void WriteValueOnHiddenSheet(Workbook workbook, string sheetName, string cellValue)
+        public static void WriteValueOnHiddenSheet(this Workbook workbook, string sheetName, string cellValue)
         {
             Worksheet newSheet = CreateNewSheetIfNecessary(workbook, sheetName);
             WriteStringInSheet(cellValue, newSheet);
@@ -2369,7 +2365,7 @@ namespace Ixvatro.Vivid.Utility
         }
 
         // NOTE : The following list is not exhaustive, as some calculations from the field are undocumented.
-        public static bool DoCalculationTypesMatch(string calculationFromField, string calculationFromHeader)
+        public static bool DoCalculationTypesMatch(this string calculationFromField, string calculationFromHeader)
         {
             // Pairs a field's calculation name with header text, using exact, case-sensitive
             // comparison: 'PercentOfRow' with '% of Row Total' is true. Any pair not listed, and

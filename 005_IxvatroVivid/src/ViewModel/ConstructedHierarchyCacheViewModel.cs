@@ -6,12 +6,9 @@
  */
 using System.ComponentModel;
 using Ixvatro.Vivid.Model;
-using Ixvatro.Vivid.UI.Dialogs;
-using Ixvatro.Warehouse.ViewModel;
 using Ixvatro.Windows.Controls.ViewModel;
 using System.Windows.Forms;
 using Ixvatro.Vivid.Dialogs;
-using Ixvatro.Vivid.UI.Design;
 using Ixvatro.Vivid.Utility;
 
 namespace Ixvatro.Vivid.ViewModel

@@ -20,14 +20,11 @@ using Ixvatro.ReportInterface;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.EventListener;
-using Ixvatro.Vivid.Commands;
 using Ixvatro.Vivid.Dialogs;
-using Ixvatro.Vivid.IntegrationInterface;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Properties;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.PivotTableManagement;
 using Ixvatro.Windows.Controls.ViewModel;
 
 namespace Ixvatro.Vivid.ViewModel

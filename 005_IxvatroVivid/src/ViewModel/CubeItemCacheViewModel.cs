@@ -18,7 +18,6 @@ namespace Ixvatro.Vivid.ViewModel
     using System.Text.RegularExpressions;
     using System.Windows;
 
-    using global::Vivid.Internal.Implementation;
     using Ixvatro.Flow.FlowFramework;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Utility.ComponentModel;

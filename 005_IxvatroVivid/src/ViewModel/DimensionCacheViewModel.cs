@@ -12,11 +12,9 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Ixvatro.Vivid.CubeItemCacheCommandObjects;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.Utility.LogWriter;
 using Ixvatro.Windows.Controls.ViewModel;
 
 namespace Ixvatro.Vivid.ViewModel

@@ -14,12 +14,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Ixvatro.ReportInterface;
-using Ixvatro.Vivid.CubeItemCacheCommandObjects;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.Utility.LogWriter;
 using Ixvatro.Windows.Controls.ViewModel;
 using MessageBox = System.Windows.Forms.MessageBox;
 

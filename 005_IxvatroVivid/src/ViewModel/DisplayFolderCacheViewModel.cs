@@ -9,9 +9,6 @@ using Ixvatro.Vivid.ViewModel;
 using System.ComponentModel;
 using Ixvatro.Windows.Controls.ViewModel;
 using System.Windows;
-using Ixvatro.Hydra.Extensions;
-using Ixvatro.Languages.Hydraulic;
-using Ixvatro.Vivid.Migration;
 
 namespace Ixvatro.Vivid.ViewModel
 {

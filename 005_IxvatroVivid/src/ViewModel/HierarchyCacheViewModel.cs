@@ -18,7 +18,6 @@ namespace Ixvatro.Vivid.ViewModel
     using System.Linq;
 
     using Ixvatro.Windows.Controls.ViewModel;
-    using Ixvatro.Vivid.Extensibility;
     using Ixvatro.Vivid.Model;
 
     #endregion Using Directives

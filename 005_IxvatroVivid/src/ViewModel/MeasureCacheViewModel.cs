@@ -13,7 +13,6 @@ using Ixvatro.Windows.Controls.ViewModel;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
-using Ixvatro.Vivid.Service;
 using Ixvatro.Vivid.Utility;
 using System;
 using System.Collections.Generic;

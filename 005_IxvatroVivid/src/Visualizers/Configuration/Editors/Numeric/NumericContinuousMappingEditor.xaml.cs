@@ -5,7 +5,6 @@
  */
 using System.Windows.Controls;
 using Ixvatro.Vivid.Visualizers.Configuration;
-using Ixvatro.Vivid.Visualizers.Mapping;
 
 namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Numeric
 {

@@ -12,7 +12,6 @@ using Ixvatro.Vivid.Utility;
 using Ixvatro.Vivid.Visualizers.Configuration;
 using Ixvatro.Vivid.Visualizers.Configuration.Editors;
 using Ixvatro.Vivid.Visualizers.Configuration.Editors.Numeric;
-using Ixvatro.Vivid.Visualizers.Configuration.PropertyEditors;
 
 namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Numeric
 {

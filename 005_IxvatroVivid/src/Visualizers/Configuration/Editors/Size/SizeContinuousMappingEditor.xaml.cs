@@ -4,7 +4,6 @@
  */
 using System.Windows.Controls;
 using Ixvatro.Vivid.Visualizers.Configuration;
-using Ixvatro.Vivid.Visualizers.Mapping;
 
 namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Size
 {

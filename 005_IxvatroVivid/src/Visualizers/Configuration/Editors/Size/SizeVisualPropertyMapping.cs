@@ -13,7 +13,6 @@ using Ixvatro.Vivid.Visualizers;
 using Ixvatro.Vivid.Visualizers.Configuration;
 using Ixvatro.Vivid.Visualizers.Configuration.Editors;
 using Ixvatro.Vivid.Visualizers.Configuration.Editors.Size;
-using Ixvatro.Vivid.Visualizers.Configuration.PropertyEditors;
 
 namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Size
 {
