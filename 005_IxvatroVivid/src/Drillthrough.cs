@@ -775,7 +775,7 @@ namespace Ixvatro.Vivid
 
             foreach (Ixvatro.ReportInterface.Slicer slicer in slicers)
             {
-                SlicerCache slicerCache = slicer.SlicerCache;
+                ReportInterface.SlicerCache slicerCache = slicer.SlicerCache;
 
                 var tableValues = slicerCache.VisibleSlicerItemsList as Array;
 

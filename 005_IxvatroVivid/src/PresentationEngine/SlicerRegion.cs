@@ -237,7 +237,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 }
 
                 SlicerCaches workbookCaches = Layout.PivotTableManager.Workbook.SlicerCaches;
-                SlicerCache cache;
+                ReportInterface.SlicerCache cache;
                 cache = slicer.AddCacheToWorkbookCaches(workbookCaches);
                 cache.Slicers.Add(Layout.PivotTableManager.Worksheet, slicer.SlicerPathName, slicer.Name, slicer.Caption, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
                 return true;
