@@ -646,12 +646,13 @@ namespace Ixvatro.Vivid
 
 
         /// <summary>
-        /// Rebuilds the static comment menu items on every right click, before the context menu
-        /// opens.
+        /// Rebuilds the static comment menu items and the pivot table transformation items on every
+        /// right click, before the context menu opens.
         /// </summary>
         private void Application_SheetBeforeRightClick(Worksheet sheet, Range target, ref bool cancel)
         {
             CreateStaticContextMenus();
+            TransformationsManager.CreateContextMenus(target);
         }
 
         /// <summary>
