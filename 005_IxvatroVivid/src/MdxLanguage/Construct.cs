@@ -1,5 +1,5 @@
 /*
- * Forms an MDX construct can take: method, property or function.
+ * Forms an MDX construct can take: method, property or function, or none for a plain keyword.
  */
 namespace Ixvatro.Vivid.MdxLanguage
 {
@@ -7,6 +7,7 @@ namespace Ixvatro.Vivid.MdxLanguage
     {
         Method,
         Property,
-        Function
+        Function,
+        None
     }
 }
