@@ -1,7 +1,7 @@
 /*
  * Stand-in for the add-in runtime's control collection of a worksheet: AddControl places a Windows
  * Forms control at a position in points under a name and returns its site; Remove takes a control
- * off by name or by instance; enumerating yields the placed controls.
+ * off by name, by instance or by site; enumerating yields the placed controls.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -12,13 +12,9 @@ namespace Microsoft.Office.Tools.Excel
     /// <summary>
     /// The Windows Forms controls on one worksheet.
     /// </summary>
-    public class ControlCollection : IEnumerable
+    internal sealed class HostControlCollection : ControlCollection
     {
-        private readonly List<ControlSite> _sites = new List<ControlSite>();
-
-        internal ControlCollection()
-        {
-        }
+        private readonly List<HostControlSite> _sites = new List<HostControlSite>();
 
         /// <summary>
         /// Places the control on the worksheet and returns the site that holds it.
@@ -26,7 +22,7 @@ namespace Microsoft.Office.Tools.Excel
         public ControlSite AddControl(Control control, double left, double top, double width, double height, string name)
         {
             control.Name = name;
-            ControlSite site = new ControlSite(this, control)
+            HostControlSite site = new HostControlSite(this, control)
                 {
                     Left = left,
                     Top = top,
@@ -58,7 +54,7 @@ namespace Microsoft.Office.Tools.Excel
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            foreach (ControlSite site in _sites.ToArray())
+            foreach (HostControlSite site in _sites.ToArray())
             {
                 yield return site.Control;
             }
