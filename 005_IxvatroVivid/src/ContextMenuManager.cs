@@ -93,13 +93,13 @@ namespace Ixvatro.Vivid
 
                 if (contextMenuItem.Children.Count == 0)
                 {
-                    var cbarMenuItem = VividGlobals.VividAddIn.CommandBars[contextMenu].Controls.AddButton(ControlType.msoControlButton);
+                    var cbarMenuItem = VividGlobals.VividAddIn.CommandBars[contextMenu].Controls.AddButton(ControlType.Button);
                     DecorateContextMenuButton(contextMenuItem, cbarMenuItem, contextMenuItem);
                     return;
                 }
 
                 // Replaces any popup stored earlier under this name.
-                Popups[contextMenuItem.Name] = VividGlobals.VividAddIn.CommandBars[contextMenu].Controls.AddPopup(ControlType.msoControlPopup);
+                Popups[contextMenuItem.Name] = VividGlobals.VividAddIn.CommandBars[contextMenu].Controls.AddPopup(ControlType.Popup);
                 Popups[contextMenuItem.Name].Caption = contextMenuItem.Caption;
                 Popups[contextMenuItem.Name].Tag = contextMenuItem.Tag;
 
@@ -168,12 +168,12 @@ namespace Ixvatro.Vivid
             {
                 if ((nestedMenu.Children == null) || (nestedMenu.Children.Count == 0))
                 {
-                    var cbarMenuItem = commandBarPopup.Controls.AddButton(ControlType.msoControlButton);
+                    var cbarMenuItem = commandBarPopup.Controls.AddButton(ControlType.Button);
                     DecorateContextMenuButton(nestedMenu, cbarMenuItem, rootItem);
                 }
                 else
                 {
-                    var cbarMenuItem = commandBarPopup.Controls.AddPopup(ControlType.msoControlPopup);
+                    var cbarMenuItem = commandBarPopup.Controls.AddPopup(ControlType.Popup);
                     cbarMenuItem.Caption = nestedMenu.Caption;
                     cbarMenuItem.Tag = nestedMenu.Tag;
 

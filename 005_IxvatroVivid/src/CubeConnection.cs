@@ -323,7 +323,7 @@ namespace Ixvatro.Vivid
             // results and the string names no locale yet.
             if (oleDbConnection.RetrieveInOfficeUILang && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("language identifier=") && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("localeidentifier="))
             {
-                connectionString += ";LocaleIdentifier=" + VividGlobals.VividAddIn.ApplicationInterface.LanguageSettings.GetLanguageId(AppLanguageId.OfficeUILanguage);
+                connectionString += ";LocaleIdentifier=" + VividGlobals.VividAddIn.ApplicationInterface.LanguageSettings.GetLanguageId(AppLanguageId.UI);
             }
 
             var fileVersion = (AssemblyFileVersionAttribute)typeof(VividRibbon).Assembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true)[0];

@@ -365,7 +365,7 @@ namespace Ixvatro.Vivid
                 worksheet.GetRange("A1").Value = String.Format(CultureInfo.CurrentCulture, "Retrieved drillthrough of {0}", newMdxQuery);
                 worksheet.GetRange("A2").Value = String.Format(CultureInfo.CurrentCulture, "Measure Group: {0} -- Expression: {1}", constituent.MeasureGroup, theExpression);
 
-                ListObject myListObject = worksheet.ListObjects.Add(ListObjectSourceType.Recordset, recordset, null, YesNoGuess.Yes, worksheet.GetRange("A3"));
+                ListObject myListObject = worksheet.ListObjects.Add(ListObjectSourceType.Query, recordset, null, YesNoGuess.Yes, worksheet.GetRange("A3"));
 
                 // Refresh is what pulls the recordset rows into the sheet.
                 myListObject.Refresh();
@@ -428,7 +428,7 @@ namespace Ixvatro.Vivid
             }
 
             lastDrillthroughSheet.GetRange("A1").Value = drillthroughWorksheetName;
-            lastDrillthroughSheet.Visible = SheetVisibility.xlSheetHidden;            
+            lastDrillthroughSheet.Visible = SheetVisibility.SheetHidden;            
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Ixvatro.Vivid.Comments
         public override string ToString()
         {
             if (this.cellRange != null)
-                return this.cellRange.GetAddress(false, false, ReferenceStyle.xlA1, null, null);
+                return this.cellRange.GetAddress(false, false, ReferenceStyle.XlA1, null, null);
             else
                 return base.ToString();
         }
@@ -105,7 +105,7 @@ namespace Ixvatro.Vivid.Comments
         {
             try
             {
-                this.cellRangeString = this.CellRange.GetAddress(true, true, ReferenceStyle.xlA1, null, null);
+                this.cellRangeString = this.CellRange.GetAddress(true, true, ReferenceStyle.XlA1, null, null);
                 this.WorksheetName = this.CellRange.Worksheet.Name;
             }
             catch (Exception)
@@ -203,7 +203,7 @@ namespace Ixvatro.Vivid.Comments
 
             try
             {
-                return c.CellRange.GetAddress(true, true, ReferenceStyle.xlA1, null, null).Equals(this.CellRange.GetAddress(true, true, ReferenceStyle.xlA1, null, null)) && c.CellRange.Worksheet.Name.Equals(this.CellRange.Worksheet.Name);
+                return c.CellRange.GetAddress(true, true, ReferenceStyle.XlA1, null, null).Equals(this.CellRange.GetAddress(true, true, ReferenceStyle.XlA1, null, null)) && c.CellRange.Worksheet.Name.Equals(this.CellRange.Worksheet.Name);
             }
             catch (Exception)
             {

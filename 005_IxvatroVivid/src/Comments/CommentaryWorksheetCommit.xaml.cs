@@ -121,7 +121,7 @@ namespace Ixvatro.Vivid.Comments
         private void CommitWorksheet()
         {
             // The sheet is hidden and protected before the attachment is made.
-            VividAddIn.CommentaryWorksheet.Visible = SheetVisibility.xlSheetHidden;
+            VividAddIn.CommentaryWorksheet.Visible = SheetVisibility.SheetHidden;
             VividAddIn.CommentaryWorksheet.Protect();
 
             // The attachment carries the sheet's name as its display name.

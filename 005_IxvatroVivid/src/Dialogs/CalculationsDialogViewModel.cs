@@ -390,7 +390,7 @@ namespace Ixvatro.Vivid.Dialogs
         {
             get
             {
-                if (_calculation.Calculation.MemberType == CalculatedMemberType.Calculation &&
+                if (_calculation.Calculation.MemberType == CalculatedMemberType.CalculatedMeasure &&
                     !(_calculation.AssociatedCubeItemCache is MeasureGroupCache))
                 {
                     return Visibility.Visible;
@@ -416,7 +416,7 @@ namespace Ixvatro.Vivid.Dialogs
         /// Dialog for a new plain calculation with no location and no DAX option.
         /// </summary>
         public CalculationsDialogViewModel(ContextManager contextManager, PivotTableEditor pte)
-            : this(contextManager, pte, CalculatedMemberType.Calculation, null, false)
+            : this(contextManager, pte, CalculatedMemberType.CalculatedMeasure, null, false)
         {
         }
 
@@ -899,7 +899,7 @@ namespace Ixvatro.Vivid.Dialogs
                     // For ordinary calculated measures, the stored Name and NameInCube become the
                     // calculation's FullyQualifiedName; real calculated members keep the entered
                     // name.
-                    if (_calculation.Calculation.MemberType == CalculatedMemberType.Calculation && !IsRealCalculatedMember)
+                    if (_calculation.Calculation.MemberType == CalculatedMemberType.CalculatedMeasure && !IsRealCalculatedMember)
                     {
                         _calculation.NameInCube = _calculation.Calculation.FullyQualifiedName;
                           _calculation.Name = _calculation.Calculation.FullyQualifiedName;

@@ -344,7 +344,7 @@ namespace Ixvatro.Vivid.Dialogs
 
                         try
                         {
-                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                             conflicting = false;
                         }
                         catch (Exception)
@@ -358,7 +358,7 @@ namespace Ixvatro.Vivid.Dialogs
                     {
                         // The first attempt passes no file name; if it throws, the same prompt
                         // loop as in the no-path case takes over.
-                        workbook.SaveAs(null, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                        workbook.SaveAs(null, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                         return true;
                     }
                     catch (Exception)
@@ -384,7 +384,7 @@ namespace Ixvatro.Vivid.Dialogs
 
                         try
                         {
-                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                             conflicting = false;
                         }
                         catch (Exception)

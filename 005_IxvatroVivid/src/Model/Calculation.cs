@@ -92,7 +92,7 @@ namespace Ixvatro.Vivid.Model {
 					// Every constructor calls InitializeAstNode first, before any property is
 					// assigned.
 					this.InitializeAstNode();
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Member;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedMember;
 					try
 					{
 						// Seeds non-null empty strings so later string operations on NonUniqueName
@@ -112,7 +112,7 @@ namespace Ixvatro.Vivid.Model {
 				public Calculation(MeasureCache measure)
 				{
 				 	this.InitializeAstNode();
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Member;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedMember;
 					Caption = measure.Caption;
 					Description = measure.Description;
 					// A server-side calculated measure with a non-empty Expression keeps that
@@ -153,7 +153,7 @@ namespace Ixvatro.Vivid.Model {
 				{
 					InitializeAstNode();
 
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Set;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedSet;
 					Caption = dimensionItem.Caption;
 					Formula = dimensionItem.NameInCube;
 					NonUniqueName = dimensionItem.NonUniqueName;
@@ -177,7 +177,7 @@ namespace Ixvatro.Vivid.Model {
 				{
 				 	InitializeAstNode();
 
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Set;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedSet;
 					Caption = namedSet.Caption;
 					Description = namedSet.Description;
 					Formula = namedSet.Formula;
@@ -193,7 +193,7 @@ namespace Ixvatro.Vivid.Model {
 				{
 					InitializeAstNode();
 
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Member;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedMember;
 					Caption = caption;
 					Formula = formula;
 					NameInCube = fullyQualifiedName;
@@ -212,7 +212,7 @@ namespace Ixvatro.Vivid.Model {
 				{
 					InitializeAstNode();
 
-					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.Member;
+					MemberType = Ixvatro.ReportInterface.CalculatedMemberType.CalculatedMember;
 					if (calculatedMember.Name.Contains("["))
 					{
 						// A bracketed name is reduced by GetMeasureNameOnly so the caption carries
@@ -311,7 +311,7 @@ namespace Ixvatro.Vivid.Model {
 						// Stays -1 unless an existing member is removed below; then it records
 						// that member's slot so the replacement can be reinserted there.
 						int index = -1;
-					if (MemberType == Ixvatro.ReportInterface.CalculatedMemberType.Member)
+					if (MemberType == Ixvatro.ReportInterface.CalculatedMemberType.CalculatedMember)
 					{
 						// RDL does not support making a calculation a set
 						Ixvatro.ReportInterface.CalculatedMember calcMember = pivotTableManager.GetCalculatedMember(FullyQualifiedName);

@@ -543,7 +543,7 @@ namespace Ixvatro.Vivid.Model
          {
             try
             {
-               if (calculatedMember.Type == CalculatedMemberType.NamedSet)
+               if (calculatedMember.Type == CalculatedMemberType.CalculatedSet)
                {
                   NamedDimensionSet namedSetCache = new NamedDimensionSet(calculatedMember, this);
                   CubeItemCache sourceNamedSetCache = sourceCubeCache.FindFromDimensions(namedSetCache.Name);
@@ -614,7 +614,7 @@ namespace Ixvatro.Vivid.Model
                   continue; //already added
                }
 
-               if (calculatedMember.Type == CalculatedMemberType.NamedSet)
+               if (calculatedMember.Type == CalculatedMemberType.CalculatedSet)
                {
                   NamedDimensionSet namedSetCache = new NamedDimensionSet(calculatedMember, this);
                   namedSetCache.AddNamedSetToDimensionLists(PivotTableManager);

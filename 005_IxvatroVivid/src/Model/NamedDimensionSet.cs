@@ -130,7 +130,7 @@ using Ixvatro.Vivid.ViewModel;
         
         public NamedDimensionSet(CubeCache cube) : this(cube as IFrameworkItem) {
             InitializeAstNode();
-            MemberType = CalculatedMemberType.NamedDimensionSet;
+            MemberType = CalculatedMemberType.CalculatedSet;
             // Any exception while blanking the name and formula is swallowed, so construction
             // still succeeds with MemberType already set.
             try {
@@ -147,7 +147,7 @@ using Ixvatro.Vivid.ViewModel;
         /// </summary>
         public NamedDimensionSet(CalculatedMember calculatedMember, CubeCache cube) : this(cube as IFrameworkItem) {
             InitializeAstNode();
-            MemberType = CalculatedMemberType.NamedDimensionSet;
+            MemberType = CalculatedMemberType.CalculatedSet;
             NonUniqueName = Helper.StripBrackets(calculatedMember.Name);
             Formula = calculatedMember.Formula;
             // Writes the backing field directly, which skips the notifying setter and leaves the
@@ -171,7 +171,7 @@ using Ixvatro.Vivid.ViewModel;
         /// </summary>
         public NamedDimensionSet(Calculation calculation, CubeCache cube) : this(cube as IFrameworkItem) {
             InitializeAstNode();
-            MemberType = CalculatedMemberType.NamedDimensionSet;
+            MemberType = CalculatedMemberType.CalculatedSet;
             NonUniqueName = calculation.NonUniqueName;
             Formula = calculation.Formula;
             _dimensionName = Helper.GetFirstDimensionNameFromMdx(Formula);
@@ -188,7 +188,7 @@ using Ixvatro.Vivid.ViewModel;
         /// </summary>
         public NamedDimensionSet(string name, string formula, string caption) {
             InitializeAstNode();
-            MemberType = CalculatedMemberType.NamedDimensionSet;
+            MemberType = CalculatedMemberType.CalculatedSet;
             NonUniqueName = name;
             Formula = formula;
             _dimensionName = Helper.GetFirstDimensionNameFromMdx(Formula);
@@ -213,7 +213,7 @@ using Ixvatro.Vivid.ViewModel;
                 // With no first dimension recorded, Name and NameInCube both become "[SET_NAME]".
                 Name = FullyQualifiedName;
                 NameInCube = Name;
-                MemberType = CalculatedMemberType.NamedDimensionSet;
+                MemberType = CalculatedMemberType.CalculatedSet;
             }
 
             // Set even when the row is null; it marks the set as defined on the server, so the

@@ -325,7 +325,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             {
                 MeasureCache cm = null;
                 CubeField cubeField = field.CubeField;
-                if (cubeField.CubeFieldSubtype == CubeFieldSubtype.Kpi_Status || cubeField.CubeFieldSubtype == CubeFieldSubtype.Kpi_Value)
+                if (cubeField.CubeFieldSubtype == CubeFieldSubtype.CubeKpiStatus || cubeField.CubeFieldSubtype == CubeFieldSubtype.CubeKpiValue)
                 {
                     foreach (var measrue in Items)
                     {
@@ -383,27 +383,27 @@ namespace Ixvatro.Vivid.PresentationEngine
             // -0.01, and a five-icon set also gets 0.01 and 0.5 on criteria 4 and 5, giving the
             // cut points -0.5, -0.01, 0.01 and 0.5. All four use the same operator code.
             IconCriterion iconCriterion = iconSetInt2.IconCriteria[2];
-            iconCriterion.Type = ConditionValueTypes.xlConditionValueNumber;
+            iconCriterion.Type = ConditionValueTypes.Number;
             iconCriterion.Value = -.5;
             iconCriterion.Operator = 7;
 
 
             IconCriterion iconCriterion2 = iconSetInt2.IconCriteria[3];
-            iconCriterion2.Type = ConditionValueTypes.xlConditionValueNumber;
+            iconCriterion2.Type = ConditionValueTypes.Number;
             iconCriterion2.Value = -.01;
             iconCriterion2.Operator = 7;
 
             if(numberOfCriterion>3 )
             {
                 IconCriterion iconCriterion3 = iconSetInt2.IconCriteria[4];
-                iconCriterion3.Type = ConditionValueTypes.xlConditionValueNumber;
+                iconCriterion3.Type = ConditionValueTypes.Number;
                 iconCriterion3.Value = .01;
                 iconCriterion3.Operator = 7;
 
                 if (numberOfCriterion > 4 )
                 {
                     IconCriterion iconCriterion4 = iconSetInt2.IconCriteria[5];
-                    iconCriterion4.Type = ConditionValueTypes.xlConditionValueNumber;
+                    iconCriterion4.Type = ConditionValueTypes.Number;
                     iconCriterion4.Value = .5;
                     iconCriterion4.Operator = 7;
                 }
@@ -431,42 +431,42 @@ namespace Ixvatro.Vivid.PresentationEngine
             {
                 case "Traffic Light":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.AllShapesThreeTrafficLightsUnrimmed];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3TrafficLights1];
                 case "Road Signs":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.AllShapesRoadSignsNoTextShowIconOnly];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3Signs];
                 case "Gauge - Ascending":
                     numberOfCriterion = 5;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.DirectionalRedtoBlackNoCircles];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon4RedToBlack];
                 case "Gauge - Descending":
                     numberOfCriterion = 5;
                     isReverse = true;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.DirectionalRedtoBlackNoCircles];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon4RedToBlack];
                 case "Thermometer":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.IndicatorsColorfuleThreeSymbolsCircled];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3Symbols];
                 case "Cylinder":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.IndicatorsColorfuleThreeSymbolsCircled];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3Symbols];
                 case "Faces":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.IndicatorsColorfuleThreeSymbolsCircled];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3Symbols];
                 case "Variance Arrow":
                     numberOfCriterion = 3;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.ColoredArrowsThreeArrowsCircleUnrimmed];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon3Arrows];
                 case "Standard Arrow":
                     numberOfCriterion = 5;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.ShadedArrowsRedToBlackFiveArrows];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon5Arrows];
                 case "Status Arrow - Descending":
                     isReverse = true;
                     numberOfCriterion = 5;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.ShadedArrowsRedToBlackFiveArrowsGray];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon5ArrowsGray];
                 case "Status Arrow - Ascending":
                     numberOfCriterion = 5;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.ShadedArrowsRedToBlackFiveArrowsGray];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon5ArrowsGray];
                 default:
                     numberOfCriterion = 5;
-                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.DirectionalRedtoBlackNoCircles];
+                    return VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.IconSets[IconSetImages.Icon4RedToBlack];
             }
         }
 

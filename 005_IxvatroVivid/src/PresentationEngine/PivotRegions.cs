@@ -399,7 +399,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             }
 
             // Fields on columns are left as they are
-            if (pivotField.Orientation == PivotFieldOrientation.xlColumnField)
+            if (pivotField.Orientation == PivotFieldOrientation.ColumnField)
             {
                 return;
             }
@@ -838,7 +838,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 {
                     pivotTableExcel.ManualUpdate = true;
                     // Moves the field into the filter area before any filter values are written.
-                    cubeField.Orientation = PivotFieldOrientation.xlPageField;
+                    cubeField.Orientation = PivotFieldOrientation.PageField;
 
                     // RI hack.
                     pivotTableExcel.ManualUpdate = true;

@@ -469,7 +469,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                     // ManualUpdate is set again around each orientation change. A field that
                     // throws is skipped, and the loop goes on with the next one.
                     targetTable.ManualUpdate = true;
-                    field.CubeField.Orientation = PivotFieldOrientation.xlHidden;
+                    field.CubeField.Orientation = PivotFieldOrientation.Hidden;
                     targetTable.ManualUpdate = true;
                 }
                 catch (Exception)

@@ -75,13 +75,13 @@ namespace Ixvatro.Vivid.PresentationEngine
         switch (RegionType)
         {
           case RegionType.Row:
-            return PivotFieldOrientation.Row;
+            return PivotFieldOrientation.RowField;
           case RegionType.Column:
-            return PivotFieldOrientation.Column;
+            return PivotFieldOrientation.ColumnField;
           case RegionType.Filter:
-            return PivotFieldOrientation.Page;
+            return PivotFieldOrientation.PageField;
           case RegionType.Measure:
-            return PivotFieldOrientation.Data;
+            return PivotFieldOrientation.DataField;
           default:
             throw new NotSupportedException("Region type is incorrect");
         }
@@ -335,7 +335,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             namedSet.Formula = result;
             Layout.PivotTableManager.AddCalculatedMemberToUnderlyingPivotTable(namedSet.Name, 
                                                                                namedSet.Formula, 
-                                                                               CalculatedMemberType.NamedSet, 
+                                                                               CalculatedMemberType.CalculatedSet, 
                                                                                namedSet.NonUniqueName);
             namedSet.NamedDimensionSet.DateIntelligenceInitializedThisSession = true;
           }
@@ -1141,7 +1141,7 @@ namespace Ixvatro.Vivid.PresentationEngine
       // rather than per-level lists.
       if (hierarchy.NumberOfVisibleItems == 1 &&
           (cubeField.Orientation == PivotFieldOrientation.Hidden ||
-           cubeField.Orientation == PivotFieldOrientation.Page))
+           cubeField.Orientation == PivotFieldOrientation.PageField))
       {
         foreach (var level in hierarchy.Levels)
         {

@@ -63,10 +63,10 @@ namespace Ixvatro.Vivid.PresentationEngine
                 switch (this.RegionType)
                 {
                     case RegionType.Row:
-                        targetFieldOrientation = PivotFieldOrientation.PivotRowField;
+                        targetFieldOrientation = PivotFieldOrientation.RowField;
                         break;
                     case RegionType.Column:
-                        targetFieldOrientation = PivotFieldOrientation.PivotColumnField;
+                        targetFieldOrientation = PivotFieldOrientation.ColumnField;
                         break;
                     default:
                         throw new ArgumentException("Region type is incorrect");
@@ -124,7 +124,7 @@ namespace Ixvatro.Vivid.PresentationEngine
 
                         // Only the PivotHierarchy subtype gets the drill-down and visible-item
                         // sync; other subtypes just get their orientation.
-                        if (matchingCubeField.CubeFieldSubtype == CubeFieldSubtype.PivotHierarchy)
+                        if (matchingCubeField.CubeFieldSubtype == CubeFieldSubtype.CubeHierarchy)
                         {
                             SyncDrillDownOverlayItemsInPivotTable(pivotTable, dimensionItemCache, matchingCubeField);
                             DimensionItemRegion.PopulateVisibleItemsIntoPivotTable(dimensionItemCache, matchingCubeField);

@@ -2250,7 +2250,7 @@ namespace Ixvatro.Vivid.Utility
                         VividGlobals.VividAddIn.ContextManager.RemoveSheetActiveHandler();
                         newSheet =
                             workbook.Sheets.Add(null, null, 1, SheetType.Worksheet) as Worksheet;
-                        newSheet.Visible = SheetVisibility.VeryHidden;
+                        newSheet.Visible = SheetVisibility.SheetVeryHidden;
 
                         newSheet.Name = sheetName;
 

@@ -1793,7 +1793,7 @@ namespace Ixvatro.Vivid.ViewModel
                 CubeItemCacheViewModel clickTreeNodeParent = SelectedItemParent;
 
                 CubeItemCache pteLocation = Helper.LocationInPteToInsert(clickTreeNode.CubeItemCache, clickTreeNodeParent == null ? null : clickTreeNodeParent.CubeItemCache);
-                WpfHost wh = new WpfHost("AddNamedSetWindow", "Named Set Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.NamedSet, pteLocation, false, false)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                WpfHost wh = new WpfHost("AddNamedSetWindow", "Named Set Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, pteLocation, false, false)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 Helper.ShowFormAsExcelChild(wh, false);
             }
             catch (Exception)
@@ -1846,7 +1846,7 @@ namespace Ixvatro.Vivid.ViewModel
                     uniqueName = clickTreeNode.Name;
                 }
 
-                WpfHost wh = new WpfHost("AddCalculatedMemberWindow", "Calculated Member Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, uniqueName, false, false, true)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                WpfHost wh = new WpfHost("AddCalculatedMemberWindow", "Calculated Member Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, uniqueName, false, false, true)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 Helper.ShowFormAsExcelChild(wh, false);
             }
             catch (Exception)
@@ -1885,7 +1885,7 @@ namespace Ixvatro.Vivid.ViewModel
             CubeItemCacheViewModel clickTreeNode = SelectedItem;
             CubeItemCacheViewModel clickTreeNodeParent = SelectedItemParent;
             CubeItemCache pteLocation = Helper.LocationInPteToInsert(clickTreeNode.CubeItemCache, clickTreeNodeParent == null ? null : clickTreeNodeParent.CubeItemCache);
-            WpfHost wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, pteLocation, false, IsVertipaq)), true, 0.85);
+            WpfHost wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, pteLocation, false, IsVertipaq)), true, 0.85);
             Helper.ShowFormAsExcelChild(wh, false);
         }
         #endregion
@@ -2135,7 +2135,7 @@ namespace Ixvatro.Vivid.ViewModel
 
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, calcView.Calculation, null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, calcView.Calculation, null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 DimensionItemCacheViewModel nsd = SelectedItem as DimensionItemCacheViewModel;
@@ -2146,7 +2146,7 @@ namespace Ixvatro.Vivid.ViewModel
                         new CalculationViewModel(new Calculation(nsd.DimensionItemCache), null, null));
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.NamedSet, calc2.Calculation, null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, calc2.Calculation, null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 if (calc == null && nsd == null)

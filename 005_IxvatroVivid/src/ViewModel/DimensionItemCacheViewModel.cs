@@ -435,7 +435,7 @@ namespace Ixvatro.Vivid.ViewModel
             var calculationWindow = new WpfHost(
                 "vividCalculationsWindow",
                 "Vivid Named Set Editor", 
-                new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, pivotTableEditor, CalculatedMemberType.NamedSet, calcViewModel.Calculation, parent, true, Cube.IsVertipaq)),
+                new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, pivotTableEditor, CalculatedMemberType.CalculatedSet, calcViewModel.Calculation, parent, true, Cube.IsVertipaq)),
                 true,
                 0.85);
 

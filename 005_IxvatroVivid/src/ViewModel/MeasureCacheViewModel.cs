@@ -785,7 +785,7 @@ namespace Ixvatro.Vivid.ViewModel
             // item; a null parent is passed through as null.
             CalculationsDialogViewModel cdvm = new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager,
                 pivotTableEditor,                       //pivot table editor for dialog
-                CalculatedMemberType.Member,            //Edit Measure uses logic optimized for a Measure
+                CalculatedMemberType.CalculatedMember,            //Edit Measure uses logic optimized for a Measure
                 calc.Calculation,                       //Pass "this" measure on to Edit Measures
                 Helper.LocationInPteToInsert(this.CubeItemCache, selectedItemParent == null ? null : selectedItemParent.CubeItemCache),
                 true,                                   //Layout -- i.e. don't open existing cal, rather open foreground one from which edit was launched

@@ -1181,7 +1181,7 @@ namespace Ixvatro.Vivid.VividAddIns
             {
                 workSheet = workbook.Sheets.Add() as Worksheet;
                 // A very hidden sheet cannot be unhidden from the normal Excel sheet menu.
-                workSheet.Visible = SheetVisibility.xlSheetVeryHidden;
+                workSheet.Visible = SheetVisibility.SheetVeryHidden;
                 workSheet.Name = "GLAASUserNamesAndReports";
             }
             
