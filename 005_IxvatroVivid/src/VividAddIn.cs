@@ -730,7 +730,7 @@ namespace Ixvatro.Vivid
         }
 
         /// <summary>
-        /// Finds the types in this assembly whose namespace is exactly "VividAddIns" and that
+        /// Finds the types in this assembly whose namespace is exactly "Ixvatro.Vivid.VividAddIns" and that
         /// implement an interface whose full name matches. Each one is created through its
         /// parameterless constructor and initialised. Only the count is returned, and an exception
         /// from construction or initialisation propagates to the caller.
@@ -743,9 +743,9 @@ namespace Ixvatro.Vivid
 
             foreach (var type in list)
             {
-                if (type.Namespace == "VividAddIns")
+                if (type.Namespace == "Ixvatro.Vivid.VividAddIns")
                 {
-                    if (type.FindInterfaces(((typeObj, criteriaObj) => typeObj.ToString() == criteriaObj.ToString()), "VividAddIns.IVividAddIn").Length > 0)
+                    if (type.FindInterfaces(((typeObj, criteriaObj) => typeObj.ToString() == criteriaObj.ToString()), "Ixvatro.Vivid.VividAddIns.IVividAddIn").Length > 0)
                     {
                         IVividAddIn newInstance = (IVividAddIn)Activator.CreateInstance(type);
                         newInstance.AddInInitialize();
