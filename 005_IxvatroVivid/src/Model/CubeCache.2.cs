@@ -747,6 +747,13 @@ namespace Ixvatro.Vivid.Model
       #endregion
 
       /// <summary>
+      /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+      /// of the class may implement them, and without one the calls do nothing.
+      /// </summary>
+      partial void _measures_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+      partial void _dimensions_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+      /// <summary>
       /// Routes changes to the two root collections by the PropertyName given to them in
       /// InitializeAstNode, then always lets the base class see the change too.
       /// </summary>

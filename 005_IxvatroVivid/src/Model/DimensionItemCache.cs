@@ -241,6 +241,12 @@ namespace Ixvatro.Vivid.Model
         
         // Notification of collection change.
         
+        /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _visibleItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
         public override void NotifyCollectionPropertyChanged(object sender, string propertyName, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             // The collection was created with PropertyName "VisibleItems", so its change events

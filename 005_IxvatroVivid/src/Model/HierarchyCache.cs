@@ -1236,6 +1236,12 @@ namespace Ixvatro.Vivid.Model
         #endregion
         #region "Property Change Methods"
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _levels_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Change notifications for Levels go to _levels_CollectionChanged first; every property,
         /// Levels included, then still reaches the base handler.
         /// </summary>

@@ -1065,6 +1065,13 @@ namespace Ixvatro.Vivid.Model
         }
 
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _visibleLevelItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _drilledDownMembers_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Matches the PropertyName values given to the two collections in InitializeAstNode and
         /// runs their handlers before the base handling.
         /// </summary>

@@ -769,6 +769,12 @@ namespace Ixvatro.Vivid.Model
         }
 
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _members_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Changes raised by the Members collection carry the name given it in InitializeAstNode,
         /// so they reach _members_CollectionChanged here before the base handling.
         /// </summary>

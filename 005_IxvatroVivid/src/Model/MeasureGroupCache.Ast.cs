@@ -132,6 +132,13 @@ namespace Ixvatro.Vivid.Model
         }
         
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _drillthroughColumnList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _dimensions_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Routes list change notifications by property name to the matching list handler, then
         /// always lets the base class handle them too. Names that match neither list go only to the
         /// base.

@@ -348,6 +348,17 @@ namespace Ixvatro.Vivid.Model
         #region Properties Support Methods
 
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _rowLayout_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _columnLayout_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _filterLayout_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _slicerLayout_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _valuesLayout_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _allFields_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Notifies the <see cref="TableLayout" /> of a collection valued property change.
         /// </summary>
         /// <param name="sender">The object reporting the collection valued property change.</param>

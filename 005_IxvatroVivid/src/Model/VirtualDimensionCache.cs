@@ -52,6 +52,12 @@ namespace Ixvatro.Vivid.Model
 
         #region AST Copy
         /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _virtualChildren_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+        /// <summary>
         /// Routes VirtualChildren changes to their collection handler before the base class sees
         /// the notification; the string must match the PropertyName given to the list in
         /// InitializeAstNode.

@@ -848,6 +848,12 @@ namespace Ixvatro.Vivid.Model{
 
 		#region Collection CollectionChanged Handlers
 		/// <summary>
+		/// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+		/// of the class may implement them, and without one the calls do nothing.
+		/// </summary>
+		partial void _children_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
+		/// <summary>
 		/// Sends change notices from the Children collection to _children_CollectionChanged. The
 		/// base class then handles the notice for every property name, Children included.
 		/// </summary>
