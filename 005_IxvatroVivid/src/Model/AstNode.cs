@@ -27,7 +27,7 @@ using Ixvatro.Utility.Common;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.EventListener;
-using Ixvatro.Flow.FlowFramework.Model.Common;
+using Ixvatro.Utility.Graph;
 using System.Windows;
 using System.Collections.Specialized;
 
@@ -524,6 +524,15 @@ namespace Ixvatro.Vivid.Model
                 definedItems.Add(userDefinedItem);
             }
             return definedItems;
+        }
+
+        /// <summary>
+        /// Walks the nodes below this one breadth first, with DefinedAstNodes as the child selector,
+        /// so each node's override of DefinedAstNodes decides what counts as a successor.
+        /// </summary>
+        public IEnumerable<IFrameworkItem> AllDefinedSuccessors()
+        {
+            return new GraphEnumerable<IFrameworkItem, IFrameworkItem>(this, GraphSearchAlgorithm.BreadthFirst, item => item.DefinedAstNodes());
         }
 
         /// <summary>

@@ -20,16 +20,15 @@ using System.Globalization;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
+using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.ComponentModel;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Ixvatro.Flow.FlowFramework.Model.TypeHierarchy;
 using System.Linq.Expressions;
 using System.Xml.Linq;
 using Ixvatro.Utility.Collections;
-using TypeHelper = Ixvatro.Utility.TypeHelper;
 using Ixvatro.Flow.FlowFramework.Engine;
 
 #pragma warning disable 109

@@ -25,7 +25,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.Xml;
     using Ixvatro.Flow.FlowFramework.Markup;
-    using Ixvatro.Flow.FlowFramework.Model.Expression;
+    using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
     using System.Data.SqlTypes;
     using Ixvatro.Utility.Collections;
     

@@ -21,6 +21,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Utility;
 using Ixvatro.Flow.FlowFramework.Markup;
+using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.ComponentModel;

@@ -25,7 +25,6 @@ namespace Ixvatro.Vivid.Model
     using System.Collections;  
     using System.Reflection; 
     using Ixvatro.Flow.FlowFramework.Model;
-    using Ixvatro.Flow.FlowFramework.Specification;
     using Ixvatro.Flow.FlowFramework.Markup; 
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;  

@@ -15,6 +15,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.Markup;
+    using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Engine;

@@ -16,14 +16,11 @@ namespace Ixvatro.Vivid.Model {
     using System.Xml.Linq;
     using Ixvatro;
     using Ixvatro.Flow.FlowFramework;
-    using Ixvatro.Flow.FlowFramework.Custom;
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
-    using Ixvatro.Flow.FlowFramework.Exceptions;
     using Ixvatro.Flow.FlowFramework.Markup;
     using Ixvatro.Flow.FlowFramework.Model;
-    using Ixvatro.Flow.FlowFramework.Serialization;
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.ComponentModel;

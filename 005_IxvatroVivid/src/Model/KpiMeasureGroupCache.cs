@@ -14,12 +14,10 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
-using Ixvatro.Flow.FlowFramework.Engine.Xml;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using System.Xml.Schema;
 using System.Xml;
 using System.Xml.Linq;
-using Ixvatro.Flow.FlowFramework.Reporting;
 using Ixvatro.Vivid.Model;
 
 namespace Ixvatro.Vivid.Model

@@ -23,6 +23,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.ReportInterface;
     using Ixvatro.Flow.FlowFramework.Engine;
 	using Ixvatro.Flow.FlowFramework.Markup;
+	using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 	using Ixvatro.Flow.FlowFramework.Model;
 	using Ixvatro.Flow.FlowFramework.Validation;
 	using Ixvatro.Utility.Xml;

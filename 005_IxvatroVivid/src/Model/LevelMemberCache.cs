@@ -23,6 +23,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using EngineUtility = Ixvatro.Flow.FlowFramework.Engine.Utility;
 using Ixvatro.Flow.FlowFramework.Markup;
+using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;

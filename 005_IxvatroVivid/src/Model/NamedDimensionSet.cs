@@ -19,6 +19,7 @@ namespace Ixvatro.Vivid.Model {
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Markup;
+    using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.Collections;
