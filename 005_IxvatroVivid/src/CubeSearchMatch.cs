@@ -40,8 +40,8 @@ namespace Ixvatro.Vivid
         public string Folder { get; private set; }
 
         /// <summary>
-        /// Gets the kind of item: "Measure", "Calculated Measure", "Dimension", "Attribute",
-        /// "Hierarchy", "Level", "KPI", "Named Set", "Member", "Calculated Member" or "Property".
+        /// Gets the kind of item: "Measure", "Dimension", "Attribute", "Hierarchy", "Level", "KPI",
+        /// "Named Set", "Member" or "Property".
         /// </summary>
         public string SearchMatchType { get; private set; }
     }

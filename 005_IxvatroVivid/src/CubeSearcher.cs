@@ -1,8 +1,8 @@
 /*
  * Searches a cube's metadata for the ribbon's search box. In the field list scope it looks at the
- * captions of measures, dimensions, hierarchies, levels, KPIs and named sets; in the dimension data
- * scope at the captions of the members of every level, and, when asked, at their member property
- * values. A folder name limits the dimension data search to the hierarchy with that unique name or
+ * captions of measures, dimensions, hierarchies and levels and the names of KPIs and named sets; in
+ * the dimension data scope at the captions of the members of every level, and, when asked, at
+ * their names, the key property that may differ from the caption. A folder name limits the dimension data search to the hierarchy with that unique name or
  * caption. A caption matches when it contains the search text, or, for an exact match search,
  * equals it; case is ignored either way.
  */
@@ -31,7 +31,7 @@ namespace Ixvatro.Vivid
         /// <param name="scope">The field list or the dimension data.</param>
         /// <param name="terms">The text to look for.</param>
         /// <param name="exactMatch">True when a caption must equal the text rather than contain it.</param>
-        /// <param name="searchMemberProperties">True when member property values are searched too.</param>
+        /// <param name="searchMemberProperties">True when member names (their key property) are searched too.</param>
         /// <param name="folder">The unique name or caption of the only hierarchy to search, or null for all.</param>
         public CubeSearcher(CubeDef cube, CubeSearchScope scope, string terms, bool exactMatch, bool searchMemberProperties, string folder)
         {
@@ -67,8 +67,7 @@ namespace Ixvatro.Vivid
             {
                 if (IsMatch(measure.Caption))
                 {
-                    matches.Add(new CubeSearchMatch(measure.Caption, measure.UniqueName, measure.Description, measure.DisplayFolder,
-                        string.IsNullOrEmpty(measure.Expression) ? "Measure" : "Calculated Measure"));
+                    matches.Add(new CubeSearchMatch(measure.Caption, measure.UniqueName, string.Empty, string.Empty, "Measure"));
                 }
             }
 
@@ -91,7 +90,7 @@ namespace Ixvatro.Vivid
                     {
                         if (IsMatch(level.Caption))
                         {
-                            matches.Add(new CubeSearchMatch(level.Caption, level.UniqueName, level.Description, hierarchy.Caption, "Level"));
+                            matches.Add(new CubeSearchMatch(level.Caption, level.UniqueName, string.Empty, hierarchy.Caption, "Level"));
                         }
                     }
                 }
@@ -99,18 +98,18 @@ namespace Ixvatro.Vivid
 
             foreach (Kpi kpi in _cube.Kpis)
             {
-                if (IsMatch(kpi.Caption))
+                if (IsMatch(kpi.Name))
                 {
-                    // A KPI's value is reached through the measure named after its caption.
-                    matches.Add(new CubeSearchMatch(kpi.Caption, "[Measures].[" + kpi.Caption + "]", kpi.Description, kpi.DisplayFolder, "KPI"));
+                    // A KPI's value is reached through the measure named after it.
+                    matches.Add(new CubeSearchMatch(kpi.Name, "[Measures].[" + kpi.Name + "]", string.Empty, string.Empty, "KPI"));
                 }
             }
 
             foreach (NamedSet namedSet in _cube.NamedSets)
             {
-                if (IsMatch(namedSet.Caption))
+                if (IsMatch(namedSet.Name))
                 {
-                    matches.Add(new CubeSearchMatch(namedSet.Caption, "[" + namedSet.Name + "]", namedSet.Description, namedSet.DisplayFolder, "Named Set"));
+                    matches.Add(new CubeSearchMatch(namedSet.Name, "[" + namedSet.Name + "]", string.Empty, string.Empty, "Named Set"));
                 }
             }
         }
@@ -128,16 +127,17 @@ namespace Ixvatro.Vivid
 
                     foreach (Level level in hierarchy.Levels)
                     {
-                        foreach (Member member in level.GetMembers())
+                        foreach (Member member in AllMembers(level))
                         {
                             if (IsMatch(member.Caption))
                             {
-                                matches.Add(new CubeSearchMatch(member.Caption, member.UniqueName, member.Description, hierarchy.Caption,
-                                    member.Type == MemberTypeEnum.Formula ? "Calculated Member" : "Member"));
+                                matches.Add(new CubeSearchMatch(member.Caption, member.UniqueName, string.Empty, hierarchy.Caption, "Member"));
                             }
-                            else if (_searchMemberProperties && IsPropertyMatch(member))
+                            else if (_searchMemberProperties && IsMatch(member.Name))
                             {
-                                matches.Add(new CubeSearchMatch(member.Caption, member.UniqueName, member.Description, hierarchy.Caption, "Property"));
+                                // The member's name is its key property, which may differ from
+                                // the caption shown.
+                                matches.Add(new CubeSearchMatch(member.Caption, member.UniqueName, string.Empty, hierarchy.Caption, "Property"));
                             }
                         }
                     }
@@ -145,17 +145,26 @@ namespace Ixvatro.Vivid
             }
         }
 
-        private bool IsPropertyMatch(Member member)
+        /// <summary>
+        /// Reads a level's members a page at a time, until a page comes back short.
+        /// </summary>
+        private static IEnumerable<Member> AllMembers(Level level)
         {
-            foreach (MemberProperty property in member.MemberProperties)
+            const long pageSize = 1000;
+            for (long start = 0; ; start += pageSize)
             {
-                if (property.Value != null && IsMatch(property.Value.ToString()))
+                int count = 0;
+                foreach (Member member in level.GetMembers(start, pageSize))
                 {
-                    return true;
+                    count++;
+                    yield return member;
+                }
+
+                if (count < pageSize)
+                {
+                    yield break;
                 }
             }
-
-            return false;
         }
 
         private bool IsMatch(string caption)

@@ -1006,11 +1006,11 @@ namespace Ixvatro.Vivid
                 var cubeFieldList = new List<string>();
                 try
                 {
-                    foreach (Excel.CubeField field in _pivotTable.CubeFields)
+                    foreach (Excel.CubeField @field in _pivotTable.CubeFields)
                     {
-                        if (field.CubeFieldType == Excel.CubeFieldType.xlHierarchyField && field.Orientation != Excel.PivotFieldOrientation.xlHidden)
+                        if (@field.CubeFieldType == Excel.CubeFieldType.Hierarchy && @field.Orientation != Excel.PivotFieldOrientation.Hidden)
                         {
-                            cubeFieldList.Add(field.Name);
+                            cubeFieldList.Add(@field.Name);
                         }
                     }
                 }
@@ -1079,7 +1079,7 @@ namespace Ixvatro.Vivid
                     var field = _pivotTable.CubeFields[fullyQualifiedName];
                     if (field != null)
                     {
-                        field.Orientation = Excel.PivotFieldOrientation.xlHidden;
+                        field.Orientation = Excel.PivotFieldOrientation.Hidden;
                     }
                 }
                 catch (System.Exception)
@@ -1161,7 +1161,7 @@ namespace Ixvatro.Vivid
             {
                 var calculatedMember = _pivotTable.CalculatedMembers.Add(fullyQualifiedName, formula, System.Reflection.Missing.Value, memberType);
 
-                if (memberType == Excel.CalculatedMemberType.xlCalculatedSet)
+                if (memberType == Excel.CalculatedMemberType.CalculatedSet)
                 {
                     _pivotTable.CubeFields.AddSet(fullyQualifiedName, optionalName);
                 }
@@ -1437,7 +1437,7 @@ namespace Ixvatro.Vivid
                 {
                     foreach (Excel.PivotCell pivotCell in cell.PivotCell.PivotColumnLine.PivotLineCells)
                     {
-                        if (pivotCell.PivotCellType != Excel.PivotCellType.xlPivotCellSubtotal)
+                        if (pivotCell.PivotCellType != Excel.PivotCellType.PivotCellSubtotal)
                         {
                             labels.ColumnLabels.Add(pivotCell.PivotItem.Name, pivotCell.PivotItem);                            
                         }
@@ -1572,14 +1572,14 @@ namespace Ixvatro.Vivid
                     manager = pivotTableManager;
                 }
 
-                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.xlExternal,
+                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.External,
                                                                                                                manager._pivotTable.PivotCache().WorkbookConnection,
-                                                                                                               Excel.PivotTableVersionList.xlPivotTableVersion12);
+                                                                                                               Excel.PivotTableVersionList.PivotTableVersion12);
                var pivot = pvCache.CreatePivotTable
                     (pivotTableSheet.GetRange(pivotTableCellCoordinate, "A1"),
                     pivotTableName,
                     null,
-                    Excel.PivotTableVersionList.xlPivotTableVersion12);
+                    Excel.PivotTableVersionList.PivotTableVersion12);
 
                 if (pivot != null)
                 {
@@ -1613,21 +1613,21 @@ namespace Ixvatro.Vivid
                     manager = pivotTableManager;
                 }
 
-                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.xlExternal, null,
-                                                                                                               Excel.PivotTableVersionList.xlPivotTableVersion12);
+                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.External, null,
+                                                                                                               Excel.PivotTableVersionList.PivotTableVersion12);
 
                 pvCache.Connection = "OLEDB;" + manager.PivotTableAdomdConnection.ConnectionString;
 
                 pvCache.MaintainConnection = true;
 
                 pvCache.CommandText = manager.CubeDef.Name;
-                pvCache.CommandType = Excel.CmdType.xlCmdCube;
+                pvCache.CommandType = Excel.CmdType.CmdCube;
                 
                 var pivotToReinitializeAfterConnectionRefreshed = pivotTableSheet.PivotTables.Add(pvCache,
                                                                                                     manager.Worksheet.GetRange(pivotTableCellCoordinate, "A1"),
                                                                                                     pivotTableName,
                                                                                                     null,
-                                                                                                    Excel.PivotTableVersionList.xlPivotTableVersion12);
+                                                                                                    Excel.PivotTableVersionList.PivotTableVersion12);
 
                 return pivotToReinitializeAfterConnectionRefreshed;
             }
@@ -1692,7 +1692,7 @@ namespace Ixvatro.Vivid
             return PivotTableManager.ChangeFieldVisibleItems(cubeField, values, levelName, orientation, true);
         }
 
-        public static bool ChangeFieldVisibleItems(Excel.CubeField cubeField, string[] values, string levelName, Excel.PivotFieldOrientation? orientation)
+        public static bool ChangeFieldVisibleItems(Excel.CubeField cubeField, string[] values, string levelName = null, Excel.PivotFieldOrientation? orientation = null)
         {
             return PivotTableManager.ChangeFieldVisibleItems(cubeField, values, levelName, orientation, false);
         }
@@ -1740,7 +1740,7 @@ namespace Ixvatro.Vivid
                 {
                     var pivotField = PivotTableManager.GetPivotField(pivotFields, levelName);
 
-                    if (cubeField.Orientation == Excel.PivotFieldOrientation.xlHidden && orientation != null)
+                    if (cubeField.Orientation == Excel.PivotFieldOrientation.Hidden && orientation != null)
                     {
                         cubeField.Orientation = orientation.Value;
                     }
@@ -1871,9 +1871,9 @@ namespace Ixvatro.Vivid
                 pivotField.EnableItemSelection = true;
             }
 
-            if (cubeField.Orientation == Excel.PivotFieldOrientation.xlHidden)
+            if (cubeField.Orientation == Excel.PivotFieldOrientation.Hidden)
             {
-                cubeField.Orientation = Excel.PivotFieldOrientation.xlPageField;
+                cubeField.Orientation = Excel.PivotFieldOrientation.PageField;
             }
             try
             {
@@ -1910,9 +1910,9 @@ namespace Ixvatro.Vivid
 
                 // Measures go to the data area. A plain hierarchy name with no "&" is left
                 // unchanged, yet still returns true.
-                if (cubeField.CubeFieldType == Excel.CubeFieldType.xlMeasure)
+                if (cubeField.CubeFieldType == Excel.CubeFieldType.Measure)
                 {
-                    cubeField.Orientation = Excel.PivotFieldOrientation.xlDataField;
+                    cubeField.Orientation = Excel.PivotFieldOrientation.DataField;
                 }
 
                 return true;

@@ -13,6 +13,7 @@ using Ixvatro.Vivid.Comments;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.ViewModel;
+using FilterState = Ixvatro.Vivid.Comments.FilterState;
 
 namespace Ixvatro.Vivid.Converters
 {

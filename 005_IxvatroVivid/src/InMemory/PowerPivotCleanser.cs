@@ -15,6 +15,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
+using CustomXmlPart = DocumentFormat.OpenXml.Packaging.CustomXmlPart;
 using Ixvatro.ReportInterface;
 
 namespace Ixvatro.Vivid.InMemory

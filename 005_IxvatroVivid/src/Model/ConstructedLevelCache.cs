@@ -44,11 +44,11 @@ namespace Ixvatro.Vivid.Model
             {
                 // The assignment is silently ignored when the node is read-only, unless the global
                 // override flag is set.
-                if (Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
+                if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
                 {
                     // With change infrastructure disabled, the field is set directly: there are no
                     // Unreference/Reference calls and no change events for this assignment.
-                    if (Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+                    if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
                     {
                         _associatedAttributeHierarchy = value;
                         return;

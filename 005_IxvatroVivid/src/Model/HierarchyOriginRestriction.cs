@@ -1,11 +1,12 @@
 /*
- * Restricts hierarchies by origin: attribute hierarchies or user hierarchies.
+ * Restricts hierarchies by origin: attribute hierarchies, user hierarchies, or all of them.
  */
 namespace Ixvatro.Vivid.Model
 {
     public enum HierarchyOriginRestriction
     {
         Attribute,
-        User
+        User,
+        All
     }
 }

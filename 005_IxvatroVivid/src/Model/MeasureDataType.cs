@@ -1,6 +1,6 @@
 /*
  * Data types a measure may have, from integer and floating kinds to currency, date, string and
- * variant. Long is zero and so the default.
+ * variant, and three kinds the add-in does not support. Long is zero and so the default.
  */
 namespace Ixvatro.Vivid.Model
 {
@@ -22,6 +22,9 @@ namespace Ixvatro.Vivid.Model
         WideChar,
         Variant,
         UnsignedLong,
-        Char
+        Char,
+        NotSupported,
+        NotSupported2,
+        NotSupported3
     }
 }

@@ -106,7 +106,7 @@ namespace Ixvatro.Vivid.Utility
         /// Delegates the search to Find, so the removal happens after enumeration has finished and
         /// no enumerator is invalidated.
         /// </summary>
-        public static bool FindAndRemove(ObservableCollection<DimensionItemCacheViewModel> collection, DimensionItemCache cubeItemCache)
+        public static bool FindAndRemove(this ObservableCollection<DimensionItemCacheViewModel> collection, DimensionItemCache cubeItemCache)
         {
             DimensionItemCacheViewModel item = Find(collection, cubeItemCache);
             if (item != null)
@@ -1473,11 +1473,11 @@ namespace Ixvatro.Vivid.Utility
         public static string RetrieveCube(Microsoft.AnalysisServices.AdomdClient.CubeCollection cubes, BracketState brackets)
         {
             // Returns the first cube, in collection order, whose name does not begin with '$'. The
-            // name is bracketed unless brackets is BracketState.None, giving 'Model' or '[Model]';
+            // name is bracketed unless brackets is BracketState.NoBrackets, giving 'Model' or '[Model]';
             // null comes back when every cube is skipped or there are none.
             foreach (CubeDef cube in cubes)
                 if (!cube.Name.StartsWith("$", StringComparison.CurrentCultureIgnoreCase))
-                    return brackets == BracketState.None ? cube.Name : new StringBuilder("[").Append(cube.Name).Append("]").ToString();
+                    return brackets == BracketState.NoBrackets ? cube.Name : new StringBuilder("[").Append(cube.Name).Append("]").ToString();
             return null;
         }
 

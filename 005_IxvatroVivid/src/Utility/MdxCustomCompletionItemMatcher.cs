@@ -8,12 +8,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ActiproSoftware.Text;
-using ActiproSoftware.Windows.Media;
 using ActiproSoftware.Windows.Controls;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
-using ActiproSoftware.Text.RegularExpressions;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Providers;
 using System.Text.RegularExpressions;
 
 namespace Ixvatro.Vivid.Utility
