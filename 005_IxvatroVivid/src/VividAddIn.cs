@@ -244,6 +244,48 @@ namespace Ixvatro.Vivid
         public static Dictionary<Workbook, Dictionary<string, HashSet<string>>> WorkbookContextDrillthroughMapping { get; set; }
 
         /// <summary>
+        /// Starts the add-in over the host's application: the licence check comes first, and
+        /// without an active licence nothing else starts and false is returned. Then the context
+        /// manager (which needs the application interface) is created before the panes that take
+        /// it, the commentary commit pane before the first background sync uses its dispatcher,
+        /// and the ribbon is given the context manager. The application events are hooked to the
+        /// add-in's handlers, the active workbook's stored parts are loaded, and the pivot table
+        /// transformations, the permission checks and the extension add-ins are set up.
+        /// </summary>
+        /// <param name="applicationInterface">The host's application behind the report interface.</param>
+        /// <param name="factory">The factory of the report interface's objects.</param>
+        /// <returns>False when the licence refuses the start.</returns>
+        public bool Startup(Application applicationInterface, Factory factory)
+        {
+            ApplicationInterface = applicationInterface;
+            Factory = factory;
+
+            if (!DisplayLicenseKeyDialog())
+            {
+                return false;
+            }
+
+            _contextManager = new ContextManager();
+            InitializeControlsForPanes();
+            WorksheetCommit = new CommentaryWorksheetCommit();
+            Globals.Ribbons.VividRibbon.ContextManager = _contextManager;
+
+            ApplicationInterface.SheetBeforeDoubleClick += Application_SheetBeforeDoubleClick;
+            ApplicationInterface.SheetBeforeRightClick += Application_SheetBeforeRightClick;
+            ApplicationInterface.WorkbookPivotTableOpenConnection += Application_WorkbookPivotTableOpenConnection;
+            ApplicationInterface.WorkbookActivate += Application_WorkbookActivate;
+            ApplicationInterface.WorkbookBeforeSave += Application_WorkbookBeforeSave;
+            ApplicationInterface.WorkbookOpen += Application_WorkbookOpen;
+            ApplicationInterface.NewWorkbookEvent += Application_NewWorkbook;
+
+            InitializeCustomXmlParts();
+            InitializeContextMenus();
+            InitailizeCapabilitiesManager();
+            InitializeVividAddIns();
+            return true;
+        }
+
+        /// <summary>
         /// Returns true when the add-in may run. A registry-stored key is tried first. A non-empty
         /// default.key file is used when the registry key is missing or inactive. The licence
         /// dialog appears when the key is inactive, or for a trial at most once a day. The key then

@@ -399,7 +399,7 @@ namespace Ixvatro.Vivid
             CapabilitiesAsset capAsset = new CapabilitiesAsset
             {
                 ReportId = VividGlobals.VividAddIn.ContextManager.CurrentContext.Report.ReportID,
-                CellRange = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell.GetAddress(true, true),
+                CellRange = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell.GetAddress(true, true, Ixvatro.ReportInterface.ReferenceStyle.XlA1, null, null),
                 SheetName = VividGlobals.VividAddIn.ApplicationInterface.ActiveSheet.Name
             };
             PermissionResult result = CapabilitiesManager.RequestForPermission("VividRibbonCommands.AddCommentCommand", capAsset);

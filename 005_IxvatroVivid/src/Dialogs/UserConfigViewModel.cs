@@ -637,7 +637,7 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         internal static void InvokePropertyChanged()
         {
-            Dictionary<Microsoft.Office.Interop.Excel.PivotTable, PivotTableManager> tmm = VividGlobals.VividAddIn.ContextManager.PivotTableManagers;
+            var tmm = VividGlobals.VividAddIn.ContextManager.PivotTableManagers;
 
             if (tmm == null) return;
 

@@ -1134,7 +1134,7 @@ namespace Ixvatro.Vivid.Model
             // attached to a pivot table gets null instead of an exception.
             if (Cube != null && Cube.PivotTableManager != null && Cube.PivotTableManager.PivotTableExcel != null && Cube.PivotTableManager.PivotTableExcel.GetRowFields != null)
             {
-                foreach (var item in Cube.PivotTableManager.PivotTableExcel.GetRowFields)
+                foreach (Ixvatro.ReportInterface.PivotField item in Cube.PivotTableManager.PivotTableExcel.GetRowFields)
                 {
                     if (item != null)
                     {
@@ -1170,7 +1170,7 @@ namespace Ixvatro.Vivid.Model
             // not searched, so a dimension used only as a filter gives null.
             if (Cube != null && Cube.PivotTableManager != null && Cube.PivotTableManager.PivotTableExcel != null && Cube.PivotTableManager.PivotTableExcel.GetColumnFields != null)
             {
-                foreach (var item in Cube.PivotTableManager.PivotTableExcel.GetColumnFields)
+                foreach (Ixvatro.ReportInterface.PivotField item in Cube.PivotTableManager.PivotTableExcel.GetColumnFields)
                 {
                     if (item != null)
                     {

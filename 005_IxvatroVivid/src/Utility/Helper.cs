@@ -2300,7 +2300,7 @@ namespace Ixvatro.Vivid.Utility
         /// </summary>
         private delegate void MethodInvoker();
 
-        public static void ShowFormAsExcelChild(System.Windows.Forms.Form form, bool modal)
+        public static void ShowFormAsExcelChild(System.Windows.Forms.Form form, bool modal = false)
         {
             // The Excel main window owns the form. A modal form blocks until it is closed and is
             // then disposed here; a modeless form stays open and is left to the caller to dispose.

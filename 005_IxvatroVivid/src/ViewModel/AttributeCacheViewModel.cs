@@ -152,7 +152,7 @@ namespace Ixvatro.Vivid.ViewModel
 
         #endregion Properties to bind to grid
 
-        public AttributeCacheViewModel(AttributeCache attributeCache, ViewModelBase logicalParent, ViewModelBase treeParent)
+        public AttributeCacheViewModel(AttributeCache attributeCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null)
             : base(attributeCache, logicalParent, treeParent)
         {
             InitializeViewModel(attributeCache, logicalParent);

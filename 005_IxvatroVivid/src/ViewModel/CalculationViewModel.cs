@@ -23,7 +23,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// <param name="calculation">The calculation.</param>
         /// <param name="logicalParent">The logical parent.</param>
         /// <param name="treeParent">The tree parent.</param>
-        public CalculationViewModel(Calculation calculation, ViewModelBase logicalParent, ViewModelBase treeParent):
+        public CalculationViewModel(Calculation calculation, ViewModelBase logicalParent = null, ViewModelBase treeParent = null):
             base(calculation, logicalParent, treeParent)
         {
             // Runs after the base constructor, so MeasureCache and Calculation refer to the same

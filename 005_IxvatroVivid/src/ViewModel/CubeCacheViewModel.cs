@@ -756,7 +756,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// InitializeCommands, then InitializeViewModel, which assigns CubeCache. The two dummy
         /// models are built after that because they are created from CubeCache.
         /// </summary>
-        public CubeCacheViewModel(CubeCache cubeCache, ViewModelBase logicalParent, ViewModelBase treeParent)
+        public CubeCacheViewModel(CubeCache cubeCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null)
             : base(cubeCache, logicalParent, treeParent)
         {
             _cachedName = string.Empty;
@@ -2135,7 +2135,7 @@ namespace Ixvatro.Vivid.ViewModel
 
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, calcView.Calculation, null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, calcView.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 DimensionItemCacheViewModel nsd = SelectedItem as DimensionItemCacheViewModel;
@@ -2146,7 +2146,7 @@ namespace Ixvatro.Vivid.ViewModel
                         new CalculationViewModel(new Calculation(nsd.DimensionItemCache), null, null));
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, calc2.Calculation, null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, calc2.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 if (calc == null && nsd == null)

@@ -26,7 +26,7 @@ namespace Ixvatro.Vivid.ViewModel
     {
         #region Constructors
 
-        public HierarchyCacheViewModel(HierarchyCache hierarchyCache, ViewModelBase logicalParent, ViewModelBase treeParent)
+        public HierarchyCacheViewModel(HierarchyCache hierarchyCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null)
             : base(hierarchyCache, logicalParent, treeParent)
         {
             // HierarchyCache and Levels are assigned here, after the base constructor has

@@ -429,7 +429,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// <param name="measureCache">The measure.</param>
         /// <param name="logicalParent">The logical parent.</param>
         /// <param name="treeParent">The tree parent.</param>
-        public MeasureCacheViewModel(MeasureCache measureCache, ViewModelBase logicalParent, ViewModelBase treeParent):
+        public MeasureCacheViewModel(MeasureCache measureCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null):
             base(measureCache, logicalParent, treeParent) 
         {
             // Both commands exist before InitializeViewModel runs. Their handlers only touch

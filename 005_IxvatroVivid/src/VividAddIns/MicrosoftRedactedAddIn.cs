@@ -269,7 +269,7 @@ namespace Ixvatro.Vivid.VividAddIns
 
             var revertedFields = new List<PivotField>();
             // First remove the labor measures from the different regions.
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -302,7 +302,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Labor fields on rows are looked up as dimension items rather than measures and
             // removed from the layout's row region.
             dataFields = pivotTableManager.PivotTableExcel.GetRowFields;
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -324,7 +324,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Labor fields on columns go through the same dimension-item lookup and removal as row
             // fields.
             dataFields = pivotTableManager.PivotTableExcel.GetColumnFields;
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -353,7 +353,7 @@ namespace Ixvatro.Vivid.VividAddIns
             if (pivotFields == null)
                 return false;
 
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.Contains("[Case Owner Workforce Individual]") && ShouldRevertField(pivotField))
                 {
@@ -442,7 +442,7 @@ namespace Ixvatro.Vivid.VividAddIns
             if (pageFields == null)
                 return false;
 
-            foreach (var pivotField in pageFields)
+            foreach (PivotField pivotField in pageFields)
             {
                 if (!pivotField.ShowAllItems && pivotField.Value.Contains("[Case Owner Workforce Individual]"))
                 {
@@ -563,7 +563,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Screen updating stays off while the names are restored.
 			VividGlobals.VividAddIn.ApplicationInterface.ScreenUpdating = false;
             
-			foreach (var pivotField in pivotFields)
+			foreach (PivotField pivotField in pivotFields)
 			{
 			    if (!pivotField.Value.StartsWith("[Case Owner Workforce Individual]", StringComparison.CurrentCultureIgnoreCase))
 			        continue;
@@ -575,7 +575,7 @@ namespace Ixvatro.Vivid.VividAddIns
 			        return;
 			    }
 
-			    foreach (var pivotItem in pivotItems)
+			    foreach (PivotItem pivotItem in pivotItems)
 			    {
 			        if (pivotItem.Caption != "REDACTED")
 			        {
@@ -653,14 +653,14 @@ namespace Ixvatro.Vivid.VividAddIns
 			VividGlobals.VividAddIn.ApplicationInterface.ScreenUpdating = false;
 			VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = false;
 
-			foreach (var pivotField in pivotFields)
+			foreach (PivotField pivotField in pivotFields)
 			{
 				if (pivotField.Value.StartsWith("[Case Owner Workforce Individual]", StringComparison.OrdinalIgnoreCase))
 				{
 				    var pivotItems = pivotField.PivotItems();
 				    if (pivotItems != null)
 				    {
-				        foreach (var pivotItem in pivotItems)
+				        foreach (PivotItem pivotItem in pivotItems)
 				        {
 				            if (pivotItem.Caption != "REDACTED")
 				            {
@@ -685,7 +685,7 @@ namespace Ixvatro.Vivid.VividAddIns
         private static List<string> GetAliases(PivotFields pivotFields)
         {
             var aliases = new List<string>();
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Workforce Alias", StringComparison.OrdinalIgnoreCase) ||
                     pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Alias", StringComparison.OrdinalIgnoreCase) ||
@@ -721,7 +721,7 @@ namespace Ixvatro.Vivid.VividAddIns
         private static List<long> GetPersonnelNumbers(PivotFields pivotFields)
         {
             var numbers = new List<long>();
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Personnel Number", StringComparison.OrdinalIgnoreCase))
                 {
@@ -940,7 +940,7 @@ namespace Ixvatro.Vivid.VividAddIns
 
         private static bool IsLaborInFields(PivotFields dataFields)
         {
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 // Matching is by exact field Value against the names gathered in
                 // PopulateLaborMeasuresList.
