@@ -25,6 +25,7 @@ using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Properties;
 using Ixvatro.Vivid.Utility;
+using Ixvatro.Windows.Controls.AstFramework.ViewModels;
 using Ixvatro.Windows.Controls.ViewModel;
 
 namespace Ixvatro.Vivid.ViewModel

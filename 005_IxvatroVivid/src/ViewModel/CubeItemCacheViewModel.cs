@@ -20,6 +20,7 @@ namespace Ixvatro.Vivid.ViewModel
 
     using Ixvatro.Flow.FlowFramework;
     using Ixvatro.Flow.FlowFramework.Model;
+    using Ixvatro.Windows.Controls.AstFramework.ViewModels;
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.EventListener;
     using Ixvatro.Vivid.Model;
