@@ -35,7 +35,8 @@ namespace Ixvatro.ReportInterface
     public enum CalculatedMemberType
     {
         CalculatedMember = 0,
-        CalculatedSet = 1
+        CalculatedSet = 1,
+        CalculatedMeasure = 2
     }
 
     /// <summary>

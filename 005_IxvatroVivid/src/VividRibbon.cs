@@ -718,6 +718,23 @@ namespace Ixvatro.Vivid
       }
 
       /// <summary>
+      /// Fills the menu with one submenu a named entity (organization, role or tag), each holding
+      /// the buttons of the reports filed under that entity.
+      /// </summary>
+      /// <param name="entities">The entities that have reports.</param>
+      /// <param name="menu">Menu.</param>
+      private void HierarchicalMenuItemContent(IList<NamedEntity> entities, RibbonMenu menu)
+      {
+         foreach (NamedEntity entity in entities)
+         {
+            RibbonMenu entityMenu = this.Factory.CreateRibbonMenu();
+            entityMenu.Label = entity.Name;
+            BuildReportMenuContents(_contextManager.CurrentContext.ServiceConnector.Reports[entity], entityMenu);
+            menu.Items.Add(entityMenu);
+         }
+      }
+
+      /// <summary>
       /// Rebuilds the text from space-separated words, adding each word only if the current length
       /// plus that word fits within length. Each added word after index zero is preceded by a
       /// space, so the result can reach length plus one. Example with "alpha beta gamma" and length

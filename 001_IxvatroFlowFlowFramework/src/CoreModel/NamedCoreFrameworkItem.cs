@@ -30,6 +30,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
 
         public event EventHandler<VulcanPropertyChangedEventArgs> ScopedNameChanged;
 
+        public event EventHandler<VulcanPropertyChangedEventArgs> NameChanging;
+
+        public event EventHandler<VulcanPropertyChangedEventArgs> NameChanged;
+
         [AstXNameBinding("Name", PropertyRole.Definition, SchemaType.Attribute, false)]
         [DisplayName("Name")]
         public string Name
@@ -52,9 +56,19 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
                 {
                     string oldValue = _name;
                     string oldScopedName = ScopedName;
+                    if (NameChanging != null)
+                    {
+                        NameChanging(this, new VulcanPropertyChangedEventArgs("Name", oldValue, value));
+                    }
+
                     _name = value;
                     _isNameExplicitlySet = true;
                     VulcanOnPropertyChanged("Name", oldValue, _name);
+                    if (NameChanged != null)
+                    {
+                        NameChanged(this, new VulcanPropertyChangedEventArgs("Name", oldValue, _name));
+                    }
+
                     OnScopedNameChanged(oldScopedName, ScopedName);
                     if (this is IScopeBoundary)
                     {

@@ -27,6 +27,18 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         private const string SelfBindingName = "__self";
 
         /// <summary>
+        /// Parses text that stands on its own into a new root item of rootType and binds its
+        /// references against the root's own symbol table.
+        /// </summary>
+        public static IRootItem Parse(string text, string defaultNamespace, Type rootType, bool forceDisableIncrementalChangeTracking)
+        {
+            var unboundReferences = new UnboundReferences();
+            IRootItem root = Parse(null, text, defaultNamespace, rootType, unboundReferences, forceDisableIncrementalChangeTracking, null, null);
+            unboundReferences.ResolveAll(root.SymbolTable);
+            return root;
+        }
+
+        /// <summary>
         /// Parses text into a new root item of rootType. With a schema set the text is validated
         /// first, findings going to validationReporter, and null is returned when it is not well
         /// formed. Empty text gives an empty root. Elements without a namespace are read as if they

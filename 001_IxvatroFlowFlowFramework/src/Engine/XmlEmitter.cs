@@ -123,6 +123,21 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 }
             }
 
+            return GetTargetCollectionXElement((IXObjectMappingProvider)collection, index, exactIndex);
+        }
+
+        /// <summary>
+        /// The same for a collection known only by its binding; one with no wrapper element gives
+        /// null.
+        /// </summary>
+        public static XElement GetTargetCollectionXElement(IXObjectMappingProvider collection, int index, bool exactIndex = false)
+        {
+            XElement wrapper = collection.BoundXObject == null ? null : collection.BoundXObject.XObject as XElement;
+            if (wrapper == null)
+            {
+                return null;
+            }
+
             var elements = wrapper.Elements().ToList();
             if (exactIndex)
             {

@@ -9,7 +9,7 @@ using Ixvatro.Utility.ComponentModel;
 
 namespace Ixvatro.Flow.FlowFramework.Model
 {
-    public interface IReferenceableItem : IFrameworkItem
+    public interface IReferenceableItem : IFrameworkItem, INamedItem
     {
         /// <summary>
         /// The name qualified by the enclosing scope boundaries, e.g. Workflow.Phase.
@@ -22,6 +22,16 @@ namespace Ixvatro.Flow.FlowFramework.Model
         HashSet<FrameworkItemReference> References { get; }
 
         event EventHandler<VulcanPropertyChangedEventArgs> ScopedNameChanged;
+
+        /// <summary>
+        /// Raised before Name changes, while it still holds the old value.
+        /// </summary>
+        event EventHandler<VulcanPropertyChangedEventArgs> NameChanging;
+
+        /// <summary>
+        /// Raised after Name has changed.
+        /// </summary>
+        event EventHandler<VulcanPropertyChangedEventArgs> NameChanged;
 
         bool Reference(IFrameworkItem frameworkItem, string propertyName);
 

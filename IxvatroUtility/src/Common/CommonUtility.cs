@@ -17,7 +17,7 @@ namespace Ixvatro.Utility.Common
         /// True when the type or member carries an attribute of attributeType, inherited ones
         /// included.
         /// </summary>
-        public static bool HasProperty(ICustomAttributeProvider customAttributeProvider, Type attributeType)
+        public static bool HasProperty(this ICustomAttributeProvider customAttributeProvider, Type attributeType)
         {
             return customAttributeProvider != null && customAttributeProvider.IsDefined(attributeType, true);
         }

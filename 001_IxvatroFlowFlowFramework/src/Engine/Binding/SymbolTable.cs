@@ -46,6 +46,18 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Binding
         }
 
         /// <summary>
+        /// The items defined under scopedName, of any type, or null when there are none.
+        /// </summary>
+        public IEnumerable<IReferenceableItem> this[string scopedName]
+        {
+            get
+            {
+                List<IReferenceableItem> items;
+                return scopedName != null && _itemsByName.TryGetValue(scopedName, out items) && items.Count > 0 ? items.ToList() : null;
+            }
+        }
+
+        /// <summary>
         /// The first item defined under scopedName that is a type, or null.
         /// </summary>
         public IReferenceableItem this[Type type, string scopedName]
