@@ -13,27 +13,21 @@ using System.Text;
 using Microsoft.AnalysisServices.AdomdClient;
 using Microsoft.Office.Tools.Excel;
 using Ixvatro.Vivid.Model;
-using Ixvatro.Utility.Common.Engine.Messaging;
 using Microsoft.AnalysisServices;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.SharePoint;
 using System.Windows.Forms;
 using Ixvatro.Vivid.ViewModel;
 using System.ComponentModel;
 using System.Threading;
 using System.IO;
 using System.Globalization;
-using Ixvatro.Vivid.Presentation;
 using Ixvatro.Vivid.Properties;
 using System.Globalization;
 using Ixvatro.Excel.ExcelDataStore;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.InMemory;
 using System.Text.RegularExpressions;
-using Ixvatro.Vivid.TabularModel;
-using Ixvatro.Utilities.SpatialUtility;
 using Ixvatro.Flow.FlowFramework.Engine;
-using SSAS_Tabular_Vertipaq_DotNet_Adomd_Client_Sample;
 namespace Ixvatro.Vivid
 {
     using Excel = Ixvatro.ReportInterface;
@@ -1012,11 +1006,11 @@ namespace Ixvatro.Vivid
                 var cubeFieldList = new List<string>();
                 try
                 {
-                    foreach (Excel.CubeField field in _pivotTable.CubeFields)
+                    foreach (Excel.CubeField @field in _pivotTable.CubeFields)
                     {
-                        if (field.CubeFieldType == Excel.CubeFieldType.xlHierarchyField && field.Orientation != Excel.PivotFieldOrientation.xlHidden)
+                        if (@field.CubeFieldType == Excel.CubeFieldType.Hierarchy && @field.Orientation != Excel.PivotFieldOrientation.Hidden)
                         {
-                            cubeFieldList.Add(field.Name);
+                            cubeFieldList.Add(@field.Name);
                         }
                     }
                 }
@@ -1085,7 +1079,7 @@ namespace Ixvatro.Vivid
                     var field = _pivotTable.CubeFields[fullyQualifiedName];
                     if (field != null)
                     {
-                        field.Orientation = Excel.PivotFieldOrientation.xlHidden;
+                        field.Orientation = Excel.PivotFieldOrientation.Hidden;
                     }
                 }
                 catch (System.Exception)
@@ -1167,7 +1161,7 @@ namespace Ixvatro.Vivid
             {
                 var calculatedMember = _pivotTable.CalculatedMembers.Add(fullyQualifiedName, formula, System.Reflection.Missing.Value, memberType);
 
-                if (memberType == Excel.CalculatedMemberType.xlCalculatedSet)
+                if (memberType == Excel.CalculatedMemberType.CalculatedSet)
                 {
                     _pivotTable.CubeFields.AddSet(fullyQualifiedName, optionalName);
                 }
@@ -1443,7 +1437,7 @@ namespace Ixvatro.Vivid
                 {
                     foreach (Excel.PivotCell pivotCell in cell.PivotCell.PivotColumnLine.PivotLineCells)
                     {
-                        if (pivotCell.PivotCellType != Excel.PivotCellType.xlPivotCellSubtotal)
+                        if (pivotCell.PivotCellType != Excel.PivotCellType.PivotCellSubtotal)
                         {
                             labels.ColumnLabels.Add(pivotCell.PivotItem.Name, pivotCell.PivotItem);                            
                         }
@@ -1578,14 +1572,14 @@ namespace Ixvatro.Vivid
                     manager = pivotTableManager;
                 }
 
-                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.xlExternal,
+                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.External,
                                                                                                                manager._pivotTable.PivotCache().WorkbookConnection,
-                                                                                                               Excel.PivotTableVersionList.xlPivotTableVersion12);
+                                                                                                               Excel.PivotTableVersionList.PivotTableVersion12);
                var pivot = pvCache.CreatePivotTable
                     (pivotTableSheet.GetRange(pivotTableCellCoordinate, "A1"),
                     pivotTableName,
                     null,
-                    Excel.PivotTableVersionList.xlPivotTableVersion12);
+                    Excel.PivotTableVersionList.PivotTableVersion12);
 
                 if (pivot != null)
                 {
@@ -1619,21 +1613,21 @@ namespace Ixvatro.Vivid
                     manager = pivotTableManager;
                 }
 
-                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.xlExternal, null,
-                                                                                                               Excel.PivotTableVersionList.xlPivotTableVersion12);
+                var pvCache = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.PivotCaches().Create(Excel.PivotTableSourceType.External, null,
+                                                                                                               Excel.PivotTableVersionList.PivotTableVersion12);
 
                 pvCache.Connection = "OLEDB;" + manager.PivotTableAdomdConnection.ConnectionString;
 
                 pvCache.MaintainConnection = true;
 
                 pvCache.CommandText = manager.CubeDef.Name;
-                pvCache.CommandType = Excel.CmdType.xlCmdCube;
+                pvCache.CommandType = Excel.CmdType.CmdCube;
                 
                 var pivotToReinitializeAfterConnectionRefreshed = pivotTableSheet.PivotTables.Add(pvCache,
                                                                                                     manager.Worksheet.GetRange(pivotTableCellCoordinate, "A1"),
                                                                                                     pivotTableName,
                                                                                                     null,
-                                                                                                    Excel.PivotTableVersionList.xlPivotTableVersion12);
+                                                                                                    Excel.PivotTableVersionList.PivotTableVersion12);
 
                 return pivotToReinitializeAfterConnectionRefreshed;
             }
@@ -1698,7 +1692,7 @@ namespace Ixvatro.Vivid
             return PivotTableManager.ChangeFieldVisibleItems(cubeField, values, levelName, orientation, true);
         }
 
-        public static bool ChangeFieldVisibleItems(Excel.CubeField cubeField, string[] values, string levelName, Excel.PivotFieldOrientation? orientation)
+        public static bool ChangeFieldVisibleItems(Excel.CubeField cubeField, string[] values, string levelName = null, Excel.PivotFieldOrientation? orientation = null)
         {
             return PivotTableManager.ChangeFieldVisibleItems(cubeField, values, levelName, orientation, false);
         }
@@ -1746,7 +1740,7 @@ namespace Ixvatro.Vivid
                 {
                     var pivotField = PivotTableManager.GetPivotField(pivotFields, levelName);
 
-                    if (cubeField.Orientation == Excel.PivotFieldOrientation.xlHidden && orientation != null)
+                    if (cubeField.Orientation == Excel.PivotFieldOrientation.Hidden && orientation != null)
                     {
                         cubeField.Orientation = orientation.Value;
                     }
@@ -1877,9 +1871,9 @@ namespace Ixvatro.Vivid
                 pivotField.EnableItemSelection = true;
             }
 
-            if (cubeField.Orientation == Excel.PivotFieldOrientation.xlHidden)
+            if (cubeField.Orientation == Excel.PivotFieldOrientation.Hidden)
             {
-                cubeField.Orientation = Excel.PivotFieldOrientation.xlPageField;
+                cubeField.Orientation = Excel.PivotFieldOrientation.PageField;
             }
             try
             {
@@ -1916,9 +1910,9 @@ namespace Ixvatro.Vivid
 
                 // Measures go to the data area. A plain hierarchy name with no "&" is left
                 // unchanged, yet still returns true.
-                if (cubeField.CubeFieldType == Excel.CubeFieldType.xlMeasure)
+                if (cubeField.CubeFieldType == Excel.CubeFieldType.Measure)
                 {
-                    cubeField.Orientation = Excel.PivotFieldOrientation.xlDataField;
+                    cubeField.Orientation = Excel.PivotFieldOrientation.DataField;
                 }
 
                 return true;

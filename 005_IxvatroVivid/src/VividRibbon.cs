@@ -22,7 +22,6 @@ namespace Ixvatro.Vivid
    using System.Windows.Media;
    using System.Globalization;
    using Utility;
-   using Utility.Collections;
    using DataContracts;
    using Microsoft.Office.Tools.Ribbon;
    using System.ComponentModel;
@@ -715,6 +714,23 @@ namespace Ixvatro.Vivid
             report.Author.FirstName, report.Author.LastName, report.LastModifiedDate.ToString());
             button.Click += this.loadReportButton_Click;
             menu.Items.Add(button);
+         }
+      }
+
+      /// <summary>
+      /// Fills the menu with one submenu a named entity (organization, role or tag), each holding
+      /// the buttons of the reports filed under that entity.
+      /// </summary>
+      /// <param name="entities">The entities that have reports.</param>
+      /// <param name="menu">Menu.</param>
+      private void HierarchicalMenuItemContent(IList<NamedEntity> entities, RibbonMenu menu)
+      {
+         foreach (NamedEntity entity in entities)
+         {
+            RibbonMenu entityMenu = this.Factory.CreateRibbonMenu();
+            entityMenu.Label = entity.Name;
+            BuildReportMenuContents(_contextManager.CurrentContext.ServiceConnector.Reports[entity], entityMenu);
+            menu.Items.Add(entityMenu);
          }
       }
 

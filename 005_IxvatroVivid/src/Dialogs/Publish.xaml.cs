@@ -14,10 +14,9 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Ixvatro.ReportInterface;
 using Ixvatro.Vivid.Comments;
-using VividGlobals = Ixvatro.Vivid.VividAddIn.VividGlobals;
+using VividGlobals = Ixvatro.Vivid.VividGlobals;
 using Helper = Ixvatro.Vivid.Utility.Helper;
 using Ixvatro.Excel.ExcelDataStore;
-using Ixvatro.Vivid.VividAddIn;
 using Ixvatro.Vivid.DataContracts;
 using Ixvatro.Vivid;
 using System.Windows;
@@ -174,7 +173,7 @@ namespace Ixvatro.Vivid.Dialogs
             Ixvatro.Vivid.Comments.AllCommentRoots commentRoots;
             // Looks up the comment roots of the active workbook; a missing entry is handled by the
             // null check below.
-            Ixvatro.Vivid.VividAddIn.WorkbookContext.TryGetValue(Ixvatro.Vivid.VividAddIn.VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook, out commentRoots); 
+            Ixvatro.Vivid.VividAddIn.WorkbookContext.TryGetValue(Ixvatro.Vivid.VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook, out commentRoots); 
 
             if (commentRoots != null)
             {
@@ -345,7 +344,7 @@ namespace Ixvatro.Vivid.Dialogs
 
                         try
                         {
-                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                             conflicting = false;
                         }
                         catch (Exception)
@@ -359,7 +358,7 @@ namespace Ixvatro.Vivid.Dialogs
                     {
                         // The first attempt passes no file name; if it throws, the same prompt
                         // loop as in the no-path case takes over.
-                        workbook.SaveAs(null, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                        workbook.SaveAs(null, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                         return true;
                     }
                     catch (Exception)
@@ -385,7 +384,7 @@ namespace Ixvatro.Vivid.Dialogs
 
                         try
                         {
-                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.xlExclusive, null, null, null, null, null);
+                            workbook.SaveAs(filename, null, null, null, null, null, SaveAsAccessMode.Exclusive, null, null, null, null, null);
                             conflicting = false;
                         }
                         catch (Exception)

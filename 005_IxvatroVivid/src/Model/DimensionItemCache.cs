@@ -25,7 +25,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.Xml;
     using Ixvatro.Flow.FlowFramework.Markup;
-    using Ixvatro.Flow.FlowFramework.Model.Expression;
+    using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
     using System.Data.SqlTypes;
     using Ixvatro.Utility.Collections;
     
@@ -241,6 +241,12 @@ namespace Ixvatro.Vivid.Model
         
         // Notification of collection change.
         
+        /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _visibleItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
         public override void NotifyCollectionPropertyChanged(object sender, string propertyName, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             // The collection was created with PropertyName "VisibleItems", so its change events
@@ -1128,7 +1134,7 @@ namespace Ixvatro.Vivid.Model
             // attached to a pivot table gets null instead of an exception.
             if (Cube != null && Cube.PivotTableManager != null && Cube.PivotTableManager.PivotTableExcel != null && Cube.PivotTableManager.PivotTableExcel.GetRowFields != null)
             {
-                foreach (var item in Cube.PivotTableManager.PivotTableExcel.GetRowFields)
+                foreach (Ixvatro.ReportInterface.PivotField item in Cube.PivotTableManager.PivotTableExcel.GetRowFields)
                 {
                     if (item != null)
                     {
@@ -1164,7 +1170,7 @@ namespace Ixvatro.Vivid.Model
             // not searched, so a dimension used only as a filter gives null.
             if (Cube != null && Cube.PivotTableManager != null && Cube.PivotTableManager.PivotTableExcel != null && Cube.PivotTableManager.PivotTableExcel.GetColumnFields != null)
             {
-                foreach (var item in Cube.PivotTableManager.PivotTableExcel.GetColumnFields)
+                foreach (Ixvatro.ReportInterface.PivotField item in Cube.PivotTableManager.PivotTableExcel.GetColumnFields)
                 {
                     if (item != null)
                     {

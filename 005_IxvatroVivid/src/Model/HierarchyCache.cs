@@ -25,16 +25,12 @@ namespace Ixvatro.Vivid.Model
     using System.Collections;  
     using System.Reflection; 
     using Ixvatro.Flow.FlowFramework.Model;
-    using Ixvatro.Flow.FlowFramework.Specification;
     using Ixvatro.Flow.FlowFramework.Markup; 
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;  
     using Ixvatro.Utility; 
-    using Ixvatro.Utility.CodeDom;
     using Ixvatro.Utility.ComponentModel; 
     using Ixvatro.Utility.Collections;
-    using Ixvatro.Utility.Services; 
-    using Ixvatro.Utility.ComponentModel.Warehouse;
     using System.CodeDom;
     using System.CodeDom.Compiler;
     using Microsoft.CSharp;
@@ -1238,6 +1234,12 @@ namespace Ixvatro.Vivid.Model
         }
         #endregion
         #region "Property Change Methods"
+        /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _levels_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
         /// <summary>
         /// Change notifications for Levels go to _levels_CollectionChanged first; every property,
         /// Levels included, then still reaches the base handler.

@@ -9,19 +9,15 @@
 using System;
 using System.Collections.Generic;
 using Ixvatro.Utility.Collections;
-using Ixvatro.Vivid.Interfaces;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
-using Ixvatro.Flow.FlowFramework.Engine.Xml;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using System.Xml.Schema;
 using System.Xml;
 using System.Xml.Linq;
-using Ixvatro.Utility.Framework;
-using Ixvatro.Flow.FlowFramework.Reporting;
 using Ixvatro.Vivid.Model;
 
 namespace Ixvatro.Vivid.Model

@@ -23,6 +23,7 @@ namespace Ixvatro.Vivid.Model
     using Ixvatro.ReportInterface;
     using Ixvatro.Flow.FlowFramework.Engine;
 	using Ixvatro.Flow.FlowFramework.Markup;
+	using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 	using Ixvatro.Flow.FlowFramework.Model;
 	using Ixvatro.Flow.FlowFramework.Validation;
 	using Ixvatro.Utility.Xml;
@@ -1063,6 +1064,13 @@ namespace Ixvatro.Vivid.Model
                 PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
+        /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _visibleLevelItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+        partial void _drilledDownMembers_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
 
         /// <summary>
         /// Matches the PropertyName values given to the two collections in InitializeAstNode and

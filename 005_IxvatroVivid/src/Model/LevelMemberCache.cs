@@ -23,6 +23,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using EngineUtility = Ixvatro.Flow.FlowFramework.Engine.Utility;
 using Ixvatro.Flow.FlowFramework.Markup;
+using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
@@ -767,6 +768,12 @@ namespace Ixvatro.Vivid.Model
                 return _members;
             }
         }
+
+        /// <summary>
+        /// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+        /// of the class may implement them, and without one the calls do nothing.
+        /// </summary>
+        partial void _members_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
 
         /// <summary>
         /// Changes raised by the Members collection carry the name given it in InitializeAstNode,

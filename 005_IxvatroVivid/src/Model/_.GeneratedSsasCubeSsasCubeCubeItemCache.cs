@@ -15,28 +15,10 @@ using System.Xml.Serialization;
 using System.Collections;
 using System.Xml.Schema;
 using System.Xml;
-using Ixvatro.Flow.FlowFramework.Core;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.Generic;
-using Ixvatro.Flow.FlowFramework.Model.Expressions;
-using Ixvatro.Flow.FlowFramework.Model.Annotation;
-using Ixvatro.Flow.FlowFramework.Model.Packaging;
-using Ixvatro.Flow.FlowFramework.Model.Markup;
-using Ixvatro.Flow.FlowFramework.Model.Control;
-using Ixvatro.Flow.FlowFramework.Model.Markup.List;
-using Ixvatro.Flow.FlowFramework.Model.Connection;
-using Ixvatro.Flow.FlowFramework.Model.Expression;
-using Ixvatro.Flow.FlowFramework.Model.Markup.Schema;
-using Ixvatro.Flow.FlowFramework.Model.Package;
-using Ixvatro.Flow.FlowFramework.Model.Project;
-using Ixvatro.Flow.FlowFramework.Model.Scripting;
-using Ixvatro.Flow.FlowFramework.Model.Variable;
-using Ixvatro.Utility.Extensions;
-using Ixvatro.Utility.Extensions.Enums;
-using Ixvatro.Utility.Extensions.Generic;
 using Ixvatro.Utility.Xml;
 using System.Xml.Linq;
 using Bids = Ixvatro.Vivid.Model;
@@ -850,6 +832,12 @@ namespace Ixvatro.Vivid.Model{
 		#endregion
 
 		#region Collection CollectionChanged Handlers
+		/// <summary>
+		/// Hooks that NotifyCollectionPropertyChanged calls for its collection properties; a part
+		/// of the class may implement them, and without one the calls do nothing.
+		/// </summary>
+		partial void _children_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e);
+
 		/// <summary>
 		/// Sends change notices from the Children collection to _children_CollectionChanged. The
 		/// base class then handles the notice for every property name, Children included.

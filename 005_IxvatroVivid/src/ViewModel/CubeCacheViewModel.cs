@@ -20,14 +20,12 @@ using Ixvatro.ReportInterface;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.EventListener;
-using Ixvatro.Vivid.Commands;
 using Ixvatro.Vivid.Dialogs;
-using Ixvatro.Vivid.IntegrationInterface;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Properties;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.PivotTableManagement;
+using Ixvatro.Windows.Controls.AstFramework.ViewModels;
 using Ixvatro.Windows.Controls.ViewModel;
 
 namespace Ixvatro.Vivid.ViewModel
@@ -759,7 +757,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// InitializeCommands, then InitializeViewModel, which assigns CubeCache. The two dummy
         /// models are built after that because they are created from CubeCache.
         /// </summary>
-        public CubeCacheViewModel(CubeCache cubeCache, ViewModelBase logicalParent, ViewModelBase treeParent)
+        public CubeCacheViewModel(CubeCache cubeCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null)
             : base(cubeCache, logicalParent, treeParent)
         {
             _cachedName = string.Empty;
@@ -1796,7 +1794,7 @@ namespace Ixvatro.Vivid.ViewModel
                 CubeItemCacheViewModel clickTreeNodeParent = SelectedItemParent;
 
                 CubeItemCache pteLocation = Helper.LocationInPteToInsert(clickTreeNode.CubeItemCache, clickTreeNodeParent == null ? null : clickTreeNodeParent.CubeItemCache);
-                WpfHost wh = new WpfHost("AddNamedSetWindow", "Named Set Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.NamedSet, pteLocation, false, false)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                WpfHost wh = new WpfHost("AddNamedSetWindow", "Named Set Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, pteLocation, false, false)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 Helper.ShowFormAsExcelChild(wh, false);
             }
             catch (Exception)
@@ -1849,7 +1847,7 @@ namespace Ixvatro.Vivid.ViewModel
                     uniqueName = clickTreeNode.Name;
                 }
 
-                WpfHost wh = new WpfHost("AddCalculatedMemberWindow", "Calculated Member Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, uniqueName, false, false, true)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                WpfHost wh = new WpfHost("AddCalculatedMemberWindow", "Calculated Member Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, uniqueName, false, false, true)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 Helper.ShowFormAsExcelChild(wh, false);
             }
             catch (Exception)
@@ -1888,7 +1886,7 @@ namespace Ixvatro.Vivid.ViewModel
             CubeItemCacheViewModel clickTreeNode = SelectedItem;
             CubeItemCacheViewModel clickTreeNodeParent = SelectedItemParent;
             CubeItemCache pteLocation = Helper.LocationInPteToInsert(clickTreeNode.CubeItemCache, clickTreeNodeParent == null ? null : clickTreeNodeParent.CubeItemCache);
-            WpfHost wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, pteLocation, false, IsVertipaq)), true, 0.85);
+            WpfHost wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, pteLocation, false, IsVertipaq)), true, 0.85);
             Helper.ShowFormAsExcelChild(wh, false);
         }
         #endregion
@@ -2138,7 +2136,7 @@ namespace Ixvatro.Vivid.ViewModel
 
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.Member, calcView.Calculation, null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, calcView.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 DimensionItemCacheViewModel nsd = SelectedItem as DimensionItemCacheViewModel;
@@ -2149,7 +2147,7 @@ namespace Ixvatro.Vivid.ViewModel
                         new CalculationViewModel(new Calculation(nsd.DimensionItemCache), null, null));
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.NamedSet, calc2.Calculation, null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, calc2.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
                 if (calc == null && nsd == null)

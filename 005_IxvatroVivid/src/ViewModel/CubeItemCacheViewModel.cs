@@ -18,9 +18,9 @@ namespace Ixvatro.Vivid.ViewModel
     using System.Text.RegularExpressions;
     using System.Windows;
 
-    using global::Vivid.Internal.Implementation;
     using Ixvatro.Flow.FlowFramework;
     using Ixvatro.Flow.FlowFramework.Model;
+    using Ixvatro.Windows.Controls.AstFramework.ViewModels;
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.EventListener;
     using Ixvatro.Vivid.Model;

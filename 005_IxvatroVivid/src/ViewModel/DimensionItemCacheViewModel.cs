@@ -14,12 +14,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Ixvatro.ReportInterface;
-using Ixvatro.Vivid.CubeItemCacheCommandObjects;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Utility;
-using Ixvatro.Vivid.Utility.LogWriter;
 using Ixvatro.Windows.Controls.ViewModel;
 using MessageBox = System.Windows.Forms.MessageBox;
 
@@ -437,7 +435,7 @@ namespace Ixvatro.Vivid.ViewModel
             var calculationWindow = new WpfHost(
                 "vividCalculationsWindow",
                 "Vivid Named Set Editor", 
-                new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, pivotTableEditor, CalculatedMemberType.NamedSet, calcViewModel.Calculation, parent, true, Cube.IsVertipaq)),
+                new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, pivotTableEditor, CalculatedMemberType.CalculatedSet, calcViewModel.Calculation, parent, true, Cube.IsVertipaq)),
                 true,
                 0.85);
 

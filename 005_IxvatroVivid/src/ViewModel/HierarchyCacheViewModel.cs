@@ -18,7 +18,6 @@ namespace Ixvatro.Vivid.ViewModel
     using System.Linq;
 
     using Ixvatro.Windows.Controls.ViewModel;
-    using Ixvatro.Vivid.Extensibility;
     using Ixvatro.Vivid.Model;
 
     #endregion Using Directives
@@ -27,7 +26,7 @@ namespace Ixvatro.Vivid.ViewModel
     {
         #region Constructors
 
-        public HierarchyCacheViewModel(HierarchyCache hierarchyCache, ViewModelBase logicalParent, ViewModelBase treeParent)
+        public HierarchyCacheViewModel(HierarchyCache hierarchyCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null)
             : base(hierarchyCache, logicalParent, treeParent)
         {
             // HierarchyCache and Levels are assigned here, after the base constructor has

@@ -13,7 +13,6 @@ using Ixvatro.Windows.Controls.ViewModel;
 using Ixvatro.Vivid.Dialogs;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.PresentationEngine;
-using Ixvatro.Vivid.Service;
 using Ixvatro.Vivid.Utility;
 using System;
 using System.Collections.Generic;
@@ -430,7 +429,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// <param name="measureCache">The measure.</param>
         /// <param name="logicalParent">The logical parent.</param>
         /// <param name="treeParent">The tree parent.</param>
-        public MeasureCacheViewModel(MeasureCache measureCache, ViewModelBase logicalParent, ViewModelBase treeParent):
+        public MeasureCacheViewModel(MeasureCache measureCache, ViewModelBase logicalParent = null, ViewModelBase treeParent = null):
             base(measureCache, logicalParent, treeParent) 
         {
             // Both commands exist before InitializeViewModel runs. Their handlers only touch
@@ -786,7 +785,7 @@ namespace Ixvatro.Vivid.ViewModel
             // item; a null parent is passed through as null.
             CalculationsDialogViewModel cdvm = new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager,
                 pivotTableEditor,                       //pivot table editor for dialog
-                CalculatedMemberType.Member,            //Edit Measure uses logic optimized for a Measure
+                CalculatedMemberType.CalculatedMember,            //Edit Measure uses logic optimized for a Measure
                 calc.Calculation,                       //Pass "this" measure on to Edit Measures
                 Helper.LocationInPteToInsert(this.CubeItemCache, selectedItemParent == null ? null : selectedItemParent.CubeItemCache),
                 true,                                   //Layout -- i.e. don't open existing cal, rather open foreground one from which edit was launched

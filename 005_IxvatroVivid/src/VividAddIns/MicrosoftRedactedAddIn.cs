@@ -23,9 +23,7 @@ using Ixvatro.Vivid.Properties;
 using Ixvatro.Vivid.PresentationEngine;
 using Ixvatro.Vivid.Utility;
 using Ixvatro.Vivid.ViewModel;
-using VividDataContracts;
-using VividDataContracts.Model.Types;
-using VividDataContracts.ViewModel;
+using Ixvatro.Vivid.DataContracts;
 using Range = Ixvatro.ReportInterface.Range;
 using Workbook = Ixvatro.ReportInterface.Workbook;
 using Worksheet = Ixvatro.ReportInterface.Worksheet;
@@ -271,7 +269,7 @@ namespace Ixvatro.Vivid.VividAddIns
 
             var revertedFields = new List<PivotField>();
             // First remove the labor measures from the different regions.
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -304,7 +302,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Labor fields on rows are looked up as dimension items rather than measures and
             // removed from the layout's row region.
             dataFields = pivotTableManager.PivotTableExcel.GetRowFields;
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -326,7 +324,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Labor fields on columns go through the same dimension-item lookup and removal as row
             // fields.
             dataFields = pivotTableManager.PivotTableExcel.GetColumnFields;
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
@@ -355,7 +353,7 @@ namespace Ixvatro.Vivid.VividAddIns
             if (pivotFields == null)
                 return false;
 
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.Contains("[Case Owner Workforce Individual]") && ShouldRevertField(pivotField))
                 {
@@ -444,7 +442,7 @@ namespace Ixvatro.Vivid.VividAddIns
             if (pageFields == null)
                 return false;
 
-            foreach (var pivotField in pageFields)
+            foreach (PivotField pivotField in pageFields)
             {
                 if (!pivotField.ShowAllItems && pivotField.Value.Contains("[Case Owner Workforce Individual]"))
                 {
@@ -565,7 +563,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // Screen updating stays off while the names are restored.
 			VividGlobals.VividAddIn.ApplicationInterface.ScreenUpdating = false;
             
-			foreach (var pivotField in pivotFields)
+			foreach (PivotField pivotField in pivotFields)
 			{
 			    if (!pivotField.Value.StartsWith("[Case Owner Workforce Individual]", StringComparison.CurrentCultureIgnoreCase))
 			        continue;
@@ -577,7 +575,7 @@ namespace Ixvatro.Vivid.VividAddIns
 			        return;
 			    }
 
-			    foreach (var pivotItem in pivotItems)
+			    foreach (PivotItem pivotItem in pivotItems)
 			    {
 			        if (pivotItem.Caption != "REDACTED")
 			        {
@@ -655,14 +653,14 @@ namespace Ixvatro.Vivid.VividAddIns
 			VividGlobals.VividAddIn.ApplicationInterface.ScreenUpdating = false;
 			VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = false;
 
-			foreach (var pivotField in pivotFields)
+			foreach (PivotField pivotField in pivotFields)
 			{
 				if (pivotField.Value.StartsWith("[Case Owner Workforce Individual]", StringComparison.OrdinalIgnoreCase))
 				{
 				    var pivotItems = pivotField.PivotItems();
 				    if (pivotItems != null)
 				    {
-				        foreach (var pivotItem in pivotItems)
+				        foreach (PivotItem pivotItem in pivotItems)
 				        {
 				            if (pivotItem.Caption != "REDACTED")
 				            {
@@ -687,7 +685,7 @@ namespace Ixvatro.Vivid.VividAddIns
         private static List<string> GetAliases(PivotFields pivotFields)
         {
             var aliases = new List<string>();
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Workforce Alias", StringComparison.OrdinalIgnoreCase) ||
                     pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Alias", StringComparison.OrdinalIgnoreCase) ||
@@ -723,7 +721,7 @@ namespace Ixvatro.Vivid.VividAddIns
         private static List<long> GetPersonnelNumbers(PivotFields pivotFields)
         {
             var numbers = new List<long>();
-            foreach (var pivotField in pivotFields)
+            foreach (PivotField pivotField in pivotFields)
             {
                 if (pivotField.Value.StartsWith("[Case Owner Workforce Individual].[Personnel Number", StringComparison.OrdinalIgnoreCase))
                 {
@@ -942,7 +940,7 @@ namespace Ixvatro.Vivid.VividAddIns
 
         private static bool IsLaborInFields(PivotFields dataFields)
         {
-            foreach (var pivotField in dataFields)
+            foreach (PivotField pivotField in dataFields)
             {
                 // Matching is by exact field Value against the names gathered in
                 // PopulateLaborMeasuresList.
@@ -1183,7 +1181,7 @@ namespace Ixvatro.Vivid.VividAddIns
             {
                 workSheet = workbook.Sheets.Add() as Worksheet;
                 // A very hidden sheet cannot be unhidden from the normal Excel sheet menu.
-                workSheet.Visible = SheetVisibility.xlSheetVeryHidden;
+                workSheet.Visible = SheetVisibility.SheetVeryHidden;
                 workSheet.Name = "GLAASUserNamesAndReports";
             }
             
