@@ -24,7 +24,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The KPI's name.
         /// </summary>
-        internal string Name { get; private set; }
+        public string Name { get; private set; }
 
         /// <summary>
         /// The name of the KPI's measure group, empty when it has none.

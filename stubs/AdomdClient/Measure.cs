@@ -65,7 +65,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The measure's caption.
         /// </summary>
-        internal string Caption { get; private set; }
+        public string Caption { get; private set; }
 
         /// <summary>
         /// The measure's description.

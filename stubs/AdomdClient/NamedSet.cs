@@ -23,7 +23,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// <summary>
         /// The set's name.
         /// </summary>
-        internal string Name { get; private set; }
+        public string Name { get; private set; }
 
         /// <summary>
         /// The element the set's other columns are read from.
