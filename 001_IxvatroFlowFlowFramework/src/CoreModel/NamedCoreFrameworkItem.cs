@@ -75,9 +75,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
 
         /// <summary>
         /// Name qualified by the enclosing scope boundary: Workflow.Phase for a phase named Phase in
-        /// a workflow named Workflow.
+        /// a workflow named Workflow. Computed from Name, so its changes are undone through Name.
         /// </summary>
         [Browsable(false)]
+        [AstUndoIneligibleProperty]
         public string ScopedName
         {
             get { return ScopeBoundary == null || string.IsNullOrEmpty(ScopeBoundary.ScopedName) ? Name : ScopeBoundary.ScopedName + "." + Name; }

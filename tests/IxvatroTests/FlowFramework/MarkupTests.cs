@@ -22,6 +22,7 @@ using Tuple = Ixvatro.Flow.FlowFramework.Dataflow.Tuple;
 
 namespace IxvatroTests.FlowFramework
 {
+    [Collection("FlowFramework")]
     public class MarkupTests
     {
         private static XmlSchemaSet LoadSchema()

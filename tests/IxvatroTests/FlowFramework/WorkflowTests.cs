@@ -18,6 +18,7 @@ using Xunit;
 
 namespace IxvatroTests.FlowFramework
 {
+    [Collection("FlowFramework")]
     public class WorkflowTests
     {
         private static RunnableContext NewContext()
