@@ -3,7 +3,8 @@
  * XML document parsed from that text. The text is read from disk on first use unless it was given
  * in memory. When the document is cached, model edits go into it and the text follows it; setting
  * the text drops the cached document. A file whose text holds script blocks has a template, and
- * the template directive's tier attribute orders the file among others. Parse state changes are
+ * the template directive's tier attribute orders the file among others. A cached document is
+ * annotated with its file. Parse state changes are
  * raised as events for the weak event managers and the engine.
  */
 using System;
@@ -53,6 +54,7 @@ namespace Ixvatro.Flow.FlowFramework
         {
             _xDocument = xDocument;
             _isXDocumentChanged = xDocument != null;
+            Annotate(xDocument);
             _hasTemplate = ComputeHasTemplate();
         }
 
@@ -237,6 +239,7 @@ namespace Ixvatro.Flow.FlowFramework
                 if (CachingDocument)
                 {
                     _xDocument = document;
+                    Annotate(document);
                 }
 
                 return document;
@@ -283,6 +286,19 @@ namespace Ixvatro.Flow.FlowFramework
         public override string ToString()
         {
             return FilePath ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Marks a cached document with this file, so edits found through any of its elements can
+        /// be reported to the file.
+        /// </summary>
+        private void Annotate(XDocument document)
+        {
+            if (document != null)
+            {
+                document.RemoveAnnotations<BimlFile>();
+                document.AddAnnotation(this);
+            }
         }
 
         private void ReadTextIfNeeded()

@@ -79,7 +79,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         /// <summary>
         /// Binds element to item and reads every bound property from it. With mergeIntoItem, an
         /// item already bound to real XML keeps that binding and parsed children join its
-        /// collections.
+        /// collections. Items below a root take bimlFile when they have no file; a root, which may
+        /// span several files, keeps its own.
         /// </summary>
         public static void ParseElement(XElement element, IFrameworkItem item, BimlFile bimlFile, UnboundReferences unboundReferences, LanguageSettings languageSettings, bool mergeIntoItem)
         {
@@ -92,7 +93,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             element.RemoveAnnotations<IFrameworkItem>();
             element.AddAnnotation(item);
-            if (bimlFile != null && item.BimlFile == null)
+            if (bimlFile != null && item.BimlFile == null && item.ParentItem != null)
             {
                 item.BimlFile = bimlFile;
             }

@@ -239,8 +239,20 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             return string.Concat(Enumerable.Repeat(unit, element.Ancestors().Count()));
         }
 
+        /// <summary>
+        /// Tells the file whose cached document holds the item's XML, else the nearest file up the
+        /// tree, that its document was edited.
+        /// </summary>
         private static void NotifyBimlFile(IFrameworkItem item)
         {
+            XDocument document = item.BoundXObject.XObject.Document;
+            BimlFile documentFile = document == null ? null : document.Annotation<BimlFile>();
+            if (documentFile != null)
+            {
+                documentFile.NotifyXDocumentChanged();
+                return;
+            }
+
             for (IFrameworkItem current = item; current != null; current = current.ParentItem)
             {
                 if (current.BimlFile != null)

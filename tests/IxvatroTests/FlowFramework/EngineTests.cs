@@ -62,6 +62,12 @@ namespace IxvatroTests.FlowFramework
                 engine.Redo();
                 Assert.Equal("Make", root.PhaseWorkflows[0].Name);
                 Assert.Empty(engine.RedoStackDescriptions);
+
+                root.PhaseWorkflows.RemoveAt(1);
+                Assert.DoesNotContain("Deploy", file.Text);
+                engine.Undo();
+                Assert.Equal("Deploy", root.PhaseWorkflows[1].Name);
+                Assert.Contains("<PhaseWorkflow Name=\"Deploy\" />", file.Text);
             }
             finally
             {
@@ -115,6 +121,7 @@ namespace IxvatroTests.FlowFramework
             try
             {
                 AstParser.ParseDocument(file, parsed, unboundReferences, manager.BackgroundLanguageSettings);
+                parsed.BimlFile = file;
                 BimlFileManager.MergeWithBinding(file, parsed, root, unboundReferences, manager.UnboundReferences);
             }
             finally
