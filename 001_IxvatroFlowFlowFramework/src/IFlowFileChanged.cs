@@ -1,6 +1,7 @@
 /*
- * Declares the kinds of markup document and where a text change came from, plus the events a file
- * raises when its parse state, template origin or text changes.
+ * Declares the kinds of markup document (source, include, template, an editor's input document, an
+ * included item) and where a text change came from, plus the events a file raises when its parse
+ * state, template origin or text changes.
  */
 using System;
 

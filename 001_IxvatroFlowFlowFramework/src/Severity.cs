@@ -1,6 +1,7 @@
 /*
  * Severity levels from Fatal down to Debug, each with a lowercase Description, bound to
- * EnumFriendlyValueConverter for conversion.
+ * EnumFriendlyValueConverter for conversion, and the validation error, warning and info levels
+ * that model items report.
  */
 using System.ComponentModel;
 using Ixvatro.Flow.FlowFramework.Markup;

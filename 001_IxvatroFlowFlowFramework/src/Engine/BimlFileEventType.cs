@@ -1,6 +1,6 @@
 /*
  * Paired start and end markers for script expansion, compile, merge and project update, plus a
- * fatal-error event.
+ * fatal-error event, and the start of a template expansion.
  */
 namespace Ixvatro.Flow.FlowFramework.Engine
 {

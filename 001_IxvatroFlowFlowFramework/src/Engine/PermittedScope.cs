@@ -1,6 +1,6 @@
 /*
  * Scopes where something is permitted: anywhere, self, self and ancestors, ancestors only, or
- * root.
+ * root; symbol table filters also name all, current, parent, and current and parents.
  */
 namespace Ixvatro.Flow.FlowFramework.Engine
 {

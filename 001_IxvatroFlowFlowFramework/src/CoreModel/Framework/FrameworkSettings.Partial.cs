@@ -1,7 +1,7 @@
 /*
  * Keeps Items in step with the transformer-script list. The constructor subscribes
  * FrameworkSettings_CollectionPropertyChanged, which passes only TransformerBimlScripts changes on
- * to VulcanCompositeCollectionChanged.
+ * to VulcanCompositeCollectionChanged. It also names the schema file the settings markup follows.
  */
 namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
 {

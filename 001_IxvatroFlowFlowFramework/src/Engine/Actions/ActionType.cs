@@ -1,5 +1,7 @@
 /*
- * Kinds of recorded edit: property change, five collection operations, or a group of actions.
+ * Kinds of recorded edit: property change, five collection operations, or a group of actions,
+ * plus the list operations (add, remove, clear, move, replace, insert, ranges) that model items
+ * name when they emit their collections.
  */
 namespace Ixvatro.Flow.FlowFramework.Engine.Actions
 {
