@@ -3,7 +3,8 @@
  * roles, organizations, tags and visualizers. Construction calls ConnectClient, which builds the
  * proxy from the saved endpoint setting and starts DoSynchronization on a BackgroundWorker.
  * DoSynchronization fetches the current user, then Sync replaces each cached collection and raises
- * PropertyChanged for bound views. After the first background sync the admin flag is set once, and
+ * PropertyChanged for bound views, and the user's capabilities matrix is handed to the
+ * CapabilitiesManager. After the first background sync the admin flag is set once, and
  * the admin task pane setup is queued on the UI dispatcher. Every wrapper call sends its failures
  * to HandleClientProxyException, which aborts the proxy, clears the connected flag and reconnects.
  */
@@ -361,6 +362,7 @@ namespace Ixvatro.Vivid
                 // no reconnect.
                 this._me = this._proxy.GetMe();
                 Sync();
+                Security.CapabilitiesManager.CapabilitiesMatrix = GetCapabilitiesMatrix();
                 _connected = true;
             }
             catch (Exception ex)

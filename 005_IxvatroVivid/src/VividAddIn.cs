@@ -265,9 +265,9 @@ namespace Ixvatro.Vivid
                 return false;
             }
 
+            WorksheetCommit = new CommentaryWorksheetCommit();
             _contextManager = new ContextManager();
             InitializeControlsForPanes();
-            WorksheetCommit = new CommentaryWorksheetCommit();
             Globals.Ribbons.VividRibbon.ContextManager = _contextManager;
 
             ApplicationInterface.SheetBeforeDoubleClick += Application_SheetBeforeDoubleClick;

@@ -372,11 +372,14 @@ namespace Ixvatro.Vivid.Server
         }
 
         /// <summary>
-        /// Adds a stored user to a stored role or organization.
+        /// Adds a user to a stored role or organization. A user the service does not know yet (as
+        /// found in the directory, by account name) is stored first.
         /// </summary>
         private bool Join<T>(User theUser, T group, Func<User, List<T>> groupsOf, List<T> known)
         {
-            User user = _users.FirstOrDefault(u => u.Equals(theUser));
+            User user = _users.FirstOrDefault(u => u.Equals(theUser))
+                ?? _users.FirstOrDefault(u => string.Equals(u.UserName, theUser.UserName, StringComparison.OrdinalIgnoreCase))
+                ?? AddUser(theUser.UserName, theUser.FirstName, theUser.LastName);
             if (user == null || !known.Contains(group) || groupsOf(user).Contains(group))
                 return false;
             groupsOf(user).Add(known.First(g => g.Equals(group)));
