@@ -289,9 +289,9 @@ namespace Ixvatro.Vivid
             // null.
             CurrentContext = LookupOrDefault(VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook);
 
-            // Runs CheckConnectionStrings through AsyncPoller, which receives 3500 as its second
-            // argument and is started at once.
-            var pollingMethods = new List<PollingMethod>() { new PollingMethod(PollingMethods.CheckConnectionStrings) };
+            // Runs CheckConnectionStrings and CheckIfNewChartAdded through AsyncPoller, which
+            // receives 3500 as its second argument and is started at once.
+            var pollingMethods = new List<PollingMethod>() { new PollingMethod(PollingMethods.CheckConnectionStrings), new PollingMethod(PollingMethods.CheckIfNewChartAdded) };
             AsyncPoller = new AsyncPoller(pollingMethods, 3500);
             AsyncPoller.Start();
 

@@ -482,6 +482,11 @@ namespace Ixvatro.Vivid
             List<CellLocationType> drillIntoLocations = new List<CellLocationType> { CellLocationType.PivotCellPivotField, CellLocationType.PivotCellPivotItem };
             TransformationsManager.RegisterTransformation(drillInto, DrillInto.CreateContextMenuItems, drillIntoLocations, ContextMenuType.PivotTable, "Vivid DrillInto");
 
+            // push to filter transformation
+            TransformationBase pushToFilter = new TransformationBase((source, destination, caption, tag) => PushToFilter.DoPushToFilter(source, destination), AlwaysTrue);
+            List<CellLocationType> pushToFilterLocations = new List<CellLocationType> { CellLocationType.PivotCellPivotField, CellLocationType.PivotCellPivotItem };
+            TransformationsManager.RegisterTransformation(pushToFilter, PushToFilter.CreateContextMenuItems, pushToFilterLocations, ContextMenuType.PivotTable, "Vivid Push To Filter");
+
             // drillthrough detail transformation
             TransformationBase drillthroughDetail = new TransformationBase(Drillthrough.DoDrillthrough, AlwaysTrue);
             List<CellLocationType> drillthroughDetailLocations = new List<CellLocationType> { CellLocationType.PivotCellValue };
