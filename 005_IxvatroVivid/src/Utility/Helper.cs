@@ -254,7 +254,7 @@ namespace Ixvatro.Vivid.Utility
             try
             {
                 PivotCell pivotCell = range.PivotCell;
-                // Only six cell types are mapped. Grand totals, blank cells and every other type
+                // Only five cell types are mapped. Grand totals, blank cells and every other type
                 // fall to Unknown, as does any exception raised while reading PivotCell.
                 switch (pivotCell.PivotCellType)
                 {
@@ -266,8 +266,6 @@ namespace Ixvatro.Vivid.Utility
                         return Transformations.CellLocationType.PivotCellCustomSubtotal;
                     case PivotCellType.PivotCellPivotItem:
                         return Transformations.CellLocationType.PivotCellPivotItem;
-                    case PivotCellType.PivotCellPivotField:
-                        return Transformations.CellLocationType.PivotCellPivotField;
                     case PivotCellType.PivotCellValue:
                         return Transformations.CellLocationType.PivotCellValue;
                     default:

@@ -29,14 +29,13 @@ namespace IxvatroTests.Vivid.Analysis
             table.CubeFields["[Product].[Category]"].Orientation = R.PivotFieldOrientation.RowField;
             table.AddDataField(table.CubeFields["[Measures].[Sales Amount]"], "Sales");
 
-            // A3 is the row field's header, A4 its item Bikes, B4 the value, A5 the grand total.
+            // A4 is the row field's item Bikes, B4 its value, A5 the grand total.
             var isolateCell = new TransformationPackage(new TransformationBase(null, VividAddIn.AlwaysTrue), IsolateCell.CreateContextMenuItems,
                 "Vivid Isolate Cell", new List<CellLocationType> { CellLocationType.PivotCellValue }, ContextMenuType.PivotTable);
             var pushToFilter = new TransformationPackage(new TransformationBase(null, VividAddIn.AlwaysTrue), PushToFilter.CreateContextMenuItems,
                 "Vivid Push To Filter", new List<CellLocationType> { CellLocationType.PivotCellPivotField, CellLocationType.PivotCellPivotItem }, ContextMenuType.PivotTable);
 
             Assert.True(isolateCell.IsValidLocation(Helper.GetCellLocationType(sheet.GetRange("B4", null))));
-            Assert.True(pushToFilter.IsValidLocation(Helper.GetCellLocationType(sheet.GetRange("A3", null))));
             Assert.True(pushToFilter.IsValidLocation(Helper.GetCellLocationType(sheet.GetRange("A4", null))));
 
             // Where a transformation is not valid its menu is withdrawn, and nothing is shown.
