@@ -15,7 +15,7 @@ namespace Ixvatro.Utility.Files
         /// <summary>
         /// The tool's folder: the base folder of the running application domain.
         /// </summary>
-        public static string ToolPath
+        private static string ToolPath
         {
             get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
