@@ -265,9 +265,11 @@ namespace Ixvatro.Vivid
                 return false;
             }
 
+            // The context manager's service connector starts the first background sync, which
+            // ends on the commentary commit pane's dispatcher.
+            WorksheetCommit = new CommentaryWorksheetCommit();
             _contextManager = new ContextManager();
             InitializeControlsForPanes();
-            WorksheetCommit = new CommentaryWorksheetCommit();
             Globals.Ribbons.VividRibbon.ContextManager = _contextManager;
 
             ApplicationInterface.SheetBeforeDoubleClick += Application_SheetBeforeDoubleClick;
