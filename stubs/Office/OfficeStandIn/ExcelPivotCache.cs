@@ -1,7 +1,8 @@
 /*
  * Stand-in for Excel interop: a pivot cache of the in-memory Excel. Its connection, command text
  * and command type are those of its workbook connection; it is OLAP when the command is a cube.
- * MakeConnection marks it connected. It creates pivot tables on a destination range.
+ * MakeConnection marks it connected. Its ADO connection carries the workbook connection's
+ * OLE DB string without the "OLEDB;" prefix. It creates pivot tables on a destination range.
  */
 using Microsoft.Office.Interop.Excel;
 
@@ -48,11 +49,15 @@ namespace OfficeStandIn
         }
 
         /// <summary>
-        /// There is no ADO connection in the in-memory Excel.
+        /// The ADO connection over the workbook connection's OLE DB string.
         /// </summary>
         public object ADOConnection
         {
-            get { return null; }
+            get
+            {
+                string text = System.Convert.ToString(_connection.Connection);
+                return new ADODB.Connection { ConnectionString = text.StartsWith("OLEDB;") ? text.Substring(6) : text };
+            }
         }
 
         public object CommandText
