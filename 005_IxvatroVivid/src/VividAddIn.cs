@@ -800,12 +800,13 @@ namespace Ixvatro.Vivid
         }
 
         /// <summary>
-        /// Records each map overlay's position, sheet and viewport, then saves each one as a
-        /// separate object under the geographic key. Controls that are not WPF hosts, or not maps
+        /// Records each map overlay's position, sheet and viewport, then saves all of them together
+        /// under the geographic key, one object each. Controls that are not WPF hosts, or not maps
         /// with a configuration, are skipped.
         /// </summary>
         private static void SaveGeographicVisualizerControls(Workbook workbook)
         {
+            List<object> persistentConfigurations = new List<object>();
             foreach (Worksheet sheet in workbook.Worksheets)
             {
                 Worksheet nativeSheet = sheet.GetVstoObject(Globals.Factory);
@@ -837,9 +838,11 @@ namespace Ixvatro.Vivid
                     }
 
                     PersistentVisualizerConfiguration persistentConfiguration = PersistentVisualizerConfiguration.FromVisualizerConfiguration(map.VisualizerConfigurationManager);
-                    ExcelDataStore.SaveObjectToExcelWorkbook(persistentConfiguration, IxvatroGeographicVisualizerNamespaceKey, workbook);
+                    persistentConfigurations.Add(persistentConfiguration);
                 }
             }
+
+            ExcelDataStore.SaveObjectsToExcelWorkbook(persistentConfigurations, IxvatroGeographicVisualizerNamespaceKey, ((Ixvatro.Excel.ExcelReportInterface.Workbook)workbook).ExcelWorkbook);
         }
 
         /// <summary>

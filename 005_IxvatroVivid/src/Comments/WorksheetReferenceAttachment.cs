@@ -1,11 +1,13 @@
 /*
- * A serializable comment attachment that reopens a worksheet: Display activates the stored sheet
+ * A serializable comment attachment that reopens a worksheet: Display activates the stored sheet,
+ * or, once the comment has been loaded from the workbook, the active workbook's sheet of that name,
  * and, if that throws, shows a message box naming the sheet as no longer available.
  */
 using System;
 using System.Windows;
 using Ixvatro.ReportInterface;
 using System.Windows.Forms;
+using Ixvatro.Vivid.Utility;
 
 namespace Ixvatro.Vivid.Comments
 {
@@ -34,7 +36,7 @@ namespace Ixvatro.Vivid.Comments
         {
             try
             {
-                Worksheet.Activate();
+                (Worksheet ?? Helper.GetWorksheet(VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook, WorksheetName)).Activate();
             }
             catch (Exception)
             {

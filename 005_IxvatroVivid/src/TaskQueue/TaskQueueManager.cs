@@ -3,7 +3,9 @@
  * background threads, and lists the jobs that are waiting or running for the task queue pane.
  * A job is an action with one argument, a caption for the list, an optional action run with the
  * same argument once it is done, and a cancellation token: a job cancelled before it starts is
- * skipped. The number given to the constructor caps how many jobs run at once; 0 means no cap.
+ * skipped. With 0 given to the constructor the jobs run one after the other in the order they
+ * were submitted, as the add-in's jobs share a pivot table's cube connection; a larger number
+ * lets up to that many run at once.
  * Changes to the list are posted to the thread that created the manager, so a WPF list can bind
  * to it.
  */
@@ -31,9 +33,14 @@ namespace Ixvatro.Vivid.TaskQueue
         private readonly SynchronizationContext _listContext;
 
         /// <summary>
+        /// The last job submitted, which the next one follows when jobs run one at a time.
+        /// </summary>
+        private Task _lastTask = Task.FromResult(0);
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="TaskQueueManager"/> class.
         /// </summary>
-        /// <param name="maximumRunningTasks">How many jobs may run at once; 0 means no cap.</param>
+        /// <param name="maximumRunningTasks">How many jobs may run at once; 0 runs them one at a time.</param>
         public TaskQueueManager(int maximumRunningTasks)
         {
             if (maximumRunningTasks > 0)
@@ -63,7 +70,7 @@ namespace Ixvatro.Vivid.TaskQueue
             string listedCaption = caption ?? "Task";
             ChangeList(() => PendingTasks.Add(listedCaption));
 
-            return Task.Factory.StartNew(() =>
+            Action<Task> run = previous =>
             {
                 if (_runningSlots != null)
                 {
@@ -90,7 +97,18 @@ namespace Ixvatro.Vivid.TaskQueue
 
                     ChangeList(() => PendingTasks.Remove(listedCaption));
                 }
-            }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            };
+
+            if (_runningSlots != null)
+            {
+                return Task.Factory.StartNew(() => run(null), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }
+
+            lock (this)
+            {
+                _lastTask = _lastTask.ContinueWith(run, CancellationToken.None, TaskContinuationOptions.LongRunning, TaskScheduler.Default);
+                return _lastTask;
+            }
         }
 
         private void ChangeList(Action change)
