@@ -282,6 +282,9 @@ namespace Ixvatro.Vivid
             InitializeContextMenus();
             InitailizeCapabilitiesManager();
             InitializeVividAddIns();
+
+            // The getting-started video opens at start-up while the user's setting asks for it.
+            Helper.StartupVideo("Getting Started", "Short video to help you get started using Vivid.", "Uncheck to stop running video at Excel startup.", new Uri("http://videos.example/vivid/GettingStartedVideo.mp4"));
             return true;
         }
 
