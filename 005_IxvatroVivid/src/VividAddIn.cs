@@ -265,6 +265,8 @@ namespace Ixvatro.Vivid
                 return false;
             }
 
+            // The context manager's service connector starts the first background sync, which
+            // ends on the commentary commit pane's dispatcher.
             WorksheetCommit = new CommentaryWorksheetCommit();
             _contextManager = new ContextManager();
             InitializeControlsForPanes();
@@ -282,6 +284,9 @@ namespace Ixvatro.Vivid
             InitializeContextMenus();
             InitailizeCapabilitiesManager();
             InitializeVividAddIns();
+
+            // The getting-started video opens at start-up while the user's setting asks for it.
+            Helper.StartupVideo("Getting Started", "Short video to help you get started using Vivid.", "Uncheck to stop running video at Excel startup.", new Uri("http://videos.example/vivid/GettingStartedVideo.mp4"));
             return true;
         }
 
@@ -481,6 +486,11 @@ namespace Ixvatro.Vivid
             TransformationBase drillInto = new TransformationBase(DrillInto.DoDrillInto, AlwaysTrue);
             List<CellLocationType> drillIntoLocations = new List<CellLocationType> { CellLocationType.PivotCellPivotField, CellLocationType.PivotCellPivotItem };
             TransformationsManager.RegisterTransformation(drillInto, DrillInto.CreateContextMenuItems, drillIntoLocations, ContextMenuType.PivotTable, "Vivid DrillInto");
+
+            // push to filter transformation
+            TransformationBase pushToFilter = new TransformationBase((source, destination, caption, tag) => PushToFilter.DoPushToFilter(source, destination), AlwaysTrue);
+            List<CellLocationType> pushToFilterLocations = new List<CellLocationType> { CellLocationType.PivotCellPivotField, CellLocationType.PivotCellPivotItem };
+            TransformationsManager.RegisterTransformation(pushToFilter, PushToFilter.CreateContextMenuItems, pushToFilterLocations, ContextMenuType.PivotTable, "Vivid Push To Filter");
 
             // drillthrough detail transformation
             TransformationBase drillthroughDetail = new TransformationBase(Drillthrough.DoDrillthrough, AlwaysTrue);
@@ -800,12 +810,13 @@ namespace Ixvatro.Vivid
         }
 
         /// <summary>
-        /// Records each map overlay's position, sheet and viewport, then saves each one as a
-        /// separate object under the geographic key. Controls that are not WPF hosts, or not maps
+        /// Records each map overlay's position, sheet and viewport, then saves all of them together
+        /// under the geographic key, one object each. Controls that are not WPF hosts, or not maps
         /// with a configuration, are skipped.
         /// </summary>
         private static void SaveGeographicVisualizerControls(Workbook workbook)
         {
+            List<object> persistentConfigurations = new List<object>();
             foreach (Worksheet sheet in workbook.Worksheets)
             {
                 Worksheet nativeSheet = sheet.GetVstoObject(Globals.Factory);
@@ -837,9 +848,11 @@ namespace Ixvatro.Vivid
                     }
 
                     PersistentVisualizerConfiguration persistentConfiguration = PersistentVisualizerConfiguration.FromVisualizerConfiguration(map.VisualizerConfigurationManager);
-                    ExcelDataStore.SaveObjectToExcelWorkbook(persistentConfiguration, IxvatroGeographicVisualizerNamespaceKey, workbook);
+                    persistentConfigurations.Add(persistentConfiguration);
                 }
             }
+
+            ExcelDataStore.SaveObjectsToExcelWorkbook(persistentConfigurations, IxvatroGeographicVisualizerNamespaceKey, ((Ixvatro.Excel.ExcelReportInterface.Workbook)workbook).ExcelWorkbook);
         }
 
         /// <summary>
