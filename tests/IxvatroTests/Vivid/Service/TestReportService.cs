@@ -22,7 +22,6 @@ namespace IxvatroTests.Vivid.Service
         /// </summary>
         static TestReportService()
         {
-            VividTestSupport.Settings.ToString();
             GC.KeepAlive(typeof(VividServerStore));
             for (int attempt = 0; attempt < 10; attempt++)
             {
