@@ -1,8 +1,6 @@
 /*
  * What the add-in's tests share: the add-in's settings (an internal class, reached through its
- * settings base), and the report service contract resolved by the name the client configuration
- * gives it. Mono's WCF looks a configured contract up by scanning the types of every loaded
- * assembly, which fails on assemblies built on WPF; the type is handed over by name instead.
+ * settings base) and the test data files.
  */
 using System;
 using System.Configuration;
@@ -13,12 +11,6 @@ namespace IxvatroTests.Vivid
 {
     internal static class VividTestSupport
     {
-        static VividTestSupport()
-        {
-            AppDomain.CurrentDomain.TypeResolve += (sender, args) =>
-                args.Name == "VividService.IVividService" ? typeof(ServiceConnector).Assembly : null;
-        }
-
         /// <summary>
         /// The add-in's settings (Properties.Settings.Default).
         /// </summary>
