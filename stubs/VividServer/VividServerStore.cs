@@ -380,7 +380,7 @@ namespace Ixvatro.Vivid.Server
             User user = _users.FirstOrDefault(u => u.Equals(theUser))
                 ?? _users.FirstOrDefault(u => string.Equals(u.UserName, theUser.UserName, StringComparison.OrdinalIgnoreCase))
                 ?? AddUser(theUser.UserName, theUser.FirstName, theUser.LastName);
-            if (user == null || !known.Contains(group) || groupsOf(user).Contains(group))
+            if (!known.Contains(group) || groupsOf(user).Contains(group))
                 return false;
             groupsOf(user).Add(known.First(g => g.Equals(group)));
             return true;
