@@ -21,7 +21,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// <summary>
         /// Reads a slicer's sort order. Each of the three spreadsheet members has exactly one
         /// reporting counterpart, and SlicerSortToXlSlicerSort maps them back. For example,
-        /// xlSlicerSortDescending becomes SlicerSortItemsDescending and returns to
+        /// xlSlicerSortDescending becomes SlicerSortDescending and returns to
         /// xlSlicerSortDescending unchanged.
         /// </summary>
         public static SlicerSort XlSlicerSortToSlicerSort(XlSlicerSort type) {
@@ -66,16 +66,13 @@ namespace Ixvatro.Excel.ExcelReportInterface {
 
         /// <summary>
         /// Reads the extra calculation applied to a pivot data field. All fifteen listed members
-        /// map one to one, and each pair differs only by the xl prefix, except for the
-        /// no-calculation pair. For example, xlPercentOfParentRow becomes PercentOfParentRow, and
+        /// map one to one, and each pair differs only by the xl prefix. For example,
+        /// xlPercentOfParentRow becomes PercentOfParentRow, and
         /// PivotFieldCalculationToXlPivotFieldCalculation turns it back into xlPercentOfParentRow.
         /// </summary>
         public static PivotFieldCalculation XlPivotFieldCalculationToPivotFieldCalculation(
             XlPivotFieldCalculation type) {
             switch (type) {
-                // This is the one pair whose names differ beyond the prefix.
-                // xlNoAdditionalCalculation becomes NoCalculation, and the reverse method maps
-                // NoCalculation back to it.
                 case XlPivotFieldCalculation.xlNoAdditionalCalculation:
                     return PivotFieldCalculation.NoAdditionalCalculation;
                 case XlPivotFieldCalculation.xlIndex:
@@ -85,8 +82,8 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                 case XlPivotFieldCalculation.xlRankAscending:
                     return PivotFieldCalculation.RankAscending;
                 // Case labels must match the enumeration members exactly, spelling included.
-                // RankDecending is written this way on both sides, in this switch and in the
-                // reverse one.
+                // The spreadsheet spells this member xlRankDecending; it becomes RankDescending,
+                // and the reverse switch maps RankDescending back to it.
                 case XlPivotFieldCalculation.xlRankDecending:
                     return PivotFieldCalculation.RankDescending;
                 case XlPivotFieldCalculation.xlPercentOfParent:
@@ -329,9 +326,9 @@ namespace Ixvatro.Excel.ExcelReportInterface {
                     return PivotTableVersionList.PivotTableVersion2000;
                 case XlPivotTableVersionList.xlPivotTableVersionCurrent:
                     return PivotTableVersionList.PivotTableVersionCurrent;
-                // Any unlisted version becomes VersionCurrent. A version outside these five
-                // therefore reads as current, and VersionListToXlVersionList would later write it
-                // back as xlPivotTableVersionCurrent, not as the original value.
+                // Any unlisted version becomes PivotTableVersionCurrent. A version outside these
+                // five therefore reads as current, and VersionListToXlVersionList would later
+                // write it back as xlPivotTableVersionCurrent, not as the original value.
                 default:
                     return PivotTableVersionList.PivotTableVersionCurrent;
             }
@@ -836,7 +833,7 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// <summary>
         /// Converts a reporting pivot version back into the spreadsheet's. An unlisted version
         /// becomes xlPivotTableVersionCurrent, just as the forward method falls back to
-        /// VersionCurrent.
+        /// PivotTableVersionCurrent.
         /// </summary>
         public static XlPivotTableVersionList VersionListToXlVersionList(PivotTableVersionList version) {
             switch (version) {

@@ -16,7 +16,7 @@ namespace Ixvatro.Vivid.Comments
     {
         /// <summary>
         /// Excluded from serialization, so after a round trip only WorksheetName remains and
-        /// Display falls into its catch branch.
+        /// Display finds the sheet by that name in the active workbook.
         /// </summary>
         [NonSerialized]
         private Worksheet _worksheet;

@@ -168,10 +168,22 @@ namespace Ixvatro.Utility.Collections
 
         private void OnChanged(NotifyCollectionChangedEventArgs e)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Count"));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Keys"));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Values"));
-            CollectionChanged?.Invoke(this, e);
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs("Count"));
+            }
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs("Keys"));
+            }
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs("Values"));
+            }
+            if (CollectionChanged != null)
+            {
+                CollectionChanged(this, e);
+            }
         }
     }
 }

@@ -140,8 +140,14 @@ namespace Ixvatro.Utility.Collections
 
         private void OnChanged(NotifyCollectionChangedEventArgs e)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Count"));
-            CollectionChanged?.Invoke(this, e);
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs("Count"));
+            }
+            if (CollectionChanged != null)
+            {
+                CollectionChanged(this, e);
+            }
         }
     }
 }

@@ -78,9 +78,18 @@ namespace Ixvatro.Utility.ComponentModel
 
             var e = new VulcanPropertyChangedEventArgs(propertyName, oldValue, newValue);
 
-            PropertyChanged?.Invoke(this, e);
-            SingletonPropertyChanged?.Invoke(this, e);
-            AnySingletonPropertyChanged?.Invoke(this, e);
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, e);
+            }
+            if (SingletonPropertyChanged != null)
+            {
+                SingletonPropertyChanged(this, e);
+            }
+            if (AnySingletonPropertyChanged != null)
+            {
+                AnySingletonPropertyChanged(this, e);
+            }
         }
 
         /// <summary>
@@ -98,9 +107,18 @@ namespace Ixvatro.Utility.ComponentModel
 
             var args = new VulcanCollectionPropertyChangedEventArgs(propertyName, e);
 
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            CollectionPropertyChanged?.Invoke(this, args);
-            AnyCollectionPropertyChanged?.Invoke(this, args);
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+            if (CollectionPropertyChanged != null)
+            {
+                CollectionPropertyChanged(this, args);
+            }
+            if (AnyCollectionPropertyChanged != null)
+            {
+                AnyCollectionPropertyChanged(this, args);
+            }
         }
 
         /// <summary>
