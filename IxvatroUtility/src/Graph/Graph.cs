@@ -281,6 +281,15 @@ namespace Ixvatro.Utility.Graph
                 }
             }
 
+            // The immediate dominator is the strict dominator that all the others dominate, that
+            // is the one with the most dominators of its own. Every node's is set before any
+            // DominatedBy set changes, since DominatedBy's change handlers walk that chain.
+            foreach (GraphNode<T> node in Nodes)
+            {
+                HashSet<GraphNode<T>> all;
+                node.ImmediatelyDominatedBy = dominators.TryGetValue(node, out all) ? all.Where(d => d != node).OrderByDescending(d => dominators[d].Count).FirstOrDefault() : null;
+            }
+
             foreach (GraphNode<T> node in Nodes)
             {
                 HashSet<GraphNode<T>> strict;
@@ -303,10 +312,6 @@ namespace Ixvatro.Utility.Graph
                 {
                     node.DominatedBy.Add(added);
                 }
-
-                // The immediate dominator is the strict dominator that all the others dominate,
-                // that is the one with the most dominators of its own.
-                node.ImmediatelyDominatedBy = strict.OrderByDescending(d => dominators[d].Count).FirstOrDefault();
             }
         }
     }

@@ -12,10 +12,12 @@ using System.Xml.Schema;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.CoreModel.Workflow;
 using Ixvatro.Flow.FlowFramework.Dataflow;
+using Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs;
 using Ixvatro.Flow.FlowFramework.Dataflow.Tuples;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Graph;
 using Xunit;
 using ConsoleTracer = Ixvatro.Flow.FlowFramework.Utility.ConsoleTracer;
 using Tuple = Ixvatro.Flow.FlowFramework.Dataflow.Tuple;
@@ -155,6 +157,30 @@ namespace IxvatroTests.FlowFramework
             Assert.Same(first.LeftHandSide[0], use.Definition);
             sequence.Remove(first);
             Assert.Null(use.Definition);
+        }
+
+        [Fact]
+        public void DataflowBindsAUseToTheDefinitionInTheBlockBeforeAndTheSliceHoldsBoth()
+        {
+            var defining = new ItemGraph();
+            var reading = new ItemGraph();
+            var model = new ItemGraph();
+            model.AddEdge(defining, reading);
+            var define = new Tuple(Opcode.AssignNew, defining);
+            define.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var read = new Tuple(Opcode.AssignNew, reading);
+            var use = new Use(new Identifier("x"));
+            read.RightHandSide.Add(use);
+            read.LeftHandSide.Add(new Definition(new Identifier("y")) { IsExternal = true });
+
+            var blocks = new TupleDataflowGraph(new FlattenedDataflowGraph(model));
+            blocks.AddEdge(new BasicBlock<TupleSequence> { new TupleSequence { define } }, new BasicBlock<TupleSequence> { new TupleSequence { read } });
+            Assert.Same(define.LeftHandSide[0], use.Definition);
+
+            var slice = new DataflowSlice(blocks);
+            slice.TargetIdentifierNames.Add("y");
+            Assert.Equal(new IDataflowItem[] { reading, defining }, slice.Nodes.Select(node => node.Item));
+            Assert.Same(slice.FindNode(defining), slice.FindNode(reading).ImmediatelyDominatedBy);
         }
     }
 }
