@@ -718,9 +718,9 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
         /// <summary>
         /// Collects, as new unbound bindings, every reference from outside item that points at
-        /// item's referenceable successors. Each name is stored relative to item's scope boundary
-        /// so that PatchReboundItems can re-anchor it under a replacement. References made from
-        /// inside item's own subtree are not collected.
+        /// item itself or its referenceable successors. Each name is stored relative to item's
+        /// scope boundary so that PatchReboundItems can re-anchor it under a replacement.
+        /// References made from inside item's own subtree are not collected.
         /// </summary>
         public static UnboundReferences RebindIncomingReferences(IFrameworkItem item)
         {
@@ -735,9 +735,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 // Without a boundary the prefix is empty, and full scoped names pass through
                 // unchanged.
                 string parentScopedName = parentBoundary == null ? string.Empty : parentBoundary.ScopedName;
-                // The stack is seeded once from the defined successors that are referenceable and
-                // is never refilled, so it is drained exactly once with no recursion.
+                // The stack is seeded once from the item itself and the defined successors that
+                // are referenceable, since the walk leaves out its start, and is never refilled,
+                // so it is drained exactly once with no recursion.
                 Stack<IReferenceableItem> stack = new Stack<IReferenceableItem>(refItem.AllDefinedSuccessors().OfType<IReferenceableItem>());
+                stack.Push(refItem);
 
                 while (stack.Count > 0)
                 {

@@ -218,6 +218,7 @@ namespace IxvatroTests.FlowFramework
             var vector = new IRFlowVector(root.PhaseWorkflows[0]);
             root.PhaseWorkflows[0].IRFlowVectors.Add(vector);
             vector.SourcePhase = step;
+            root.DefaultPhaseWorkflow = deploy;
 
             IFrameworkItem changed = Transformer.ChangeNodeType(deploy, typeof(SpecialWorkflow), (BimlFileManager)null);
 
@@ -225,6 +226,7 @@ namespace IxvatroTests.FlowFramework
             Assert.Same(changed, root.PhaseWorkflows[1]);
             Assert.Same(changed, root.SymbolTable[typeof(PhaseWorkflow), "Deploy"]);
             Assert.Same(changed, step.ParentItem);
+            Assert.Same(changed, root.DefaultPhaseWorkflow);
             Assert.Same(step, vector.SourcePhase);
             Assert.Same(step, root.SymbolTable[typeof(Phase), "Deploy.Step"]);
         }
