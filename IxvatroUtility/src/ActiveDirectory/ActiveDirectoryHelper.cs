@@ -1,32 +1,20 @@
 /*
- * Stand-in for the directory service (Active Directory) that the add-in asks for user names. No
- * directory can be reached here, so this helper holds its own entries: it finds no one unless
- * entries are added with AddEntry. The current user's account name comes from the operating
- * system.
+ * Asks the directory service (Active Directory) for users' names. An account name DOMAIN\login is
+ * looked up by its login (sAMAccountName) in the directory of DOMAIN, or of the current domain when
+ * none is given, and its first (givenName), last (sn) and full (displayName, else cn) names are
+ * read. Where no directory answers or the account is not found, the names are null. The current
+ * user's account name comes from the operating system.
  */
 using System;
-using System.Collections.Generic;
+using System.DirectoryServices;
 
 namespace Ixvatro.Utility.ActiveDirectory
 {
     /// <summary>
-    /// Looks up users' names in the directory (here: in the entries it was given).
+    /// Looks up users' names in the directory.
     /// </summary>
     public static class ActiveDirectoryHelper
     {
-        private static readonly Dictionary<string, Tuple<string, string>> _entries = new Dictionary<string, Tuple<string, string>>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>
-        /// Puts a user in the directory under the account name DOMAIN\login.
-        /// </summary>
-        public static void AddEntry(string userName, string firstName, string lastName)
-        {
-            lock (_entries)
-            {
-                _entries[userName] = Tuple.Create(firstName, lastName);
-            }
-        }
-
         /// <summary>
         /// The account name of the current user, DOMAIN\login.
         /// </summary>
@@ -44,12 +32,12 @@ namespace Ixvatro.Utility.ActiveDirectory
         }
 
         /// <summary>
-        /// The full name ("first last") of the account, or null when it is not found.
+        /// The full name (displayName, else cn) of the account, or null when it is not found.
         /// </summary>
         public static string FindName(string userName)
         {
-            Tuple<string, string> entry = Find(userName);
-            return entry == null ? null : (entry.Item1 + " " + entry.Item2).Trim();
+            SearchResult entry = Find(userName);
+            return entry == null ? null : Read(entry, "displayName") ?? Read(entry, "cn");
         }
 
         /// <summary>
@@ -57,8 +45,8 @@ namespace Ixvatro.Utility.ActiveDirectory
         /// </summary>
         public static string FindFirstName(string userName)
         {
-            Tuple<string, string> entry = Find(userName);
-            return entry == null ? null : entry.Item1;
+            SearchResult entry = Find(userName);
+            return entry == null ? null : Read(entry, "givenName");
         }
 
         /// <summary>
@@ -66,17 +54,45 @@ namespace Ixvatro.Utility.ActiveDirectory
         /// </summary>
         public static string FindLastName(string userName)
         {
-            Tuple<string, string> entry = Find(userName);
-            return entry == null ? null : entry.Item2;
+            SearchResult entry = Find(userName);
+            return entry == null ? null : Read(entry, "sn");
         }
 
-        private static Tuple<string, string> Find(string userName)
+        /// <summary>
+        /// The directory entry of the user whose login is the part of userName after the last
+        /// backslash, or null when no directory answers or no such user is found.
+        /// </summary>
+        private static SearchResult Find(string userName)
         {
-            lock (_entries)
+            if (userName == null)
             {
-                Tuple<string, string> entry;
-                return userName != null && _entries.TryGetValue(userName, out entry) ? entry : null;
+                return null;
             }
+
+            int separator = userName.LastIndexOf('\\');
+            string domain = separator > 0 ? userName.Substring(0, separator) : null;
+            // The login is escaped as a filter value, so that \ * ( ) match themselves.
+            string login = userName.Substring(separator + 1).Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
+            try
+            {
+                using (DirectoryEntry root = domain == null ? new DirectoryEntry() : new DirectoryEntry("LDAP://" + domain))
+                using (var searcher = new DirectorySearcher(root, "(&(objectCategory=person)(objectClass=user)(sAMAccountName=" + login + "))", new[] { "givenName", "sn", "displayName", "cn" }))
+                {
+                    return searcher.FindOne();
+                }
+            }
+            catch (Exception)
+            {
+                // No directory answers: the client throws COMException on Windows and Novell's
+                // LdapException under Mono.
+                return null;
+            }
+        }
+
+        private static string Read(SearchResult entry, string propertyName)
+        {
+            ResultPropertyValueCollection values = entry.Properties[propertyName];
+            return values.Count == 0 ? null : values[0] as string;
         }
     }
 }
