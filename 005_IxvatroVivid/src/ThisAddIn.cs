@@ -1,8 +1,9 @@
 /*
  * The add-in's entry class, which the add-in runtime creates, initialises and starts. Its
  * generated part takes the host's Excel application, makes the task pane collection and the
- * ribbon, and hooks start-up and shut-down. Start-up runs VividAddIn's start-up over the host's
- * Excel (the licence check comes first; without an active licence the add-in stops there), hands
+ * ribbon, and hooks start-up and shut-down. Start-up installs Windows Forms' synchronization
+ * context when the thread has none, runs VividAddIn's start-up over the host's Excel (the licence
+ * check comes first; without an active licence the add-in hides its tab and stops there), hands
  * it the host's command bars with edit-mode detection on their updates, and hosts the add-in's
  * panes in task panes that are shown and hidden with the ribbon's visibility properties and
  * report back when the user closes them. Shut-down releases the add-in. The COM API object is
@@ -10,6 +11,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Threading;
 using System.Windows;
 using Ixvatro.Vivid.ComObjectModel;
 using Ixvatro.Vivid.Dialogs;
@@ -147,10 +149,19 @@ namespace Ixvatro.Vivid
 
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
+            // Excel's thread has no synchronization context when an add-in starts; the parts made
+            // below capture it to post their changes back to this thread.
+            if (SynchronizationContext.Current == null)
+            {
+                SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+            }
+
             VividAddIn addIn = VividGlobals.VividAddIn;
             Ixvatro.Excel.ExcelReportInterface.Factory factory = new Ixvatro.Excel.ExcelReportInterface.Factory();
             if (!addIn.Startup(factory.GetApplication().Initialize(this.Application), factory))
             {
+                // Refused by the licence: the add-in's tab is not shown, so none of its commands runs.
+                Ribbon.Tabs[0].Visible = false;
                 return;
             }
 
@@ -172,12 +183,22 @@ namespace Ixvatro.Vivid
 
         /// <summary>
         /// Hosts each of the add-in's panes in a hidden task pane. A pane that the user closes sets
-        /// its ribbon visibility property, or the task queue toggle, back in step.
+        /// its ribbon visibility property (and the editors' toggles), or the task queue toggle, back
+        /// in step.
         /// </summary>
         private void InitializeTaskPanes(VividAddIn addIn)
         {
             _pivotTableEditorTaskPane = AddTaskPane(addIn.PivotTableEditor, "Pivot Table Editor");
-            _pivotTableEditorTaskPane.VisibleChanged += (sender, e) => Ribbon.PivotTableEditorVisibility = _pivotTableEditorTaskPane.Visible;
+            _pivotTableEditorTaskPane.VisibleChanged += (sender, e) =>
+            {
+                // The toggle follows the pane. A pane the user closed is out of step with the ribbon:
+                // the toggle's command then sets the ribbon and the editor's stored choice.
+                Ribbon.PivotTableEditorToggle.Checked = _pivotTableEditorTaskPane.Visible;
+                if (Ribbon.PivotTableEditorVisibility != _pivotTableEditorTaskPane.Visible)
+                {
+                    VividRibbonCommands.PivotTableEditorPaneToggleCommand.Execute(_pivotTableEditorTaskPane.Visible);
+                }
+            };
 
             _mdxQueryTaskPane = AddTaskPane(addIn.MdxQuery, "MDX Query");
             _mdxQueryTaskPane.VisibleChanged += (sender, e) => Ribbon.MdxQueryVisibility = _mdxQueryTaskPane.Visible;
@@ -189,7 +210,11 @@ namespace Ixvatro.Vivid
             _membershipTaskPane.VisibleChanged += (sender, e) => Ribbon.MembershipVisibility = _membershipTaskPane.Visible;
 
             _dataMappingEditorTaskPane = AddTaskPane(addIn.DataMappingEditor, "Data Mapping Editor");
-            _dataMappingEditorTaskPane.VisibleChanged += (sender, e) => Ribbon.DataMappingEditorVisibility = _dataMappingEditorTaskPane.Visible;
+            _dataMappingEditorTaskPane.VisibleChanged += (sender, e) =>
+            {
+                Ribbon.DataMappingEditorToggle.Checked = _dataMappingEditorTaskPane.Visible;
+                Ribbon.DataMappingEditorVisibility = _dataMappingEditorTaskPane.Visible;
+            };
 
             TaskQueuePane = AddTaskPane(addIn.TaskQueue, "Task Queue");
             TaskQueuePane.VisibleChanged += (sender, e) => Ribbon.TaskQueueToggleButton.Checked = TaskQueuePane.Visible;

@@ -2,8 +2,8 @@
  * The designer half of the Vivid ribbon: InitializeComponent creates every control declared in
  * VividRibbon.cs through the ribbon factory, gives it its name and label, places it in its group,
  * split button or menu on the Vivid tab, and wires it to its handler. CalculationsToggle has no
- * handler. The report menus fill themselves when opened, and the search restarts when its terms or
- * scope change.
+ * handler and is not shown. The controls that act on the current pivot table start disabled. The
+ * report menus fill themselves when opened, and the search restarts when its terms or scope change.
  */
 namespace Ixvatro.Vivid
 {
@@ -168,48 +168,56 @@ namespace Ixvatro.Vivid
          // PivotTableEditorToggle
          this.PivotTableEditorToggle.Name = "PivotTableEditorToggle";
          this.PivotTableEditorToggle.Label = "Pivot Table Editor";
+         this.PivotTableEditorToggle.Enabled = false;
          this.PivotTableEditorToggle.Click += new RibbonControlEventHandler(this.pivotTableEditorToggle_Click);
          this.PerspectiveGroup.Items.Add(this.PivotTableEditorToggle);
 
          // AddItemSplitButton
          this.AddItemSplitButton.Name = "AddItemSplitButton";
          this.AddItemSplitButton.Label = "Add";
+         this.AddItemSplitButton.Enabled = false;
          this.AddItemSplitButton.Click += new RibbonControlEventHandler(this.AddItemSplitButton_Click);
          this.PerspectiveGroup.Items.Add(this.AddItemSplitButton);
 
          // AddCalculatedMeasureButton
          this.AddCalculatedMeasureButton.Name = "AddCalculatedMeasureButton";
          this.AddCalculatedMeasureButton.Label = "Calculated Measure";
+         this.AddCalculatedMeasureButton.Enabled = false;
          this.AddCalculatedMeasureButton.Click += new RibbonControlEventHandler(this.AddCalculatedMeasureButton_Click);
          this.AddItemSplitButton.Items.Add(this.AddCalculatedMeasureButton);
 
          // AddNamedSetButton
          this.AddNamedSetButton.Name = "AddNamedSetButton";
          this.AddNamedSetButton.Label = "Named Set";
+         this.AddNamedSetButton.Enabled = false;
          this.AddNamedSetButton.Click += new RibbonControlEventHandler(this.AddNamedSetButton_Click);
          this.AddItemSplitButton.Items.Add(this.AddNamedSetButton);
 
          // AddDisplayFolderButton
          this.AddDisplayFolderButton.Name = "AddDisplayFolderButton";
          this.AddDisplayFolderButton.Label = "Display Folder";
+         this.AddDisplayFolderButton.Enabled = false;
          this.AddDisplayFolderButton.Click += new RibbonControlEventHandler(this.AddDisplayFolderButton_Click);
          this.AddItemSplitButton.Items.Add(this.AddDisplayFolderButton);
 
          // EditItemButton
          this.EditItemButton.Name = "EditItemButton";
          this.EditItemButton.Label = "Edit";
+         this.EditItemButton.Enabled = false;
          this.EditItemButton.Click += new RibbonControlEventHandler(this.EditItemButton_Click);
          this.PerspectiveGroup.Items.Add(this.EditItemButton);
 
          // DeleteItemButton
          this.DeleteItemButton.Name = "DeleteItemButton";
          this.DeleteItemButton.Label = "Delete";
+         this.DeleteItemButton.Enabled = false;
          this.DeleteItemButton.Click += new RibbonControlEventHandler(this.DeleteItemButton_Click);
          this.PerspectiveGroup.Items.Add(this.DeleteItemButton);
 
          // RestoreItemButton
          this.RestoreItemButton.Name = "RestoreItemButton";
          this.RestoreItemButton.Label = "Restore";
+         this.RestoreItemButton.Enabled = false;
          this.RestoreItemButton.Click += new RibbonControlEventHandler(this.RestoreItemButton_Click);
          this.PerspectiveGroup.Items.Add(this.RestoreItemButton);
 
@@ -226,17 +234,20 @@ namespace Ixvatro.Vivid
          // CalculationsToggle
          this.CalculationsToggle.Name = "CalculationsToggle";
          this.CalculationsToggle.Label = "Calculations";
+         this.CalculationsToggle.Visible = false;
          this.AdvancedGroup.Items.Add(this.CalculationsToggle);
 
          // MdxQueryToggle
          this.MdxQueryToggle.Name = "MdxQueryToggle";
          this.MdxQueryToggle.Label = "MDX Query";
+         this.MdxQueryToggle.Enabled = false;
          this.MdxQueryToggle.Click += new RibbonControlEventHandler(this.mdxQueryToggle_Click);
          this.AdvancedGroup.Items.Add(this.MdxQueryToggle);
 
          // RefreshPivotTableButton
          this.RefreshPivotTableButton.Name = "RefreshPivotTableButton";
          this.RefreshPivotTableButton.Label = "Refresh Metadata";
+         this.RefreshPivotTableButton.Enabled = false;
          this.RefreshPivotTableButton.Click += new RibbonControlEventHandler(this.RefreshPivotTableButton_Click);
          this.AdvancedGroup.Items.Add(this.RefreshPivotTableButton);
 
@@ -277,6 +288,7 @@ namespace Ixvatro.Vivid
          // AddGeoControlButton
          this.AddGeoControlButton.Name = "AddGeoControlButton";
          this.AddGeoControlButton.Label = "Add Map";
+         this.AddGeoControlButton.Enabled = false;
          this.AddGeoControlButton.Click += new RibbonControlEventHandler(this.addGeoVis_Click);
          this.GeographyGroup.Items.Add(this.AddGeoControlButton);
 

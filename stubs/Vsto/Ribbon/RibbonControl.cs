@@ -12,6 +12,7 @@ namespace Microsoft.Office.Tools.Ribbon
         protected RibbonControl()
         {
             Enabled = true;
+            Visible = true;
         }
 
         /// <summary>
@@ -33,6 +34,11 @@ namespace Microsoft.Office.Tools.Ribbon
         /// Whether the control takes clicks and input; true for a new control.
         /// </summary>
         public bool Enabled { get; set; }
+
+        /// <summary>
+        /// Whether the control is shown; true for a new control.
+        /// </summary>
+        public bool Visible { get; set; }
 
         /// <summary>
         /// The tooltip's heading.

@@ -53,9 +53,9 @@ namespace IxvatroTests.Vivid.Start
             {
                 string changed = null;
                 ribbon.PropertyChanged += (sender, e) => changed = e.PropertyName;
-                ((RibbonToggleButton)typeof(VividRibbon).GetField("MdxQueryToggle", Members).GetValue(ribbon)).PerformClick();
-                Assert.True(ribbon.MdxQueryVisibility);
-                Assert.Equal("MdxQueryVisibility", changed);
+                ((RibbonToggleButton)typeof(VividRibbon).GetField("PublishToggle", Members).GetValue(ribbon)).PerformClick();
+                Assert.True(ribbon.PublishVisibility);
+                Assert.Equal("PublishVisibility", changed);
             }
             finally
             {
