@@ -3,8 +3,9 @@
  * disabled or missing) and the edition the product needs, and lets the user enter a key, which
  * the LicenseKey stores and checks again; the window then shows the new state. "Get a trial key"
  * opens the trial request window, which on success hides that button and shows the e-mail
- * message here. The links open the purchase, trial-extension and account pages. Disable and exit
- * both close the window; the caller reads the key's state afterwards.
+ * message here. The links open the purchase, trial-extension and account pages. Disable marks the
+ * key disabled and exit leaves it as it is; both close the window, and the caller reads the key's
+ * state afterwards.
  */
 namespace Ixvatro.Windows.Controls.Dialogs
 {
@@ -103,6 +104,7 @@ namespace Ixvatro.Windows.Controls.Dialogs
 
         private void DisableButton_Click(object sender, RoutedEventArgs e)
         {
+            _licenseKey.Disable();
             DialogResult = false;
         }
 

@@ -4,8 +4,8 @@
  * text is "payload.signature", both in Base64; the payload lists "Name=value" pairs separated by
  * ';': Editions (comma-separated), Expires (yyyy-MM-dd), Trial and Disabled. A key that is
  * missing, cannot be read, has a bad signature, has expired or is disabled is not active, and a
- * key the licence server refuses when PhoneHome reports to it stops being active. No key is made
- * here.
+ * key the licence server refuses when PhoneHome reports to it stops being active. Disable marks a
+ * key disabled, as the user's choice to disable the product does. No key is made here.
  */
 using System;
 using System.Collections.Generic;
@@ -28,6 +28,7 @@ namespace Ixvatro.Utility.LicenseKeys
         private string _licenseKeyText;
         private Dictionary<string, string> _payload;
         private bool _refusedByServer;
+        private bool _disabledByUser;
 
         /// <summary>
         /// Reads the key stored at location (HIVE\key\path\@valueName for the registry, a file
@@ -95,11 +96,11 @@ namespace Ixvatro.Utility.LicenseKeys
         }
 
         /// <summary>
-        /// True for a verified key marked disabled.
+        /// True for a verified key marked disabled, or a key the user disabled.
         /// </summary>
         public bool IsDisabled
         {
-            get { return ReadFlag("Disabled"); }
+            get { return _disabledByUser || ReadFlag("Disabled"); }
         }
 
         /// <summary>
@@ -130,6 +131,14 @@ namespace Ixvatro.Utility.LicenseKeys
             {
                 _refusedByServer = true;
             }
+        }
+
+        /// <summary>
+        /// Marks the key disabled, as the user asked; it is no longer active.
+        /// </summary>
+        public void Disable()
+        {
+            _disabledByUser = true;
         }
 
         private bool IsExpired

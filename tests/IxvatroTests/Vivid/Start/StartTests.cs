@@ -1,7 +1,7 @@
 /*
  * The add-in's start as far as it runs without WPF: the ribbon's designer part wiring each control
- * to its handler, the COM API's drillthrough event, and the licence check refusing when no key is
- * stored.
+ * to its handler, the COM API's drillthrough event, the licence check refusing when no key is
+ * stored, and the key the licence dialog's Disable marks.
  */
 using System;
 using System.Collections;
@@ -87,6 +87,20 @@ namespace IxvatroTests.Vivid.Start
             Assert.False(key.IsLicenseActive);
             key.PhoneHome("http://www.vendor.example/VividNotify.html");
             Assert.False(key.IsLicenseActive);
+        }
+
+        /// <summary>
+        /// The licence dialog's Disable marks the key it shows, and the start disconnects the add-in
+        /// for a disabled key.
+        /// </summary>
+        [Fact]
+        public void DisableMarksTheKeyDisabled()
+        {
+            LicenseKey key = new LicenseKey(typeof(AddInUtilities).Assembly.GetManifestResourceStream("Ixvatro.Vivid.CryptoProjectKey.txt"),
+                LicenseKeyStorageMode.Registry, @"HKCU\Software\Ixvatro\Vivid\@License");
+            Assert.False(key.IsDisabled);
+            key.Disable();
+            Assert.True(key.IsDisabled);
         }
     }
 }
