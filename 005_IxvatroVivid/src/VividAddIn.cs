@@ -670,7 +670,7 @@ namespace Ixvatro.Vivid
         /// <summary>
         /// New workbooks start with the pivot editor and map buttons disabled. Closed workbooks are
         /// pruned before the new one gets an empty comment root. Adding an existing key throws, and
-        /// the catch turns that into a no-op.
+        /// the catch turns that into a no-op. The mappings are then seeded as on open.
         /// </summary>
         private void Application_NewWorkbook(Workbook workbook)
         {
@@ -694,6 +694,10 @@ namespace Ixvatro.Vivid
             {
                 // the workbook is already in the context dictionary.  no issue; just don't re-add
             }
+
+            LoadCalculationMappingsFromWorkbook(workbook, IxvatroCalculationNamespaceKey, WorkbookContextCalculationMapping);
+            LoadCalculationMappingsFromWorkbook(workbook, IxvatroIsHiddenNamespaceKey, WorkbookContextIsHiddenMapping);
+            LoadDrillthroughMappingsFromWorkbook(workbook, IxvatroDrillthroughMappingNamespaceKey, WorkbookContextDrillthroughMapping);
         }
 
 
