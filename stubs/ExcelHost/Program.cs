@@ -1,12 +1,16 @@
 /*
  * Stand-in for Excel as the add-in's host: a short program that plays Excel loading the add-in.
- * It creates the in-memory Excel with a new workbook and the add-in listed among its COM add-ins,
- * and the add-in runtime; it loads the add-in's assembly (the path given, Vivid.dll by default) and
- * its entry class ThisAddIn, starts it and shuts it down. Without a licence key the add-in stops
- * behind its licence check; under Mono the start stops at the first WPF type it meets.
+ * As the add-in runtime does, it makes the add-in an application domain of its own, named after
+ * its deployment manifest (Vivid.vsto), based in the add-in's folder and configured with the
+ * add-in's Vivid.dll.config. There it creates the in-memory Excel with a new workbook and the
+ * add-in listed among its COM add-ins, and the add-in runtime; it loads the add-in's assembly (the
+ * path given, Vivid.dll by default) and its entry class ThisAddIn, starts it and shuts it down.
+ * Without a licence key the add-in stops behind its licence check; under Mono the start stops at
+ * the first WPF type it meets.
  */
 using System;
 using System.ComponentModel.Design;
+using System.IO;
 using System.Reflection;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Excel;
@@ -19,8 +23,21 @@ namespace ExcelHost
         [STAThread]
         private static int Main(string[] args)
         {
-            string addInPath = args.Length > 0 ? args[0] : "Vivid.dll";
+            string addInPath = Path.GetFullPath(args.Length > 0 ? args[0] : "Vivid.dll");
+            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(addInPath), ConfigurationFile = addInPath + ".config" };
+            AppDomain domain = AppDomain.CreateDomain(Path.ChangeExtension(Path.GetFileName(addInPath), "vsto"), null, setup);
+            AddInDomain addInDomain = (AddInDomain)domain.CreateInstanceFromAndUnwrap(typeof(AddInDomain).Assembly.Location, typeof(AddInDomain).FullName);
+            return addInDomain.Run(addInPath);
+        }
+    }
 
+    /// <summary>
+    /// The host's part inside the add-in's domain; only the path and the exit code cross.
+    /// </summary>
+    internal sealed class AddInDomain : MarshalByRefObject
+    {
+        public int Run(string addInPath)
+        {
             ExcelApplication excel = new ExcelApplication();
             ((ExcelWorkbooks)excel.Workbooks).Add();
             ((OfficeComAddIns)excel.COMAddIns).Add("Vivid", true);
