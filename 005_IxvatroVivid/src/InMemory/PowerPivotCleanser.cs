@@ -155,7 +155,7 @@ namespace Ixvatro.Vivid.InMemory
                                             // The writer encodes as UTF-16 to match the
                                             // declaration written below; XDocument.ToString omits
                                             // the declaration, so it is added by hand.
-                                            using (StreamWriter sw = new StreamWriter(((OpenXmlPart)(customXmlPart)).GetStream(FileMode.Open, FileAccess.ReadWrite), System.Text.Encoding.Unicode))
+                                            using (StreamWriter sw = new StreamWriter(((OpenXmlPart)(customXmlPart)).GetStream(FileMode.Create, FileAccess.ReadWrite), System.Text.Encoding.Unicode))
                                             {
                                                 // Note: If we use sw.Write(xmlDoc.Declaration + xmlDoc.ToString(SaveOptions.DisableFormatting)) this won't work in the XLL environment.  
                                                 // Also note that the declaration always gets dropped so has to be inserted manually.
@@ -187,8 +187,8 @@ namespace Ixvatro.Vivid.InMemory
                 stream.Read(buffer, 0, (int)stream.Length);
                 stream.Close();
 
-                // This may not be unicode encoded, but Vivid adds its own XML parts this way and have to work with this for now. 
-                string xmlContent = System.Text.Encoding.ASCII.GetString(buffer);
+                // Vivid adds its own XML parts as UTF-8 text.
+                string xmlContent = System.Text.Encoding.UTF8.GetString(buffer);
 
                 if (!String.IsNullOrEmpty(xmlContent))
                 {

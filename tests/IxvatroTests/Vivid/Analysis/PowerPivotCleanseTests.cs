@@ -4,7 +4,8 @@
  * measures key and the pivot table's tag, as ContextManager saves them) are extracted from the
  * saved package and injected into the matching PowerPivot pivot customization part. The in-memory
  * Excel saves no Open XML package, so the test writes the package that Excel would save, holding
- * the parts of the in-memory workbook.
+ * the parts of the in-memory workbook. The rewritten settings are shorter than the saved ones and
+ * carry a non-ASCII name.
  */
 using System.IO;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace IxvatroTests.Vivid.Analysis
             var excel = new InMemoryExcel();
             var workbook = excel.Application.ActiveWorkbook;
             var measures = new XElement("PivotTable", new XAttribute("tag", Tag),
-                new XElement("ImplicitMeasure", new XElement("Column", "Amount"), new XElement("Table", "Internet Sales"), new XElement("Summarization", "Average"), new XElement("Measure", "Sum of Amount")));
+                new XElement("ImplicitMeasure", new XElement("Column", "Preço"), new XElement("Table", "Vendas"), new XElement("Summarization", "Average"), new XElement("Measure", "Sum of Amount")));
             ExcelDataStore.SaveStringToExcelWorkbook(new XDocument(measures).ToString(), VividAddIn.IxvatroImplicitMeasuresNamespaceKey + "!" + Tag, workbook);
 
             string path = Path.Combine(Path.GetTempPath(), "cleanse-" + System.Guid.NewGuid().ToString("N") + ".xlsx");
@@ -57,7 +58,7 @@ namespace IxvatroTests.Vivid.Analysis
                 var text = package.WorkbookPart.CustomXmlParts.Select(p => Encoding.Unicode.GetString(ReadAll(p.GetStream()))).Single(t => t.Contains("pivotcustomization"));
                 var content = XDocument.Parse(PowerPivotCleanser.RemoveUtf8ByteOrderMark(text)).Root.Elements().Single().Value;
                 var value = XDocument.Parse(content).Root.Element("CalculatedFields").Element("item").Element("value");
-                Assert.Equal(new[] { "Amount", "Internet Sales", "Average" }, value.Elements().Select(e => e.Value));
+                Assert.Equal(new[] { "Preço", "Vendas", "Average" }, value.Elements().Select(e => e.Value));
             }
             File.Delete(path);
         }
