@@ -33,7 +33,7 @@ namespace Ixvatro.Vivid
                 ChartObject cObj;
                 // ChartObjects items arrive as object; items that do not cast to ChartObject are
                 // skipped. The handler is attached to every chart present on each call, not only
-                // to newly added ones.
+                // to newly added ones; a chart runs it once however often it is attached.
                 foreach (object chartObjDyn in ws.ChartObjects())
                 {
                     cObj = chartObjDyn as ChartObject;

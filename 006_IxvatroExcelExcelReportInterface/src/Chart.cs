@@ -15,7 +15,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
     public partial class Chart : Ixvatro.ReportInterface.Chart
     {
         #region Private Data
-        private static List<Excel.Chart> _charts = new List<Excel.Chart>();
+        private static Dictionary<Excel.Chart, Chart> _charts = new Dictionary<Excel.Chart, Chart>();
 
         private Excel.Chart _chart;
         private ChartBeforeDoubleClickEventHandler _doubleClickHandler;

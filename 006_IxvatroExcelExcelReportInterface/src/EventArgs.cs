@@ -327,7 +327,10 @@ namespace Ixvatro.Excel.ExcelReportInterface
             return _worksheet.GetHashCode();
         }
 
-        private static List<M.Worksheet> _worksheets = new List<M.Worksheet>();
+        /// <summary>
+        /// Each interop worksheet whose events are routed, with the wrapper they are routed to.
+        /// </summary>
+        private static Dictionary<M.Worksheet, Worksheet> _worksheets = new Dictionary<M.Worksheet, Worksheet>();
 
         private M.Worksheet _worksheet;
         /// <summary>

@@ -14,14 +14,23 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// <summary>
         /// An argument that is not an interop worksheet leaves the field null. Otherwise the
         /// worksheet's events are routed to this wrapper's OnActivate, OnBeforeDoubleClick and
-        /// OnPivotTableUpdate. Returns this for chaining.
+        /// OnPivotTableUpdate: an interop worksheet's events are routed once, to its first wrapper,
+        /// and a later wrapper takes them from the first one's events. Returns this for chaining.
         /// </summary>
         public override R.Worksheet Initialize(object worksheet)
         {
             _worksheet = worksheet as M.Worksheet;
+            Worksheet first;
 
-            if (_worksheet != null)
+            if (_worksheet != null && _worksheets.TryGetValue(_worksheet, out first))
             {
+                first.ActivateEvent += WorksheetActivate;
+                first.BeforeDoubleClick += delegate(R.Worksheet sender, R.Range target, ref bool cancel) { OnBeforeDoubleClick(target, ref cancel); };
+                first.PivotTableUpdate += WorksheetPivotTableUpdate;
+            }
+            else if (_worksheet != null)
+            {
+                _worksheets.Add(_worksheet, this);
                 ((M.DocEvents_Event)_worksheet).Activate += WorksheetActivate;
                 _worksheet.BeforeDoubleClick += WorksheetBeforeDoubleClick;
                 AddPivotTableUpdateEventHandler(WorksheetPivotTableUpdate);
@@ -57,14 +66,20 @@ namespace Ixvatro.Excel.ExcelReportInterface
             return MakeVstoObject(((dynamic)factory).GetVstoObject(_worksheet));
         }
 
+        /// <summary>
+        /// The sheet's first wrapper holds the handlers, each once however many wrappers add it,
+        /// and is the sender they are given.
+        /// </summary>
         public override void AddBeforeDoubleClickEventHandler(R.SheetBeforeDoubleClickEventHandler handler)
         {
             if (_worksheet == null)
                 return;
 
-            if (_doubleClickHandler == null)
-                _worksheet.BeforeDoubleClick += SheetBeforeDoubleClickHandler;
-            _doubleClickHandler += handler;
+            Worksheet first = _worksheets[_worksheet];
+            if (first._doubleClickHandler == null)
+                _worksheet.BeforeDoubleClick += first.SheetBeforeDoubleClickHandler;
+            first._doubleClickHandler -= handler;
+            first._doubleClickHandler += handler;
         }
 
         public override void AddPivotTableUpdateEventHandler(R.SheetPivotTableUpdateEventHandler handler)
@@ -72,9 +87,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
             if (_worksheet == null)
                 return;
 
-            if (_pivotTableUpdateHandler == null)
-                _worksheet.PivotTableUpdate += SheetPivotTableUpdateHandler;
-            _pivotTableUpdateHandler += handler;
+            Worksheet first = _worksheets[_worksheet];
+            if (first._pivotTableUpdateHandler == null)
+                _worksheet.PivotTableUpdate += first.SheetPivotTableUpdateHandler;
+            first._pivotTableUpdateHandler -= handler;
+            first._pivotTableUpdateHandler += handler;
         }
     }
 }

@@ -2,14 +2,17 @@
  * Tests the report interface over Excel (part 006) on the in-memory Excel, the way the add-in
  * calls it: the active workbook, sheet, cell and selection, cell values and formulas, names,
  * hidden sheets, workbooks added, saved and opened, the host's events reaching the report
- * interface's handlers, and context-menu items with their clicks.
+ * interface's handlers (once each, however many wrappers of a sheet or chart they came through),
+ * and context-menu items with their clicks.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
+using M = Microsoft.Office.Interop.Excel;
 using R = Ixvatro.ReportInterface;
+using X = Ixvatro.Excel.ExcelReportInterface;
 
 namespace IxvatroTests.Excel
 {
@@ -127,6 +130,62 @@ namespace IxvatroTests.Excel
 
             // A new sheet is activated before it is renamed, as in Excel.
             Assert.Equal(new[] { "activate Sheet2", "select C4", "change Data!C4", "sheet update Sales", "update Sales" }, events);
+        }
+
+        [Fact]
+        public void OneDoubleClickReachesEachSubscriberOfASheetsWrappersOnce()
+        {
+            var excel = new InMemoryExcel();
+            var clicks = new List<string>();
+            R.SheetBeforeDoubleClickEventHandler handler = (R.Worksheet sender, R.Range target, ref bool cancel) => clicks.Add("added " + Address(target));
+            var sheets = new[] { excel.Application.ActiveSheet, excel.Application.ActiveSheet, excel.Application.ActiveSheet };
+
+            foreach (var sheet in sheets)
+                sheet.AddBeforeDoubleClickEventHandler(handler);
+            sheets[0].BeforeDoubleClick += (R.Worksheet sender, R.Range target, ref bool cancel) => clicks.Add("first");
+            sheets[2].BeforeDoubleClick += (R.Worksheet sender, R.Range target, ref bool cancel) => clicks.Add("third");
+            excel.Host.DoubleClick((OfficeStandIn.ExcelRange)excel.Host.ActiveCell);
+
+            Assert.Equal(new[] { "added A1", "first", "third" }, clicks.OrderBy(click => click));
+        }
+
+        [Fact]
+        public void AHandlerAddedAgainToOneChartRunsOnce()
+        {
+            var chart = new DoubleClickedChart();
+
+            // As the chart poller does, through a new wrapper each time.
+            new X.Chart(chart).AddBeforeDoubleClickEventHandler(ChartClicked);
+            new X.Chart(chart).AddBeforeDoubleClickEventHandler(ChartClicked);
+            new X.Chart(chart).BeforeDoubleClick += (int elementId, int arg1, int arg2, ref bool cancel) => _chartClicks.Add("event");
+            chart.DoubleClick();
+
+            Assert.Equal(new[] { "event", "handler" }, _chartClicks.OrderBy(click => click));
+        }
+
+        private readonly List<string> _chartClicks = new List<string>();
+
+        private void ChartClicked(int elementId, int arg1, int arg2, ref bool cancel)
+        {
+            _chartClicks.Add("handler");
+        }
+
+        /// <summary>
+        /// An interop chart that is double-clicked; the in-memory Excel draws no charts.
+        /// </summary>
+        private sealed class DoubleClickedChart : M.Chart
+        {
+            public M.PivotLayout PivotLayout { get { return null; } }
+            public M.ChartArea ChartArea { get { return null; } }
+            public string Name { get; set; }
+            public object Parent { get { return null; } }
+            public event M.ChartEvents_BeforeDoubleClickEventHandler BeforeDoubleClick;
+
+            public void DoubleClick()
+            {
+                bool cancel = false;
+                BeforeDoubleClick(1, 0, 0, ref cancel);
+            }
         }
 
         [Fact]
