@@ -64,9 +64,17 @@ namespace OfficeStandIn
             return cubeField;
         }
 
+        /// <summary>
+        /// Shows a set as a cube field. A calculated set is one already (CalculatedMembers.Add made
+        /// it), so, as in Excel, adding the set after the calculated set gives it the caption.
+        /// </summary>
         public CubeField AddSet(string Name, string Caption)
         {
-            return Add(Name, XlCubeFieldType.xlSet, XlCubeFieldSubType.xlCubeSet, Caption);
+            ExcelCubeField cubeField = Find(Name);
+            if (cubeField == null || cubeField.CubeFieldType != XlCubeFieldType.xlSet)
+                return Add(Name, XlCubeFieldType.xlSet, XlCubeFieldSubType.xlCubeSet, Caption);
+            cubeField.Caption = Caption;
+            return cubeField;
         }
 
         internal void Remove(ExcelCubeField cubeField)
