@@ -1,6 +1,7 @@
 /*
  * Stand-in for Office interop: the command bars (menus and context menus) of the in-memory Excel.
- * A bar is made the first time its name is asked for. FindControl searches every bar and popup.
+ * A bar is made the first time its name is asked for; the Standard bar holds Quick Print (id 2521),
+ * enabled, as in Excel while no cell is being edited. FindControl searches every bar and popup.
  * Raising OnUpdate plays Office telling that the bars changed state.
  */
 using System;
@@ -15,6 +16,11 @@ namespace OfficeStandIn
     public class OfficeCommandBars : CommandBars
     {
         private readonly Dictionary<string, OfficeCommandBar> _bars = new Dictionary<string, OfficeCommandBar>(StringComparer.OrdinalIgnoreCase);
+
+        public OfficeCommandBars()
+        {
+            this["Standard"].Controls.Add(MsoControlType.msoControlButton, 2521, null, null, null);
+        }
 
         public CommandBar this[object Index]
         {
