@@ -172,8 +172,8 @@ namespace Ixvatro.DataVisualizers.GeographicDataVisualizer
 
     /// <summary>
     /// Returns null on any script or parse failure, and whenever the page returns other than
-    /// exactly three items. Parsing uses the current culture: under a dot-decimal culture, "47.6",
-    /// "-122.3", "10" gives latitude 47.6, longitude -122.3 and zoom 10.
+    /// exactly three items. Parsing uses the invariant culture, as the page writes the numbers:
+    /// "47.6", "-122.3", "10" gives latitude 47.6, longitude -122.3 and zoom 10.
     /// </summary>
     public MapViewport GetMapViewport()
     {
@@ -184,9 +184,9 @@ namespace Ixvatro.DataVisualizers.GeographicDataVisualizer
 
         if (decodedViewport.Count == 3)
         {
-          double latitude = Convert.ToDouble(decodedViewport[0], CultureInfo.CurrentCulture);
-          double longitude = Convert.ToDouble(decodedViewport[1], CultureInfo.CurrentCulture);
-          double zoomLevel = Convert.ToDouble(decodedViewport[2], CultureInfo.CurrentCulture);
+          double latitude = Convert.ToDouble(decodedViewport[0], CultureInfo.InvariantCulture);
+          double longitude = Convert.ToDouble(decodedViewport[1], CultureInfo.InvariantCulture);
+          double zoomLevel = Convert.ToDouble(decodedViewport[2], CultureInfo.InvariantCulture);
 
           return new MapViewport(latitude, longitude, zoomLevel);
         }
