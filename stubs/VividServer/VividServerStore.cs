@@ -4,7 +4,8 @@
  * visualizers, reports with their workbook bytes and revisions, the denied capabilities of each
  * user, geographic locations and cube field types, and answers each operation from them. The
  * caller whose requests it serves is the user named by CurrentUserName, as the real service would
- * take it from the caller's Windows identity. Administrators are the members of the role named by
+ * take it from the caller's Windows identity; it knows that account from its first call.
+ * Administrators are the members of the role named by
  * AdministratorRoleName, super analysts those of SuperAnalystRoleName.
  */
 using System;
@@ -123,9 +124,14 @@ namespace Ixvatro.Vivid.Server
 
         #region Users, roles and organizations
 
+        /// <summary>
+        /// The caller; an account the service does not know yet is stored at its first call, by
+        /// account name, as Join stores a user found in the directory.
+        /// </summary>
         public User GetMe()
         {
-            return _users.FirstOrDefault(u => string.Equals(u.UserName, CurrentUserName, StringComparison.OrdinalIgnoreCase));
+            return _users.FirstOrDefault(u => string.Equals(u.UserName, CurrentUserName, StringComparison.OrdinalIgnoreCase))
+                ?? AddUser(CurrentUserName, null, null);
         }
 
         public ObservableCollection<Role> GetAllServerRoles()
@@ -140,14 +146,12 @@ namespace Ixvatro.Vivid.Server
 
         public ObservableCollection<Role> GetServerRoles()
         {
-            User me = GetMe();
-            return new ObservableCollection<Role>(me == null ? Enumerable.Empty<Role>() : me.Roles);
+            return new ObservableCollection<Role>(GetMe().Roles);
         }
 
         public ObservableCollection<Organization> GetServerOrganizations()
         {
-            User me = GetMe();
-            return new ObservableCollection<Organization>(me == null ? Enumerable.Empty<Organization>() : me.Organizations);
+            return new ObservableCollection<Organization>(GetMe().Organizations);
         }
 
         public ObservableCollection<User> GetUsersInRole(Role role)
@@ -172,8 +176,7 @@ namespace Ixvatro.Vivid.Server
 
         public bool IsSpecificRole(string role)
         {
-            User me = GetMe();
-            return me != null && me.Roles.Any(r => string.Equals(r.Name, role, StringComparison.OrdinalIgnoreCase));
+            return GetMe().Roles.Any(r => string.Equals(r.Name, role, StringComparison.OrdinalIgnoreCase));
         }
 
         public bool AddUserToRole(User theUser, Role role)
@@ -258,8 +261,6 @@ namespace Ixvatro.Vivid.Server
         public ObservableCollection<Report> GetServerReports()
         {
             User me = GetMe();
-            if (me == null)
-                return new ObservableCollection<Report>();
             return new ObservableCollection<Report>(Latest().Where(r => me.Equals(r.Author) || r.Users.Contains(me)
                 || r.Roles.Intersect(me.Roles).Any() || r.Organizations.Intersect(me.Organizations).Any()));
         }
@@ -267,7 +268,7 @@ namespace Ixvatro.Vivid.Server
         public ObservableCollection<Report> GetMyReports()
         {
             User me = GetMe();
-            return new ObservableCollection<Report>(Latest().Where(r => me != null && me.Equals(r.Author)));
+            return new ObservableCollection<Report>(Latest().Where(r => me.Equals(r.Author)));
         }
 
         /// <summary>
