@@ -34,8 +34,15 @@ namespace Ixvatro.Vivid.Transforms
             }
             else
             {
+                // Adding the new table's sheet activates it, and the layout drills into the member
+                // under the active cell: the clicked cell is made active again for the drill, and
+                // the new sheet after it.
+                Range clickedCell = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell;
                 var destinationPivotTable = new DestinationPivotTable(workbook, null, null, null);
-                DoDrillInto(pivotTableManager, destinationPivotTable.CreatePivotTableAndManager(pivotTableManager), caption, tag);
+                PivotTableManager destination = destinationPivotTable.CreatePivotTableAndManager(pivotTableManager);
+                VividGlobals.VividAddIn.ApplicationInterface.GotoLocation(clickedCell, false);
+                DoDrillInto(pivotTableManager, destination, caption, tag);
+                destination.Worksheet.Activate();
             }
         }
 
