@@ -5,8 +5,8 @@
  * user, geographic locations and cube field types, and answers each operation from them. The
  * caller whose requests it serves is the user named by CurrentUserName, as the real service would
  * take it from the caller's Windows identity; it knows that account from its first call.
- * Administrators are the members of the role named by
- * AdministratorRoleName, super analysts those of SuperAnalystRoleName.
+ * Administrators are the members of the role named by AdministratorRoleName, super analysts those
+ * of SuperAnalystRoleName.
  */
 using System;
 using System.Collections.Generic;
