@@ -2,7 +2,7 @@
  * STAND-IN for the report service (IVividService and INewsfeedService, a WCF server that can't be
  * had here). A small working in-memory service: it keeps users, roles, organizations, tags,
  * visualizers, reports with their workbook bytes and revisions, the denied capabilities of each
- * user, geographic locations and cube field types, and answers each operation from them. The
+ * user and geographic locations, and answers each operation from them. The
  * caller whose requests it serves is the user named by CurrentUserName, as the real service would
  * take it from the caller's Windows identity; it knows that account from its first call.
  * Administrators are the members of the role named by AdministratorRoleName, super analysts those
@@ -37,7 +37,6 @@ namespace Ixvatro.Vivid.Server
         private readonly List<Report> _revisions = new List<Report>();
         private readonly Dictionary<string, CapabilitiesMatrix> _capabilities = new Dictionary<string, CapabilitiesMatrix>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, GeographicLocationMapping> _locations = new Dictionary<string, GeographicLocationMapping>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, FieldTypeDescriptor> _fieldTypes = new Dictionary<string, FieldTypeDescriptor>(StringComparer.OrdinalIgnoreCase);
         private int _nextId = 1;
 
         /// <summary>
@@ -110,14 +109,6 @@ namespace Ixvatro.Vivid.Server
         public void AddLocation(GeographicLocationMapping location)
         {
             _locations[location.Name] = location;
-        }
-
-        /// <summary>
-        /// Stores the data type of a cube field.
-        /// </summary>
-        public void AddFieldType(string cube, string fieldName, FieldTypeDescriptor descriptor)
-        {
-            _fieldTypes[cube + "\n" + fieldName] = descriptor;
         }
 
         #endregion
@@ -315,10 +306,12 @@ namespace Ixvatro.Vivid.Server
             return Latest().FirstOrDefault(r => r.ReportID == reportID);
         }
 
+        /// <summary>
+        /// No cube field types are kept here, so none is known.
+        /// </summary>
         public FieldTypeDescriptor GetCubeFieldDataType(string cube, int reportId, string fieldName)
         {
-            FieldTypeDescriptor descriptor;
-            return _fieldTypes.TryGetValue(cube + "\n" + fieldName, out descriptor) ? descriptor : null;
+            return null;
         }
 
         public GeographicLocationMapping GetGeographicLocation(string name)

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the add-in runtime's custom task pane: a user control docked beside the host's
  * window under a title. It holds its visibility and raises VisibleChanged when the visibility
- * changes, whether the add-in or the user (PerformClose) changes it.
+ * changes.
  */
 using System;
 using System.Windows.Forms;
@@ -59,14 +59,6 @@ namespace Microsoft.Office.Tools
         /// Raised when the pane is shown or hidden.
         /// </summary>
         public event EventHandler VisibleChanged;
-
-        /// <summary>
-        /// Closes the pane as the user would with its close button: the pane is hidden.
-        /// </summary>
-        public void PerformClose()
-        {
-            Visible = false;
-        }
 
         /// <summary>
         /// Releases the pane's control.

@@ -170,16 +170,6 @@ namespace OfficeStandIn
             return cancel;
         }
 
-        /// <summary>
-        /// Plays the user right-clicking a cell. Returns true when a handler cancelled the menu.
-        /// </summary>
-        public bool RightClick(ExcelRange target)
-        {
-            bool cancel = false;
-            if (EnableEvents && SheetBeforeRightClick != null) SheetBeforeRightClick(target.Sheet, target, ref cancel);
-            return cancel;
-        }
-
         internal void OnSheetActivate(ExcelWorksheet sheet)
         {
             if (EnableEvents && SheetActivate != null) SheetActivate(sheet);

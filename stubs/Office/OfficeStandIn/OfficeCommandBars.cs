@@ -2,7 +2,6 @@
  * Stand-in for Office interop: the command bars (menus and context menus) of the in-memory Excel.
  * A bar is made the first time its name is asked for; the Standard bar holds Quick Print (id 2521),
  * enabled, as in Excel while no cell is being edited. FindControl searches every bar and popup.
- * Raising OnUpdate plays Office telling that the bars changed state.
  */
 using System;
 using System.Collections.Generic;
@@ -68,13 +67,5 @@ namespace OfficeStandIn
         }
 
         public event _CommandBarsEvents_OnUpdateEventHandler OnUpdate;
-
-        /// <summary>
-        /// Raises OnUpdate, as Office does when the state of the bars changes.
-        /// </summary>
-        public void RaiseOnUpdate()
-        {
-            if (OnUpdate != null) OnUpdate();
-        }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Stand-in for the add-in runtime's ribbon group: it holds its controls and raises
- * DialogLauncherClick when PerformDialogLauncherClick plays a click on its launcher corner.
+ * Stand-in for the add-in runtime's ribbon group: it holds its controls and the handlers of its
+ * dialog launcher.
  */
 using System.Collections.Generic;
 
@@ -25,13 +25,5 @@ namespace Microsoft.Office.Tools.Ribbon
         /// Raised when the group's dialog launcher is clicked.
         /// </summary>
         public event RibbonControlEventHandler DialogLauncherClick;
-
-        /// <summary>
-        /// Clicks the group's dialog launcher.
-        /// </summary>
-        public void PerformDialogLauncherClick()
-        {
-            Raise(DialogLauncherClick);
-        }
     }
 }

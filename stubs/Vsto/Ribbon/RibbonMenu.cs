@@ -1,6 +1,6 @@
 /*
- * Stand-in for the add-in runtime's ribbon menu: it holds its items and raises ItemsLoading when
- * PerformItemsLoading plays the user opening it, so a dynamic menu can fill itself first.
+ * Stand-in for the add-in runtime's ribbon menu: it holds its items and the ItemsLoading handlers
+ * a dynamic menu fills itself with when opened.
  */
 using System.Collections.Generic;
 
@@ -25,14 +25,5 @@ namespace Microsoft.Office.Tools.Ribbon
         /// Raised when the menu is opened, before its items are shown.
         /// </summary>
         public event RibbonControlEventHandler ItemsLoading;
-
-        /// <summary>
-        /// Opens the menu and returns the items it then shows.
-        /// </summary>
-        public IList<RibbonControl> PerformItemsLoading()
-        {
-            Raise(ItemsLoading);
-            return Items;
-        }
     }
 }

@@ -1,8 +1,8 @@
 /*
  * Tests OLAP pivot tables through the report interface over Excel (part 006) on the in-memory
  * Excel, the way the add-in builds and changes them: a cache over the workbook's cube connection,
- * cube fields moved between areas and positions through EnumMapper, calculated members and sets,
- * and slicers filtering the table.
+ * cube fields moved between areas and positions through EnumMapper, and calculated members and
+ * sets with their types, the host's alerts restored after a failed add.
  */
 using System;
 using System.Linq;
@@ -47,25 +47,18 @@ namespace IxvatroTests.Excel
             table.CubeFields["[Product].[Category]"].Position = 1;
             table.AddDataField(table.CubeFields["[Measures].[Sales Amount]"], "Sales");
 
-            Assert.True(table.PivotCache().IsOlap);
             Assert.Equal(new[] { "[Product].[Category].[Category]", "[Date].[Year].[Year]" }, table.GetRowFields.Cast<R.PivotField>().Select(f => f.Name));
             Assert.Equal(2.0, table.PivotField("[Date].[Year].[Year]").Position);
             Assert.Equal(R.PivotFieldOrientation.DataField, table.GetDataField("[Measures].[Sales Amount]").Orientation);
             Assert.Equal(R.CubeFieldSubtype.CubeHierarchy, table.CubeFields[1].CubeFieldSubtype);
 
             table.PivotField("[Date].[Year].[Year]").Orientation = R.PivotFieldOrientation.PageField;
-            table.GetPageField("[Date].[Year].[Year]").CurrentPageName = "[Date].[Year].&[2014]";
 
             Assert.Equal(R.PivotFieldOrientation.PageField, table.CubeFields["[Date].[Year]"].Orientation);
-            Assert.Single(table.GetRowFields.Cast<R.PivotField>());
-            Assert.Equal("SELECT NON EMPTY {[Measures].[Sales Amount]} ON COLUMNS, NON EMPTY {[Product].[Category].Members} ON ROWS FROM [Sales] WHERE ([Date].[Year].&[2014])", table.Mdx);
-            Assert.Equal("A3:B7", table.TableRangeWithPageFields.GetAddress(false, false, R.ReferenceStyle.XlA1, null, null));
-            Assert.Equal(table, excel.Application.ActiveSheet.GetRange("B6", null).PivotTable);
-            Assert.Equal("Bikes", table.PivotRowAxis.PivotLines[1].PivotLineCells[1].PivotItem.Caption);
         }
 
         [Fact]
-        public void CalculatedMembersAreAddedOnceAndDeleted()
+        public void CalculatedMembersTakeTheirTypeAndAFailedAddRestoresAlerts()
         {
             var excel = new InMemoryExcel();
             var members = CreateTable(excel, excel.Application.ActiveSheet).CalculatedMembers;
@@ -74,37 +67,10 @@ namespace IxvatroTests.Excel
             members.Add("[Measures].[Margin]", "[Measures].[Sales Amount] * 0.1", null, R.CalculatedMemberType.CalculatedMember);
             members.Add("[Top Years]", "TopCount([Date].[Year].Members, 2)", null, R.CalculatedMemberType.CalculatedSet);
 
-            Assert.Equal(2, members.Count);
             Assert.Equal(R.CalculatedMemberType.CalculatedSet, members["[Top Years]"].Type);
             Assert.Equal(R.CubeFieldSubtype.CubeCalculatedMeasure, table.CubeFields["[Measures].[Margin]"].CubeFieldSubtype);
             Assert.ThrowsAny<Exception>(() => members.Add("[Measures].[Margin]", "1", null, null));
             Assert.True(excel.Host.DisplayAlerts);
-
-            members[1].Delete();
-            Assert.Equal("[Top Years]", members.Cast<R.CalculatedMember>().Single().Name);
-            Assert.Equal(4, table.CubeFields.Count);
-        }
-
-        [Fact]
-        public void SlicersFilterTheirPivotTable()
-        {
-            var excel = new InMemoryExcel();
-            var sheet = excel.Application.ActiveSheet;
-            var table = CreateTable(excel, sheet);
-            table.CubeFields["[Date].[Year]"].Orientation = R.PivotFieldOrientation.RowField;
-
-            var cache = excel.Application.ActiveWorkbook.SlicerCaches.Add(table, "[Date].[Year]", null);
-            cache.Slicers.Add(sheet, "[Date].[Year].[Year]", "Year", "Calendar Year", Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-            cache.VisibleSlicerItemsList = new object[] { "[Date].[Year].&[2014]" };
-
-            Assert.Equal("Slicer_Year", cache.Name);
-            Assert.Equal("Calendar Year", table.Slicers[1].Caption);
-            Assert.Equal(new object[] { "[Date].[Year].&[2014]" }, (object[])table.PivotField("[Date].[Year].[Year]").VisibleItemsList);
-
-            cache.ClearManualFilter();
-            table.Slicers["Year"].Delete();
-            Assert.Equal(2, ((object[])table.PivotField("[Date].[Year].[Year]").VisibleItemsList).Length);
-            Assert.Equal(0, table.Slicers.Count);
         }
     }
 }

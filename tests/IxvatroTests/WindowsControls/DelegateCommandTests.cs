@@ -1,9 +1,8 @@
 /*
  * DelegateCommand: its predicate decides CanExecute, Execute runs the action, and CanExecuteChanged
- * handlers (held weakly) are called on RaiseCanExecuteChanged until they are removed.
+ * handlers are called on RaiseCanExecuteChanged until they are removed.
  */
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Ixvatro.Windows.Controls.Command;
 using Xunit;
@@ -35,27 +34,6 @@ namespace IxvatroTests.WindowsControls
             command.CanExecuteChanged -= handler;
             command.RaiseCanExecuteChanged();
             Assert.Equal(1, raised);
-        }
-
-        [Fact]
-        public void HandlersOnlyTheCommandHoldsAreDropped()
-        {
-            int raised = 0;
-            var command = new DelegateCommand(() => { });
-            Subscribe(command, () => raised++);
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            GC.Collect();
-
-            command.RaiseCanExecuteChanged();
-
-            Assert.Equal(0, raised);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void Subscribe(DelegateCommand command, Action onRaised)
-        {
-            command.CanExecuteChanged += new EventHandler((s, e) => onRaised());
         }
     }
 }

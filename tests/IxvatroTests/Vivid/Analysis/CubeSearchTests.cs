@@ -1,5 +1,5 @@
 /*
- * Tests the ribbon's cube search (job 16) below the ribbon's worker: CubeSearcher over the test
+ * Tests the ribbon's cube search below the ribbon's worker: CubeSearcher over the test
  * cube, in the field list scope and in the dimension data scope limited to one hierarchy, as
  * bw_DoWork chooses them from the scope box. The worker itself reads the current pivot table's
  * manager through VividGlobals.VividAddIn, which Mono can't load (its pane fields are WPF

@@ -1,5 +1,5 @@
 /*
- * Tests the relative-date named sets of date intelligence (job 35) below its dialog: the MDX that
+ * Tests the relative-date named sets of date intelligence below its dialog: the MDX that
  * a date hierarchy of the cube model builds for each of the add-in's relative periods, once the
  * dialog has set the hierarchy's day pattern and period levels. The dialog's view model takes the
  * hierarchy's view model, a WPF view model (ViewModelBase holds a Visibility), and the sets go to

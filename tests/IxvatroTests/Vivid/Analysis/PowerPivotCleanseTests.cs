@@ -1,5 +1,5 @@
 /*
- * Tests the PowerPivot cleanse of a saved workbook (job 21): the implicit measures that the add-in
+ * Tests the PowerPivot cleanse of a saved workbook: the implicit measures that the add-in
  * stores in the workbook's custom XML parts (through the workbook data store, under the implicit
  * measures key and the pivot table's tag, as ContextManager saves them) are extracted from the
  * saved package and injected into the matching PowerPivot pivot customization part. The in-memory

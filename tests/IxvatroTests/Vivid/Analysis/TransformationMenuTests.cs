@@ -1,7 +1,7 @@
 /*
- * Tests where the pivot-table transformations are offered (jobs 37-42): a
- * transformation packaged as VividAddIn.InitializeContextMenus registers it, matched against the
- * cell location that Helper reads from the in-memory Excel's pivot table. The registration itself,
+ * Tests where the pivot-table transformations are offered: a transformation packaged as
+ * VividAddIn.InitializeContextMenus registers it, matched against the cell location that Helper
+ * reads from the in-memory Excel's pivot table. The registration itself,
  * showing the menu and carrying the transformation out go through VividAddIn and
  * VividGlobals.VividAddIn (its command bars, its context manager), which Mono can't load since the
  * add-in's pane fields are WPF controls; a cell where a transformation is not valid withdraws its

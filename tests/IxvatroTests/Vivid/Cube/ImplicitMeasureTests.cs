@@ -3,7 +3,7 @@
  * area becomes an implicit measure: the add-in names it and writes its formula from the
  * templates, appends the CREATE MEASURE statement to the cube's MDX script through AMO, and the
  * cube then serves the measure. The cube model, the pivot table manager and the add-in's state
- * stop at WPF types under Mono (see the report of issue 9), so the tests start below them.
+ * stop at WPF types under Mono, so the tests start below them.
  */
 using System.IO;
 using System.Linq;

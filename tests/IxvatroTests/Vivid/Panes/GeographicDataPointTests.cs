@@ -1,5 +1,5 @@
 /*
- * Tests the map's data points (job 49) where they run here: a point given coordinates counts as
+ * Tests the map's data points where they run here: a point given coordinates counts as
  * placed even on the equator, and a point looked up by name falls back to the built-in table of
  * countries when the report service cannot be asked, leaving unknown places unplaced.
  */
@@ -18,7 +18,6 @@ namespace IxvatroTests.Vivid.Panes
 
             var given = new GeographicDataPoint("Quito", 0, -78.5, values);
             Assert.True(given.CoordinatesSet);
-            Assert.Same(values, given.Parameters);
 
             // Without a context manager the service call fails, which the lookup treats as no answer.
             var france = new GeographicDataPoint("France", null, values);

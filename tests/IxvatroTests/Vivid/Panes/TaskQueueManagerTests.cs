@@ -1,8 +1,8 @@
 /*
- * Tests the add-in's task queue (job 33, and the member loads of job 32 that go through it): jobs
- * submitted to the queue the add-in makes run one after the other in the order they came, the
- * list the task queue pane shows holds the jobs waiting or running, a job cancelled before its
- * turn is skipped, and a failing job does not stop the ones behind it.
+ * Tests the add-in's task queue, which the member loads go through: tasks submitted to the queue
+ * the add-in makes run one after the other in the order they came, the list the task queue pane
+ * shows holds the tasks waiting or running, a task cancelled before its turn is skipped, and a
+ * failing task does not stop the ones behind it.
  */
 using System;
 using System.Collections.Generic;

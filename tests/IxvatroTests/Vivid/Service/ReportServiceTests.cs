@@ -1,10 +1,10 @@
 /*
- * Tests the report jobs of the add-in against the stand-in report service: publishing a workbook
- * as a report, updating, tagging and deleting it (job 14), fetching a published report by id with
- * its workbook (job 12), the report lists behind the ribbon's browse menus and the report list
- * (jobs 10 and 11), and geocoding a place name for the map (job 49). The context manager, which
- * opens a fetched report and binds it and which the map's data points ask for geocodes, can't be
- * made here: it reaches the add-in through VividGlobals, whose VividAddIn holds WPF panes.
+ * Tests the add-in's reports against the stand-in report service: publishing a workbook as a
+ * report, fetching it by id with its workbook (and nothing for a missing id), updating, tagging and
+ * deleting it, the report lists behind the ribbon's browse menus and the report list, and
+ * geocoding a place name for the map. The context manager, which opens a fetched report and binds
+ * it and which the map's data points ask for geocodes, can't be made here: it reaches the add-in
+ * through VividGlobals, whose VividAddIn holds WPF panes.
  */
 using System.Linq;
 using Ixvatro.Vivid;
@@ -38,16 +38,18 @@ namespace IxvatroTests.Vivid.Service
         }
 
         [Fact]
-        public void AWorkbookIsPublishedUpdatedTaggedAndDeleted()
+        public void AWorkbookIsPublishedFetchedUpdatedTaggedAndDeleted()
         {
             ServiceConnector connector = _service.Connect();
+            Report prepared = PrepareReport(connector, "Sales");
 
-            Assert.True(connector.PublishReport(PrepareReport(connector, "Sales")));
+            Assert.True(connector.PublishReport(prepared));
             connector.Sync();
             Report published = connector.GetFullReport(connector.Reports.Single().ReportID);
             Assert.Equal("Sales", published.Title);
             Assert.Equal(@"CORP\ana", published.Author.UserName);
-            Assert.NotEmpty(published.Serialization.WorkbookData);
+            Assert.Equal(prepared.Serialization.WorkbookData, published.Serialization.WorkbookData);
+            Assert.Null(connector.GetFullReport(published.ReportID + 100));
 
             connector.Tags.Add(new Tag { Name = "Quarterly" });
             connector.Update();
@@ -62,21 +64,6 @@ namespace IxvatroTests.Vivid.Service
             Assert.True(connector.DeleteReport(published));
             connector.Sync();
             Assert.Empty(connector.Reports);
-        }
-
-        [Fact]
-        public void APublishedReportIsFetchedByIdWithItsWorkbookAndAMissingIdGivesNothing()
-        {
-            ServiceConnector connector = _service.Connect();
-            Report prepared = PrepareReport(connector, "Sales");
-            Assert.True(connector.PublishReport(prepared));
-            int id = connector.SyncReportsWithServer().Single().ReportID;
-
-            Report report = connector.GetFullReport(id);
-
-            Assert.Equal("Sales", report.Title);
-            Assert.Equal(prepared.Serialization.WorkbookData, report.Serialization.WorkbookData);
-            Assert.Null(connector.GetFullReport(id + 100));
         }
 
         [Fact]

@@ -1,9 +1,8 @@
 /*
  * Tests the add-in's connection to the report service through ServiceConnector against the
  * stand-in server: connecting and synchronizing the user, roles, organizations, admin flag and
- * capabilities (job 13), permission gating from the fetched capabilities matrix (job 8),
- * administration of roles, organizations and members with the user's own membership (jobs 47 and
- * 48), and an unreachable server.
+ * capabilities, permission gating from the fetched capabilities matrix, administration of roles,
+ * organizations and members with the user's own membership, and an unreachable server.
  */
 using System;
 using System.Linq;

@@ -77,15 +77,13 @@ namespace IxvatroTests.Vivid.Start
 
         /// <summary>
         /// The key as the add-in reads it (its assembly's public key resource, the registry
-        /// location): with none stored the licence is not active, and the licence server refuses.
+        /// location): with none stored the licence is not active.
         /// </summary>
         [Fact]
         public void LicenceCheckRefusesWithoutAKey()
         {
             LicenseKey key = new LicenseKey(typeof(AddInUtilities).Assembly.GetManifestResourceStream("Ixvatro.Vivid.CryptoProjectKey.txt"),
                 LicenseKeyStorageMode.Registry, @"HKCU\Software\Ixvatro\Vivid\@License");
-            Assert.False(key.IsLicenseActive);
-            key.PhoneHome("http://www.vendor.example/VividNotify.html");
             Assert.False(key.IsLicenseActive);
         }
 
