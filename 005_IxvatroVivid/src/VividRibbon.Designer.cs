@@ -147,18 +147,21 @@ namespace Ixvatro.Vivid
          // SearchScopeComboBox
          this.SearchScopeComboBox.Name = "SearchScopeComboBox";
          this.SearchScopeComboBox.Label = "Scope";
+         this.SearchScopeComboBox.Enabled = false;
          this.SearchScopeComboBox.TextChanged += new RibbonControlEventHandler(this.PerformSearch);
          this.SearchGroup.Items.Add(this.SearchScopeComboBox);
 
          // SearchTerms
          this.SearchTerms.Name = "SearchTerms";
          this.SearchTerms.Label = "Search";
+         this.SearchTerms.Enabled = false;
          this.SearchTerms.TextChanged += new RibbonControlEventHandler(this.PerformSearch);
          this.SearchGroup.Items.Add(this.SearchTerms);
 
          // SearchResults
          this.SearchResults.Name = "SearchResults";
          this.SearchResults.Label = "Search Results";
+         this.SearchResults.Enabled = false;
          this.SearchGroup.Items.Add(this.SearchResults);
 
          // PerspectiveGroup
@@ -224,6 +227,7 @@ namespace Ixvatro.Vivid
          // PteRestoreToggleButton
          this.PteRestoreToggleButton.Name = "PteRestoreToggleButton";
          this.PteRestoreToggleButton.Label = "Show Deleted";
+         this.PteRestoreToggleButton.Enabled = false;
          this.PteRestoreToggleButton.Click += new RibbonControlEventHandler(this.PteRestoreToggleButton_Click);
          this.PerspectiveGroup.Items.Add(this.PteRestoreToggleButton);
 

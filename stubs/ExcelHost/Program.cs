@@ -1,17 +1,20 @@
 /*
- * Stand-in for Excel as the add-in's host: a short program that plays Excel loading the add-in.
- * As the add-in runtime does, it makes the add-in an application domain of its own, named after
- * its deployment manifest (Vivid.vsto), based in the add-in's folder and configured with the
- * add-in's Vivid.dll.config. There it creates the in-memory Excel with a new workbook and the
- * add-in listed among its COM add-ins, and the add-in runtime; it loads the add-in's assembly (the
- * path given, Vivid.dll by default) and its entry class ThisAddIn, starts it and shuts it down.
- * Without a licence key the add-in stops behind its licence check; under Mono the start stops at
- * the first WPF type it meets.
+ * Stand-in for Excel as the add-in's host: a short program that plays Excel loading the add-in. As
+ * an install does, it registers the add-in under the current user's Excel Addins key, its Manifest
+ * value the file URI of Vivid.vsto in the add-in's folder (where the add-in finds its folder). As
+ * the add-in runtime does, it makes the add-in an application domain of its own, named after its
+ * deployment manifest (Vivid.vsto), based in the add-in's folder and configured with the add-in's
+ * Vivid.dll.config. There it creates the in-memory Excel with a new workbook and the add-in listed
+ * among its COM add-ins, and the add-in runtime; it loads the add-in's assembly (the path given,
+ * Vivid.dll by default) and its entry class ThisAddIn, starts it and shuts it down. Without a
+ * licence key the add-in stops behind its licence check; under Mono the start stops at the first
+ * WPF type it meets.
  */
 using System;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Reflection;
+using Microsoft.Win32;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Excel;
 using OfficeStandIn;
@@ -24,6 +27,8 @@ namespace ExcelHost
         private static int Main(string[] args)
         {
             string addInPath = Path.GetFullPath(args.Length > 0 ? args[0] : "Vivid.dll");
+            string manifest = new Uri(Path.ChangeExtension(addInPath, "vsto")).AbsoluteUri;
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\Excel\Addins\Vivid", "Manifest", manifest);
             AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(addInPath), ConfigurationFile = addInPath + ".config" };
             AppDomain domain = AppDomain.CreateDomain(Path.ChangeExtension(Path.GetFileName(addInPath), "vsto"), null, setup);
             AddInDomain addInDomain = (AddInDomain)domain.CreateInstanceFromAndUnwrap(typeof(AddInDomain).Assembly.Location, typeof(AddInDomain).FullName);

@@ -276,10 +276,15 @@ namespace Ixvatro.Vivid.Transforms
             {
                 // When the transform is not done in place, every click creates a new destination
                 // pivot table from the source. DoSelectDescendants then clones the source layout
-                // into it before drilling.
+                // into it before drilling. Adding the new table's sheet activates it, and the
+                // member's level may be read from the active cell: the clicked cell is made active
+                // again for the drill, and the new sheet after it.
+                Range clickedCell = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell;
                 DestinationPivotTable destination = new DestinationPivotTable(workbook, null, null, null);
-                
-                SelectDescendants.DoSelectDescendants(pivotTable, destination.CreatePivotTableAndManager(pivotTable), ctrl.Caption, ctrl.Tag);
+                PivotTableManager destinationPivotTable = destination.CreatePivotTableAndManager(pivotTable);
+                VividGlobals.VividAddIn.ApplicationInterface.GotoLocation(clickedCell, false);
+                SelectDescendants.DoSelectDescendants(pivotTable, destinationPivotTable, ctrl.Caption, ctrl.Tag);
+                destinationPivotTable.Worksheet.Activate();
             }
             else
             {
