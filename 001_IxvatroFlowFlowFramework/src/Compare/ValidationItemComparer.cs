@@ -118,21 +118,26 @@ namespace Ixvatro.Flow.FlowFramework.Compare
             var sTests = new List<string>();
             var includeTests = new List<string>();
 
-            // Each named resource is written to a temp file whose path replaces the name; null
-            // lists add nothing.
-            if (sources != null) sTests.AddRange(sources.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
-            if (includes != null) includeTests.AddRange(includes.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
-                
-            var retVal = CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sTests, includeTests, regexTemplates);
+            try
+            {
+                // Each named resource is written to a temp file whose path replaces the name; null
+                // lists add nothing.
+                if (sources != null) sTests.AddRange(sources.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
+                if (includes != null) includeTests.AddRange(includes.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
+                    
+                var retVal = CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sTests, includeTests, regexTemplates);
 
-            // Temp files are deleted only after CheckFiles returns.
-            foreach (string item in sTests)
-                ResourceManager.CleanTempFile(item);
+                return retVal;
+            }
+            finally
+            {
+                // Temp files are deleted once CheckFiles returns or anything above throws.
+                foreach (string item in sTests)
+                    ResourceManager.CleanTempFile(item);
 
-            foreach (string item in includeTests)
-                ResourceManager.CleanTempFile(item);
-
-            return retVal;
+                foreach (string item in includeTests)
+                    ResourceManager.CleanTempFile(item);
+            }
         }
 
         #endregion
