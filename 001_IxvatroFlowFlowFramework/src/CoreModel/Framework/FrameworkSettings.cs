@@ -191,9 +191,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
 
             if (action.ActionType == ActionType.CollectionRemove)
             {
-                // Each old item is looked up at OldStartingIndex plus its offset. For example,
-                // removing two items at position 3 looks up positions 3 and 4.
-                for (int itemNumber = 0; itemNumber < action.OldItems.Count; itemNumber++)
+                // Each old item is looked up at OldStartingIndex plus its offset, the last first,
+                // so no removal shifts an element still to be found. For example, removing two
+                // items at position 3 looks up position 4, then 3.
+                for (int itemNumber = action.OldItems.Count - 1; itemNumber >= 0; itemNumber--)
                 {
                     TransformerBimlScripts_EmitCollectionRemoveXml(itemNumber, action);
                 }
@@ -384,8 +385,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
 
                 while (leftPadding != null && leftPadding.ToString().Trim().Length == 0)
                 {
+                    XText previousPadding = leftPadding.PreviousNode as XText;
                     leftPadding.Remove();
-                    leftPadding = leftPadding.PreviousNode as XText;
+                    leftPadding = previousPadding;
                 }
 
                 element.Remove();
@@ -396,7 +398,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
         {
             // The wrapper is removed only when it is bound and attached to a parent. It is then
             // unbound so that a later add meets the no-wrapper case and builds a new one.
-            if (this.TransformerBimlScripts.BoundXObject != null && this.TransformerBimlScripts.BoundXObject.XObject.Parent != null)
+            if (this.TransformerBimlScripts.BoundXObject != null && this.TransformerBimlScripts.BoundXObject.XObject != null && this.TransformerBimlScripts.BoundXObject.XObject.Parent != null)
             {
                 ((XElement)(this.TransformerBimlScripts.BoundXObject.XObject)).Remove();
                 this.TransformerBimlScripts.BoundXObject = null;
