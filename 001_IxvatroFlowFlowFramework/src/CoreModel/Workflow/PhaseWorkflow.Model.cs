@@ -282,24 +282,23 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         // and add a new item of the new type.
         else
         {
+          // The old item's references are copied before its removal, which clears them.
+          var oldItem = Phases[destinationIndex];
+          var oldRefs = new List<FrameworkItemReference>(oldItem.References);
           Phases.RemoveAt(destinationIndex);
           // The replacement is built from the source item's type and then merged, because an
           // instance of one subtype cannot take on another subtype's properties.
           Phases.Insert(destinationIndex, (Phase)Engine.Utility.CreateFrameworkItemInstance(this, bimlFile, item.GetType(), ForceDisableIncrementalChangeTracking));
           Phases[destinationIndex].MergeFrom(item, unboundReferences, mergeBoundXObjects);
 
-          // If the old name and new names are identical, redirect the references of the new item
-          // to the source item
-          if (Phases[destinationIndex].Name == item.Name)
+          // If the old name and new names are identical, redirect the references of the old item
+          // to the new item
+          if (oldItem.Name == item.Name)
           {
-            // Copying the references into a list first keeps the loop independent of any change
-            // that redirecting makes to the References collection; each reference held on the new
-            // instance is pointed at the source item.
-            var oldRefs = new List<FrameworkItemReference>(Phases[destinationIndex].References);
-
+            // Each reference held on the old instance is pointed at the new instance.
             foreach (var oldRef in oldRefs)
             {
-              oldRef.RedirectReference(item);
+              oldRef.RedirectReference(Phases[destinationIndex]);
             }
           }
         }
@@ -456,9 +455,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       if (action.ActionType == ActionType.CollectionRemove)
       {
         // Each removed item's element is located from the action's old starting index plus its
-        // offset in the batch. Once the list is empty the wrapper element goes too, so no empty
-        // wrapper is left in the markup.
-        for (int i = 0; i < action.OldItems.Count; i++)
+        // offset in the batch, the last first, so no removal shifts an element still to be found.
+        // Once the list is empty the wrapper element goes too, so no empty wrapper is left in the
+        // markup.
+        for (int i = action.OldItems.Count - 1; i >= 0; i--)
         {
           Phases_EmitCollectionRemoveXml(i, action);
         }
@@ -632,8 +632,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     
         while (emittedWhitespaceElement != null && emittedWhitespaceElement.ToString().Trim().Length == 0)
         {
+          XText previousWhitespaceElement = emittedWhitespaceElement.PreviousNode as XText;
           emittedWhitespaceElement.Remove();
-          emittedWhitespaceElement = emittedWhitespaceElement.PreviousNode as XText;
+          emittedWhitespaceElement = previousWhitespaceElement;
         }
     
         removedItem.Remove();
@@ -644,7 +645,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     {
       // Clearing drops the whole wrapper element and the list's binding, so the next add finds no
       // wrapper and creates one again through the add-with-wrapper path.
-      if (Phases.BoundXObject != null && Phases.BoundXObject.XObject.Parent != null)
+      if (Phases.BoundXObject != null && Phases.BoundXObject.XObject != null && Phases.BoundXObject.XObject.Parent != null)
       {
         ((XElement)Phases.BoundXObject.XObject).Remove();
         Phases.BoundXObject = null;
@@ -711,7 +712,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       
       if (action.ActionType == ActionType.CollectionRemove)
       {
-        for (int i = 0; i < action.OldItems.Count; i++)
+        for (int i = action.OldItems.Count - 1; i >= 0; i--)
         {
           IRFlowVectors_EmitCollectionRemoveXml(i, action);
         }
@@ -858,8 +859,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     
         while (emittedWhitespaceElement != null && emittedWhitespaceElement.ToString().Trim().Length == 0)
         {
+          XText previousWhitespaceElement = emittedWhitespaceElement.PreviousNode as XText;
           emittedWhitespaceElement.Remove();
-          emittedWhitespaceElement = emittedWhitespaceElement.PreviousNode as XText;
+          emittedWhitespaceElement = previousWhitespaceElement;
         }
     
         removedItem.Remove();
@@ -869,7 +871,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     private void IRFlowVectors_EmitCollectionClearXml()
     {
       // Mirrors the phase clear: the wrapper and the binding both go, so the next add starts over.
-      if (IRFlowVectors.BoundXObject != null && IRFlowVectors.BoundXObject.XObject.Parent != null)
+      if (IRFlowVectors.BoundXObject != null && IRFlowVectors.BoundXObject.XObject != null && IRFlowVectors.BoundXObject.XObject.Parent != null)
       {
         ((XElement)IRFlowVectors.BoundXObject.XObject).Remove();
         IRFlowVectors.BoundXObject = null;
@@ -948,10 +950,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         }
       }
       
-      // This checks the parent item's element: if it holds no child element any more, its
-      // remaining nodes are removed so it is left empty. A workflow without a bound parent makes
-      // this line throw.
-      XElement parentElement = ParentItem.BoundXObject.XObject as XElement;
+      // This checks the workflow's own element: if it holds no child element any more, its
+      // remaining nodes are removed so it is left empty.
+      XElement parentElement = BoundXObject.XObject as XElement;
       if (parentElement != null && !parentElement.HasElements)
       {
         parentElement.RemoveNodes();
