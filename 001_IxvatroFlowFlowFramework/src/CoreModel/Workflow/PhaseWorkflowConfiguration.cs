@@ -290,6 +290,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
                 else
                 {
                     // Swap out the old item with a new instance
+                    // The old item's references are copied before its removal, which clears them.
+                    var previousItem = PhaseWorkflows[sourceIndex];
+                    var previousItemReferences = new List<FrameworkItemReference>(previousItem.References);
                     PhaseWorkflows.RemoveAt(sourceIndex);
                     // When the types differ, the old item is removed and a fresh instance of the
                     // source item's exact type takes its slot before the merge.
@@ -297,13 +300,11 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
                     PhaseWorkflows[sourceIndex].MergeFrom(sourceItem, unboundReferences, mergeBoundXObjects);
         
                     // Because we forced this item to get reborn, we need to migrate it's references as well.
-                    if(PhaseWorkflows[sourceIndex].Name == sourceItem.Name)
+                    if(previousItem.Name == sourceItem.Name)
                     {
-                        // The references are copied into a new list first, so the loop walks a
-                        // fixed snapshot while each one is redirected to the source item.
-                        var newItemReferences = new List<FrameworkItemReference>(PhaseWorkflows[sourceIndex].References);
-                        foreach(var reference in newItemReferences)
-                            reference.RedirectReference(sourceItem);
+                        // Each reference of the old item is redirected to the new target item.
+                        foreach(var reference in previousItemReferences)
+                            reference.RedirectReference(PhaseWorkflows[sourceIndex]);
                     }
                 }
         
@@ -443,8 +444,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
             if(action.ActionType == ActionType.CollectionRemove)
             {
                 // Each removed item's element is looked up at OldStartingIndex plus the item's
-                // offset within the removed range.
-                for(var offset = 0; offset < action.OldItems.Count; offset++)
+                // offset within the removed range, the last first, so no removal shifts an
+                // element still to be found.
+                for(var offset = action.OldItems.Count - 1; offset >= 0; offset--)
                     PhaseWorkflows_EmitCollectionRemoveXml(offset, action);
         
                 // Once the last item is gone, the wrapper element and the text before it are
@@ -637,7 +639,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
             // The wrapper is removed only while it is still attached to a parent. The mapping is
             // then cleared, so a later add of the whole collection builds a fresh wrapper through
             // PhaseWorkflows_EmitCollectionAddWithWrapperXml.
-            if(PhaseWorkflows.BoundXObject != null && PhaseWorkflows.BoundXObject.XObject.Parent != null)
+            if(PhaseWorkflows.BoundXObject != null && PhaseWorkflows.BoundXObject.XObject != null && PhaseWorkflows.BoundXObject.XObject.Parent != null)
             {
                 ((XElement)PhaseWorkflows.BoundXObject.XObject).Remove();
                 PhaseWorkflows.BoundXObject = null;
