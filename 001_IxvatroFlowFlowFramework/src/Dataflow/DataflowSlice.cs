@@ -227,7 +227,8 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
             if (_tupleDefinitionMappings.ContainsKey(tuple))
             {
-                if (_tupleDefinitionMappings[tuple].Remove(definition))
+                // The tuple's node and uses stay while another of its definitions is in the slice.
+                if (_tupleDefinitionMappings[tuple].Remove(definition) && _tupleDefinitionMappings[tuple].Count == 0)
                 {
                     IDataflowItem tupleTargetDataflowItem = tuple.OriginAstNode as IDataflowItem;
                     if (tupleTargetDataflowItem != null)
@@ -391,6 +392,12 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
             // After detaching, edits to TargetIdentifierNames no longer change the graph.
             TargetIdentifierNames.CollectionChanged -= TargetIdentifierNames_CollectionChanged;
+
+            foreach (Tuple tuple in _tupleDefinitionMappings.Keys)
+            {
+                tuple.LeftHandSide.CollectionChanged -= TupleLeftHandSide_CollectionChanged;
+                tuple.RightHandSide.CollectionChanged -= TupleRightHandSide_CollectionChanged;
+            }
         }
     }
 }
