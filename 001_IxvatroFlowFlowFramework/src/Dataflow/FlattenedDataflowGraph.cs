@@ -255,14 +255,26 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             GraphNodePair sourcePair = _sourceNodeToPair[dataflowGraphEdge.Source];
             GraphNodePair sinkPair = _sourceNodeToPair[dataflowGraphEdge.Sink];
 
-            // The flat edge is found by its two end nodes only, using the same end choice as
-            // OnAddDataflowGraphEdge.
-            RemoveEdge(FindEdge(sourcePair.Sink, sinkPair.Source));
+            // The flat edge is found by its two end nodes, using the same end choice as
+            // OnAddDataflowGraphEdge, together with its label and end data.
+            GraphEdge<IDataflowItem> flatEdge = null;
+            foreach (GraphEdge<IDataflowItem> edge in Edges)
+            {
+                if (edge.Source == sourcePair.Sink && edge.Sink == sinkPair.Source &&
+                    Equals(edge.Label, dataflowGraphEdge.Label) &&
+                    Equals(edge.SourceData, dataflowGraphEdge.SourceData) &&
+                    Equals(edge.SinkData, dataflowGraphEdge.SinkData))
+                {
+                    flatEdge = edge;
+                    break;
+                }
+            }
+            RemoveEdge(flatEdge ?? FindEdge(sourcePair.Sink, sinkPair.Source));
         }
 
         void OnAddRootNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> rootNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && _containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 // The container must already have a pair; OnAddDataflowGraphNode stores it before
                 // the nested graph is added.
@@ -276,7 +288,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
         void OnRemoveRootNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> rootNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && _containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair containerPair = _containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair nodePair = _sourceNodeToPair[rootNode];
@@ -288,7 +300,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
         void OnAddLeafNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> leafNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && _containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair containerPair = _containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair nodePair = _sourceNodeToPair[leafNode];
@@ -300,7 +312,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
         void OnRemoveLeafNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> leafNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && _containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair containerPair = _containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair nodePair = _sourceNodeToPair[leafNode];
