@@ -158,9 +158,9 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs
         }
 
         /// <summary>
-        /// Mirror of OnAddTupleSequence: withdraws definitions, external definitions and uses, then
-        /// unsubscribes and drops the reverse lookups so the sequence no longer affects this node;
-        /// the back-reference is cleared last.
+        /// Mirror of OnAddTupleSequence: withdraws definitions, drops the definition reverse lookup,
+        /// withdraws external definitions and uses, then unsubscribes and drops the remaining
+        /// lookup so the sequence no longer affects this node; the back-reference is cleared last.
         /// </summary>
         protected void OnRemoveTupleSequence(TupleSequence tupleSequence)
         {
@@ -169,12 +169,13 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs
                 OnRemoveDefinedIdentifier(definedIdentifier, tupleSequence);
             }
 
+            _definedIdentifierCollectionToTupleSequenceMapping.Remove(tupleSequence.LastIdentifierDefinition);
+
             foreach (KeyValuePair<Identifier, ObservableHashSet<Definition>> entry in tupleSequence.ExternalDefinitions)
             {
                 OnRemoveExternalDefinitions(entry.Key, entry.Value);
             }
     
-            _definedIdentifierCollectionToTupleSequenceMapping.Remove(tupleSequence.LastIdentifierDefinition);
             tupleSequence.LastIdentifierDefinition.CollectionChanged -= TupleSequenceLastIdentifierDefinition_CollectionChanged;
             tupleSequence.ExternalDefinitions.CollectionChanged -= TupleSequenceExternalDefinitions_CollectionChanged;
 
@@ -551,14 +552,24 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs
         }
 
         /// <summary>
-        /// Subtracts the given definitions; the key is kept even if its set becomes empty, and an
-        /// unknown identifier is ignored.
+        /// Subtracts the given definitions that no registered sequence still reports; the key is
+        /// kept even if its set becomes empty, and an unknown identifier is ignored.
         /// </summary>
         protected void OnRemoveExternalDefinitions(Identifier identifier, ObservableHashSet<Definition> definitions)
         {
             if (ExternalDefinitions.ContainsKey(identifier))
             {
-                ExternalDefinitions[identifier].ExceptWith(definitions);
+                HashSet<Definition> removedDefinitions = new HashSet<Definition>(definitions);
+
+                foreach (TupleSequence tupleSequence in _definedIdentifierCollectionToTupleSequenceMapping.Values)
+                {
+                    if (tupleSequence.ExternalDefinitions.ContainsKey(identifier))
+                    {
+                        removedDefinitions.ExceptWith(tupleSequence.ExternalDefinitions[identifier]);
+                    }
+                }
+
+                ExternalDefinitions[identifier].ExceptWith(removedDefinitions);
             }
         }
     }
