@@ -166,9 +166,9 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
             // Connect potential dependants
             foreach (Use u in tuple.RightHandSide)
             {
-                // Count - 1 treats the new tuple as appended at the end, so each use's backward
-                // search covers every tuple before the last position.
-                OnAddTupleUse(tuple, u, Count - 1);
+                // The tuple's own position bounds each use's backward search, so only tuples
+                // before it are covered.
+                OnAddTupleUse(tuple, u, IndexOf(tuple));
             }
             tuple.RightHandSide.CollectionChanged += TupleRightHandSideCollectionChanged;
 
@@ -254,6 +254,21 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
             _definedIdentifierTupleMapping[definition.Identifier].Add(tuple);
             DefinedIdentifiers.Add(definition.Identifier);
 
+            // Later uses in this sequence up to and including the next defining tuple now see
+            // the new definition.
+            for (int i = IndexOf(tuple) + 1; i > 0 && i < Count; i++)
+            {
+                foreach (Use use in this[i].RightHandSide.Where(us => us.Identifier.Equals(definition.Identifier)))
+                {
+                    use.Definition = definition;
+                }
+
+                if (this[i].LeftHandSide.Any(item => item.Identifier.Equals(definition.Identifier)))
+                {
+                    break;
+                }
+            }
+
             OnAddExternalDefinition(definition);
         }
 
@@ -336,7 +351,10 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
         {
             if (_usedIdentifierTupleMapping.ContainsKey(use.Identifier))
             {
-                _usedIdentifierTupleMapping[use.Identifier].Remove(tuple);
+                if (!Contains(tuple) || !tuple.RightHandSide.Any(u => !ReferenceEquals(u, use) && u.Identifier.Equals(use.Identifier)))
+                {
+                    _usedIdentifierTupleMapping[use.Identifier].Remove(tuple);
+                }
                 if (_usedIdentifierTupleMapping[use.Identifier].Count == 0)
                 {
                     UsedIdentifiers.Remove(use.Identifier);
