@@ -956,13 +956,23 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         #region IDisposable
 
         /// <summary>
-        /// Only closes the stop event handle; the worker is stopped by signalling that event in
-        /// DestroyValidator.
+        /// Unsubscribes from the static events, signals the worker to stop and waits for it to
+        /// end, then closes the stop event handle.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
+                VulcanNotifyPropertyChanged.AnySingletonPropertyChanged -= AstNode_AnySingletonPropertyChanged;
+                VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged -= AstNode_AnyCollectionPropertyChanged;
+
+                if (_validationThread != null)
+                {
+                    _stopValidationEvent.Set();
+                    _validationThread.Join();
+                    _validationThread = null;
+                }
+
                 _stopValidationEvent.Close();
             }
         }
