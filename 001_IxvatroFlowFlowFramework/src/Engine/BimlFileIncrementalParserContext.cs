@@ -44,14 +44,15 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         }
 
         /// <summary>
-        /// The text is encoded with the machine's default code page before hashing, so the 16-byte
-        /// digest depends on that encoding as well as on the characters.
+        /// The text is encoded as UTF-8 before hashing, so every character of it counts in the
+        /// 16-byte digest.
         /// </summary>
         public byte[] ComputeNewHash()
         {
-            MD5 md5 = MD5.Create();
-
-            return md5.ComputeHash(Encoding.Default.GetBytes(BimlFile.Text));
+            using (MD5 md5 = MD5.Create())
+            {
+                return md5.ComputeHash(Encoding.UTF8.GetBytes(BimlFile.Text));
+            }
         }
 
         public HashSet<BimlFile> ComputeNewReferencedBimlFiles()
