@@ -318,18 +318,21 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                         }
                     }
 
-                    if (_bimlFileIncrementalParserContexts.ContainsKey(oldBimlFile))
+                    lock (_parserQueueLock)
                     {
-                        foreach (string referencingFilePath in _bimlFileIncrementalParserContexts[oldBimlFile].ReferencingBimlFiles)
+                        if (_bimlFileIncrementalParserContexts.ContainsKey(oldBimlFile))
                         {
-                            BimlFile referencingBimlFile = BimlFiles.FirstOrDefault(file => file.FilePath == referencingFilePath);
-                            if (referencingBimlFile != null && _bimlFileIncrementalParserContexts.ContainsKey(referencingBimlFile))
+                            foreach (string referencingFilePath in _bimlFileIncrementalParserContexts[oldBimlFile].ReferencingBimlFiles)
                             {
-                                _bimlFileIncrementalParserContexts[referencingBimlFile].ReferencedBimlFiles.Remove(oldBimlFile.FilePath);
+                                BimlFile referencingBimlFile = BimlFiles.FirstOrDefault(file => file.FilePath == referencingFilePath);
+                                if (referencingBimlFile != null && _bimlFileIncrementalParserContexts.ContainsKey(referencingBimlFile))
+                                {
+                                    _bimlFileIncrementalParserContexts[referencingBimlFile].ReferencedBimlFiles.Remove(oldBimlFile.FilePath);
+                                }
                             }
-                        }
 
-                        _bimlFileIncrementalParserContexts.Remove(oldBimlFile);
+                            _bimlFileIncrementalParserContexts.Remove(oldBimlFile);
+                        }
                     }
                 }
 
@@ -341,11 +344,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             {
                 foreach (BimlFile newBimlFile in e.NewItems)
                 {
-                    _bimlFileIncrementalParserContexts[newBimlFile] = new BimlFileIncrementalParserContext(newBimlFile);
-                    IEnumerable<BimlFileIncrementalParserContext> referencingIncrementalParserContexts = _bimlFileIncrementalParserContexts.Select(pair => pair.Value).Where(item => item.ReferencedBimlFiles.Contains(newBimlFile.FilePath));
-                    foreach (BimlFileIncrementalParserContext referenceingContext in referencingIncrementalParserContexts)
+                    lock (_parserQueueLock)
                     {
-                        _bimlFileIncrementalParserContexts[newBimlFile].ReferencingBimlFiles.Add(referenceingContext.BimlFile.FilePath);
+                        _bimlFileIncrementalParserContexts[newBimlFile] = new BimlFileIncrementalParserContext(newBimlFile);
+                        IEnumerable<BimlFileIncrementalParserContext> referencingIncrementalParserContexts = _bimlFileIncrementalParserContexts.Select(pair => pair.Value).Where(item => item.ReferencedBimlFiles.Contains(newBimlFile.FilePath));
+                        foreach (BimlFileIncrementalParserContext referenceingContext in referencingIncrementalParserContexts)
+                        {
+                            _bimlFileIncrementalParserContexts[newBimlFile].ReferencingBimlFiles.Add(referenceingContext.BimlFile.FilePath);
+                        }
                     }
 
                     newBimlFile.TextChanged += NewBimlFile_TextChanged;
@@ -755,21 +761,25 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 while (HasBimlFilesToParse)
                 {
                     BimlFile bimlFile = GetBimlFileFromParserQueue();
+                    bool overrideReadOnlyFrameworkItems = VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems;
+                    bool disableAllChangedEventInfrastructure = VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure;
 
                     try
                     {
-                        bool overrideReadOnlyFrameworkItems = VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems;
                         VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = true;
-                        bool disableAllChangedEventInfrastructure = VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure;
                         VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure = true;
                         ParseBimlFile((Thread)mainThread, bimlFile, true);
-                        VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure = disableAllChangedEventInfrastructure;
-                        VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = overrideReadOnlyFrameworkItems;
                     }
                     catch (Exception)
                     {
                         RegisterBimlFileEvent(BimlFileEventType.FatalError, bimlFile);
                         AddBimlFileToParserQueue(bimlFile, BimlFileTextChangedSource.RawText);
+                        break;
+                    }
+                    finally
+                    {
+                        VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure = disableAllChangedEventInfrastructure;
+                        VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = overrideReadOnlyFrameworkItems;
                     }
 
                     if (AstEngine.AstValidator != null && AstEngine.AstValidator.AstEngine != null)
@@ -812,7 +822,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 {
                     AstEngine.AstValidator.AstEngine.EngineStatusLabel = queueCountString +
                         "Merging " + (String.IsNullOrEmpty(bimlFile.Name) ? "Biml file" : bimlFile.Name) +
-                        ". Mist may become temporarily unresponsive..." + queueCountString;
+                        ". Mist may become temporarily unresponsive...";
                 }
                 else if (bimlFileEventType == BimlFileEventType.StartProjectUpdate)
                 {
@@ -832,6 +842,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             if (bimlFile.EmitType == XmlIRDocumentType.Template)
             {
                 UpdateTemplateIncrementalParserContext(bimlFile);
+                bimlFile.IsParsePending = false;
                 return;
             }
 
@@ -920,7 +931,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             };
 
             ParsedTemplate parsedTemplate = host.ParseTemplate(bimlFile.Text);
-            Transformer.UpdateIncrementalParserContext(BimlFiles, bimlFile, parsedTemplate, _bimlFileIncrementalParserContexts);
+            lock (_parserQueueLock)
+            {
+                Transformer.UpdateIncrementalParserContext(BimlFiles, bimlFile, parsedTemplate, _bimlFileIncrementalParserContexts);
+            }
         }
 
         private IRootItem ParseBimlFileWithTier(BimlFile bimlFile, ITierFilteredRootItem tierFilteredRootItem, UnboundReferences unboundReferences)
@@ -936,7 +950,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             if (!results.Errors.HasErrors)
             {
-                Transformer.UpdateIncrementalParserContext(BimlFiles, bimlFile, results.ParsedTemplate, _bimlFileIncrementalParserContexts);
+                lock (_parserQueueLock)
+                {
+                    Transformer.UpdateIncrementalParserContext(BimlFiles, bimlFile, results.ParsedTemplate, _bimlFileIncrementalParserContexts);
+                }
                 string expandedTemplate = results.CompiledTemplate.Run();
                 var xmlSchemaSet = AstEngine.AstValidator != null && AstEngine.AstValidator.AstEngine != null ? AstEngine.AstValidator.AstEngine.XmlSchemaSet : null;
                 return Transformer.ParseRoot(bimlFile, expandedTemplate, DefaultXmlNamespace, RootItemType, unboundReferences, true, xmlSchemaSet,
@@ -1025,6 +1042,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             if (disposing)
             {
+                TerminateBackgroundProcessing();
                 _stopParserEvent.Close();
             }
         }
