@@ -287,11 +287,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             // every parse method in this class.
             SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
             
-            IRootItem root = AstParser.Parse(bimlFile, outputContent, defaultNamespace, rootType, newUnboundReferences, forceDisableIncrementalChangeTracking, schemaSet, validationReporter);
-            
-            SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
-
-            return root;
+            try
+            {
+                return AstParser.Parse(bimlFile, outputContent, defaultNamespace, rootType, newUnboundReferences, forceDisableIncrementalChangeTracking, schemaSet, validationReporter);
+            }
+            finally
+            {
+                SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
+            }
         }
 
         /// <summary>
@@ -305,34 +308,39 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
             
-            // Retrieve contextual information about the node that is being processed.
-            IFrameworkItem targetParentItem = targetNode.ParentItem;
-            // targetNode must be bound under a parent property; that property decides which
-            // element types are allowed.
-            string targetParentPropertyName = targetNode.BoundXObject.PropertyName;
-
-            // No file or schema is passed, so the text goes straight to XElement.Parse without
-            // schema validation, and malformed XML surfaces as an XmlException.
-            XElement targetElement = LoadAndPatchXElement(input, defaultNamespace, null, null);
-
-            // Instantiate the node that represents the XElement
-            System.Type targetType = GetTargetType(targetParentItem, targetParentPropertyName, targetElement.Name.LocalName);
-            // The type lookup uses the patched element name, so a namespaceless root has already
-            // been moved into defaultNamespace before the name is read.
-            IFrameworkItem targetItem = Utility.CreateFrameworkItemInstance(targetParentItem, targetParentItem.BimlFile, targetType, forceDisableIncrementalChangeTracking);
-
-            // Bind the XElement and its descendants
-            if (targetElement != null)
+            try
             {
-                // The language settings carry the namespace and root type that the element parser
-                // uses for this subtree.
-                LanguageSettings languageSettings = new LanguageSettings(defaultNamespace, rootType);
-                AstParser.ParseElement(targetElement, targetItem, targetParentItem.BimlFile, unboundReferences, languageSettings, false);
+                // Retrieve contextual information about the node that is being processed.
+                IFrameworkItem targetParentItem = targetNode.ParentItem;
+                // targetNode must be bound under a parent property; that property decides which
+                // element types are allowed.
+                string targetParentPropertyName = targetNode.BoundXObject.PropertyName;
+
+                // No file or schema is passed, so the text goes straight to XElement.Parse without
+                // schema validation, and malformed XML surfaces as an XmlException.
+                XElement targetElement = LoadAndPatchXElement(input, defaultNamespace, null, null);
+
+                // Instantiate the node that represents the XElement
+                System.Type targetType = GetTargetType(targetParentItem, targetParentPropertyName, targetElement.Name.LocalName);
+                // The type lookup uses the patched element name, so a namespaceless root has already
+                // been moved into defaultNamespace before the name is read.
+                IFrameworkItem targetItem = Utility.CreateFrameworkItemInstance(targetParentItem, targetParentItem.BimlFile, targetType, forceDisableIncrementalChangeTracking);
+
+                // Bind the XElement and its descendants
+                if (targetElement != null)
+                {
+                    // The language settings carry the namespace and root type that the element parser
+                    // uses for this subtree.
+                    LanguageSettings languageSettings = new LanguageSettings(defaultNamespace, rootType);
+                    AstParser.ParseElement(targetElement, targetItem, targetParentItem.BimlFile, unboundReferences, languageSettings, false);
+                }
+
+                return targetItem;
             }
-
-            SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
-
-            return targetItem;
+            finally
+            {
+                SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
+            }
         }
 
         /// <summary>
@@ -346,31 +354,36 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
             
-            // When validation rejects the text, the loader returns null and nothing is parsed, but
-            // the side-effect mode is still set back below.
-            XElement targetElement = LoadAndPatchXElement(input, defaultNamespace, bimlFile, schemaSet);
-            
-            if (targetElement != null)
+            try
             {
-                if (changeTypes && targetItem.ParentItem != null)
-                {
-                    // The type is looked up under the item's current parent property, so the
-                    // replacement lands in the same slot.
-                    System.Type targetType = GetTargetType(targetItem.ParentItem, targetItem.BoundXObject.PropertyName, targetElement.Name.LocalName);
-                    // No file manager is passed, so no change notification is raised. References
-                    // the copy cannot bind go into the same collection that the parse below fills.
-                    targetItem = ChangeNodeType(targetItem, targetType, unboundReferences, forceDisableIncrementalChangeTracking, (BimlFileManager)null);
-                }
-
-                LanguageSettings languageSettings = new LanguageSettings(defaultNamespace, rootType);
-                // The flag travels to the element parser inside the language settings; the parse
-                // in ParseItem uses the default settings instead.
-                languageSettings.AddToHeadOfCollectionByDefault = addToHeadOfCollectionByDefault;
+                // When validation rejects the text, the loader returns null and nothing is parsed, but
+                // the side-effect mode is still set back below.
+                XElement targetElement = LoadAndPatchXElement(input, defaultNamespace, bimlFile, schemaSet);
                 
-                AstParser.ParseElement(targetElement, targetItem, bimlFile, unboundReferences, languageSettings, true);
-            }
+                if (targetElement != null)
+                {
+                    if (changeTypes && targetItem.ParentItem != null)
+                    {
+                        // The type is looked up under the item's current parent property, so the
+                        // replacement lands in the same slot.
+                        System.Type targetType = GetTargetType(targetItem.ParentItem, targetItem.BoundXObject.PropertyName, targetElement.Name.LocalName);
+                        // No file manager is passed, so no change notification is raised. References
+                        // the copy cannot bind go into the same collection that the parse below fills.
+                        targetItem = ChangeNodeType(targetItem, targetType, unboundReferences, forceDisableIncrementalChangeTracking, (BimlFileManager)null);
+                    }
 
-            SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
+                    LanguageSettings languageSettings = new LanguageSettings(defaultNamespace, rootType);
+                    // The flag travels to the element parser inside the language settings; the parse
+                    // in ParseItem uses the default settings instead.
+                    languageSettings.AddToHeadOfCollectionByDefault = addToHeadOfCollectionByDefault;
+                    
+                    AstParser.ParseElement(targetElement, targetItem, bimlFile, unboundReferences, languageSettings, true);
+                }
+            }
+            finally
+            {
+                SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
+            }
         }
 
         /// <summary>
