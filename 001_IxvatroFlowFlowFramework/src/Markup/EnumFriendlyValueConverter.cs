@@ -49,8 +49,7 @@ namespace Ixvatro.Flow.FlowFramework.Markup
             object value)
         {
             // A string is matched exactly and case-sensitively against the friendly values; an
-            // unmatched string, including a plain field name, returns null rather than reaching
-            // the base parser.
+            // unmatched string, including a plain field name, is passed to the base parser.
             if (value is string)
             {
                 foreach (var fieldInfo in _descriptionMap)
@@ -61,7 +60,7 @@ namespace Ixvatro.Flow.FlowFramework.Markup
                     }
                 }
 
-                return null;
+                return base.ConvertFrom(context, culture, value);
             }
 
             return base.ConvertFrom(context, culture, value);
