@@ -474,9 +474,14 @@ namespace Ixvatro.Flow.FlowFramework.Phases
             // Merged template output may need to change items that are otherwise read-only.
             VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = true;
 
-            ApplyTemplates(_astIR.RootItem, _astIR.CompilerSettings);
-
-            VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = prevOverride;
+            try
+            {
+                ApplyTemplates(_astIR.RootItem, _astIR.CompilerSettings);
+            }
+            finally
+            {
+                VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = prevOverride;
+            }
 
             return _astIR;
         }
