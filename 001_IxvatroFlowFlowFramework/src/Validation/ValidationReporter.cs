@@ -122,12 +122,12 @@ namespace Ixvatro.Flow.FlowFramework.Validation
 
         public void Report(Severity severity, string message, params object[] parameters)
         {
-            Report(null, null, severity, message, parameters);
+            Report(Assembly.GetCallingAssembly().FullName, null, severity, message, parameters);
         }
 
         public void Report(IFrameworkItem invalidItem, Severity severity, string message, params object[] parameters)
         {
-            Report(null, invalidItem, severity, message, parameters);
+            Report(Assembly.GetCallingAssembly().FullName, invalidItem, severity, message, parameters);
         }
 
         public void Report(IFrameworkItem invalidAstNode, string propertyName,
@@ -160,7 +160,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
         public void ReportError(string fileName, string filePath, int line, int offset, Exception exception, string message,
                             string recommendation)
         {
-            Report(fileName, filePath, line, offset, Severity.Error, exception, message, recommendation);
+            Report(Assembly.GetCallingAssembly().FullName, fileName, filePath, line, offset, Severity.Error, exception, message, recommendation);
         }
 
         /// <summary>
