@@ -210,6 +210,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.Controls
                     if (SymbolTableItems.Remove(frameworkItem) || _hiddenSymbolTableItems.Remove(frameworkItem))
                         frameworkItem.PropertyChanged -= TrackedFrameworkItem_PropertyChanged;
                 }
+                ReevaluateHiddenSymbolTableItems();
             }
             if (e.NewItems != null)
             {
@@ -243,7 +244,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.Controls
                     // property changes are ignored.
                     if (e.PropertyName == uniquePropertyName)
                     {
-                        Dispatcher.Invoke(new Action(() => { ReevaluateUniquePropertyName(frameworkItem); }));
+                        Dispatcher.Invoke(new Action(() => { ReevaluateUniquePropertyName(frameworkItem); ReevaluateHiddenSymbolTableItems(); }));
                     }
                 }
             }
@@ -468,6 +469,16 @@ namespace Ixvatro.Windows.Controls.AstFramework.Controls
                     SymbolTableItems.Remove(frameworkItem);
                 }
             }
+        }
+
+        /// <summary>
+        /// Checks every hidden item again against the visible list, showing those whose value no
+        /// longer collides.
+        /// </summary>
+        private void ReevaluateHiddenSymbolTableItems()
+        {
+            foreach (var hiddenItem in _hiddenSymbolTableItems.ToList())
+                ReevaluateUniquePropertyName(hiddenItem);
         }
 
         /// <summary>
