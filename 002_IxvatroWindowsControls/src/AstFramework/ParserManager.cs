@@ -5,7 +5,7 @@
  * the flag, copies the settings and input text across through the Dispatcher, runs the workflow
  * and hands the results back through SynchronizeOutput. IsProcessing is recomputed on the UI
  * thread whenever the pending flag or the in-parse flag changes. DestroyParser stops the worker;
- * Dispose only releases the stop event.
+ * Dispose also signals it, and the stop event is released once both have happened.
  */
 namespace Ixvatro.Windows.Controls.AstFramework
 {
@@ -107,10 +107,11 @@ namespace Ixvatro.Windows.Controls.AstFramework
 
         private void ParserWorkerThread(object mainThread)
         {
+            ManualResetEvent stopParserEvent = _stopParserEvent;
             // WaitOne returns false on each 250 ms timeout, so this loop polls until DestroyParser
-            // sets the event. The inner loop keeps re-parsing as long as edits keep arriving, and
-            // the stop event is checked again only after it drains.
-            while (!_stopParserEvent.WaitOne(250))
+            // or Dispose sets the event. The inner loop keeps re-parsing as long as edits keep
+            // arriving, and the stop event is checked again only after it drains.
+            while (!stopParserEvent.WaitOne(250))
             {
                 while (HasPendingInputChanges)
                 {
@@ -201,6 +202,15 @@ namespace Ixvatro.Windows.Controls.AstFramework
                     Dispatcher.Invoke(_synchronizeOutputDelegate, outputRootItem, outputText, validationReporter);
                 }
             }
+
+            lock (_inputChangeTrackerLock)
+            {
+                _parserExited = true;
+                if (_disposed)
+                {
+                    stopParserEvent.Dispose();
+                }
+            }
         }
 
         private void SynchronizeOutput(IRootItem outputRootItem, string outputText, ValidationReporter validationReporter)
@@ -248,8 +258,8 @@ namespace Ixvatro.Windows.Controls.AstFramework
         }
 
         /// <summary>
-        /// Only the stop event is released here. The worker is not signalled, so DestroyParser is
-        /// the call that ends it.
+        /// Signals the worker to exit. The stop event is released here if the worker has already
+        /// exited, otherwise by the worker when it leaves its loop.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -257,10 +267,18 @@ namespace Ixvatro.Windows.Controls.AstFramework
             {
                 if (disposing && _stopParserEvent != null)
                 {
-                    _stopParserEvent.Dispose();
+                    lock (_inputChangeTrackerLock)
+                    {
+                        _stopParserEvent.Set();
+                        if (_parserExited)
+                        {
+                            _stopParserEvent.Dispose();
+                        }
+
+                        _disposed = true;
+                    }
                 }
 
-                _stopParserEvent = null;
                 _disposed = true;
             }
         }
@@ -483,6 +501,7 @@ namespace Ixvatro.Windows.Controls.AstFramework
         private bool _hasPendingChanges; 
 
         private bool _disposed;
+        private bool _parserExited;
         private readonly SynchronizeOutputDelegate _synchronizeOutputDelegate;
         private readonly Thread _parserThread;
         private ManualResetEvent _stopParserEvent;
