@@ -87,9 +87,9 @@ namespace Ixvatro.Windows.Controls.Command
             }
             else
             {
-                // The type test rejects any parameter that is not a T, including null. So for a
-                // reference type T, a null parameter reports false without calling the predicate.
-                return (parameter is T) && CanExecute((T)parameter);
+                // The type test rejects any parameter that is not a T. For a reference type T,
+                // a null parameter is passed on to CanExecute as a null T.
+                return (parameter == null || parameter is T) && CanExecute((T)parameter);
             }
         }
 
