@@ -237,6 +237,7 @@ namespace Ixvatro.Windows.Controls.ControlExtensions
                     {
                         if (sourceList.Count > 1)
                         {
+                            listBox.SetValue(IsResynchingPropertyKey, false);
                             throw new InvalidOperationException("ListBox is in Single selection mode, but was given more than one selected value.");
                         }
                         else if (sourceList.Count == 1)
