@@ -544,14 +544,14 @@ namespace Ixvatro.Windows.Controls.DataGrid
                 // Select cell to the right
                 CommitEdit();
                 DataGridCellInfo currentCellInfo = CurrentCell;
-                // DisplayIndex is used as an index into Columns; with four columns, DisplayIndex 3
-                // is the last, so Right does nothing there, while DisplayIndex 2 moves to
-                // Columns[3].
+                // DisplayIndex gives the on-screen position; with four columns, DisplayIndex 3
+                // is the last, so Right does nothing there, while DisplayIndex 2 moves to the
+                // column shown at position 3.
                 int index = currentCellInfo.Column.DisplayIndex;
                 if (index < Columns.Count - 1)
                 {
                     index = index + 1;
-                    CurrentCell = new DataGridCellInfo(CurrentItem, Columns[index]);
+                    CurrentCell = new DataGridCellInfo(CurrentItem, ColumnFromDisplayIndex(index));
                     if (SelectionUnit != DataGridSelectionUnit.FullRow)
                     {
                         // In cell selection mode the old cell is deselected, so only the new
@@ -571,7 +571,7 @@ namespace Ixvatro.Windows.Controls.DataGrid
                 if (index > 0)
                 {
                     index = index - 1;
-                    CurrentCell = new DataGridCellInfo(CurrentItem, Columns[index]);
+                    CurrentCell = new DataGridCellInfo(CurrentItem, ColumnFromDisplayIndex(index));
                     if (SelectionUnit != DataGridSelectionUnit.FullRow)
                     {
                         currentCell.IsSelected = false;
@@ -778,7 +778,7 @@ namespace Ixvatro.Windows.Controls.DataGrid
                 DataGridCell hitDataGridCell = GetCellMouseIsOver();
                 // Only cells in a column whose header's ToString is exactly "Type" act as drag
                 // handles; the comparison is case-sensitive.
-                if (hitDataGridCell != null && hitDataGridCell.Column.Header.ToString() == "Type")
+                if (hitDataGridCell != null && hitDataGridCell.Column.Header != null && hitDataGridCell.Column.Header.ToString() == "Type")
                 {
                     canUserStartDragging = true;
                 }
