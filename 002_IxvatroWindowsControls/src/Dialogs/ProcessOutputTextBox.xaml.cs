@@ -1,8 +1,8 @@
 /*
  * A read-only rich text console: each new value assigned to StandardOutput or StandardError is
- * appended as its own line, black for output and red for errors. The constructor observes both
- * dependency properties through property descriptors, so direct sets and bindings both append. The
- * Clear command, bound in XAML to OnClear, empties the document and resets both properties.
+ * appended as its own line, black for output and red for errors. Both dependency properties append
+ * through their change callbacks, so direct sets and bindings both append. The Clear command, bound
+ * in XAML to OnClear, empties the document and resets both properties.
  */
 namespace Ixvatro.Windows.Controls.Dialogs
 {
@@ -24,23 +24,15 @@ namespace Ixvatro.Windows.Controls.Dialogs
         /// </summary>
         private static RoutedUICommand _clearCommand = new RoutedUICommand("Clear", "clear", typeof(ProcessOutputTextBox));
 
-        public static readonly DependencyProperty StandardOutputProperty = DependencyProperty.Register("StandardOutput", typeof(string), typeof(ProcessOutputTextBox));
+        public static readonly DependencyProperty StandardOutputProperty = DependencyProperty.Register("StandardOutput", typeof(string), typeof(ProcessOutputTextBox), new PropertyMetadata(StandardOutputChanged));
 
-        public static readonly DependencyProperty StandardErrorProperty = DependencyProperty.Register("StandardError", typeof(string), typeof(ProcessOutputTextBox));
+        public static readonly DependencyProperty StandardErrorProperty = DependencyProperty.Register("StandardError", typeof(string), typeof(ProcessOutputTextBox), new PropertyMetadata(StandardErrorChanged));
 
         public static readonly DependencyProperty ClearPulseProperty = DependencyProperty.Register("ClearPulse", typeof(bool), typeof(ProcessOutputTextBox));
         
         public ProcessOutputTextBox()
         {
             InitializeComponent();
-
-            // Only a real value change fires the handler. Setting the same string twice in a row
-            // therefore appends it once.
-            var standardOutputDesc = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(StandardOutputProperty, typeof(ProcessOutputTextBox));
-            standardOutputDesc.AddValueChanged(this, StandardOutputChanged);
-
-            var standardErrorDesc = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(StandardErrorProperty, typeof(ProcessOutputTextBox));
-            standardErrorDesc.AddValueChanged(this, StandardErrorChanged);
         }
 
         public string StandardOutput
@@ -56,9 +48,13 @@ namespace Ixvatro.Windows.Controls.Dialogs
             }
         }
 
-        private void StandardOutputChanged(object sender, System.EventArgs e)
+        /// <summary>
+        /// Only a real value change calls this. Setting the same string twice in a row therefore
+        /// appends it once.
+        /// </summary>
+        private static void StandardOutputChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            AppendOutputText(StandardOutput, false);
+            ((ProcessOutputTextBox)d).AppendOutputText((string)e.NewValue, false);
         }
 
         public string StandardError
@@ -74,9 +70,9 @@ namespace Ixvatro.Windows.Controls.Dialogs
             }
         }
 
-        private void StandardErrorChanged(object sender, System.EventArgs e)
+        private static void StandardErrorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            AppendOutputText(StandardError, true);
+            ((ProcessOutputTextBox)d).AppendOutputText((string)e.NewValue, true);
         }
 
         public bool ClearPulse 
