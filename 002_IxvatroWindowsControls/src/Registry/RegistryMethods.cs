@@ -168,10 +168,10 @@ namespace Ixvatro.Windows.Controls.Registry
                 }
 
                 // Convert the managed string to unmanaged (or rather "unmanaged")
-                byte[] utf16 = Encoding.Unicode.GetBytes(data);
+                byte[] utf16 = Encoding.Unicode.GetBytes(data + "\0");
 
-                // No terminator is appended, so the byte count is two per UTF-16 code unit. For
-                // example, "ab" is written as 4 bytes.
+                // A terminator is appended, so the byte count is two per UTF-16 code unit plus two.
+                // For example, "ab" is written as 6 bytes.
                 return NativeMethods.RegSetValueEx(
                     keyHandleOut,
                     valueName,
@@ -327,9 +327,14 @@ namespace Ixvatro.Windows.Controls.Registry
                 // Convert the output to a managed string.
                 // We will assume this API will always return Unicode data.
                 // Drop the trailing \0
-                stringResult = Encoding.Unicode.GetString(data, 0, data.Length - 2);
+                int strLen = data.Length;
+                if (strLen >= 2 && data[strLen - 2] == 0 && data[strLen - 1] == 0)
+                {
+                    strLen -= 2;
+                }
+                stringResult = Encoding.Unicode.GetString(data, 0, strLen);
 
-                // Before returning, the last two bytes were dropped as the terminator. For
+                // Before returning, the last two bytes were dropped when they held a terminator. For
                 // example, a 6-byte buffer holding "ab" plus a terminator yields the 4 bytes that
                 // decode to "ab".
                 return ERROR_SUCCESS;
