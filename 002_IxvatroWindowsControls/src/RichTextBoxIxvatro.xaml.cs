@@ -135,13 +135,13 @@ namespace Ixvatro.Windows.Controls
 
 		static void OnSelectedTextUnderlinedChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
-			// Turning the underline off applies Baseline rather than removing decorations.
+			// Turning the underline off applies an empty decoration collection, removing decorations.
 			// Selection_Changed treats anything that is not the Underline instance itself as not
 			// underlined.
 			if ((bool)e.NewValue)
 				ApplyTextSelectionProperty(o, Inline.TextDecorationsProperty, TextDecorations.Underline);
 			else
-				ApplyTextSelectionProperty(o, Inline.TextDecorationsProperty, TextDecorations.Baseline);
+				ApplyTextSelectionProperty(o, Inline.TextDecorationsProperty, new TextDecorationCollection());
 		}
 
 		public static readonly DependencyProperty SelectedFontStyleProperty =
@@ -421,9 +421,11 @@ namespace Ixvatro.Windows.Controls
 		{
 			TextRange range = new TextRange(RTB.Document.ContentStart, RTB.Document.ContentEnd);
 			// FileMode.Create overwrites any existing file at that path.
-			FileStream fStream = new FileStream(_fileName, FileMode.Create);
-			range.Save(fStream, DataFormats.XamlPackage);
-			fStream.Close();
+			using (FileStream fStream = new FileStream(_fileName, FileMode.Create))
+			{
+				range.Save(fStream, DataFormats.XamlPackage);
+				fStream.Close();
+			}
 		}
 
 		void LoadXamlPackage(string _fileName)
@@ -433,9 +435,11 @@ namespace Ixvatro.Windows.Controls
 			if (File.Exists(_fileName))
 			{
 				TextRange range = new TextRange(RTB.Document.ContentStart, RTB.Document.ContentEnd);
-				FileStream fStream = new FileStream(_fileName, FileMode.OpenOrCreate);
-				range.Load(fStream, DataFormats.XamlPackage);
-				fStream.Close();
+				using (FileStream fStream = new FileStream(_fileName, FileMode.OpenOrCreate))
+				{
+					range.Load(fStream, DataFormats.XamlPackage);
+					fStream.Close();
+				}
 			}
 		}
 
