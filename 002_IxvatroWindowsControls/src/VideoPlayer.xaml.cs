@@ -262,6 +262,7 @@ namespace Ixvatro.Windows.Controls
         {
             ErrorScreenVisibility = Visibility.Visible;
             PlayPauseIcon = _playIcon;
+            PlayPauseToggle.IsChecked = false;
             _dispatcherTimer.Stop();
             VideoView.Stop();
         }
