@@ -145,19 +145,20 @@ namespace Ixvatro.Windows.Controls.ViewModel
 
         private void FilterCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // This is taken from the collection for every action. Reset, move and replace change
-            // nothing else here.
+            // This is taken from the collection for every action. Move changes nothing else here,
+            // and Reset recounts the visible items.
             CollectionCount = FilterCollection.Count;
 
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (ViewModelBase item in e.NewItems)
                 {
-                    // Each new item first counts as visible. Filter below subtracts it again if
-                    // the item switches from not filtered to filtered.
-                    VisibleCount += 1;
-
                     IReferenceableViewModel referencableItem = item as IReferenceableViewModel;
+
+                    // Each new item not already filtered first counts as visible. Filter below
+                    // adjusts the count if the item's filtered state flips.
+                    if (referencableItem == null || !referencableItem.IsFiltered)
+                        VisibleCount += 1;
 
                     if (referencableItem != null)
                     {
@@ -170,7 +171,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
                     }
                 }
             }
-            else if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (ViewModelBase item in e.OldItems)
                 {
@@ -181,6 +182,20 @@ namespace Ixvatro.Windows.Controls.ViewModel
                     if (referencableItem == null || !referencableItem.IsFiltered)
                         VisibleCount -= 1;
                 }
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                int visible = 0;
+
+                foreach (ViewModelBase item in FilterCollection)
+                {
+                    IReferenceableViewModel referencableItem = item as IReferenceableViewModel;
+
+                    if (referencableItem == null || !referencableItem.IsFiltered)
+                        visible += 1;
+                }
+
+                VisibleCount = visible;
             }
         }
         #endregion
