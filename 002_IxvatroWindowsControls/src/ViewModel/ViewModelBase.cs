@@ -4,8 +4,9 @@
  * IsTriSelected copies a definite value down through TreeChildren. It then asks TreeParent to
  * recompute from its own children, which climbs until some level's value stops changing. Event
  * subscriptions go through weak event managers, and each listener is also kept in a per-kind list
- * so the matching Remove call can find it by source and handler. Static helpers pull the dragged
- * payload or a header item out of WPF drag-and-drop arguments.
+ * so the matching Remove call can find it by source and handler, and by property where one was
+ * given. Static helpers pull the dragged payload or a header item out of WPF drag-and-drop
+ * arguments.
  */
 using System;
 using System.Collections.Generic;
@@ -36,6 +37,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
         private List<CollectionChangedEventListener>                    _collectionChangedListeners;
         private List<VulcanPropertyChangedEventListener>                _singletonPropertyChangedListeners;
         private List<WeakEventListener<ViewModelBase, DeletingEventArgs>> _deletingListeners;
+        private Dictionary<PropertyChangedEventListener, string>        _propertyChangedListenerNames;
 
         /// <summary>
         /// Holds the three-state check: true, false, or null when the children disagree. Subclasses
@@ -178,18 +180,36 @@ namespace Ixvatro.Windows.Controls.ViewModel
 
             _propertyChangedListeners.Add(listener);
 
+            if (_propertyChangedListenerNames == null)
+                _propertyChangedListenerNames = new Dictionary<PropertyChangedEventListener, string>();
+
+            _propertyChangedListenerNames[listener] = property;
+
             PropertyChangedEventManager.AddListener(source, listener, property);
+        }
+
+        private bool IsListeningTo(PropertyChangedEventListener listener, string property)
+        {
+            string name;
+
+            if (_propertyChangedListenerNames == null || !_propertyChangedListenerNames.TryGetValue(listener, out name))
+                name = string.Empty;
+
+            return name == property;
         }
 
         protected void RemoveWeakEventListener(INotifyPropertyChanged source, PropertyChangedEventHandler handler, string property)
         {
             if (_propertyChangedListeners != null)
             {
-                var listener = (from l in _propertyChangedListeners where l.Source == source && l.Handler == handler select l).LastOrDefault();
+                var listener = (from l in _propertyChangedListeners where l.Source == source && l.Handler == handler && IsListeningTo(l, property) select l).LastOrDefault();
 
                 if (listener != null)
                 {
                     _propertyChangedListeners.Remove(listener);
+
+                    if (_propertyChangedListenerNames != null)
+                        _propertyChangedListenerNames.Remove(listener);
 
                     PropertyChangedEventManager.RemoveListener(source, listener, property);
                 }
