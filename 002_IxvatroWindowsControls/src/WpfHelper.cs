@@ -138,6 +138,10 @@ namespace Ixvatro.Windows.Controls
                         {
                             parent = frameworkElement.Parent;
                         }
+                        else
+                        {
+                            parent = null;
+                        }
                     }
                     else
                     {
