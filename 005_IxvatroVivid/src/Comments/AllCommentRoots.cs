@@ -224,6 +224,7 @@ namespace Ixvatro.Vivid.Comments
             // Only changes to AllRoots itself reach this, so replies added inside an existing root
             // show up only when Flatten runs again, for example on the next enumeration.
             Flatten();
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         // This section ensures that when we deserialize the object
