@@ -166,7 +166,11 @@ namespace Ixvatro.Vivid.Comments
                 this.richTextStream = value;
                 // Assigning a stream immediately reloads the FlowDocument from it, so the stream
                 // must hold XamlPackage data.
-                this.MakeRichText();
+                FlowDocument loadedDocument = this.MakeRichText();
+                if (loadedDocument != null)
+                {
+                    this.CommentText = new TextRange(loadedDocument.ContentStart, loadedDocument.ContentEnd).Text;
+                }
                 this.OnPropertyChanged("RichTextStream");
             }
         }
