@@ -40,9 +40,9 @@ namespace Ixvatro.Vivid.Comments
             DisplayName = displayName;
             try
             {
-                // Image.FromFile keeps the file open and locked for as long as the image is in
-                // use.
-                Image = System.Drawing.Image.FromFile(pathName);
+                // The file is read into memory so it is not kept open or locked while the image
+                // is in use.
+                Image = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(pathName)));
             }
             catch(Exception exception)
             {
@@ -65,6 +65,10 @@ namespace Ixvatro.Vivid.Comments
         /// </summary>
         public override void Display()
         {
+            if (Image == null)
+            {
+                return;
+            }
             ImageToBitmapImage converter = new ImageToBitmapImage();
             System.Windows.Controls.Image imageDisplayArea = new System.Windows.Controls.Image();
             imageDisplayArea.Source = (BitmapSource)converter.Convert(Image,typeof(BitmapImage),null,null); 
