@@ -51,16 +51,16 @@ namespace Ixvatro.Vivid.Comments
 
         /// <summary>
         /// The parameterless and Asset constructors both forward to the ContextManager/Asset
-        /// constructor with no context manager, so the asset's comments are looked up in the active
+        /// constructor with the add-in's context manager, so the asset's comments are looked up in the active
         /// workbook.
         /// </summary>
         public ThreadedCommentView()
-            : this(null, (Asset)null)
+            : this(VividGlobals.VividAddIn.ContextManager, (Asset)null)
         {
 
         }
         public ThreadedCommentView(Asset asset)
-            : this(null, asset)
+            : this(VividGlobals.VividAddIn.ContextManager, asset)
         {
 
         }
@@ -214,6 +214,8 @@ namespace Ixvatro.Vivid.Comments
         void OwnerForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             ContextManager.IsCommentActive = false;
+            if (MainGrid != null)
+                DependencyPropertyDescriptor.FromProperty(FrameworkElement.ActualHeightProperty, typeof(FrameworkElement)).RemoveValueChanged(MainGrid, MainGridActualHeightChanged);
         }
 
         #region Interface Members
@@ -305,7 +307,7 @@ namespace Ixvatro.Vivid.Comments
 
  
             WpfHost commentEditBoxHost;
-            if (this.AllCommentRoots.IsGlobalView && comments != null)
+            if (this.AllCommentRoots != null && this.AllCommentRoots.IsGlobalView && comments != null)
             {
                 CommentEditBox ceb = new CommentEditBox(VividGlobals.VividAddIn.ContextManager, comments.AssociatedAsset, comments);
                 commentEditBoxHost = new WpfHost("vividCommentWindow", "Vivid Comment", ceb,false, .8);
@@ -398,7 +400,7 @@ namespace Ixvatro.Vivid.Comments
         {
             // In the workbook-wide view the text filters every thread in the workbook. Otherwise
             // it filters only the thread shown here.
-            if (this.AllCommentRoots.IsGlobalView)
+            if (this.AllCommentRoots != null && this.AllCommentRoots.IsGlobalView)
             {
                 VividAddIn.WorkbookContext[this.Workbook].Filter(FilterTextBox.Text);
                 return;
