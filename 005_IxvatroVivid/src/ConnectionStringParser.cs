@@ -59,6 +59,7 @@ namespace Ixvatro.Vivid
                             _dictProperties[key] = value;
                         }
                         key = value = string.Empty;
+                        readingKey = true;
                     }
                     else
                     {
@@ -92,7 +93,8 @@ namespace Ixvatro.Vivid
                 {
                     // Keys and values are not trimmed: "A=1; B=2" stores the second key as " B",
                     // and "Foo;" stores Foo with an empty value.
-                    _dictProperties[key] = value;
+                    if (!readingKey || key.Length > 0)
+                        _dictProperties[key] = value;
                     key = value = string.Empty;
                     readingKey = true;
                 }
