@@ -49,6 +49,18 @@ namespace Ixvatro.Vivid
             _timer = new Timer(Poll, null, _interval, _interval);
         }
 
+        /// <summary>
+        /// Stops the rounds; a round already running finishes.
+        /// </summary>
+        public void Stop()
+        {
+            if (_timer != null)
+            {
+                _timer.Dispose();
+                _timer = null;
+            }
+        }
+
         private void Poll(object state)
         {
             if (Interlocked.Exchange(ref _running, 1) == 1)

@@ -154,7 +154,7 @@ namespace Ixvatro.Vivid
 
         public bool IsPivotTableActive
         {
-            get { return _currentContext.IsPivotTableActive; }
+            get { return _currentContext != null && _currentContext.IsPivotTableActive; }
         }
 
         public ServiceConnector DefaultServiceConnector
@@ -954,6 +954,20 @@ namespace Ixvatro.Vivid
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                VividGlobals.VividAddIn.ApplicationInterface.SheetActivate -= ApplicationSheetActivate;
+                VividGlobals.VividAddIn.ApplicationInterface.SheetSelectionChange -=
+                    ApplicationSheetSelectionChange;
+                VividGlobals.VividAddIn.ApplicationInterface.WorkbookActivate -= ApplicationWorkbookActivate;
+                VividGlobals.VividAddIn.ApplicationInterface.WorkbookBeforeClose -= ApplicationWorkbookBeforeClose;
+                VividGlobals.VividAddIn.ApplicationInterface.SheetPivotTableUpdate -= ApplicationSheetPivotTableUpdate;
+                VividGlobals.VividAddIn.ApplicationInterface.WorkbookOpen -= ApplicationWorkbookOpen;
+                if (AsyncPoller != null)
+                {
+                    AsyncPoller.Stop();
+                }
+            }
             if (disposing && _defaultServiceConnector != null)
             {
                 _defaultServiceConnector.Dispose();
