@@ -144,6 +144,7 @@ namespace Ixvatro.Vivid
             CommandBarPopup popup;
             if (Popups.TryGetValue(name, out popup))
             {
+                Popups.Remove(name);
                 try
                 {
                     popup.Delete();
