@@ -19,7 +19,8 @@ namespace Ixvatro.Vivid.Converters
             MemoryStream stream = value as MemoryStream;
             FlowDocument doc = new FlowDocument();
             TextRange range = new TextRange(doc.ContentStart, doc.ContentEnd);
-            range.Load(stream, DataFormats.XamlPackage);
+            if (stream != null)
+                range.Load(stream, DataFormats.XamlPackage);
 
             return doc;
         }
