@@ -321,7 +321,7 @@ namespace Ixvatro.Vivid
             // The lowercase check matches either locale key in any letter case; the Office UI
             // language id is appended only when the workbook connection asks for UI-language
             // results and the string names no locale yet.
-            if (oleDbConnection.RetrieveInOfficeUILang && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("language identifier=") && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("localeidentifier="))
+            if (oleDbConnection.RetrieveInOfficeUILang && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("locale identifier=") && !connectionString.ToLower(CultureInfo.CurrentCulture).Contains("localeidentifier="))
             {
                 connectionString += ";LocaleIdentifier=" + VividGlobals.VividAddIn.ApplicationInterface.LanguageSettings.GetLanguageId(AppLanguageId.UI);
             }
@@ -557,6 +557,10 @@ namespace Ixvatro.Vivid
                 }
 
                 _cubeDef = connection.Cubes.Find(_pivotTableCommandText);
+                if (_cubeDef == null)
+                {
+                    connection.Dispose();
+                }
                 return _cubeDef;
             }
         }
@@ -629,7 +633,7 @@ namespace Ixvatro.Vivid
 
                     if (finalIndex == -1)
                     {
-                        finalIndex = connectionString.Length - 1;
+                        finalIndex = connectionString.Length;
                     }
 
                     // For A=1;Data Source Version=3;B=2, startIndex is 4, endIndex 3 and
