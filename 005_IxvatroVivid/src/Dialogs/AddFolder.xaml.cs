@@ -24,17 +24,21 @@ namespace Ixvatro.Vivid.Dialogs
         public AddFolder(string labelTitle, CubeItemCache parent, PteFolderType folderType, AddFolderViewModel viewModel)
         {
             ViewModel = viewModel;
-            ViewModel.ParentItem = parent;
-            ViewModel.MyParent = parent.NonUniqueName;
-            ViewModel.LabelTitle = labelTitle;
-            ViewModel.FolderType = folderType;
+            if (ViewModel != null)
+            {
+                ViewModel.ParentItem = parent;
+                ViewModel.MyParent = parent.NonUniqueName;
+                ViewModel.LabelTitle = labelTitle;
+                ViewModel.FolderType = folderType;
+            }
             DataContext = ViewModel;
 
             InitializeComponent();
 
             // Set after InitializeComponent, which creates F1KeyBinding; pressing F1 then passes
             // the view model's documentation path as the command parameter.
-            F1KeyBinding.CommandParameter = ViewModel.DocumentationPath;
+            if (ViewModel != null)
+                F1KeyBinding.CommandParameter = ViewModel.DocumentationPath;
         }
 
         public static readonly DependencyProperty CloseWindowProperty =
