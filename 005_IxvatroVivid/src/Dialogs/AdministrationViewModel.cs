@@ -404,13 +404,19 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
 
             NativeWindow win32Window = Helper.GetExcelWindow();
-            if (Helper.ResetConfirmation(win32Window))
+            try
             {
-                VividGlobals.VividAddIn.ContextManager.DefaultServiceConnector.Sync();
-                ReloadEntityListFromServer(EntityTypeText);
-                this.HasChanges = false;
+                if (Helper.ResetConfirmation(win32Window))
+                {
+                    VividGlobals.VividAddIn.ContextManager.DefaultServiceConnector.Sync();
+                    ReloadEntityListFromServer(EntityTypeText);
+                    this.HasChanges = false;
+                }
             }
-            win32Window.ReleaseHandle();
+            finally
+            {
+                win32Window.ReleaseHandle();
+            }
         }
         public bool CancelCanExecute(object notUsed)
         {
@@ -477,8 +483,8 @@ namespace Ixvatro.Vivid.Dialogs
         public PermissionedCommand<SelectionChangedEventArgs> ChangeSelectionCommand { get; private set; }
         /// <summary>
         /// CanChangeUsers is reset to true first, so moving off "Everyone" turns user changes back
-        /// on. A Role is tested before an Organization. If an exception is thrown, it is swallowed
-        /// and Users keeps its previous contents.
+        /// on. A Role is tested before an Organization. If an exception is thrown, a message is
+        /// shown and Users is emptied.
         /// </summary>
         public void ChangeSelectionExecute(SelectionChangedEventArgs eventArgs)
         {
@@ -515,6 +521,8 @@ namespace Ixvatro.Vivid.Dialogs
             }
             catch (Exception)
             { 
+                Users = new ObservableCollection<User>();
+                System.Windows.Forms.MessageBox.Show("Could not load users for the selection.");
             }
         }
         public bool ChangeSelectionCanExecute(SelectionChangedEventArgs eventArgs)
@@ -535,14 +543,20 @@ namespace Ixvatro.Vivid.Dialogs
                 return false;
 
             NativeWindow win32Window = Helper.GetExcelWindow();
-            if (Helper.CommitConfirmation(win32Window))
-                _contextManager.DefaultServiceConnector.Update();
-            else
+            try
             {
-                _contextManager.DefaultServiceConnector.Sync();
-                ReloadEntityListFromServer(EntityTypeText);
+                if (Helper.CommitConfirmation(win32Window))
+                    _contextManager.DefaultServiceConnector.Update();
+                else
+                {
+                    _contextManager.DefaultServiceConnector.Sync();
+                    ReloadEntityListFromServer(EntityTypeText);
+                }
             }
-            win32Window.ReleaseHandle();
+            finally
+            {
+                win32Window.ReleaseHandle();
+            }
 
             // Assume changes have been reverted or handled
             this.HasChanges = false;
