@@ -67,15 +67,15 @@ namespace Ixvatro.Vivid.Dialogs
         public CalculationsDialog(CalculationsDialogViewModel viewModel)
         {
             // ViewModel is assigned before InitializeComponent so DataContext is already set when
-            // the XAML bindings are created; DocumentationPath is read from it next, so this
-            // constructor needs a non-null view model.
+            // the XAML bindings are created; DocumentationPath is read from it next when a view
+            // model is given.
             ViewModel = viewModel;
 
             InitializeComponent();
 
             // The F1 key binding declared in the XAML carries the documentation path as its
             // command parameter.
-            F1KeyBinding.CommandParameter = ViewModel.DocumentationPath;
+            F1KeyBinding.CommandParameter = ViewModel != null ? ViewModel.DocumentationPath : null;
 
             SetupMdxSyntaxEditor();
         }
@@ -410,7 +410,7 @@ namespace Ixvatro.Vivid.Dialogs
                                 ac = new MdxAutoCompleteInfo();
                             }
 
-                            if (cn.State != ConnectionState.Open)
+                            if (cn != null && cn.State != ConnectionState.Open)
                             {
                                 cn.Open();
                             }
