@@ -861,7 +861,7 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
             }
 
-            bool calculatedSuccessfully = true;
+            bool calculatedSuccessfully = _contextManager.CurrentContext.CurrentPivotTable != null;
             
             if (_contextManager.CurrentContext.CurrentPivotTable != null)
             {
