@@ -21,13 +21,13 @@ namespace Ixvatro.Vivid.Dialogs
 		public DrillthroughEditor(DrillthroughEditorViewModel viewModel)
 		{
 			// Set before InitializeComponent so the DataContext is in place when the XAML bindings
-			// load; the next lines read DocumentationPath from it, so the view model must not be
-			// null.
+			// load; the next lines read DocumentationPath from it when a view model is given.
 			ViewModel = viewModel;
 
             InitializeComponent();
             
-            F1KeyBinding.CommandParameter = ViewModel.DocumentationPath;
+            if (ViewModel != null)
+                F1KeyBinding.CommandParameter = ViewModel.DocumentationPath;
 		}
 
 		public DrillthroughEditorViewModel ViewModel
