@@ -31,11 +31,29 @@ namespace Ixvatro.Vivid.Dialogs
 
             Settings.Default.PropertyChanged += Default_PropertyChanged;
 
+            Loaded += MdxQuery_Loaded;
+            Unloaded += MdxQuery_Unloaded;
+
             InitializeComponent();
             
             // KeyBinding only exists after InitializeComponent, so this must follow it; F1 then
             // passes the help page name as its parameter.
             KeyBinding.CommandParameter = DocumentationPath;
+        }
+
+        private void MdxQuery_Loaded(object sender, RoutedEventArgs e)
+        {
+            MdxQuery_Unloaded(sender, e);
+            VividGlobals.VividAddIn.ContextManager.CurrentPivotTableChanged += contextManager_CurrentPivotTableChanged;
+            VividGlobals.VividAddIn.ApplicationInterface.SheetPivotTableUpdate += ApplicationInterface_SheetPivotTableUpdate;
+            Settings.Default.PropertyChanged += Default_PropertyChanged;
+        }
+
+        private void MdxQuery_Unloaded(object sender, RoutedEventArgs e)
+        {
+            VividGlobals.VividAddIn.ContextManager.CurrentPivotTableChanged -= contextManager_CurrentPivotTableChanged;
+            VividGlobals.VividAddIn.ApplicationInterface.SheetPivotTableUpdate -= ApplicationInterface_SheetPivotTableUpdate;
+            Settings.Default.PropertyChanged -= Default_PropertyChanged;
         }
 
         private void ApplicationInterface_SheetPivotTableUpdate(Worksheet sender, PivotTable target)
