@@ -144,7 +144,7 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
             }
 
-            HierarchyCache timeDimensionHierarchy = SelectedItem.FirstThisOrParent<HierarchyCache>();
+            HierarchyCache timeDimensionHierarchy = SelectedItem != null ? SelectedItem.FirstThisOrParent<HierarchyCache>() : null;
             if (timeDimensionHierarchy != null)
             {
                 TimeFunctions.ParallelPeriod(Measures, SelectedItem, NumberOfPeriods, timeDimensionHierarchy, Name);
