@@ -38,10 +38,10 @@ namespace Ixvatro.Vivid.Dialogs
         }
 
         /// <summary>
-        /// Static, so every instance's getter returns the last view model assigned through any
-        /// instance, though only the assigning instance gets it as DataContext.
+        /// Held per instance, so each instance's getter returns the view model assigned to it,
+        /// which is also its DataContext.
         /// </summary>
-        static CubeCacheViewModel _viewModel;
+        CubeCacheViewModel _viewModel;
 
         public CubeCacheViewModel ViewModel 
         { 
@@ -57,6 +57,8 @@ namespace Ixvatro.Vivid.Dialogs
                     // outgoing view model; if it was already off, the setter does nothing.
                     if(value == null)
                         this.OverlayVisibility = false;
+                    if (_viewModel != null)
+                        _viewModel.PropertyChanged -= new PropertyChangedEventHandler(ViewModel_PropertyChanged);
                     _viewModel = value;
                     this.DataContext = _viewModel;
                     if (_viewModel != null)
