@@ -258,8 +258,8 @@ namespace Ixvatro.Vivid.Dialogs
 
                     this.OnPropertyChanged("Rows");
 
-                    // Only Rows gets a collection-changed handler; the other region setters raise
-                    // NonUsedTimeDimensions only when the whole collection is replaced.
+                    // Rows, Columns and Filters get a collection-changed handler that raises
+                    // NonUsedTimeDimensions.
                     Rows.CollectionChanged += this.RowsColumnsFiltersCollectionChanged;
 
                     OnPropertyChanged("NonUsedTimeDimensions");
@@ -283,7 +283,14 @@ namespace Ixvatro.Vivid.Dialogs
             {
                 if (value != _columns)
                 {
+                    if (_columns != null)
+                    {
+                        _columns.CollectionChanged -= this.RowsColumnsFiltersCollectionChanged;
+                    }
+
                     _columns = value;
+
+                    _columns.CollectionChanged += this.RowsColumnsFiltersCollectionChanged;
 
                     this.OnPropertyChanged("Columns");
 
@@ -321,7 +328,14 @@ namespace Ixvatro.Vivid.Dialogs
             {
                 if (value != _filters)
                 {
+                    if (_filters != null)
+                    {
+                        _filters.CollectionChanged -= this.RowsColumnsFiltersCollectionChanged;
+                    }
+
                     _filters = value;
+
+                    _filters.CollectionChanged += this.RowsColumnsFiltersCollectionChanged;
 
                     this.OnPropertyChanged("Filters");
 
@@ -707,25 +721,30 @@ namespace Ixvatro.Vivid.Dialogs
             // the three pivot field properties are written, so the table is not refreshed and the
             // update handler does not run between partial settings.
             VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = false;
-            selectedItem.MeasureCache.Cube.PivotTableManager.PivotTableExcel.ManualUpdate = true;
-            // Calculation is written before BaseField and BaseItem, which are only meaningful for
-            // calculations that use a base.
-            pField.Calculation = selectedItem.CalculationShowAs;
-            pField.BaseField = itemNameString;
-            
             try
             {
-                // Errors setting BaseItem are swallowed, so the calculation and base field are
-                // still applied when the item name is not accepted.
-                pField.BaseItem = listItem.Name;
+                selectedItem.MeasureCache.Cube.PivotTableManager.PivotTableExcel.ManualUpdate = true;
+                // Calculation is written before BaseField and BaseItem, which are only meaningful for
+                // calculations that use a base.
+                pField.Calculation = selectedItem.CalculationShowAs;
+                pField.BaseField = itemNameString;
+            
+                try
+                {
+                    // Errors setting BaseItem are swallowed, so the calculation and base field are
+                    // still applied when the item name is not accepted.
+                    pField.BaseItem = listItem.Name;
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
+            finally
             {
+                // Restored in reverse order of the earlier settings.
+                selectedItem.MeasureCache.Cube.PivotTableManager.PivotTableExcel.ManualUpdate = false;
+                VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = true;
             }
-
-            // Restored in reverse order of the earlier settings.
-            selectedItem.MeasureCache.Cube.PivotTableManager.PivotTableExcel.ManualUpdate = false;
-            VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = true;
 
             // Raising SelectedItem makes bindings re-read the measure's new CalculationShowAs.
             this.OnPropertyChanged("SelectedItem");
