@@ -229,8 +229,15 @@ namespace Ixvatro.Vivid.Dialogs
                 }
 
                 // The purge check box decides the second argument of UpdateReport.
-                if (!serviceCon.UpdateReport(prepareReport(), purge))
+                var updateReport = prepareReport();
+                if (updateReport == null)
                 {
+                    return;
+                }
+
+                if (!serviceCon.UpdateReport(updateReport, purge))
+                {
+                    RevertPublishTime();
                     // The Excel window owns the message box, and its handle is released once the
                     // box closes.
                     var window = Helper.GetExcelWindow();
@@ -261,6 +268,7 @@ namespace Ixvatro.Vivid.Dialogs
                 else
                 {
                     var window = Helper.GetExcelWindow();
+                    RevertPublishTime();
                     System.Windows.Forms.MessageBox.Show(window, "Report failed to publish.  Please check your network connection.");
                     window.ReleaseHandle();
                     return;
@@ -284,7 +292,13 @@ namespace Ixvatro.Vivid.Dialogs
             // prepareReport runs here too, so a delete also validates the title, shifts the
             // publish times, saves the workbook and copies the panel fields into the report before
             // the call.
-            if (serviceCon.DeleteReport(prepareReport()))
+            Report report = prepareReport();
+            if (report == null)
+            {
+                return;
+            }
+
+            if (serviceCon.DeleteReport(report))
             {
                 _contextManager.CurrentContext.ServiceConnector.Sync();
                 // After a delete the report counts as new: Create is selected and the server flag
@@ -295,11 +309,21 @@ namespace Ixvatro.Vivid.Dialogs
             }
             else
             {
+                RevertPublishTime();
                 System.Windows.Forms.MessageBox.Show("Report failed to delete.  Please check your network connection.");
                 return;
             }
 
             System.Windows.Forms.MessageBox.Show("Report deleted from server.");
+        }
+
+        private static void RevertPublishTime()
+        {
+            Workbook workbook = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook;
+            if (workbook != null)
+            {
+                VividAddIn.WorkbookContext[workbook].CurrentPublished = VividAddIn.WorkbookContext[workbook].OldPublished;
+            }
         }
 
         private void Reset_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -420,14 +444,17 @@ namespace Ixvatro.Vivid.Dialogs
             }
 
             // Set the current / old published time for this workbook.
+            var previousOldPublished = VividAddIn.WorkbookContext[workbook].OldPublished;
             VividAddIn.WorkbookContext[workbook].OldPublished = VividAddIn.WorkbookContext[workbook].CurrentPublished;
-            // The times shift before the save, so they have already moved when the save fails and
-            // null is returned.
+            // The times shift before the save and are put back when the save fails and null is
+            // returned.
             VividAddIn.WorkbookContext[workbook].CurrentPublished = DateTime.Now;
 
             // Make certain that our workbook is properly saved prior to attempt to push it up to the server.
             if (!EnsureWorkbookSaved(workbook))
             {
+                VividAddIn.WorkbookContext[workbook].CurrentPublished = VividAddIn.WorkbookContext[workbook].OldPublished;
+                VividAddIn.WorkbookContext[workbook].OldPublished = previousOldPublished;
                 System.Windows.Forms.MessageBox.Show("Unable to properly save the workbook on this computer.  Please contact your Vivid administrator.");
                 return null;
             }
