@@ -123,9 +123,9 @@ namespace Ixvatro.Vivid.Dialogs
         public PermissionedCommand<object> CommitCommand { get; private set; }
         /// <summary>
         /// With no measure, Commit only closes. Otherwise TimeFunctions.RollingResults runs only if
-        /// SelectedPeriod.FirstThisOrParent returns a HierarchyCache; in either case the dialog
-        /// closes. AggregationOperator.Tag is passed as a string, or as null when the Tag is not a
-        /// string.
+        /// SelectedPeriod.FirstThisOrParent returns a HierarchyCache and an AggregationOperator is
+        /// chosen; in either case the dialog closes. AggregationOperator.Tag is passed as a string,
+        /// or as null when the Tag is not a string.
         /// </summary>
         public void CommitExecute(object notUsed)
         {
@@ -135,8 +135,8 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
             }      
 
-            HierarchyCache timeDimensionHierarchy = SelectedPeriod.FirstThisOrParent<HierarchyCache>();
-            if (timeDimensionHierarchy != null)
+            HierarchyCache timeDimensionHierarchy = SelectedPeriod == null ? null : SelectedPeriod.FirstThisOrParent<HierarchyCache>();
+            if (timeDimensionHierarchy != null && AggregationOperator != null)
             {
                 TimeFunctions.RollingResults(Measure, NumberOfPeriods, timeDimensionHierarchy, Name, AggregationOperator.Tag as string);
             }
