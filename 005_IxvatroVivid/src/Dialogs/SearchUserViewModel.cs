@@ -156,6 +156,8 @@ namespace Ixvatro.Vivid.Dialogs
             // Repeats the lookup so the names sent match the current Domain and Login, even if
             // these were edited after the last search.
             FindUserCommand.Execute(null);
+            if (!AddUserCanExecute(null))
+                return;
             Vivid.DataContracts.User user = new Vivid.DataContracts.User();
             user.UserName = this.Domain + "\\" + this.Login;
             user.FirstName = this.FirstName;
