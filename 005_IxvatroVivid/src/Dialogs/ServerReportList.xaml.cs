@@ -101,8 +101,9 @@ using System.IO.Packaging;
                 string message = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                 MessageBox.Show(String.Format(CultureInfo.CurrentCulture, "Error in Vivid Service: {0}", message), "Vivid Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(String.Format(CultureInfo.CurrentCulture, "Error loading server reports: {0}", ex.Message), "Vivid Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
 
             }
