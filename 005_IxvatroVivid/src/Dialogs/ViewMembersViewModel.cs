@@ -305,8 +305,9 @@ namespace Ixvatro.Vivid.Dialogs
                     ComputeNotAllResultsShown();
                 }, hierarchy, null, null, ct);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -328,6 +329,11 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         public void CommitExecute(object notUsed)
         {
+            if (SelectedItem == null)
+            {
+                return;
+            }
+
             PivotTableLayout layout = SelectedItem.Cube.PivotTableManager.CurrentLayout;
 
             LevelMemberCacheViewModel levelMemberViewModel = SelectedItem as LevelMemberCacheViewModel;
@@ -419,8 +425,9 @@ namespace Ixvatro.Vivid.Dialogs
                     new Tuple<CubeItemCacheViewModel,PropertyChangedEventHandler, ViewMembersButtons>(selectedItem, onMemberSelected, viewMembersButtons),
                    "Loading Members: " + selectedItem.Name, null, ct);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
