@@ -530,7 +530,7 @@ namespace Ixvatro.Vivid
         /// <summary>
         /// Each visible slicer item is reduced by ConvertToMultiSelectString to its dimension and
         /// attribute path and given the "$" prefix. For example, "[Product].[Category].&amp;[4]"
-        /// yields "[$Product].[Category]". addedMembers skips an item string already seen, and a
+        /// yields "[$Product].[Category]". addedMembers skips a column string already added, and a
         /// visible-items list that is not an Array adds nothing.
         /// </summary>
         private static void AddMultiSelectsToDrillthroughColumns(Ixvatro.ReportInterface.Slicers slicers, StringBuilder columnsString, bool firstDone)
@@ -545,14 +545,15 @@ namespace Ixvatro.Vivid
                 {
                     foreach (string member in tableValues)
                     {
-                        if (addedMembers.Add(member))
+                        string column = ConvertToMultiSelectString(member).Insert(1, "$");
+                        if (addedMembers.Add(column))
                         {
                             if (firstDone)
                             {
                                 columnsString.Append(", ");
                             }
 
-                            columnsString.Append(ConvertToMultiSelectString(member).Insert(1, "$"));
+                            columnsString.Append(column);
                             firstDone = true;
                         }
                     }
