@@ -842,6 +842,7 @@ namespace Ixvatro.Vivid.Model
             while (headTreeDepth > searchTreeDepth)
             {
                 headTreeDepth--;
+                distance++;
                 head = head.ParentItem;
             }
             while (searchTreeDepth > headTreeDepth)
@@ -858,7 +859,7 @@ namespace Ixvatro.Vivid.Model
                 searchNode = searchNode.ParentItem;
             }
 
-            return distance;
+            return head == relative ? distance : -1;
         }
 
         /// <summary>
