@@ -347,9 +347,9 @@ namespace Ixvatro.Vivid.Model {
 							if (isRealCalculatedMember)
 							{
 								// Real calculated members are named inside the given location:
-								// location L and Name X give L.[X]. This prefixed Name is what the
+								// location L and NonUniqueName X give L.[X]. This prefixed Name is what the
 								// private AddToUnderlyingPivotTable sends.
-								Name = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.[{1}]", location, Name);
+								Name = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.[{1}]", location, NonUniqueName);
 							}
 							// A null result means the pivot table rejected the member, usually
 							// because of the formula, so the lists and counters below are left
@@ -505,7 +505,7 @@ namespace Ixvatro.Vivid.Model {
 						// the manager has none.
 						Vivid.ViewModel.CubeCacheViewModel cube = pivotTableManager.CubeCache ?? VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable.CubeCache;
 						AddCalculationToFullPath(this, cube.CubeCache);
-						pivotTableManager.CubeCache.ChangeNotifyMeasures();
+						cube.ChangeNotifyMeasures();
 					}
 				}
 
