@@ -1425,7 +1425,7 @@ namespace Ixvatro.Vivid.Model
             var collectionElement = (XElement)collection.BoundXObject.XObject;
             bool usesTabs = XmlEmitter.UsesTabSpacing(collectionElement);
             XText leadingText = collectionElement.Nodes().Any()
-                                   ? new XText("\t")
+                                   ? (usesTabs ? new XText("\t") : new XText("    "))
                                    : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabs);
             XText trailingText = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabs);
             if (leadingText != null && trailingText != null)
@@ -1474,9 +1474,12 @@ namespace Ixvatro.Vivid.Model
             return;
          }
 
-         for (var text = element.PreviousNode as XText; text != null && text.ToString().Trim().Length == 0; text = text.PreviousNode as XText)
+         var text = element.PreviousNode as XText;
+         while (text != null && text.ToString().Trim().Length == 0)
          {
+            var previousText = text.PreviousNode as XText;
             text.Remove();
+            text = previousText;
          }
 
          element.Remove();
@@ -1495,7 +1498,7 @@ namespace Ixvatro.Vivid.Model
 
          if (action.ActionType == ActionType.Remove)
          {
-            for (int i = 0; i < action.OldItems.Count; i++)
+            for (int i = action.OldItems.Count - 1; i >= 0; i--)
             {
                this.Measures_EmitCollectionRemoveXml(i, action);
             }
@@ -1600,7 +1603,7 @@ namespace Ixvatro.Vivid.Model
       /// </summary>
       private void Measures_EmitCollectionClearXml()
       {
-         if (this.Measures.BoundXObject != null && this.Measures.BoundXObject.XObject.Parent != null)
+         if (this.Measures.BoundXObject != null && this.Measures.BoundXObject.XObject != null && this.Measures.BoundXObject.XObject.Parent != null)
          {
             ((XElement)this.Measures.BoundXObject.XObject).Remove();
             this.Measures.BoundXObject = null;
@@ -1638,7 +1641,7 @@ namespace Ixvatro.Vivid.Model
 
          if (action.ActionType == ActionType.Remove)
          {
-            for (int i = 0; i < action.OldItems.Count; i++)
+            for (int i = action.OldItems.Count - 1; i >= 0; i--)
             {
                this.Dimensions_EmitCollectionRemoveXml(i, action);
             }
@@ -1726,7 +1729,7 @@ namespace Ixvatro.Vivid.Model
 
       private void Dimensions_EmitCollectionClearXml()
       {
-         if (this.Dimensions.BoundXObject != null && this.Dimensions.BoundXObject.XObject.Parent != null)
+         if (this.Dimensions.BoundXObject != null && this.Dimensions.BoundXObject.XObject != null && this.Dimensions.BoundXObject.XObject.Parent != null)
          {
             ((XElement)this.Dimensions.BoundXObject.XObject).Remove();
             this.Dimensions.BoundXObject = null;
@@ -1939,7 +1942,7 @@ namespace Ixvatro.Vivid.Model
             string newScopedName = value == null ? this.Name : ((IReferenceableItem)value).ScopedName + "." + this.Name;
             if (oldScopedName != newScopedName)
             {
-               this.NotifySuccessorsOfScopedNameChange();
+               this.NotifySuccessorsOfScopedNameChange(oldScopedName, newScopedName);
             }
          }
       }
@@ -1962,21 +1965,19 @@ namespace Ixvatro.Vivid.Model
             string newScopedName = this.ScopedNamePrefixBackingStore ?? this.Name;
             if (oldScopedName != newScopedName)
             {
-               this.NotifySuccessorsOfScopedNameChange();
+               this.NotifySuccessorsOfScopedNameChange(oldScopedName, newScopedName);
             }
          }
       }
 
-      private void NotifySuccessorsOfScopedNameChange()
+      private void NotifySuccessorsOfScopedNameChange(string oldScopedName, string newScopedName)
       {
          foreach (IFrameworkItem successor in this.AllDefinedSuccessors())
          {
             var referenceableItem = successor as IReferenceableItem;
             if (referenceableItem != null)
             {
-               // Each successor receives its current ScopedName for both the old and new
-               // arguments.
-               referenceableItem.NotifyScopeBoundaryScopedNameChanged(referenceableItem.ScopedName, referenceableItem.ScopedName);
+               referenceableItem.NotifyScopeBoundaryScopedNameChanged(oldScopedName, newScopedName);
             }
          }
       }
