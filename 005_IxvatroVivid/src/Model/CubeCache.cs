@@ -124,7 +124,10 @@ namespace Ixvatro.Vivid.Model
 
          // The connection string of the pivot table's ADOMD connection decides IsVertipaq through
          // Helper.IsEmbeddedDataSource.
-         this.IsVertipaq = Helper.IsEmbeddedDataSource(pivotTableManager.PivotTableCubeConnection.PivotTableAdomdConnection.ConnectionString);
+         if (pivotTableManager != null)
+         {
+            this.IsVertipaq = Helper.IsEmbeddedDataSource(pivotTableManager.PivotTableCubeConnection.PivotTableAdomdConnection.ConnectionString);
+         }
 
          // Measure groups must exist before LoadMeasures, because each measure is filed under the
          // top-level entry whose Name equals its MeasureGroup. Measures must be defined before the
@@ -804,6 +807,10 @@ namespace Ixvatro.Vivid.Model
       void LoadKpis(CubeDef cube)
       {
          DataSet ds = GetSchemaSet(cube, "MDSCHEMA_KPIS", this.IsObscured);
+         if (ds == null || ds.Tables.Count < 1)
+         {
+            return;
+         }
 
          DataTable dt = ds.Tables[0];
 
