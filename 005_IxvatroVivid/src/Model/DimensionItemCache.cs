@@ -518,11 +518,11 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.RemoveRange)
             {
-                // Each removed item is located by OldStartingIndex plus its offset in the removed
-                // range.
+                // Each removed item is located at OldStartingIndex, because the later elements
+                // shift down as each earlier one is removed.
                 for (int i = 0; i < action.OldItems.Count; i++)
                 {
-                    VisibleItems_EmitCollectionRemoveXml(i, action);
+                    VisibleItems_EmitCollectionRemoveXml(0, action);
                 }
 
                 // Once the list is empty, the wrapper element and its surrounding whitespace are
@@ -575,9 +575,10 @@ namespace Ixvatro.Vivid.Model
                 XElement parentXElement = (XElement) this.VisibleItems.BoundXObject.XObject;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(parentXElement);
 
-                // A wrapper that already has children gets one extra tab before the new element;
-                // an empty wrapper gets the computed padding for one level deeper than itself.
-                XText leftText = parentXElement.Nodes().Count() > 0 ? new XText("\t")
+                // A wrapper that already has children gets one extra tab or four spaces before the
+                // new element; an empty wrapper gets the computed padding for one level deeper than
+                // itself.
+                XText leftText = parentXElement.Nodes().Count() > 0 ? (usesTabSpacing ? new XText("\t") : new XText("    "))
                     : XmlEmitter.GetLeftPadding(parentXElement, 1, true, usesTabSpacing);
 
                 // Right-hand padding at the wrapper's own depth keeps the closing tag aligned
@@ -701,8 +702,9 @@ namespace Ixvatro.Vivid.Model
                 // the removed element does not leave blank lines behind.
                 while (existingPaddingXText != null && existingPaddingXText.ToString().Trim().Length == 0)
                 {
+                    XText previousPaddingXText = existingPaddingXText.PreviousNode as XText;
                     existingPaddingXText.Remove();
-                    existingPaddingXText = existingPaddingXText.PreviousNode as XText;
+                    existingPaddingXText = previousPaddingXText;
                 }
 
                 // If the helper finds no element for this index, nothing is removed.
@@ -713,7 +715,7 @@ namespace Ixvatro.Vivid.Model
         private void VisibleItems_EmitCollectionClearXml()
         {
             // Only acts when the wrapper is bound and still attached to a parent.
-            if (this.VisibleItems.BoundXObject != null && this.VisibleItems.BoundXObject.XObject.Parent != null)
+            if (this.VisibleItems.BoundXObject != null && this.VisibleItems.BoundXObject.XObject != null && this.VisibleItems.BoundXObject.XObject.Parent != null)
             {
                 ((XElement) this.VisibleItems.BoundXObject.XObject).Remove();
                 // Unbinding the collection makes the next add build a fresh wrapper, since
@@ -868,9 +870,9 @@ namespace Ixvatro.Vivid.Model
                 }
             }
 
-            // If the parent element has no child elements left, its leftover whitespace nodes are
+            // If this item's element has no child elements left, its leftover whitespace nodes are
             // removed too, so it can be written as an empty element.
-            XElement parentXElement = ((IXObjectMappingProvider) ParentItem).BoundXObject.XObject as XElement;
+            XElement parentXElement = this.BoundXObject.XObject as XElement;
             if (parentXElement != null && !parentXElement.HasElements)
             {
                 parentXElement.RemoveNodes();
