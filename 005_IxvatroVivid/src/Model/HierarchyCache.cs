@@ -105,7 +105,6 @@ namespace Ixvatro.Vivid.Model
         }
         public HierarchyCache(Microsoft.AnalysisServices.AdomdClient.Hierarchy hierarchy) : this(hierarchy, null)
         {
-            this.InitializeAstNode();
         }
         /// <summary>
         /// InitializeAstNode has to run before loadLevelsCache, because it swaps in a fresh Levels
@@ -539,7 +538,7 @@ namespace Ixvatro.Vivid.Model
              {
                  if (l.LevelMembersLoaded)
                  {
-                     curCount = l.Members.Count;
+                     curCount = Math.Max(1, l.Members.Count);
                  }
                  else if (l.EstimatedLevelMembersCount / curCount > 50)
                  {
@@ -1659,7 +1658,7 @@ namespace Ixvatro.Vivid.Model
             } 
             if ((action.ActionType == ActionType.Remove))
             {
-                for (int i = 0; (i < action.OldItems.Count); i++)
+                for (int i = (action.OldItems.Count - 1); (i >= 0); i--)
                 {
                     this.Levels_EmitCollectionRemoveXml(i, action);
                 }
@@ -1732,9 +1731,9 @@ namespace Ixvatro.Vivid.Model
             {
                 XElement myXElement = ((XElement)(this.Levels.BoundXObject.XObject));
                 bool tabIndentation = XmlEmitter.UsesTabSpacing(myXElement);
-                // A wrapper that already has content needs only a tab before the new child; an
-                // empty one gets indentation computed one level deeper than the wrapper.
-                XText leftPaddingObject = ((myXElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(myXElement, 1, true, tabIndentation)); 
+                // A wrapper that already has content needs only a tab or four spaces before the new
+                // child; an empty one gets indentation computed one level deeper than the wrapper.
+                XText leftPaddingObject = ((myXElement.Nodes().Count() > 0) ? (tabIndentation ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(myXElement, 1, true, tabIndentation)); 
   
                 XText rightPaddingObject = XmlEmitter.GetLeftPadding(myXElement, 0, true, tabIndentation); 
                 if (((leftPaddingObject != null) && (rightPaddingObject != null)))
@@ -1843,8 +1842,9 @@ namespace Ixvatro.Vivid.Model
                 while (((leftWhiteSpace != null)
                             && (leftWhiteSpace.ToString().Trim().Length == 0)))
                 {
+                    XText previousWhiteSpace = (leftWhiteSpace.PreviousNode as XText);
                     leftWhiteSpace.Remove(); 
-                    leftWhiteSpace = (leftWhiteSpace.PreviousNode as XText);
+                    leftWhiteSpace = previousWhiteSpace;
                 }
 
                  
@@ -1858,7 +1858,7 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         private void Levels_EmitCollectionClearXml()
         {
-            if (((this.Levels.BoundXObject != null) && (this.Levels.BoundXObject.XObject.Parent != null)))
+            if (((this.Levels.BoundXObject != null) && (this.Levels.BoundXObject.XObject != null) && (this.Levels.BoundXObject.XObject.Parent != null)))
             {
                 ((XElement)(this.Levels.BoundXObject.XObject)).Remove();
                 this.Levels.BoundXObject = null;
@@ -2149,10 +2149,9 @@ namespace Ixvatro.Vivid.Model
 
         /// <summary>
         /// Detaches a collection's wrapper element. Every text node directly before it is removed,
-        /// then the element itself, and the collection is unbound. If the element bound to
-        /// ParentItem then has no child elements, its remaining nodes are cleared so no stray
-        /// whitespace stays behind. ParentItem must implement IXObjectMappingProvider, because the
-        /// cast is unchecked.
+        /// then the element itself, and the collection is unbound. If this hierarchy's own element
+        /// then has no child elements, its remaining nodes are cleared so no stray whitespace stays
+        /// behind.
         /// </summary>
         private void RemoveCollectionXmlElement(IXObjectMappingProvider collection)
         {
@@ -2175,7 +2174,7 @@ namespace Ixvatro.Vivid.Model
                     collection.BoundXObject = null;
                 } 
             } 
-            XElement parentElement = (((IXObjectMappingProvider)(this.ParentItem)).BoundXObject.XObject as XElement);
+            XElement parentElement = (this.BoundXObject.XObject as XElement);
             if (((parentElement != null) && (!parentElement.HasElements)))
             {
                 parentElement.RemoveNodes();
