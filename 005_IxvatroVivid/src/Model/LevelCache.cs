@@ -430,23 +430,36 @@ namespace Ixvatro.Vivid.Model
             }
 
             // The connection and the XmlReader stay open past this method and are closed by
-            // PopulateMembersIntoCollection once parsing ends.
+            // PopulateMembersIntoCollection once parsing ends, or here if anything throws.
             AdomdConnection conn = OpenConnection(levelCache);
-            XmlReader xReader = CreateAndExecuteMdx(levelCache, conn, count);
-            // Read MemberWrapper, Axes, and Axis.
-            xReader.Read();
-            // These moves place the reader on the first Axis element of the result.
-            // PopulateMembersIntoCollection expects to start there.
-            xReader.ReadToFollowing("Axes");
-            xReader.ReadToDescendant("Axis");
+            XmlReader xReader = null;
+            try
+            {
+                xReader = CreateAndExecuteMdx(levelCache, conn, count);
+                // Read MemberWrapper, Axes, and Axis.
+                xReader.Read();
+                // These moves place the reader on the first Axis element of the result.
+                // PopulateMembersIntoCollection expects to start there.
+                xReader.ReadToFollowing("Axes");
+                xReader.ReadToDescendant("Axis");
 
-            // A limited Head query (count > 0) may not return every member, so only an unlimited
-            // query marks the level as loaded, and a later full load can still run.
-            bool markLevelAsLoaded = (count == 0);
+                // A limited Head query (count > 0) may not return every member, so only an unlimited
+                // query marks the level as loaded, and a later full load can still run.
+                bool markLevelAsLoaded = (count == 0);
 
-            // Dispatcher.Invoke runs the parsing synchronously on the task queue's dispatcher
-            // thread, so every change to Members happens on that thread.
-            VividGlobals.VividAddIn.TaskQueue.Dispatcher.Invoke(new System.Action(() => PopulateMembersIntoCollection(levelCache, hasMembers, conn, xReader, markLevelAsLoaded)));
+                // Dispatcher.Invoke runs the parsing synchronously on the task queue's dispatcher
+                // thread, so every change to Members happens on that thread.
+                VividGlobals.VividAddIn.TaskQueue.Dispatcher.Invoke(new System.Action(() => PopulateMembersIntoCollection(levelCache, hasMembers, conn, xReader, markLevelAsLoaded)));
+            }
+            catch
+            {
+                if (xReader != null)
+                {
+                    xReader.Close();
+                }
+                conn.Close();
+                throw;
+            }
             return 0;
         }
 
@@ -1499,8 +1512,9 @@ namespace Ixvatro.Vivid.Model
             }
             if (action.ActionType == ActionType.Remove)
             {
-                // Item i of the removed block is looked up at OldStartingIndex + i.
-                for (int i = 0; i < action.OldItems.Count; i++)
+                // Item i of the removed block is looked up at OldStartingIndex + i, last item
+                // first, so no removal shifts the elements still to be found.
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     EmitStringCollectionRemoveXml(collection, i, action);
                 }
@@ -1548,9 +1562,9 @@ namespace Ixvatro.Vivid.Model
             {
                 XElement wrapper = (XElement)collection.BoundXObject.XObject;
                 bool usesTabs = XmlEmitter.UsesTabSpacing(wrapper);
-                // A wrapper that already has nodes gets one extra tab; an empty one gets padding
-                // one step deeper than the wrapper.
-                XText leading = wrapper.Nodes().Any() ? new XText("\t") : XmlEmitter.GetLeftPadding(wrapper, 1, true, usesTabs);
+                // A wrapper that already has nodes gets one extra tab or four spaces; an empty one
+                // gets padding one step deeper than the wrapper.
+                XText leading = wrapper.Nodes().Any() ? new XText(usesTabs ? "\t" : "    ") : XmlEmitter.GetLeftPadding(wrapper, 1, true, usesTabs);
                 XText trailing = XmlEmitter.GetLeftPadding(wrapper, 0, true, usesTabs);
                 if (leading != null && trailing != null)
                 {
@@ -1634,9 +1648,12 @@ namespace Ixvatro.Vivid.Model
             {
                 return;
             }
-            for (XText whitespace = element.PreviousNode as XText; whitespace != null && whitespace.ToString().Trim().Length == 0; whitespace = whitespace.PreviousNode as XText)
+            XText whitespace = element.PreviousNode as XText;
+            while (whitespace != null && whitespace.ToString().Trim().Length == 0)
             {
+                XText previous = whitespace.PreviousNode as XText;
                 whitespace.Remove();
+                whitespace = previous;
             }
             element.Remove();
         }
@@ -1645,7 +1662,7 @@ namespace Ixvatro.Vivid.Model
         {
             // Removes the wrapper only if it still sits in a tree, and unbinds the collection so
             // the next Add creates a fresh wrapper.
-            if (collection.BoundXObject != null && collection.BoundXObject.XObject.Parent != null)
+            if (collection.BoundXObject != null && collection.BoundXObject.XObject != null && collection.BoundXObject.XObject.Parent != null)
             {
                 ((XElement)collection.BoundXObject.XObject).Remove();
                 collection.BoundXObject = null;
@@ -1711,7 +1728,7 @@ namespace Ixvatro.Vivid.Model
                 }
             }
 
-            XElement parentElement = ((IXObjectMappingProvider)ParentItem).BoundXObject.XObject as XElement;
+            XElement parentElement = BoundXObject.XObject as XElement;
             if (parentElement != null && !parentElement.HasElements)
             {
                 parentElement.RemoveNodes();
