@@ -228,7 +228,7 @@ namespace Ixvatro.Vivid.Model
             }
 
             LevelMemberCache parent;
-            if (parentSet.TryGetValue(ParentMemberUniqueName, out parent))
+            if (ParentMemberUniqueName != null && parentSet.TryGetValue(ParentMemberUniqueName, out parent))
             {
                 // Removing first means a repeated call leaves one entry in the parent's Members
                 // instead of a duplicate.
