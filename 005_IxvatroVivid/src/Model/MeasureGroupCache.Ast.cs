@@ -262,7 +262,7 @@ namespace Ixvatro.Vivid.Model
 
                 if (!unboundReferences.Any(item => item.BoundProperty.Name == "DrillthroughColumnList"))
                 {
-                    DrillthroughColumnList[index] = null;
+                    DrillthroughColumnList[index] = castedItem;
                 }
 
                 index++;
@@ -313,7 +313,7 @@ namespace Ixvatro.Vivid.Model
 
                 if (!unboundReferences.Any(item => item.BoundProperty.Name == "Dimensions"))
                 {
-                    Dimensions[index] = null;
+                    Dimensions[index] = castedItem;
                 }
 
                 index++;
@@ -435,7 +435,7 @@ namespace Ixvatro.Vivid.Model
             
             if (action.ActionType == ActionType.Remove)
             {
-                for (int index = 0; index < action.OldItems.Count; index++)
+                for (int index = action.OldItems.Count - 1; index >= 0; index--)
                 {
                     this.DrillthroughColumnList_EmitCollectionRemoveXml(index, action);
                 }
@@ -478,14 +478,14 @@ namespace Ixvatro.Vivid.Model
             newElement.Value = this.DrillthroughColumnList[index] == null ? string.Empty : XmlEmitter.GetLeastQualifiedName(this.DrillthroughColumnList[index], this);
             
             // No element came back but the wrapper is bound, so the new element is appended at the
-            // end of the wrapper. A wrapper that already has nodes gets a single tab before it. An
-            // empty one gets left padding one level deeper than the wrapper.
+            // end of the wrapper. A wrapper that already has nodes gets a tab or four spaces before
+            // it. An empty one gets left padding one level deeper than the wrapper.
             if (nextCollectionElement == null && this.DrillthroughColumnList.BoundXObject.XObject != null)
             {
                 XElement parentElement = (XElement)this.DrillthroughColumnList.BoundXObject.XObject;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(parentElement);
                 XText paddingAfterCollectionStart = parentElement.Nodes().Count() > 0
-                                                            ? new XText("\t")
+                                                            ? (usesTabSpacing ? new XText("\t") : new XText("    "))
                                                             : XmlEmitter.GetLeftPadding(parentElement, 1, true, usesTabSpacing);
                 XText paddingBeforeCollectionEnd = XmlEmitter.GetLeftPadding(parentElement, 0, true, usesTabSpacing);
                 // Padding is added only when both pieces exist; otherwise the bare element is
@@ -602,8 +602,9 @@ namespace Ixvatro.Vivid.Model
 				// never removes real content.
 				while (textRemoved != null && textRemoved.ToString().Trim().Length == 0)
                 {
+                    XText previousText = textRemoved.PreviousNode as XText;
                     textRemoved.Remove();
-                    textRemoved = textRemoved.PreviousNode as XText;
+                    textRemoved = previousText;
                 }
                 
                 oldNode.Remove();
@@ -616,7 +617,7 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         private void DrillthroughColumnList_EmitCollectionClearXml()
         {
-            if (this.DrillthroughColumnList.BoundXObject != null && this.DrillthroughColumnList.BoundXObject.XObject.Parent != null)
+            if (this.DrillthroughColumnList.BoundXObject != null && this.DrillthroughColumnList.BoundXObject.XObject != null && this.DrillthroughColumnList.BoundXObject.XObject.Parent != null)
             {
                 ((XElement)this.DrillthroughColumnList.BoundXObject.XObject).Remove();
                 this.DrillthroughColumnList.BoundXObject = null;
@@ -683,7 +684,7 @@ namespace Ixvatro.Vivid.Model
             
             if (action.ActionType == ActionType.Remove)
             {
-                for (int index = 0; index < action.OldItems.Count; index++)
+                for (int index = action.OldItems.Count - 1; index >= 0; index--)
                 {
                     this.Dimensions_EmitCollectionRemoveXml(index, action);
                 }
@@ -730,7 +731,7 @@ namespace Ixvatro.Vivid.Model
                 XElement parentElement = (XElement)this.Dimensions.BoundXObject.XObject;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(parentElement);
                 XText paddingAfterCollectionStart = parentElement.Nodes().Count() > 0
-                                                            ? new XText("\t")
+                                                            ? (usesTabSpacing ? new XText("\t") : new XText("    "))
                                                             : XmlEmitter.GetLeftPadding(parentElement, 1, true, usesTabSpacing);
                 XText paddingBeforeCollectionEnd = XmlEmitter.GetLeftPadding(parentElement, 0, true, usesTabSpacing);
                 if (paddingAfterCollectionStart != null && paddingBeforeCollectionEnd != null)
@@ -836,8 +837,9 @@ namespace Ixvatro.Vivid.Model
                 XText textRemoved = oldNode.PreviousNode as XText;
 				while (textRemoved != null && textRemoved.ToString().Trim().Length == 0)
                 {
+                    XText previousText = textRemoved.PreviousNode as XText;
                     textRemoved.Remove();
-                    textRemoved = textRemoved.PreviousNode as XText;
+                    textRemoved = previousText;
                 }
                 
                 oldNode.Remove();
@@ -849,7 +851,7 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         private void Dimensions_EmitCollectionClearXml()
         {
-            if (this.Dimensions.BoundXObject != null && this.Dimensions.BoundXObject.XObject.Parent != null)
+            if (this.Dimensions.BoundXObject != null && this.Dimensions.BoundXObject.XObject != null && this.Dimensions.BoundXObject.XObject.Parent != null)
             {
                 ((XElement)this.Dimensions.BoundXObject.XObject).Remove();
                 this.Dimensions.BoundXObject = null;
@@ -924,9 +926,9 @@ namespace Ixvatro.Vivid.Model
                 }
             }
 
-            // If the parent item's bound element is left with no child elements, its remaining
-            // text nodes are cleared too, so it holds no stray whitespace.
-            XElement parentElement = ((IXObjectMappingProvider)ParentItem).BoundXObject.XObject as XElement;
+            // If this group's own element is left with no child elements, its remaining text
+            // nodes are cleared too, so it holds no stray whitespace.
+            XElement parentElement = this.BoundXObject.XObject as XElement;
             if (parentElement != null && !parentElement.HasElements)
             {
                 parentElement.RemoveNodes();
