@@ -66,15 +66,15 @@ using Ixvatro.Vivid.ViewModel;
                 // The setter keeps the dimension part for the getter and stores the rest as
                 // NonUniqueName.
                 _firstDimensionName = Helper.GetFirstDimensionNameFromMdx(value);
-                // Three characters are skipped past the dimension name to cover its two brackets
-                // and the separating period, and one more is dropped at the end; if that leaves a
-                // negative length, the method throws with the input, the dimension and the
-                // computed length in the message.
-                if (value.Length - (_firstDimensionName.Length + 3) - 1 < 0) {
-                    throw new ArgumentOutOfRangeException(string.Format(CultureInfo.CurrentCulture, "In NamedDimensionSet:FullyQualifiedName: {0} {1} {2}", value, _firstDimensionName, value.Length - (_firstDimensionName.Length + 3) - 1));
+                // Four characters are skipped past the dimension name to cover its two brackets,
+                // the separating period and the set's opening bracket, and one more is dropped at
+                // the end; if that leaves a negative length, the method throws with the input, the
+                // dimension and the computed length in the message.
+                if (value.Length - (_firstDimensionName.Length + 4) - 1 < 0) {
+                    throw new ArgumentOutOfRangeException(string.Format(CultureInfo.CurrentCulture, "In NamedDimensionSet:FullyQualifiedName: {0} {1} {2}", value, _firstDimensionName, value.Length - (_firstDimensionName.Length + 4) - 1));
                 }
 
-                NonUniqueName = value.Substring(_firstDimensionName.Length + 3, value.Length - (_firstDimensionName.Length + 3) - 1);
+                NonUniqueName = value.Substring(_firstDimensionName.Length + 4, value.Length - (_firstDimensionName.Length + 4) - 1);
             }
         }
 
