@@ -127,7 +127,7 @@ namespace Ixvatro.Vivid.Model
                             var reference = descendant as IReferenceableItem;
                             if (reference != null)
                             {
-                                reference.NotifyScopeBoundaryScopedNameChanged(reference.ScopedName, reference.ScopedName);
+                                reference.NotifyScopeBoundaryScopedNameChanged(oldScopeBoundaryName, newScopeBoundaryName);
                             }
                         }
                     }
@@ -165,7 +165,7 @@ namespace Ixvatro.Vivid.Model
                             var reference = descendant as IReferenceableItem;
                             if (reference != null)
                             {
-                                reference.NotifyScopeBoundaryScopedNameChanged(reference.ScopedName, reference.ScopedName);
+                                reference.NotifyScopeBoundaryScopedNameChanged(oldScopedName, newScopedName);
                             }
                         }
                     }
