@@ -67,12 +67,12 @@ namespace Ixvatro.Vivid.Model
         /// <returns>A <see cref="bool" />of true when the framework item has been successfully removed from the util collection.</returns>
         public bool RemoveRootNode(IFrameworkItem frameworkItem)
         {
-			// Tests run in the same order as in AddRootNode. The first matching collection's
-			// Remove result is returned.
+			// Tests run in the same order as in AddRootNode. A dimension item is tried against each
+			// dimension collection in turn; otherwise the first matching collection's Remove result is returned.
 			var rowLayout = frameworkItem as DimensionItemCache;
 			if (rowLayout != null)
 			{
-				return RowLayout.Remove(rowLayout);
+				return RowLayout.Remove(rowLayout) || ColumnLayout.Remove(rowLayout) || FilterLayout.Remove(rowLayout) || SlicerLayout.Remove(rowLayout);
 			}
 			var columnLayout = frameworkItem as DimensionItemCache;
 			if (columnLayout != null)
