@@ -290,6 +290,16 @@ namespace Ixvatro.Vivid.Model
                         // From here on, Name_EmitSingletonXml writes the attribute whenever Name
                         // is not null.
                         _isNameExplicitlySet = true;
+                        // The trailing segment of the scoped name is the name itself, so it is
+                        // swapped for the new value while the ancestor part is kept.
+                        if (string.IsNullOrEmpty(oldScopedName))
+                        {
+                            ScopedName = value;
+                        }
+                        else if (!string.IsNullOrEmpty(oldValue) && oldScopedName.EndsWith(oldValue, StringComparison.Ordinal))
+                        {
+                            ScopedName = oldScopedName.Substring(0, oldScopedName.Length - oldValue.Length) + value;
+                        }
                         VulcanOnPropertyChanged("Name", oldValue, _name);
                         // Runs after the property notice. Through OnScopedNameChanged it also
                         // refreshes this node's entry in its provider's symbol table before
@@ -1162,9 +1172,10 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.Remove)
             {
-                // Each removed item is located by OldStartingIndex plus its offset in the batch.
-                // Example: removing two rows starting at 3 looks up indices 3 and 4.
-                for (int i = 0; i < action.OldItems.Count; i++)
+                // Each removed item is located by OldStartingIndex plus its offset in the batch,
+                // last item first, so no removal shifts the elements still to be found.
+                // Example: removing two rows starting at 3 looks up indices 4 and 3.
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     this.RowLayout_EmitCollectionRemoveXml(i, action);
                 }
@@ -1215,7 +1226,7 @@ namespace Ixvatro.Vivid.Model
             if (action.ActionType == ActionType.Remove)
             {
                 // Example: removing one column at index 0 looks up only index 0.
-                for (int i = 0; i < action.OldItems.Count; i++)
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     this.ColumnLayout_EmitCollectionRemoveXml(i, action);
                 }
@@ -1262,10 +1273,10 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.Remove)
             {
-                for (int i = 0; i < action.OldItems.Count; i++)
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     // Example: removing three filters from OldStartingIndex 1 removes the elements
-                    // found at indices 1, 2 and 3.
+                    // found at indices 3, 2 and 1.
                     this.FilterLayout_EmitCollectionRemoveXml(i, action);
                 }
 
@@ -1309,7 +1320,7 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.Remove)
             {
-                for (int i = 0; i < action.OldItems.Count; i++)
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     this.SlicerLayout_EmitCollectionRemoveXml(i, action);
                 }
@@ -1354,7 +1365,7 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.Remove)
             {
-                for (int i = 0; i < action.OldItems.Count; i++)
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     this.ValuesLayout_EmitCollectionRemoveXml(i, action);
                 }
@@ -1398,7 +1409,7 @@ namespace Ixvatro.Vivid.Model
 
             if (action.ActionType == ActionType.Remove)
             {
-                for (int i = 0; i < action.OldItems.Count; i++)
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     this.AllFields_EmitCollectionRemoveXml(i, action);
                 }
@@ -1488,10 +1499,10 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = RowLayout.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                // If the wrapper already has nodes, a single tab goes before the child. Otherwise
-                // the padding comes from GetLeftPadding one level deeper. The right padding, at
-                // the wrapper's own level, closes the line.
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                // If the wrapper already has nodes, a tab or four spaces go before the child.
+                // Otherwise the padding comes from GetLeftPadding one level deeper. The right
+                // padding, at the wrapper's own level, closes the line.
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 // Padding is added only when both sides exist. If either is missing, the child is
@@ -1627,7 +1638,7 @@ namespace Ixvatro.Vivid.Model
         {
             // Only a wrapper still attached to a parent is removed. Its binding is then cleared,
             // which the add path checks in order to build a new wrapper later.
-            if (RowLayout.BoundXObject != null && ((XElement)RowLayout.BoundXObject.XObject).Parent != null)
+            if (RowLayout.BoundXObject != null && RowLayout.BoundXObject.XObject != null && ((XElement)RowLayout.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)RowLayout.BoundXObject.XObject).Remove();
                 RowLayout.BoundXObject = null;
@@ -1717,9 +1728,9 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = ColumnLayout.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                // A wrapper that already has nodes gets a tab before the new column; an empty
-                // wrapper gets computed indentation.
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                // A wrapper that already has nodes gets a tab or four spaces before the new column;
+                // an empty wrapper gets computed indentation.
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 if (leftPadding != null && rightPadding != null)
@@ -1845,7 +1856,7 @@ namespace Ixvatro.Vivid.Model
         {
             // Detaches the ColumnLayout wrapper and unbinds the collection, provided it is still
             // attached.
-            if (ColumnLayout.BoundXObject != null && ((XElement)ColumnLayout.BoundXObject.XObject).Parent != null)
+            if (ColumnLayout.BoundXObject != null && ColumnLayout.BoundXObject.XObject != null && ((XElement)ColumnLayout.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)ColumnLayout.BoundXObject.XObject).Remove();
                 ColumnLayout.BoundXObject = null;
@@ -1932,7 +1943,7 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = FilterLayout.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 if (leftPadding != null && rightPadding != null)
@@ -2053,7 +2064,7 @@ namespace Ixvatro.Vivid.Model
         private void FilterLayout_EmitCollectionClearXml()
         {
             // Detaches and unbinds the FilterLayout wrapper.
-            if (FilterLayout.BoundXObject != null && ((XElement)FilterLayout.BoundXObject.XObject).Parent != null)
+            if (FilterLayout.BoundXObject != null && FilterLayout.BoundXObject.XObject != null && ((XElement)FilterLayout.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)FilterLayout.BoundXObject.XObject).Remove();
                 FilterLayout.BoundXObject = null;
@@ -2138,7 +2149,7 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = SlicerLayout.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 if (leftPadding != null && rightPadding != null)
@@ -2258,7 +2269,7 @@ namespace Ixvatro.Vivid.Model
         private void SlicerLayout_EmitCollectionClearXml()
         {
             // Detaches and unbinds the SlicerLayout wrapper.
-            if (SlicerLayout.BoundXObject != null && ((XElement)SlicerLayout.BoundXObject.XObject).Parent != null)
+            if (SlicerLayout.BoundXObject != null && SlicerLayout.BoundXObject.XObject != null && ((XElement)SlicerLayout.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)SlicerLayout.BoundXObject.XObject).Remove();
                 SlicerLayout.BoundXObject = null;
@@ -2342,7 +2353,7 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = ValuesLayout.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 if (leftPadding != null && rightPadding != null)
@@ -2462,7 +2473,7 @@ namespace Ixvatro.Vivid.Model
         private void ValuesLayout_EmitCollectionClearXml()
         {
             // Detaches and unbinds the ValuesLayout wrapper.
-            if (ValuesLayout.BoundXObject != null && ((XElement)ValuesLayout.BoundXObject.XObject).Parent != null)
+            if (ValuesLayout.BoundXObject != null && ValuesLayout.BoundXObject.XObject != null && ((XElement)ValuesLayout.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)ValuesLayout.BoundXObject.XObject).Remove();
                 ValuesLayout.BoundXObject = null;
@@ -2577,7 +2588,7 @@ namespace Ixvatro.Vivid.Model
             {
                 var collectionElement = AllFields.BoundXObject.XObject as XElement;
                 bool usesTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                var leftPadding = (collectionElement.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
+                var leftPadding = (collectionElement.Nodes().Count() > 0) ? (usesTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, usesTabSpacing);
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, usesTabSpacing);
 
                 if (leftPadding != null && rightPadding != null)
@@ -2696,7 +2707,7 @@ namespace Ixvatro.Vivid.Model
         private void AllFields_EmitCollectionClearXml()
         {
             // Detaches and unbinds the AllFields wrapper.
-            if (AllFields.BoundXObject != null && ((XElement)AllFields.BoundXObject.XObject).Parent != null)
+            if (AllFields.BoundXObject != null && AllFields.BoundXObject.XObject != null && ((XElement)AllFields.BoundXObject.XObject).Parent != null)
             {
                 ((XElement)AllFields.BoundXObject.XObject).Remove();
                 AllFields.BoundXObject = null;
