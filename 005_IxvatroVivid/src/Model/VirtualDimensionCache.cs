@@ -136,7 +136,7 @@ namespace Ixvatro.Vivid.Model
                 }
 
                 if (!unboundReferences.Any(item => item.BoundProperty.Name == "VirtualChildren"))
-					this.VirtualChildren[listMergeIndex] = null;
+					this.VirtualChildren[listMergeIndex] = objectToMerge;
                 listMergeIndex++;
             }
 
@@ -196,8 +196,8 @@ namespace Ixvatro.Vivid.Model
             if (action.ActionType == ActionType.Remove)
             {
                 // Removes one element per removed entry, each located from the action's old
-                // starting index.
-                for (int i = 0; i < action.OldItems.Count; i++)
+                // starting index, last entry first so no removal shifts the ones still to come.
+                for (int i = action.OldItems.Count - 1; i >= 0; i--)
                 {
                     VirtualChildren_EmitCollectionRemoveXml(i, action);
                 }
@@ -244,9 +244,9 @@ namespace Ixvatro.Vivid.Model
             {
                 XElement collection = VirtualChildren.BoundXObject.XObject as XElement;
                 bool useTabSpacing = XmlEmitter.UsesTabSpacing(collection);
-                // A tab is used when the wrapper already has nodes; an empty wrapper gets one
-                // level of indentation from its own position.
-                XText leftPadding = collection.Nodes().Count() > 0 ? new XText("\t") : XmlEmitter.GetLeftPadding(collection, 1, true, useTabSpacing);
+                // A tab or four spaces are used when the wrapper already has nodes; an empty
+                // wrapper gets one level of indentation from its own position.
+                XText leftPadding = collection.Nodes().Count() > 0 ? (useTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collection, 1, true, useTabSpacing);
                 XText rightPadding = XmlEmitter.GetLeftPadding(collection, 0, true, useTabSpacing);
                 
                 // Padding is added only when both sides are available, otherwise the bare element
@@ -378,7 +378,7 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         private void VirtualChildren_EmitCollectionClearXml()
         {
-            if (VirtualChildren.BoundXObject != null && VirtualChildren.BoundXObject.XObject.Parent != null)
+            if (VirtualChildren.BoundXObject != null && VirtualChildren.BoundXObject.XObject != null && VirtualChildren.BoundXObject.XObject.Parent != null)
             {
                 (VirtualChildren.BoundXObject.XObject as System.Xml.Linq.XElement).Remove();
                 VirtualChildren.BoundXObject = null;
@@ -444,7 +444,7 @@ namespace Ixvatro.Vivid.Model
             }
 
             // clear the leftover nodes of the parent if it has no elements
-            XElement parentElement = ((IXObjectMappingProvider)ParentItem).BoundXObject.XObject as XElement;
+            XElement parentElement = BoundXObject.XObject as XElement;
             if (parentElement != null)
             {
                 bool hasElements = parentElement.HasElements;
