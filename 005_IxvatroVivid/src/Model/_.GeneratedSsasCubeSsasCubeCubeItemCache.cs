@@ -1567,8 +1567,8 @@ namespace Ixvatro.Vivid.Model{
 			if (action.ActionType == Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.Remove)
 			{
 				// Each removed item is addressed as OldStartingIndex plus its offset within
-				// OldItems.
-				for (int i = 0; i < action.OldItems.Count; i++)
+				// OldItems, last item first so no removal shifts the ones still to come.
+				for (int i = action.OldItems.Count - 1; i >= 0; i--)
 				{
 					Children_EmitCollectionRemoveXml(i, action);
 				}
@@ -1699,15 +1699,15 @@ namespace Ixvatro.Vivid.Model{
 
             collectionItem.BoundXObject = new Ixvatro.Utility.Xml.XObjectMapping(newObject, "Children");
             // No sibling element was found but the wrapper exists, so the child is appended to the
-            // wrapper. It is indented with a tab when the wrapper already has content and with
-            // computed padding otherwise. Trailing padding brings the closing tag back to the
-            // wrapper's level.
+            // wrapper. It is indented with a tab or four spaces when the wrapper already has
+            // content and with computed padding otherwise. Trailing padding brings the closing tag
+            // back to the wrapper's level.
             if (xParent == null && Children.BoundXObject.XObject != null)
             {
             	System.Xml.Linq.XElement xTargetElement = (System.Xml.Linq.XElement) Children.BoundXObject.XObject;
 
 				bool usesTabSpacing = Ixvatro.Flow.FlowFramework.Engine.XmlEmitter.UsesTabSpacing(xTargetElement);
-            	System.Xml.Linq.XText whitespaceInIndent = xTargetElement.Nodes().Count() > 0 ? new System.Xml.Linq.XText("\t") : Ixvatro.Flow.FlowFramework.Engine.XmlEmitter.GetLeftPadding(xTargetElement, 1, insertingElement: true, usesTabSpacing: usesTabSpacing);
+            	System.Xml.Linq.XText whitespaceInIndent = xTargetElement.Nodes().Count() > 0 ? (usesTabSpacing ? new System.Xml.Linq.XText("\t") : new System.Xml.Linq.XText("    ")) : Ixvatro.Flow.FlowFramework.Engine.XmlEmitter.GetLeftPadding(xTargetElement, 1, insertingElement: true, usesTabSpacing: usesTabSpacing);
             	System.Xml.Linq.XText whitespaceToUnindent = Ixvatro.Flow.FlowFramework.Engine.XmlEmitter.GetLeftPadding(xTargetElement, 0, insertingElement: true, usesTabSpacing: usesTabSpacing);
 
             	if (whitespaceInIndent != null && whitespaceToUnindent != null)
@@ -1809,8 +1809,9 @@ namespace Ixvatro.Vivid.Model{
                 System.Xml.Linq.XText text = xRemovalTarget.PreviousNode as System.Xml.Linq.XText;
                 while (text != null && text.ToString().Trim().Length == 0)
                 {
+                    System.Xml.Linq.XText previousText = text.PreviousNode as System.Xml.Linq.XText;
                     text.Remove();
-                    text = text.PreviousNode as System.Xml.Linq.XText;
+                    text = previousText;
                 }
 				xRemovalTarget.Remove();
             }
@@ -1822,7 +1823,7 @@ namespace Ixvatro.Vivid.Model{
 		/// </summary>
 		private void Children_EmitCollectionClearXml()
 		{
-			if (Children.BoundXObject != null && Children.BoundXObject.XObject.Parent != null)
+			if (Children.BoundXObject != null && Children.BoundXObject.XObject != null && Children.BoundXObject.XObject.Parent != null)
 			{
                 ((System.Xml.Linq.XElement)Children.BoundXObject.XObject).Remove();
 				Children.BoundXObject = null;
@@ -2041,10 +2042,9 @@ namespace Ixvatro.Vivid.Model{
 				}
 			}
 			
-			// Uses ParentItem's bound element, so this step needs a parent that implements
-			// IXObjectMappingProvider. If that element has no child elements left, its leftover
-			// nodes are cleared.
-			var xParentElementToCleanup = ((Ixvatro.Utility.Xml.IXObjectMappingProvider)ParentItem).BoundXObject.XObject as System.Xml.Linq.XElement;
+			// If this node's own element has no child elements left, its leftover nodes are
+			// cleared.
+			var xParentElementToCleanup = BoundXObject.XObject as System.Xml.Linq.XElement;
 			if (xParentElementToCleanup != null && !xParentElementToCleanup.HasElements)
 			{
 				xParentElementToCleanup.RemoveNodes();
@@ -2410,7 +2410,7 @@ namespace Ixvatro.Vivid.Model{
                             var refItem = item as IReferenceableItem;
                             if (refItem != null)
                             {
-                                refItem.NotifyScopeBoundaryScopedNameChanged(refItem.ScopedName, refItem.ScopedName);
+                                refItem.NotifyScopeBoundaryScopedNameChanged(oldPath, newPath);
                             }
                         }
                     }
@@ -2448,7 +2448,7 @@ namespace Ixvatro.Vivid.Model{
                             var refItem = item as IReferenceableItem;
                             if (null != refItem)
                             {
-                                refItem.NotifyScopeBoundaryScopedNameChanged(refItem.ScopedName, refItem.ScopedName);
+                                refItem.NotifyScopeBoundaryScopedNameChanged(oldPath, newPath);
                             }
                         }
                     }
