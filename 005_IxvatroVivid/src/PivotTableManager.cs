@@ -228,7 +228,7 @@ namespace Ixvatro.Vivid
                         _cubeDef = InitializeCubeDef(true);
                     }
 
-                    if (CubeDef == null) { return null; }
+                    if (CubeDef == null) { svr.Disconnect(); return null; }
 
                     _amoCube = amoDatabase.Cubes.FindByName(CubeDef.Name);
                 }
@@ -1624,7 +1624,7 @@ namespace Ixvatro.Vivid
                 pvCache.CommandType = Excel.CmdType.CmdCube;
                 
                 var pivotToReinitializeAfterConnectionRefreshed = pivotTableSheet.PivotTables.Add(pvCache,
-                                                                                                    manager.Worksheet.GetRange(pivotTableCellCoordinate, "A1"),
+                                                                                                    pivotTableSheet.GetRange(pivotTableCellCoordinate, "A1"),
                                                                                                     pivotTableName,
                                                                                                     null,
                                                                                                     Excel.PivotTableVersionList.PivotTableVersion12);
@@ -1824,7 +1824,7 @@ namespace Ixvatro.Vivid
         }
 
         /// <summary>
-        /// An indexer lookup by level name. With no level name the indexer is given 0.
+        /// An indexer lookup by level name. With no level name the indexer is given 1.
         /// </summary>
         private static Excel.PivotField GetPivotField(Excel.PivotFields pivotFields, string levelName)
         {
@@ -1836,7 +1836,7 @@ namespace Ixvatro.Vivid
             }
             else
             {
-                pivotField = pivotFields[0];
+                pivotField = pivotFields[1];
             }
             return pivotField;
         }
@@ -2083,6 +2083,11 @@ namespace Ixvatro.Vivid
         {
             if (disposing)
             {
+                if (_worksheet != null)
+                {
+                    _worksheet.PivotTableUpdate -= PivotTableManager_PivotTableUpdate;
+                }
+
                 if (_cubeConnection != null)
                 {
                     _cubeConnection.Dispose();

@@ -59,5 +59,13 @@ namespace Microsoft.AnalysisServices
                 throw new AmoException("Cannot connect to " + path + ": " + exception.Message, exception);
             }
         }
+
+        /// <summary>
+        /// Ends the connection.
+        /// </summary>
+        public void Disconnect()
+        {
+            Connected = false;
+        }
     }
 }
