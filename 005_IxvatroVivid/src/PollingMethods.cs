@@ -59,9 +59,13 @@ namespace Ixvatro.Vivid
         /// <param name="cancel">if set to <c>true</c> then cancel.</param>
         public static void ChartBeforeDoubleClick(int elementId,int arg1, int arg2, ref bool cancel)
         {
-            // The active chart must be a pivot chart, because its PivotLayout supplies the pivot
-            // table name used to find the manager.
+            // Only a pivot chart is handled, because its PivotLayout supplies the pivot table name
+            // used to find the manager; the layout of any other chart holds no pivot table.
             var channel = VividGlobals.VividAddIn.ApplicationInterface.ActiveChart;
+            if (channel == null || channel.PivotLayout == null || channel.PivotLayout.PivotTable == null)
+            {
+                return;
+            }
             // Managers are keyed by the workbook paired with "SheetName!PivotTableName", for
             // example "Sales!PivotTable1". The active sheet's name is used, so the pivot table is
             // expected to be on the same sheet as the chart.
