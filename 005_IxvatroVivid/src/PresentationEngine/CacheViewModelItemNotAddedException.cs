@@ -32,7 +32,10 @@ namespace Ixvatro.Vivid.PresentationEngine
         }
 
         protected CacheViewModelItemNotAddedException(SerializationInfo serializationInfo, StreamingContext streamingContext)
-            : base(serializationInfo, streamingContext) { }
+            : base(serializationInfo, streamingContext)
+        {
+            Item = (CubeItemCacheViewModel)serializationInfo.GetValue("Item", typeof(CubeItemCacheViewModel));
+        }
 
         [SecurityPermissionAttribute(SecurityAction.Demand, SerializationFormatter = true)]
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
