@@ -196,9 +196,14 @@ namespace Ixvatro.Vivid.PresentationEngine
             bool originalCheck = PivotTableLayout.IsRowColumnChangedOnStack;
             // RI pops up errors when we drag this stuff around.
             PivotTableLayout.IsRowColumnChangedOnStack = true;
-            Items_CollectionChangedCore(e);
-
-            PivotTableLayout.IsRowColumnChangedOnStack = originalCheck;
+            try
+            {
+                Items_CollectionChangedCore(e);
+            }
+            finally
+            {
+                PivotTableLayout.IsRowColumnChangedOnStack = originalCheck;
+            }
         }
 
         protected void Items_CollectionChangedCore(NotifyCollectionChangedEventArgs e)
