@@ -377,13 +377,17 @@ namespace Ixvatro.Vivid.PresentationEngine
                     this.SlicersRegion.ReverseSync(null);                  
                 }
 
-                // Reached only when the sync body did not throw. An exception is logged and
-                // swallowed, so in that case listeners are not told.
+                // Reached only when the sync body did not throw. An exception is logged, and
+                // rethrown for a full push to the table, so in that case listeners are not told.
                 this.OnUpdatedFromSource();               
             }
             catch (Exception e)
             {
                 Helper.LogMessage(Helper.ExceptionToMessage(e));
+                if (updatee == PivotTableUpdatee.PivotTable && !partialUpdate)
+                {
+                    throw;
+                }
             }
             finally
             {
