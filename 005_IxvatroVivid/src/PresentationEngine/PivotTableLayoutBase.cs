@@ -534,12 +534,9 @@ namespace Ixvatro.Vivid.PresentationEngine
                     else
                     {
                         rowOrColumn = rowsOrCols[i] as HierarchyCacheViewModel;
-                        // Items after the first that are not HierarchyCacheViewModel contribute
-                        // nothing to the set.
-                        if (rowOrColumn != null)
-                        {
-                            runningQuery = GetDrillDownLevelAndDrillDownMemberMdx(rowOrColumn.HierarchyCache, runningQuery, next.DimensionItemCache);
-                        }
+                        // Items after the first that are not HierarchyCacheViewModel are added
+                        // without drilled members.
+                        runningQuery = GetDrillDownLevelAndDrillDownMemberMdx(rowOrColumn != null ? rowOrColumn.HierarchyCache : null, runningQuery, next.DimensionItemCache);
                     }
                 }
             }
