@@ -561,6 +561,7 @@ namespace Ixvatro.Vivid.PresentationEngine
               }
             }
 
+            measure = null;
             if (measures != null)
             {
               foreach (var measureViewModel in measures)
