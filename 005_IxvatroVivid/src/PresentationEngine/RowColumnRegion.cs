@@ -51,6 +51,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             PivotTable pivotTable = Layout.PivotTableManager.PivotTableExcel;
 
             SigmaCacheViewModel sigmaToDelete = null;
+            List<DimensionItemCacheViewModel> namedSetsToDelete = new List<DimensionItemCacheViewModel>();
 
             foreach (DimensionItemCacheViewModel dicViewModel in this.Items)
             {
@@ -139,11 +140,14 @@ namespace Ixvatro.Vivid.PresentationEngine
                         if (ex.Message.Contains("0x800A03EC") && dimensionItemCache is NamedDimensionSet)
                         {
                             System.Windows.Forms.MessageBox.Show("Can not add two named sets of the same field.  Please ensure that the correct one is in the pivot table.", "Error Adding Named Set");
-                            Items.Remove(dicViewModel);
+                            namedSetsToDelete.Add(dicViewModel);
                         }
                     }
                 }
             }
+
+            foreach (DimensionItemCacheViewModel namedSetToDelete in namedSetsToDelete)
+                Items.Remove(namedSetToDelete);
 
             if (sigmaToDelete != null)
                 Items.Remove(sigmaToDelete);
