@@ -243,11 +243,15 @@ namespace Ixvatro.Vivid.Security
         {
             if (deniedAsset.CellRange != null && deniedAsset.PivotTableName != null && deniedAsset.SheetName != null && deniedAsset.ReportId != 0)
             {
-                // A request without a cell range is denied by any entry of this shape, without
-                // comparing report, sheet or pivot table.
+                // A request without a cell range is denied by any entry of this shape whose
+                // report, sheet and pivot table match the request's.
                 if (arguments.CellRange == null)
                 {
-                    return new PermissionResult(PermissionStatus.Denied, deniedAsset.Description);
+                    if (deniedAsset.ReportId == arguments.ReportId &&
+                        deniedAsset.PivotTableName == arguments.PivotTableName && deniedAsset.SheetName == arguments.SheetName)
+                    {
+                        return new PermissionResult(PermissionStatus.Denied, deniedAsset.Description);
+                    }
                 }
                 else 
                 {
