@@ -52,8 +52,8 @@ namespace Ixvatro.Vivid
                 // The whole file is read into memory at once; a file too large for memory raises
                 // OutOfMemoryException, which is one of the exceptions turned into null below.
                 ReportSerialization worksheetSerialization = new ReportSerialization { WorkbookData = File.ReadAllBytes(tempFile) };
-                // The temp file is deleted only on this success path; by now the bytes are held in
-                // the returned object.
+                // The temp file is deleted here on success, and by the finally block on failure; by
+                // now the bytes are held in the returned object.
                 File.Delete(tempFile);
                 return worksheetSerialization;
             }
@@ -63,6 +63,12 @@ namespace Ixvatro.Vivid
             catch (NotSupportedException) {/* do nothing */}
             catch (System.Security.SecurityException) {/* do nothing */}
             catch (OutOfMemoryException) {/* do nothing */}
+            finally
+            {
+                try { File.Delete(tempFile); }
+                catch (IOException) {/* do nothing */}
+                catch (UnauthorizedAccessException) {/* do nothing */}
+            }
 
             return null;
         }
@@ -115,6 +121,12 @@ namespace Ixvatro.Vivid
             catch (NotSupportedException) {/* do nothing */}
             catch (System.Security.SecurityException) {/* do nothing */}
             catch (OutOfMemoryException) {/* do nothing */}
+            finally
+            {
+                try { File.Delete(tempFile); }
+                catch (IOException) {/* do nothing */}
+                catch (UnauthorizedAccessException) {/* do nothing */}
+            }
 
             return null;
         }
