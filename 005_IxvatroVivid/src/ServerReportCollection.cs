@@ -219,7 +219,7 @@ namespace Ixvatro.Vivid
                 var result = _byUser.TryGetValue(user, out userReports);
                 // A user with no granted reports starts from a new empty list, so their authored
                 // reports still come back.
-                if (!result) userReports = new List<Report>();
+                userReports = result ? new List<Report>(userReports) : new List<Report>();
 
                 // Add all reports authored by this user
                 if (_byAuthor.ContainsKey(user))
