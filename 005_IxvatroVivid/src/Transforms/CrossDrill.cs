@@ -116,14 +116,20 @@ namespace Ixvatro.Vivid.Transforms
             PivotTableLabels pivotLabels = ptt.GetPivotLabels();
             string newPivotName = CreateCrossDrillPivotTableName(pivotLabels);
 
+            bool drilled;
             if (!TransformationsManager.DoInPlaceTransform())
             {
                 DestinationPivotTable dpt = new DestinationPivotTable(workbook, newPivotName, NewCrossDrillSheetName(workbook), null);
-                DoCrossDrill(ptt, dpt.CreatePivotTableAndManager(ptt), ctrl.Caption, ctrl.Tag);
+                drilled = DoCrossDrill(ptt, dpt.CreatePivotTableAndManager(ptt), ctrl.Caption, ctrl.Tag);
             }
             else
             {
-                DoCrossDrill(ptt, ptt, ctrl.Caption, ctrl.Tag);
+                drilled = DoCrossDrill(ptt, ptt, ctrl.Caption, ctrl.Tag);
+            }
+
+            if (!drilled)
+            {
+                System.Windows.Forms.MessageBox.Show("The cross drill to " + ctrl.Caption + " could not be completed.", "Vivid");
             }
         }
 
