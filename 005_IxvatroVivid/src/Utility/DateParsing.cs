@@ -85,7 +85,7 @@ namespace Ixvatro.Vivid.Utility
                                                                 "(year),(month),ddmmyy"), 
                                                             new Tuple<string, string, string>(
                                                                 "&.+&.+&\\[\\d\\d\\d\\d\\D\\D\\D\\d\\d]", 
-                                                                "(year),(month),yyyyMMdd", 
+                                                                "(year),(month),yyyyMMMdd", 
                                                                 null), 
                                                             new Tuple<string, string, string>(
                                                                 "&.+&.+&\\[\\d\\d\\D\\D\\D\\d\\d\\d\\d]", 
@@ -94,7 +94,7 @@ namespace Ixvatro.Vivid.Utility
                                                             new Tuple<string, string, string>(
                                                                 "&.+&.+&\\[\\d\\d\\D\\D\\D\\d\\d]", 
                                                                 "(year),(month),yyMMMdd", 
-                                                                "(year),(month),ddMMyy"), 
+                                                                "(year),(month),ddMMMyy"), 
                                                             new Tuple<string, string, string>(
                                                                 "&.+&.+&\\[\\d\\d\\d\\d\\D+\\d\\d]", 
                                                                 "(year),(month),yyyyM+dd", 
@@ -260,13 +260,12 @@ namespace Ixvatro.Vivid.Utility
         /// <returns>A date String.</returns>
         public static string GeneratePartialMemberStringFromDate(DateTime date, string pattern)
         {
-            // Everything up to and including the first comma is skipped, and only that one comma
-            // counts. For (year),(month),yyyymmdd the text (month), is copied through literally
-            // ahead of 20120315. A pattern without a comma is read from its start, because IndexOf
-            // returns -1.
+            // Everything up to and including the last comma is skipped, so for
+            // (year),(month),yyyymmdd only yyyymmdd is read, giving 20120315. A pattern without a
+            // comma is read from its start, because LastIndexOf returns -1.
             StringBuilder memberBuilder = new StringBuilder();
             // Start at Index following ',' 
-            int i = pattern.IndexOf(',') + 1;
+            int i = pattern.LastIndexOf(',') + 1;
 
             // Every branch advances i by at least one, and the last branch always applies inside
             // the loop, so the loop ends after a single pass over the pattern.
