@@ -725,7 +725,7 @@ namespace Ixvatro.Vivid.Utility
                 
                 if (virtualDim != null && treeViewDropTarget.Parent != null)
                 {
-                    var parent = treeViewDropTarget.Parent as Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel;
+                    var parent = treeViewDropTarget.Parent as Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel ?? virtualDim;
                     parent.VirtualDimensionCache.VirtualChildren.Add(attributeOrLevelViewModel.DimensionItemCache);
                     return true;
                 }
@@ -829,23 +829,24 @@ namespace Ixvatro.Vivid.Utility
 
                     // A measure bound for any zone other than values is refused, unless the same
                     // data is also a measure group view model and the target is measureListView.
-                    if (data is Ixvatro.Vivid.ViewModel.MeasureCacheViewModel && targetItemsControl.Name != ValuesDropZoneName)
+                    if (data is Ixvatro.Vivid.ViewModel.MeasureCacheViewModel && (targetItemsControl == null || targetItemsControl.Name != ValuesDropZoneName))
                     {
-                        if (mgcvm == null || targetItemsControl.Name != "measureListView")
+                        if (mgcvm == null || targetItemsControl == null || targetItemsControl.Name != "measureListView")
                         {
                             MessageBox.Show("Measures may not be moved to hierarchy regions", "Measures may not be moved to hierarchy regions", MessageBoxButton.OK, MessageBoxImage.Hand);
                             return;
                         }
                     }
 
-                    // A level is never accepted by filters. Anywhere else it is replaced by its
-                    // parent hierarchy. If the hierarchy has levels, the first level's members are
-                    // populated and each member is told to DrillDownToLevel the dragged level.
+                    // A level is never accepted by filters, whether dropped on their zone or on the
+                    // page filter icon. Anywhere else it is replaced by its parent hierarchy. If the
+                    // hierarchy has levels, the first level's members are populated and each member
+                    // is told to DrillDownToLevel the dragged level.
                     Ixvatro.Vivid.ViewModel.LevelCacheViewModel mydraggeditem1 = data as Ixvatro.Vivid.ViewModel.LevelCacheViewModel;
 
                     if (mydraggeditem1 != null)
                     {
-                        if (targetItemsControl.Name == FilterDropZoneName)
+                        if (targetItemsControl != null ? targetItemsControl.Name == FilterDropZoneName : targetItemControl.Name == "pageFilterIconControl")
                         {
                             MessageBox.Show("Levels may not be moved to Filters", "Levels may not be moved to Filters", MessageBoxButton.OK, MessageBoxImage.Hand);
                             return;
@@ -1079,7 +1080,7 @@ namespace Ixvatro.Vivid.Utility
 
                             if (iRes != -1)
                             {
-                                sourceItemsControl.Items.Insert(iRes, dragged);
+                                Helper.InsertItemInItemsControl(sourceItemsControl, draggedItem, iRes);
                             }
                         }
                     }
