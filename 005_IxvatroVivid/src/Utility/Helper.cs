@@ -562,6 +562,7 @@ namespace Ixvatro.Vivid.Utility
             // in-memory table looked up by the parent dimension name.
             var table = pivotTableManager.InMemoryMetadata.Tables[parentDimensionName];
             string oldFullName = AmoMeasureName(oldScriptName, cube.Name, table.Name);
+            string originalScriptText = defaultMdxScript.Commands[0].Text;
             Tuple<int, int> indices = FindCalculationInScript(oldFullName, defaultMdxScript.Commands[0].Text);
             // Removing from Item1 through Item2 inclusive cuts the statement and its ';'; for
             // example, start 10 and end 40 remove 31 characters. This edit stays local until
@@ -575,7 +576,11 @@ namespace Ixvatro.Vivid.Utility
             string newFormulaString = string.Format(CultureInfo.InvariantCulture, AttributeItem.DaxFormulaTemplate(sumType), parentDimensionName, implicitAttributeCache.NonUniqueName);
             // Uses the four-argument overload, which appends the statement and updates the server
             // in one step, without the underscore renaming done by the six-argument overload.
-            CreateAmoMeasure(cube, newScriptName, newFormulaString, parentDimensionName);
+            if (CreateAmoMeasure(cube, newScriptName, newFormulaString, parentDimensionName) == null)
+            {
+                defaultMdxScript.Commands[0].Text = originalScriptText;
+                return false;
+            }
 
             // Now update the editor's cache and the measure's own cache.
             MeasureCache implicitMeasureCache = VividGlobals.VividAddIn.PivotTableEditor.ViewModel.CubeCache.SymbolTable[typeof(MeasureCache),measure.Name] as MeasureCache;
@@ -905,10 +910,10 @@ namespace Ixvatro.Vivid.Utility
                 catch (ArgumentOutOfRangeException)
                 {
                     // An insertion index past the end is retried one slot earlier with the
-                    // original item; at index 0 nothing is inserted.
+                    // transformed item; at index 0 nothing is inserted.
                     if (insertionIndex > 0)
                     {
-                        sourceList.Insert(insertionIndex - 1, itemToInsert);
+                        sourceList.Insert(insertionIndex - 1, transformedItem);
                     }
                 }
 
@@ -1342,7 +1347,7 @@ namespace Ixvatro.Vivid.Utility
 
         public static bool IsScientific(string numberFormat, out int decimals, out bool hasCommas)
         {
-            var scientificPattern = new Regex(@"0\.(?<decimals>0*)E+00");
+            var scientificPattern = new Regex(@"0\.(?<decimals>0*)E\+00");
             return IsNumberFormat(scientificPattern, numberFormat, out decimals, out hasCommas);
         }
 
@@ -1871,8 +1876,10 @@ namespace Ixvatro.Vivid.Utility
                 {
                     WebRequest request = WebRequest.Create((Uri)instance);
                     request.Timeout = 2000;
-                    WebResponse response = request.GetResponse();
-                    return true;
+                    using (WebResponse response = request.GetResponse())
+                    {
+                        return true;
+                    }
                 }
                 catch (Exception)
                 {
@@ -2052,6 +2059,10 @@ namespace Ixvatro.Vivid.Utility
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    registryKey.Close();
                 }
             }
         }
@@ -2418,7 +2429,7 @@ namespace Ixvatro.Vivid.Utility
                     out increment))
                 {
                     increment = increment + 1;
-                    return mainString + increment;
+                    return mainString + increment + name.Substring(match.Index + match.Length);
                 }
             }
             return name + "1";
