@@ -20,8 +20,8 @@ namespace Ixvatro.Vivid.Utility
         public override CompletionSelection Match(ICompletionSession session, IEnumerable items, string text, bool uniqueFullMatchOnly)
         {
             //strip out exceptions
-            System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex("[^\\w\\s].+");
-            // If the text contains a character that is neither a word character nor whitespace,
+            System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex("^[^\\w\\s].+");
+            // If the text starts with a character that is neither a word character nor whitespace,
             // followed by at least one more character, the first character is dropped, so "[Sal"
             // is matched as "Sal".
             System.Text.RegularExpressions.Match m = re.Match(text);
