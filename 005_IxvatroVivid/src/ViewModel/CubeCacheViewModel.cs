@@ -1630,7 +1630,7 @@ namespace Ixvatro.Vivid.ViewModel
 
         /// <summary>
         /// Any exception while building or showing the window is caught, and the command ends with
-        /// no message.
+        /// an error message.
         /// </summary>
         public void EditDimensionTypeExecute(object notUsed)
         {
@@ -1641,7 +1641,7 @@ namespace Ixvatro.Vivid.ViewModel
             }
             catch (Exception)
             {
-
+                System.Windows.Forms.MessageBox.Show("Must select a dimension in order to edit its type.", "Edit Dimension Type");
             }
         }
 
@@ -1882,6 +1882,12 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         internal void AddCalculation()
         {
+            if (SelectedItem == null)
+            {
+                System.Windows.Forms.MessageBox.Show("Please select an item in order to add a calculation.");
+                return;
+            }
+
             InCalculation = true;
             CubeItemCacheViewModel clickTreeNode = SelectedItem;
             CubeItemCacheViewModel clickTreeNodeParent = SelectedItemParent;
@@ -2090,6 +2096,12 @@ namespace Ixvatro.Vivid.ViewModel
                     wh = new WpfHost("vividEditVirtualDimensionWindow", "Edit Virtual Dimension", new EditVirtualDimension(new EditVirtualDimensionViewModel(clickVirtDim)), true, 1, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
+                if (wh == null)
+                {
+                    System.Windows.Forms.MessageBox.Show("Must select a virtual dimension in order to edit.", "Edit Virtual Dimension");
+                    return;
+                }
+
                 Helper.ShowFormAsExcelChild(wh, false);
             }
             catch (Exception)
@@ -2161,6 +2173,7 @@ namespace Ixvatro.Vivid.ViewModel
             }
             catch (Exception)
             {
+                System.Windows.Forms.MessageBox.Show("Error editing");
             }
         }
         #endregion
@@ -2248,7 +2261,7 @@ namespace Ixvatro.Vivid.ViewModel
         {
             foreach (TreeViewItem treeViewItem in SelectedItems.Values)
             {
-                CubeItemCache cubeItemCache = treeViewItem.Header as CubeItemCache;
+                CubeItemCacheViewModel cubeItemCache = treeViewItem.Header as CubeItemCacheViewModel;
 
                 if (cubeItemCache != null && cubeItemCache.Hidden == true)
                 {
@@ -2391,9 +2404,16 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                VividGlobals.VividAddIn.ApplicationInterface.WorkbookBeforeClose -= Application_WorkbookBeforeClose;
+                PropertyChanged -= Globals.Ribbons.VividRibbon.CubeCacheViewModel_PropertyChanged;
+            }
+
             if (disposing && _pivotTableOverlayWindow != null)
             {
                 _pivotTableOverlayWindow.Dispose();
+                _pivotTableOverlayWindow = null;
             }
         }
 
