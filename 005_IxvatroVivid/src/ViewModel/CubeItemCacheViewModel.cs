@@ -312,14 +312,14 @@ namespace Ixvatro.Vivid.ViewModel
         }
 
         /// <summary>
-        /// Highlights the node when its Caption contains the filter text, ignoring case under the
+        /// Highlights the node when its Caption or Name contains the filter text, ignoring case under the
         /// current culture, then runs the type-specific name checks. Neither step ever collapses
         /// the node, so a non-match keeps the state set in Filter.
         /// </summary>
         private void SetFilterStateBasedOnFiltertext(string filterText)
         {
             string filterTextUpper = filterText.ToUpperInvariant();
-            if ((this.Name != null && this.Caption != null && this.Caption.IndexOf(filterText, StringComparison.CurrentCultureIgnoreCase) >= 0) || (this.Name != null && this.Caption != null && this.Caption.IndexOf(filterText, StringComparison.CurrentCultureIgnoreCase) >= 0))
+            if ((this.Name != null && this.Caption != null && this.Caption.IndexOf(filterText, StringComparison.CurrentCultureIgnoreCase) >= 0) || (this.Name != null && this.Caption != null && this.Name.IndexOf(filterText, StringComparison.CurrentCultureIgnoreCase) >= 0))
             {
                 this.FilterState = FilterState.Highlighted;
             }
@@ -1061,8 +1061,8 @@ namespace Ixvatro.Vivid.ViewModel
         /// <summary>
         /// Replays a model collection change on the node tree. Add inserts at consecutive indices
         /// starting at NewStartingIndex. Remove matches each old item by reference. Reset clears
-        /// everything. Move and Replace both move the child from OldStartingIndex to
-        /// NewStartingIndex.
+        /// everything. Move moves the child from OldStartingIndex to NewStartingIndex. Replace
+        /// removes the old items and inserts the new ones starting at NewStartingIndex.
         /// </summary>
         private void Children_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -1091,10 +1091,23 @@ namespace Ixvatro.Vivid.ViewModel
 
                     break;
                 case NotifyCollectionChangedAction.Move:
-                case NotifyCollectionChangedAction.Replace:
                     int oldIndex = e.OldStartingIndex;
                     int newIndex = e.NewStartingIndex;
                     this.OnMoveChildren(oldIndex, newIndex);
+
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (object item in e.OldItems)
+                    {
+                        this.OnRemoveFromChildren(item);
+                    }
+
+                    int replacingIndex = e.NewStartingIndex;
+                    foreach (object item in e.NewItems)
+                    {
+                        this.OnAddToChildren(replacingIndex, item);
+                        replacingIndex++;
+                    }
 
                     break;
                 default:
