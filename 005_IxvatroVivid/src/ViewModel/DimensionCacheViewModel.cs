@@ -215,11 +215,22 @@ namespace Ixvatro.Vivid.ViewModel
                     OnResetVirtualChildren();
                     break;
                 case NotifyCollectionChangedAction.Move:
-                // Replace shares the move branch and reorders by the old and new starting indexes.
-                case NotifyCollectionChangedAction.Replace:
                     var index1 = e.OldStartingIndex;
                     var index2 = e.NewStartingIndex;
                     OnMoveVirtualChildren(index1, index2);
+                    break;
+                // Replace removes the old items and inserts the new ones at the same position.
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (var item in e.OldItems)
+                    {
+                        OnRemoveFromVirtualChildren(item);
+                    }
+                    var replaceIndex = e.NewStartingIndex;
+                    foreach (var item in e.NewItems)
+                    {
+                        OnAddToVirtualChildren(replaceIndex, item);
+                        replaceIndex++;
+                    }
                     break;
             }
         }
