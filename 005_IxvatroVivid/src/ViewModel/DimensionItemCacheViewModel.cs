@@ -334,7 +334,7 @@ namespace Ixvatro.Vivid.ViewModel
             {
                 var mg = m as MeasureGroupCache;
 
-                if (mg != null && mg.Dimensions.Contains(dimensionCache))
+                if (mg != null && mg.Dimensions != null && mg.Dimensions.Contains(dimensionCache))
                 {
                     _partOfNoMeasureGroups = false;
                     break;
