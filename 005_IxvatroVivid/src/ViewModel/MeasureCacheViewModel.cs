@@ -630,6 +630,11 @@ namespace Ixvatro.Vivid.ViewModel
         /// <returns>Whether or not the measure is in the overlay</returns>
         protected override bool GetIsInOverlay()
         {
+            if (Cube == null || Cube.PivotTableManager == null || Cube.PivotTableManager.CurrentLayout == null)
+            {
+                return false;
+            }
+
             // Scans the current layout's measures region and skips measure group entries. Three
             // cases put this item in the overlay: a region item with the same Name; a KPI in the
             // region whose aliased measure has this item's NonUniqueName; or a region item whose
