@@ -53,11 +53,11 @@ namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Color
                     break;
             }
 
-            // The loop does not stop at a match, so the last pair whose Source == source wins and
-            // replaces the computed colour.
+            // The loop does not stop at a match, so the last pair whose Source equals source wins
+            // and replaces the computed colour.
             foreach (PropertyMappingPair propertyMappingPair in this.ManualMappings)
             {
-                if (propertyMappingPair.Source == source)
+                if (object.Equals(propertyMappingPair.Source, source))
                 {
                     target = propertyMappingPair.Target;
                 }
