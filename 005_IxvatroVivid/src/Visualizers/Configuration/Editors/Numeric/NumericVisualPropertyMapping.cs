@@ -73,7 +73,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Numeric
             // result.
             foreach (PropertyMappingPair pair in ManualMappings)
             {
-                if (pair.Source == source)
+                if (Equals(pair.Source, source))
                 {
                     target = pair.Target;
                 }
