@@ -65,7 +65,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Size
             // Every pair is checked, and the last matching one wins over the mode's result.
             foreach (PropertyMappingPair pair in ManualMappings)
             {
-                if (pair.Source == source)
+                if (Equals(pair.Source, source))
                 {
                     target = pair.Target;
                 }
