@@ -56,9 +56,9 @@ namespace Ixvatro.Vivid.Visualizers.Configuration.Editors.Uri
             // Map Manual Values
             foreach (var mapping in ManualMappings)
             {
-                // The operands are typed object, so this compares references; later matches
-                // overwrite earlier ones, and the last equal entry wins over any discrete result.
-                if (mapping.Source == source)
+                // The operands are compared by value; later matches overwrite earlier ones, and the
+                // last equal entry wins over any discrete result.
+                if (object.Equals(mapping.Source, source))
                 {
                     target = mapping.Target;
                 }
