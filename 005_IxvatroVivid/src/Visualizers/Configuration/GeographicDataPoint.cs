@@ -57,8 +57,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
         }
 
         /// <summary>
-        /// False for names that neither the service nor the table resolves, and for a resolved
-        /// coordinate of exactly 0.
+        /// False for names that neither the service nor the table resolves.
         /// </summary>
         public bool CoordinatesSet { get { return _latitudeSet && _longitudeSet; } }
         public Dictionary<string, object> Parameters { get; private set; }
@@ -113,6 +112,8 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
             {
                 Latitude = geocode.Latitude;
                 Longitude = geocode.Longitude;
+                _latitudeSet = true;
+                _longitudeSet = true;
             }
             else
             {
