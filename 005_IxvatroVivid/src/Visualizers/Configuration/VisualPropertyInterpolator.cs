@@ -79,7 +79,8 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
                 // such as "50%".
                 if (visualPropertyMappingSourceType == VisualPropertyMappingSourceType.Percent)
                 {
-                    source = (source - measureMinimum) / (measureMaximum - measureMinimum);
+                    decimal measureRange = measureMaximum - measureMinimum;
+                    source = measureRange == 0 ? 0 : (source - measureMinimum) / measureRange;
                 }
                 bool needMin = false;
                 TTarget minTarget = default(TTarget);
@@ -103,8 +104,8 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
                 }
 
                 // Above every key, the target of the largest key is used unchanged; with no
-                // mappings at all, default(TTarget) is returned.
-                return mappingsList.Values[mappingsList.Count - 1];
+                // usable mappings at all, default(TTarget) is returned.
+                return mappingsList.Count > 0 ? mappingsList.Values[mappingsList.Count - 1] : default(TTarget);
             }
             return default(TTarget);
         }
