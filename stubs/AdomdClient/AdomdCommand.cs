@@ -17,7 +17,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// A statement to run on a connection.
     /// </summary>
-    public sealed class AdomdCommand
+    public sealed class AdomdCommand : IDisposable
     {
         /// <summary>
         /// The namespace of the XML for Analysis multidimensional format.
@@ -50,6 +50,13 @@ namespace Microsoft.AnalysisServices.AdomdClient
         /// The connection the statement runs on.
         /// </summary>
         public AdomdConnection Connection { get; set; }
+
+        /// <summary>
+        /// Releases the command; it holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
 
         /// <summary>
         /// Runs the statement and returns its cell set.

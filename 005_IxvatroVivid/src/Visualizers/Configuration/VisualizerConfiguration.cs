@@ -550,16 +550,18 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
         {
             try
             {
-                AdomdCommand command = new AdomdCommand(mdxQuery);
-                AdomdConnection readConnection = LocalPivotTableLayoutBase.PivotTableManager.PivotTableAdomdConnection;
+                using (AdomdCommand command = new AdomdCommand(mdxQuery))
+                {
+                    AdomdConnection readConnection = LocalPivotTableLayoutBase.PivotTableManager.PivotTableAdomdConnection;
 
-                if (readConnection.State == ConnectionState.Broken || readConnection.State == ConnectionState.Closed)
-                    readConnection.Open();
-                else if (readConnection.State != ConnectionState.Open)
-                    return null;
+                    if (readConnection.State == ConnectionState.Broken || readConnection.State == ConnectionState.Closed)
+                        readConnection.Open();
+                    else if (readConnection.State != ConnectionState.Open)
+                        return null;
 
-                command.Connection = readConnection;
-                return command.ExecuteCellSet();
+                    command.Connection = readConnection;
+                    return command.ExecuteCellSet();
+                }
             }
             catch (Exception) { }
 
@@ -669,6 +671,8 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
                         {
                             if (visualPropertyMapping.BoundMeasureCache != null && visualPropertyMapping.BoundMeasureCache.NameInCube == propertyCodeName)
                             {
+                                if (!_cachedMeasureMinimums.ContainsKey(propertyCodeName))
+                                    continue;
                                 object mappedPropertyValue = visualPropertyMapping.Map(cubeDataPropertyValue, _cachedMeasureMinimums[propertyCodeName], _cachedMeasureMaximums[propertyCodeName]);
                                 propertyCodeNameToMappedPropertyValues.Add(visualPropertyMapping.Name, mappedPropertyValue);
                             }
@@ -728,16 +732,23 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
                     // otherwise the cached cell data is reused.
                     if (mdxQuery != _cachedMdxQuery)
                     {
-                        this.ProcessCellSet(CubeDataReadCellSet(mdxQuery));
-                        _cachedMdxQuery = mdxQuery;
+                        CellSet cellSet = CubeDataReadCellSet(mdxQuery);
+                        this.ProcessCellSet(cellSet);
+                        if (cellSet != null)
+                            _cachedMdxQuery = mdxQuery;
+                        else
+                        {
+                            _cachedCubeData.Clear();
+                            _cachedMdxQuery = null;
+                        }
                     }
 
                     // Mapping runs even when the query was cached, so changes to range or constant
                     // parameters take effect without a round trip to the cube.
                     LoadCubeDataIntoGeographicDataPoints();
-
-                    GeographicDataPointsChanging = false;
                 }
+
+                GeographicDataPointsChanging = false;
             }
             else
                 GeographicDataPoints.Clear();
@@ -811,8 +822,8 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
         #region IDisposable
 
         /// <summary>
-        /// Only the managed background worker is released, and only on an explicit Dispose; the
-        /// finalizer path does nothing.
+        /// The managed background worker is released and the source layout's handlers are
+        /// detached, only on an explicit Dispose; the finalizer path does nothing.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -821,6 +832,21 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
 
             if (_mdxDataBackgroundSync != null)
                 _mdxDataBackgroundSync.Dispose();
+
+            if (PivotTableLayout != null)
+            {
+                PivotTableLayout.FiltersRegion.Items.CollectionChanged -= Filters_CollectionChanged;
+                PivotTableLayout.MeasuresRegion.Items.CollectionChanged -= Measures_CollectionChanged;
+                PivotTableLayout.RowsRegion.Items.CollectionChanged -= Slicers_CollectionChanged;
+                PivotTableLayout.ColumnsRegion.Items.CollectionChanged -= Slicers_CollectionChanged;
+                PivotTableLayout.UpdatedFromSource -= PivotTableLayout_UpdatedFromSource;
+
+                foreach (DimensionItemCacheViewModel dimensionItemCache in PivotTableLayout.FiltersRegion.Items)
+                {
+                    dimensionItemCache.VisibleItems.CollectionChanged -= VisibleItems_CollectionChanged;
+                    dimensionItemCache.PropertyChanged -= dimensionItemCache_PropertyChanged;
+                }
+            }
         }
 
         public void Dispose()
