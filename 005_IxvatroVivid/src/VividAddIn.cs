@@ -540,12 +540,13 @@ namespace Ixvatro.Vivid
         /// <summary>
         /// Hides the field list and makes the opened OLAP pivot table current. It syncs the table's
         /// layout and loads its in-memory metadata. Non-OLAP caches are left alone. IsOpening stays
-        /// true for the duration, and the finally block restores its earlier value whether the work
-        /// succeeds, returns early or throws.
+        /// true for the duration, and once it is set the finally block restores its earlier value
+        /// whether the work succeeds or throws.
         /// </summary>
         private void Application_WorkbookPivotTableOpenConnection(Workbook workbook, PivotTable target)
         {
             bool oldIsOpeningValue = false;
+            bool isOpeningSet = false;
             PivotCache cache;
             try
             {
@@ -569,6 +570,7 @@ namespace Ixvatro.Vivid
                 ContextManager.CurrentContext = ContextManager.LookupOrDefault(workbook);
                 oldIsOpeningValue = ContextManager.CurrentContext.IsOpening;
                 ContextManager.CurrentContext.IsOpening = true;
+                isOpeningSet = true;
 
                 ContextManager.ChangeCurrentPivotTableWithPivotTable(workbook, target, true);
 
@@ -577,7 +579,7 @@ namespace Ixvatro.Vivid
                     // Layout sync and metadata load run only when the context switch produced a
                     // current pivot table.
                     ContextManager.CurrentContext.CurrentPivotTable.CurrentLayout.Sync(target, PivotTableUpdatee.CubeCacheList);
-                    ContextManager.CurrentContext.CurrentPivotTable.InMemoryMetadata = InMemoryMetadata.GetInMemoryTable(ApplicationInterface.ActiveWorkbook, ContextManager.CurrentContext.CurrentPivotTable);
+                    ContextManager.CurrentContext.CurrentPivotTable.InMemoryMetadata = InMemoryMetadata.GetInMemoryTable(workbook, ContextManager.CurrentContext.CurrentPivotTable);
                 }
             }
             catch (Exception e)
@@ -586,7 +588,10 @@ namespace Ixvatro.Vivid
             }
             finally
             {
-                ContextManager.CurrentContext.IsOpening = oldIsOpeningValue;
+                if (isOpeningSet)
+                {
+                    ContextManager.CurrentContext.IsOpening = oldIsOpeningValue;
+                }
             }
         }
 
@@ -883,6 +888,18 @@ namespace Ixvatro.Vivid
             {
                 WorkbookContext[toRemove].CleanUp();
                 WorkbookContext.Remove(toRemove);
+                if (WorkbookContextCalculationMapping != null)
+                {
+                    WorkbookContextCalculationMapping.Remove(toRemove);
+                }
+                if (WorkbookContextIsHiddenMapping != null)
+                {
+                    WorkbookContextIsHiddenMapping.Remove(toRemove);
+                }
+                if (WorkbookContextDrillthroughMapping != null)
+                {
+                    WorkbookContextDrillthroughMapping.Remove(toRemove);
+                }
             }
         }
 
