@@ -54,6 +54,7 @@ namespace Ixvatro.Vivid
       private bool _pivotTableEditorVisibility;
       private bool _dataMappingEditorVisibility;
       private bool _pteRestoreVisibility;
+      private bool _inEditMode;
       /// <summary>
       /// Set only through the ContextManager property, which moves the event subscriptions from the
       /// old manager to the new one. Most handlers here dereference it and its CurrentContext
@@ -154,11 +155,14 @@ namespace Ixvatro.Vivid
          set
          {
             // Handlers are removed from the previous manager before the new one is stored, so a
-            // replaced manager no longer drives the pivot-table and IsCommentActive handlers here.
+            // replaced manager no longer drives the pivot-table, IsCommentActive and edit-mode
+            // handlers here.
             if (_contextManager != null)
             {
                _contextManager.CurrentPivotTableChanged -= this.contextManager_CurrentPivotTableChanged;
                this.ContextManager.PropertyChanged -= new PropertyChangedEventHandler(this.ContextManager_PropertyChanged);
+               _contextManager.EnterEditMode -= this.contextManager_EnterEditMode;
+               _contextManager.ExitEditMode -= this.contextManager_ExitEditMode;
             }
 
             this._contextManager = value;
@@ -345,10 +349,11 @@ namespace Ixvatro.Vivid
       private void ContextManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
       {
          // Only the IsCommentActive property is acted on, and AddCommentButton is enabled exactly
-         // when no comment is active. Other property names from the manager are ignored.
+         // when no comment is active, the user has comment permission and edit mode is off. Other
+         // property names from the manager are ignored.
          if (e.PropertyName.Equals("IsCommentActive"))
          {
-            this.AddCommentButton.Enabled = !this.ContextManager.IsCommentActive;
+            this.AddCommentButton.Enabled = !_inEditMode && !this.ContextManager.IsCommentActive && this.ContextManager.IsCommentPermissioned;
          }
       }
 
@@ -356,6 +361,7 @@ namespace Ixvatro.Vivid
       {
          // After edit mode ends, AddCommentButton is enabled only if no comment is active and the
          // user has comment permission. Both conditions come from the manager.
+         _inEditMode = false;
          this.AddCommentButton.Enabled = !this.ContextManager.IsCommentActive && this.ContextManager.IsCommentPermissioned;
       }
 
@@ -363,6 +369,7 @@ namespace Ixvatro.Vivid
       {
          // AddCommentButton stays off for the whole edit session, until
          // contextManager_ExitEditMode recomputes its state.
+         _inEditMode = true;
          this.AddCommentButton.Enabled = false;
       }
 
@@ -440,10 +447,14 @@ namespace Ixvatro.Vivid
          this.EditItemButton.Enabled = _contextManager.CurrentContext.IsPivotTableActive && cubeCacheViewModel != null && cubeCacheViewModel.SelectedItem != null;
 
          // With no cube cache the restore, named-set, calculated-measure and display-folder
-         // buttons are left in their previous state, because the checks below dereference the
+         // buttons are turned off, because the checks below dereference the
          // cache.
          if (cubeCacheViewModel == null)
          {
+            this.RestoreItemButton.Enabled = false;
+            this.AddNamedSetButton.Enabled = false;
+            this.AddCalculatedMeasureButton.Enabled = false;
+            this.AddDisplayFolderButton.Enabled = false;
             return;
          }
 
@@ -597,8 +608,9 @@ namespace Ixvatro.Vivid
       private void browseMine_ItemsLoading(object sender, RibbonControlEventArgs e)
       {
          // The user's own reports are looked up by the ConnectedAs key before any connection
-         // check, so this lookup needs a non-null ServiceConnector.
-         var reports = _contextManager.CurrentContext.ServiceConnector.Reports[_contextManager.CurrentContext.ServiceConnector.ConnectedAs];
+         // check; with no ServiceConnector the list is null and GetErrorButton shows reconnect.
+         var connector = _contextManager.CurrentContext.ServiceConnector;
+         var reports = connector == null ? null : connector.Reports[connector.ConnectedAs];
          // The menu is emptied on every open, so its contents always reflect the connector's
          // current lists and never pile up.
          this.BrowseMine.Items.Clear();
@@ -618,7 +630,8 @@ namespace Ixvatro.Vivid
       private void browseOrganization_ItemsLoading(object sender, RibbonControlEventArgs e)
       {
          this.BrowseOrganization.Items.Clear();
-         RibbonButton error = this.GetErrorButton(_contextManager.CurrentContext.ServiceConnector.Reports.OrganizationsWithReports, "organizations");
+         var connector = _contextManager.CurrentContext.ServiceConnector;
+         RibbonButton error = this.GetErrorButton(connector == null ? null : connector.Reports.OrganizationsWithReports, "organizations");
 
          if (error != null)
          {
@@ -636,7 +649,8 @@ namespace Ixvatro.Vivid
       private void browseRole_ItemsLoading(object sender, RibbonControlEventArgs e)
       {
          this.BrowseRole.Items.Clear();
-         RibbonButton error = this.GetErrorButton(_contextManager.CurrentContext.ServiceConnector.Reports.RolesWithReports, "roles");
+         var connector = _contextManager.CurrentContext.ServiceConnector;
+         RibbonButton error = this.GetErrorButton(connector == null ? null : connector.Reports.RolesWithReports, "roles");
 
          if (error != null)
          {
@@ -651,7 +665,8 @@ namespace Ixvatro.Vivid
       private void browseTags_ItemsLoading(object sender, RibbonControlEventArgs e)
       {
          this.BrowseTags.Items.Clear();
-         RibbonButton error = this.GetErrorButton(_contextManager.CurrentContext.ServiceConnector.Reports.TagsWithReports, "tags");
+         var connector = _contextManager.CurrentContext.ServiceConnector;
+         RibbonButton error = this.GetErrorButton(connector == null ? null : connector.Reports.TagsWithReports, "tags");
 
          if (error != null)
          {
@@ -736,8 +751,8 @@ namespace Ixvatro.Vivid
 
       /// <summary>
       /// Rebuilds the text from space-separated words, adding each word only if the current length
-      /// plus that word fits within length. Each added word after index zero is preceded by a
-      /// space, so the result can reach length plus one. Example with "alpha beta gamma" and length
+      /// plus that word fits within length. Each added word after the first added one is preceded
+      /// by a space, so the result can reach length plus one. Example with "alpha beta gamma" and length
       /// 10: alpha gives 5 characters, then " beta" gives 10, the loop stops, and because 2 of 3
       /// words were used the result is "alpha beta...".
       /// </summary>
@@ -754,7 +769,7 @@ namespace Ixvatro.Vivid
          {
             if (sb.Length + descArray[i].Length <= length)
             {
-               if (i != 0)
+               if (sb.Length != 0)
                {
                   sb.Append(" ");
                }
