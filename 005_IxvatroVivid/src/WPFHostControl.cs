@@ -165,15 +165,21 @@ namespace Ixvatro.Vivid
         }
 
         /// <summary>
-        /// The starting size comes from the child's Width and Height truncated to whole pixels, and
-        /// a height below 1 becomes 450. For example, a child 300 wide and 0.5 tall starts at 300
-        /// by 450.
+        /// The starting size comes from the child's Width (its measured desired width when unset)
+        /// and Height truncated to whole pixels, and a height below 1 becomes 450. For example, a
+        /// child 300 wide and 0.5 tall starts at 300 by 450.
         /// </summary>
         private void InitializeComponent()
         {
             ElementHost = new ElementHost();
             SuspendLayout();
-            System.Drawing.Size size = new System.Drawing.Size((int)WpfChild.Width, (int)WpfChild.Height);
+            double childWidth = WpfChild.Width;
+            if (double.IsNaN(childWidth))
+            {
+                WpfChild.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+                childWidth = WpfChild.DesiredSize.Width;
+            }
+            System.Drawing.Size size = new System.Drawing.Size((int)childWidth, (int)WpfChild.Height);
             if (size.Height < 1)
             {
                 size.Height = 450;
