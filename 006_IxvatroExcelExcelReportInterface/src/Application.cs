@@ -113,6 +113,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             get
             {
                 if (_application == null) { return null; }
+                if (_application.ActiveWindow == null) { return null; }
                 return new ExcelReportInterface.Range(_application.ActiveWindow.RangeSelection);
             }
         }
