@@ -304,15 +304,19 @@ namespace Ixvatro.Excel.ExcelReportInterface
         }
 
         /// <summary>
-        /// Equality is decided by hash codes, so two wrappers over the same interop worksheet
-        /// object compare equal. The method returns false whenever this wrapper holds no worksheet.
+        /// Two wrappers over the same interop worksheet object compare equal. A wrapper that holds
+        /// no worksheet is equal only to itself.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (_worksheet == null || obj == null)
+            if (ReferenceEquals(this, obj))
+                return true;
+
+            Worksheet other = obj as Worksheet;
+            if (_worksheet == null || other == null)
                 return false;
 
-            return GetHashCode() == obj.GetHashCode();
+            return ReferenceEquals(_worksheet, other._worksheet);
         }
 
         /// <summary>
@@ -355,14 +359,13 @@ namespace Ixvatro.Excel.ExcelReportInterface
         }
 
         /// <summary>
-        /// With nothing wrapped, this yields one null element rather than an empty sequence, so a
-        /// foreach sees a single null item. Otherwise each interop item is wrapped afresh.
+        /// With nothing wrapped, this yields an empty sequence. Otherwise each interop item is
+        /// wrapped afresh.
         /// </summary>
         public override System.Collections.IEnumerator GetEnumerator()
         {
             if (_slicerItems == null)
             {
-                yield return null;
                 yield break;
             }
 
