@@ -85,7 +85,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             {
                 if (_oleDBConnection != null)
                 {
-                    _oleDBConnection.Connection = value;
+                    _oleDBConnection.CommandType = EnumMapper.CmdTypeToXlCmdType(value);
                 }
             }
         }

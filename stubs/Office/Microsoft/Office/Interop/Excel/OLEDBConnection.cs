@@ -10,7 +10,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface OLEDBConnection
     {
         object CommandText { get; set; }
-        XlCmdType CommandType { get; }
+        XlCmdType CommandType { get; set; }
         bool RetrieveInOfficeUILang { get; set; }
         object Connection { get; set; }
     }
