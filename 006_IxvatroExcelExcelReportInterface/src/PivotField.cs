@@ -3,7 +3,7 @@
  * are mapped through EnumMapper, and cube fields, items and ranges are wrapped in adapter classes.
  * Most members tolerate a missing field by returning null, false, -1 or xlHidden and by ignoring
  * writes. Calculation and the BaseItem and BaseField setters throw ExcelReportInterfaceException
- * instead. Equality is based on the wrapped object's hash code.
+ * instead. Equality is based on the wrapped object.
  */
 using Ixvatro.ReportInterface;
 
@@ -296,11 +296,12 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         public override bool Equals(object obj)
         {
-            if (_pivotField == null || obj == null) return false;
-            // Two wrappers count as equal when their hash codes match, and the same test applies
-            // to any object passed in. A wrapper with no field is never equal to anything, itself
-            // included.
-            return GetHashCode() == obj.GetHashCode();
+            if (ReferenceEquals(this, obj)) return true;
+            var other = obj as PivotField;
+            if (_pivotField == null || other == null) return false;
+            // Two wrappers count as equal when they wrap the same field. A wrapper with no field
+            // is equal only to itself.
+            return _pivotField.Equals(other._pivotField);
         }
 
         public override int GetHashCode()
