@@ -122,15 +122,20 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public override bool Equals(object obj)
         {
-            // Equality is reduced to comparing hash codes, so any object whose GetHashCode matches
-            // the wrapped table's counts as equal. A wrapper holding no table never equals
-            // anything, not even itself.
-            if (_pivotTable == null || obj == null)
+            // Two wrappers are equal when they hold the same interop object. A wrapper holding no
+            // table equals only itself.
+            if (object.ReferenceEquals(this, obj))
+            {
+                return true;
+            }
+
+            PivotTable other = obj as PivotTable;
+            if (_pivotTable == null || other == null)
             {
                 return false;
             }
 
-            return GetHashCode() == obj.GetHashCode();
+            return object.ReferenceEquals(_pivotTable, other._pivotTable);
         }
 
         /// <summary>
@@ -163,7 +168,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
                 return null;
             }
-            set { _pivotTable.Tag = value; }
+            set { if (_pivotTable != null) { _pivotTable.Tag = value; } }
         }
 
         /// <summary>
