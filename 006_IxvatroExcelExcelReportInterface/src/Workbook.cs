@@ -140,6 +140,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             get
             {
+                if (_workbook == null) { return null; }
                 return new SlicerCaches(_workbook.SlicerCaches);
             }
         }
@@ -282,11 +283,13 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         public override bool Equals(object obj)
         {
+            if (ReferenceEquals(this, obj)) { return true; }
             if (_workbook == null || obj == null) { return false; }
-            // Two adapters are equal when their hash codes match, and for loaded adapters those
-            // codes come from the wrapped host workbook. An unloaded adapter is never equal to
-            // anything, not even itself.
-            return GetHashCode() == obj.GetHashCode();
+            // Two adapters are equal when they wrap the same host workbook. An unloaded adapter
+            // is equal only to itself.
+            Workbook other = obj as Workbook;
+            if (other == null) { return false; }
+            return _workbook.Equals(other._workbook);
         }
 
         public override int GetHashCode()
