@@ -14,6 +14,7 @@ namespace Ixvatro.Vivid.DataContracts
     {
         private string _name;
 
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         [DataMember]
