@@ -19,6 +19,7 @@ namespace Ixvatro.Vivid.DataContracts
         private int _organizationID;
         private string _description;
         private byte[] _buttonImage;
+        private static readonly Random _idRandom = new Random();
 
         [DataMember]
         public int OrganizationID
@@ -83,7 +84,12 @@ namespace Ixvatro.Vivid.DataContracts
         /// </summary>
         public Organization()
         {
-            OrganizationID = new Random().Next();
+            int id;
+            lock (_idRandom)
+            {
+                id = _idRandom.Next();
+            }
+            OrganizationID = id;
             Children = new List<Organization>();
         }
 
