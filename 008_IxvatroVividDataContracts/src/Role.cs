@@ -17,6 +17,7 @@ namespace Ixvatro.Vivid.DataContracts
         private int _roleID;
         private string _description;
         private byte[] _buttonImage;
+        private static readonly Random _idGenerator = new Random();
 
         [DataMember]
         public int RoleID
@@ -80,7 +81,10 @@ namespace Ixvatro.Vivid.DataContracts
         /// </summary>
         public Role()
         {
-            RoleID = new Random().Next();
+            int id;
+            lock (_idGenerator)
+                id = _idGenerator.Next();
+            RoleID = id;
             Children = new List<Role>();
         }
 
