@@ -15,6 +15,7 @@ namespace Ixvatro.Vivid.DataContracts
         private int _tagID;
         private string _description;
         private byte[] _buttonImage;
+        private static readonly Random _tagIdRandom = new Random();
 
         [DataMember]
         public int TagID
@@ -70,7 +71,12 @@ namespace Ixvatro.Vivid.DataContracts
         {
             // Random.Next returns an int from 0 to 2147483646, so a new tag gets a drawn ID
             // instead of keeping the default 0.
-            TagID = new Random().Next();
+            int id;
+            lock (_tagIdRandom)
+            {
+                id = _tagIdRandom.Next();
+            }
+            TagID = id;
         }
 
         public override bool Equals(object obj)
