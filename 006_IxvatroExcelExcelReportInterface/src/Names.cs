@@ -26,9 +26,6 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             if(_names == null)
             {
-                // When no collection is wrapped, enumeration yields exactly one null item and then
-                // ends, so loops over it must skip null.
-                yield return null;
                 yield break;
             }
 

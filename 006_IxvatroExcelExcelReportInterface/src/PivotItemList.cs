@@ -23,7 +23,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             get
             {
                 // Count and the indexer throw ArgumentException when no list is wrapped, whereas
-                // enumeration yields one null element instead.
+                // enumeration yields nothing.
                 if (_pivotItemList == null) throw new ArgumentException("PivotItemList");
                 return _pivotItemList.Count;
             }
@@ -44,8 +44,6 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             if(_pivotItemList == null)
             {
-                // Callers that loop over an empty wrapper must skip this null placeholder.
-                yield return null;
                 yield break;
             }
 

@@ -43,9 +43,6 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             if(_pivotLineCells == null)
             {
-                // Enumerating a missing collection yields a single null element rather than
-                // nothing, so callers must skip it.
-                yield return null;
                 yield break;
             }
 

@@ -38,14 +38,12 @@ namespace Ixvatro.Excel.ExcelReportInterface
         }
 
         /// <summary>
-        /// With nothing wrapped, this yields one null element rather than an empty sequence, the
-        /// same as SlicerItems.
+        /// With nothing wrapped, this yields an empty sequence, the same as SlicerItems.
         /// </summary>
         public override System.Collections.IEnumerator GetEnumerator()
         {
             if (_worksheets == null)
             {
-                yield return null;
                 yield break;
             }
 
