@@ -1043,8 +1043,8 @@ namespace Ixvatro.Vivid.PresentationEngine
           visibleItems[index++] = item;
         }
 
-        // An attribute field is read through its first pivot field, at index 0.
-        var pivotField = cubeField.PivotFields[0];
+        // An attribute field is read through its first pivot field, at index 1.
+        var pivotField = cubeField.PivotFields[1];
         var fieldVisibleItemsList = pivotField.VisibleItemsList as System.Array;
 
         // Compute equality BOTH ways - since we don't know which may have more elements
