@@ -1,6 +1,7 @@
 /*
  * DelegateCommand: its predicate decides CanExecute, Execute runs the action, and CanExecuteChanged
- * handlers are called on RaiseCanExecuteChanged until they are removed.
+ * handlers are called on RaiseCanExecuteChanged until they are removed. A typed command bound with
+ * no parameter is asked with null rather than refused.
  */
 using System;
 using System.Windows.Input;
@@ -34,6 +35,13 @@ namespace IxvatroTests.WindowsControls
             command.CanExecuteChanged -= handler;
             command.RaiseCanExecuteChanged();
             Assert.Equal(1, raised);
+        }
+
+        [Fact]
+        public void TypedCommandWithoutParameterAsksItsPredicate()
+        {
+            Assert.True(((ICommand)new DelegateCommand<string>(s => { })).CanExecute(null));
+            Assert.True(((ICommand)new DelegateCommand<string>(s => { }, s => s == null)).CanExecute(null));
         }
     }
 }
