@@ -1,8 +1,9 @@
 /*
  * Tests OLAP pivot tables through the report interface over Excel (part 006) on the in-memory
  * Excel, the way the add-in builds and changes them: a cache over the workbook's cube connection,
- * cube fields moved between areas and positions through EnumMapper, and calculated members and
- * sets with their types, the host's alerts restored after a failed add.
+ * whose command type changes without touching its connection string, cube fields moved between
+ * areas and positions through EnumMapper, and calculated members and sets with their types, the
+ * host's alerts restored after a failed add.
  */
 using System;
 using System.Linq;
@@ -34,6 +35,19 @@ namespace IxvatroTests.Excel
             cubeFields.Add("[Product].[Category]", XlCubeFieldType.xlHierarchy).AddPivotField("[Product].[Category].[Category]").AddItem("[Product].[Category].&[1]", "Bikes");
             cubeFields.Add("[Measures].[Sales Amount]", XlCubeFieldType.xlMeasure);
             return table;
+        }
+
+        [Fact]
+        public void TheConnectionsCommandTypeChangesAndItsConnectionStringStays()
+        {
+            var excel = new InMemoryExcel();
+            CreateTable(excel, excel.Application.ActiveSheet);
+            var connection = excel.Application.ActiveWorkbook.Connections.Cast<R.WorkbookConnection>().Single().OleDBConnection;
+
+            connection.CommandType = R.CmdType.CmdSql;
+
+            Assert.Equal(R.CmdType.CmdSql, connection.CommandType);
+            Assert.Equal("OLEDB;Provider=MSOLAP;Data Source=sales.xml", connection.Connection);
         }
 
         [Fact]
