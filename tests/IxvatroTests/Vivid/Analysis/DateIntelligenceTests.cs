@@ -7,6 +7,7 @@
  * neither, so the test starts at the hierarchy.
  */
 using System;
+using System.Globalization;
 using System.Linq;
 using Ixvatro.Vivid.Model;
 using Ixvatro.Vivid.Utility;
@@ -38,6 +39,15 @@ namespace IxvatroTests.Vivid.Analysis
             Assert.Equal("ParallelPeriod([Date].[Calendar].[Year], -1, " + yesterday + ")", formulas["Next Year"]);
             // A period whose level the dialog left unassigned gives no set.
             Assert.Null(formulas["Last Quarter"]);
+        }
+
+        [Fact]
+        public void ACompositeDayKeyGivesItsDayPartWithTheMonthAbbreviation()
+        {
+            var day = DateParsing.ParsePeriod("[Date].[Day].&[2012]&[3]&[2012Mar15]", DateType.Day);
+            string month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(3).Substring(0, 3);
+
+            Assert.Equal(".&[2012" + month + "15]", DateParsing.GenerateMemberStringFromDate(new DateTime(2012, 3, 15), day.Item2));
         }
     }
 }

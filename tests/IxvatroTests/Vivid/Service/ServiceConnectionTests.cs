@@ -53,6 +53,8 @@ namespace IxvatroTests.Vivid.Service
         {
             _service.Store.Deny(_service.Me.UserName, new CapabilitiesAsset { CommandName = "AddComment", ReportId = 7, SheetName = "Sales", Description = "Sales is read-only" });
             _service.Store.Deny(_service.Me.UserName, new CapabilitiesAsset { CommandName = "Publish", GlobalDeny = true, Description = "Publishing is off" });
+            // Cells of a pivot table in another report deny nothing here.
+            _service.Store.Deny(_service.Me.UserName, new CapabilitiesAsset { CommandName = "AddComment", ReportId = 8, SheetName = "Costs", PivotTableName = "Margins", CellRange = "$B$2:$C$9" });
             var onSales = new CapabilitiesAsset { ReportId = 7, SheetName = "Sales" };
             CapabilitiesManager.CapabilitiesMatrix = null;
             Assert.Equal(PermissionStatus.Indeterminate, CapabilitiesManager.RequestForPermission("AddComment", onSales).PermissionStatus);
