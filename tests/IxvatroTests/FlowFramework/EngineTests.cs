@@ -230,5 +230,21 @@ namespace IxvatroTests.FlowFramework
             Assert.Same(step, vector.SourcePhase);
             Assert.Same(step, root.SymbolTable[typeof(Phase), "Deploy.Step"]);
         }
+
+        [Fact]
+        public void MergedNodeOfAnotherTypeKeepsTheIncomingReferences()
+        {
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source, FlowTestData.PathOf("Model.biml"));
+            var root = (PhaseWorkflowConfiguration)AstParser.Parse(bimlFile, bimlFile.Text, FlowTestData.Namespace, typeof(PhaseWorkflowConfiguration), new UnboundReferences(), true, null, null);
+            var source = new PhaseWorkflowConfiguration(null) { BimlFile = bimlFile };
+            source.PhaseWorkflows.Add(new SpecialWorkflow(source) { Name = "Build" });
+            source.PhaseWorkflows.Add(new PhaseWorkflow(source) { Name = "Deploy" });
+            source.DefaultPhaseWorkflow = root.PhaseWorkflows[0];
+
+            root.MergeFrom(source, new UnboundReferences(), false);
+
+            Assert.IsType<SpecialWorkflow>(root.PhaseWorkflows[0]);
+            Assert.Same(root.PhaseWorkflows[0], root.DefaultPhaseWorkflow);
+        }
     }
 }

@@ -182,5 +182,30 @@ namespace IxvatroTests.FlowFramework
             Assert.Equal(new IDataflowItem[] { reading, defining }, slice.Nodes.Select(node => node.Item));
             Assert.Same(slice.FindNode(defining), slice.FindNode(reading).ImmediatelyDominatedBy);
         }
+
+        [Fact]
+        public void SliceKeepsATupleWhileOneOfItsTwoTargetedDefinitionsRemains()
+        {
+            var defining = new ItemGraph();
+            var reading = new ItemGraph();
+            var model = new ItemGraph();
+            model.AddEdge(defining, reading);
+            var define = new Tuple(Opcode.AssignNew, defining);
+            define.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var read = new Tuple(Opcode.AssignNew, reading);
+            read.RightHandSide.Add(new Use(new Identifier("x")));
+            read.LeftHandSide.Add(new Definition(new Identifier("y")) { IsExternal = true });
+            read.LeftHandSide.Add(new Definition(new Identifier("z")) { IsExternal = true });
+
+            var blocks = new TupleDataflowGraph(new FlattenedDataflowGraph(model));
+            blocks.AddEdge(new BasicBlock<TupleSequence> { new TupleSequence { define } }, new BasicBlock<TupleSequence> { new TupleSequence { read } });
+            var slice = new DataflowSlice(blocks);
+            slice.TargetIdentifierNames.Add("y");
+            slice.TargetIdentifierNames.Add("z");
+            slice.TargetIdentifierNames.Remove("z");
+
+            Assert.Equal(new IDataflowItem[] { reading, defining }, slice.Nodes.Select(node => node.Item));
+            Assert.Single(slice.Edges);
+        }
     }
 }
