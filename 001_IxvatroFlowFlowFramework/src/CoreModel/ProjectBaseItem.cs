@@ -195,10 +195,8 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
         }
 
         /// <summary>
-        /// Lifts the deeper item until both sit at the same depth, then steps both up together
-        /// until they meet, counting only the joint steps. Example: this at depth 5, relative at
-        /// depth 3, common ancestor at depth 2: this climbs to depth 3 uncounted, then one joint
-        /// step reaches the ancestor, giving 1. A direct parent gives 0.
+        /// Gives the number of steps from this item up to relative when relative is this item or
+        /// one of its ancestors: a direct parent gives 1. Gives -1 when relative is not an ancestor.
         /// </summary>
         public int AncestorDistance(IFrameworkItem relative)
         {
@@ -210,6 +208,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
             while (thisDepth > relativeDepth)
             {
                 thisDepth--;
+                distance++;
                 thisItem = thisItem.ParentItem;
             }
             while (relativeDepth > thisDepth)
@@ -218,12 +217,12 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
                 relativeItem = relativeItem.ParentItem;
             }
             // If the two items are in separate trees, both walks reach null on the same step and
-            // the loop stops there, so the result is the depth both items were levelled to.
+            // the loop stops there; relative is then not reached, so the result is -1.
             for (; thisItem != relativeItem; thisItem = thisItem.ParentItem, relativeItem = relativeItem.ParentItem)
             {
                 distance++;
             }
-            return distance;
+            return thisItem == relative ? distance : -1;
         }
 
         /// <summary>
