@@ -262,10 +262,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Framework
                 XElement collectionXml = (XElement)TransformerBimlScripts.BoundXObject.XObject;
                 bool useTabSpacing = XmlEmitter.UsesTabSpacing(collectionXml);
 
-                // If the wrapper already has nodes, a single tab goes before the new element;
-                // otherwise it gets indentation one level deeper than the wrapper. The trailing
-                // padding copies the wrapper's own indent, so its end tag stays aligned.
-                XText firstPadding = (collectionXml.Nodes().Count() > 0) ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionXml, 1, true, useTabSpacing);
+                // If the wrapper already has nodes, a single tab or four spaces go before the new
+                // element; otherwise it gets indentation one level deeper than the wrapper. The
+                // trailing padding copies the wrapper's own indent, so its end tag stays aligned.
+                XText firstPadding = (collectionXml.Nodes().Count() > 0) ? (useTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionXml, 1, true, useTabSpacing);
                 XText lastPadding = XmlEmitter.GetLeftPadding(collectionXml, 0, true, useTabSpacing);
 
                 // If either padding cannot be computed, the element is appended with no

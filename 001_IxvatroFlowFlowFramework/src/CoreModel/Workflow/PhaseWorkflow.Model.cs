@@ -519,9 +519,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         var usesTabs = XmlEmitter.UsesTabSpacing(collectionXElementParent);
         
         // An earlier add here ends the wrapper with the outer padding text, so a single extra tab
-        // becomes the inner indent; an empty wrapper gets both paddings computed from its depth
-        // and tab style.
-        XText leftInnerPadding = collectionXElementParent.Nodes().Count() > 0 ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionXElementParent, 1, true, usesTabs);
+        // or four spaces become the inner indent; an empty wrapper gets both paddings computed
+        // from its depth and tab style.
+        XText leftInnerPadding = collectionXElementParent.Nodes().Count() > 0 ? (usesTabs ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionXElementParent, 1, true, usesTabs);
         XText leftOuterPadding = XmlEmitter.GetLeftPadding(collectionXElementParent, 0, true, usesTabs);
         
         // If either padding cannot be worked out, the element is added with no surrounding
@@ -767,7 +767,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         XElement collectionXElementParent = (XElement)IRFlowVectors.BoundXObject.XObject;
         var usesTabs = XmlEmitter.UsesTabSpacing(collectionXElementParent);
         
-        XText leftInnerPadding = collectionXElementParent.Nodes().Count() > 0 ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionXElementParent, 1, true, usesTabs);
+        XText leftInnerPadding = collectionXElementParent.Nodes().Count() > 0 ? (usesTabs ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionXElementParent, 1, true, usesTabs);
         XText leftOuterPadding = XmlEmitter.GetLeftPadding(collectionXElementParent, 0, true, usesTabs);
         
         if (leftInnerPadding != null && leftOuterPadding != null)

@@ -514,9 +514,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
             {
                 var collectionElement = (XElement)(PhaseWorkflows.BoundXObject.XObject);
                 var useTabSpacing = XmlEmitter.UsesTabSpacing(collectionElement);
-                // A wrapper that already has child nodes gets a single tab before the new element;
-                // an empty one gets padding computed one level deeper than the wrapper.
-                var leftPadding = (collectionElement.Nodes().Count() > 0 ? new XText("\t") : XmlEmitter.GetLeftPadding(collectionElement, 1, true, useTabSpacing));
+                // A wrapper that already has child nodes gets a single tab or four spaces before the
+                // new element; an empty one gets padding computed one level deeper than the wrapper.
+                var leftPadding = (collectionElement.Nodes().Count() > 0 ? (useTabSpacing ? new XText("\t") : new XText("    ")) : XmlEmitter.GetLeftPadding(collectionElement, 1, true, useTabSpacing));
                 var rightPadding = XmlEmitter.GetLeftPadding(collectionElement, 0, true, useTabSpacing);
         
                 // Padding is added only when both sides were computed; otherwise the element is
