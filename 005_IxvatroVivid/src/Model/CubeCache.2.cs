@@ -954,16 +954,18 @@ namespace Ixvatro.Vivid.Model
             else
             {
                // A type change replaces the object at that position with a new instance of the
-               // source type, then merges into it.
+               // source type, then merges into it. When the name is unchanged, what referred to
+               // the old item is pointed at the new one; its references are taken before removal.
+               MeasureCache oldItem = this.Measures[index];
+               var references = new List<FrameworkItemReference>(oldItem.References);
                this.Measures.RemoveAt(index);
                this.Measures.Insert(index, (MeasureCache)EngineUtility.CreateFrameworkItemInstance(this, bimlFile, sourceItem.GetType(), this.ForceDisableIncrementalChangeTracking));
                this.Measures[index].MergeFrom(sourceItem, unboundReferences, mergeBoundXObjects);
-               if (this.Measures[index].Name == sourceItem.Name)
+               if (oldItem.Name == sourceItem.Name)
                {
-                  var references = new List<FrameworkItemReference>(this.Measures[index].References);
                   foreach (FrameworkItemReference reference in references)
                   {
-                     reference.RedirectReference(sourceItem);
+                     reference.RedirectReference(this.Measures[index]);
                   }
                }
             }
@@ -1031,15 +1033,17 @@ namespace Ixvatro.Vivid.Model
             }
             else
             {
+               // The old item's references are taken before it is removed.
+               DimensionCache oldItem = this.Dimensions[index];
+               var references = new List<FrameworkItemReference>(oldItem.References);
                this.Dimensions.RemoveAt(index);
                this.Dimensions.Insert(index, (DimensionCache)EngineUtility.CreateFrameworkItemInstance(this, bimlFile, sourceItem.GetType(), this.ForceDisableIncrementalChangeTracking));
                this.Dimensions[index].MergeFrom(sourceItem, unboundReferences, mergeBoundXObjects);
-               if (this.Dimensions[index].Name == sourceItem.Name)
+               if (oldItem.Name == sourceItem.Name)
                {
-                  var references = new List<FrameworkItemReference>(this.Dimensions[index].References);
                   foreach (FrameworkItemReference reference in references)
                   {
-                     reference.RedirectReference(sourceItem);
+                     reference.RedirectReference(this.Dimensions[index]);
                   }
                }
             }

@@ -1480,22 +1480,23 @@ namespace Ixvatro.Vivid.Model
                 }  
                 // A type change cannot be merged in place, so the old level is replaced by a fresh
                 // instance of the source's type and merged. When the names match, every reference
-                // in its References list is redirected to the source item.
+                // to the old level, taken before its removal, is redirected to the new level.
                 if ((this.Levels[collectionIndex].GetType() == commonItem.GetType()))
                 {
                     this.Levels[collectionIndex].MergeFrom(commonItem, unboundReferences, mergeBoundXObjects);
                 }
                 else
                 {
+                    LevelCache oldLevel = this.Levels[collectionIndex];
+                    List<FrameworkItemReference> localReferences = new List<FrameworkItemReference>(oldLevel.References);
                     this.Levels.RemoveAt(collectionIndex);
                     this.Levels.Insert(collectionIndex, ((LevelCache)(Utility.CreateFrameworkItemInstance(this, bimlFile, commonItem.GetType(), this.ForceDisableIncrementalChangeTracking))));
                     this.Levels[collectionIndex].MergeFrom(commonItem, unboundReferences, mergeBoundXObjects);
-                    if ((this.Levels[collectionIndex].Name == commonItem.Name))
+                    if ((oldLevel.Name == commonItem.Name))
                     {
-                        List<FrameworkItemReference> localReferences = new List<FrameworkItemReference>(this.Levels[collectionIndex].References);
                         foreach (FrameworkItemReference reference in localReferences)
                         {
-                            reference.RedirectReference(commonItem);
+                            reference.RedirectReference(this.Levels[collectionIndex]);
                         } 
                     } 
                 } 

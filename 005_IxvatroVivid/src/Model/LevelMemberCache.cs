@@ -946,17 +946,18 @@ namespace Ixvatro.Vivid.Model
                 else
                 {
                     // On a type mismatch the item is replaced by a fresh instance of the source's
-                    // type and then merged. When the names then match, every reference to the new
-                    // item is redirected to sourceMember.
+                    // type and then merged. When the old name matches, every reference to the old
+                    // item, taken before its removal, is redirected to the new item.
+                    var oldMember = Members[index];
+                    var references = new List<FrameworkItemReference>(oldMember.References);
                     Members.RemoveAt(index);
                     Members.Insert(index, (LevelMemberCache)EngineUtility.CreateFrameworkItemInstance(this, bimlFile, sourceMember.GetType(), ForceDisableIncrementalChangeTracking));
                     Members[index].MergeFrom(sourceMember, unboundReferences, mergeBoundXObjects);
-                    if (Members[index].Name == sourceMember.Name)
+                    if (oldMember.Name == sourceMember.Name)
                     {
-                        var references = new List<FrameworkItemReference>(Members[index].References);
                         foreach (var reference in references)
                         {
-                            reference.RedirectReference(sourceMember);
+                            reference.RedirectReference(Members[index]);
                         }
                     }
                 }

@@ -586,19 +586,19 @@ namespace Ixvatro.Vivid.Model
                 else
                 {
                     // When the types differ, the row is replaced at the same index by a new
-                    // instance of the source's type, which is then merged from the source.
+                    // instance of the source's type, which is then merged from the source. The old
+                    // row's references, taken before its removal, then point at the new row.
+                    var oldItem = RowLayout[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     RowLayout.RemoveAt(restorationIndex);
                     RowLayout.Insert(restorationIndex, (DimensionItemCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     RowLayout[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (RowLayout[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        // The references are copied to a list before redirecting, so the loop does
-                        // not enumerate a set that RedirectReference may change.
-                        var sourceReferences = new List<FrameworkItemReference>(RowLayout[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(RowLayout[restorationIndex]);
                         }
                     }
                 }
@@ -678,18 +678,17 @@ namespace Ixvatro.Vivid.Model
                 {
                     // Removing and then inserting at the same index keeps the column's position
                     // while changing its element type.
+                    var oldItem = ColumnLayout[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     ColumnLayout.RemoveAt(restorationIndex);
                     ColumnLayout.Insert(restorationIndex, (DimensionItemCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     ColumnLayout[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (ColumnLayout[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        // The redirect uses a snapshot of the new column's references, so
-                        // redirecting cannot disturb the enumeration.
-                        var sourceReferences = new List<FrameworkItemReference>(ColumnLayout[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(ColumnLayout[restorationIndex]);
                         }
                     }
                 }
@@ -763,16 +762,17 @@ namespace Ixvatro.Vivid.Model
                 {
                     // When the types differ, the filter is rebuilt as the source's type at the
                     // same index.
+                    var oldItem = FilterLayout[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     FilterLayout.RemoveAt(restorationIndex);
                     FilterLayout.Insert(restorationIndex, (DimensionItemCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     FilterLayout[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (FilterLayout[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        var sourceReferences = new List<FrameworkItemReference>(FilterLayout[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(FilterLayout[restorationIndex]);
                         }
                     }
                 }
@@ -846,16 +846,17 @@ namespace Ixvatro.Vivid.Model
                 {
                     // When the types differ, the slicer is replaced by an instance of the source's
                     // type before merging.
+                    var oldItem = SlicerLayout[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     SlicerLayout.RemoveAt(restorationIndex);
                     SlicerLayout.Insert(restorationIndex, (DimensionItemCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     SlicerLayout[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (SlicerLayout[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        var sourceReferences = new List<FrameworkItemReference>(SlicerLayout[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(SlicerLayout[restorationIndex]);
                         }
                     }
                 }
@@ -929,16 +930,17 @@ namespace Ixvatro.Vivid.Model
                 {
                     // When the types differ, the measure at this index is swapped for a fresh
                     // instance of the source's type.
+                    var oldItem = ValuesLayout[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     ValuesLayout.RemoveAt(restorationIndex);
                     ValuesLayout.Insert(restorationIndex, (MeasureCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     ValuesLayout[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (ValuesLayout[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        var sourceReferences = new List<FrameworkItemReference>(ValuesLayout[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(ValuesLayout[restorationIndex]);
                         }
                     }
                 }
@@ -1010,16 +1012,17 @@ namespace Ixvatro.Vivid.Model
                 {
                     // When the types differ, the field is replaced at the same index by an
                     // instance of the source's type.
+                    var oldItem = AllFields[restorationIndex];
+                    var oldReferences = new List<FrameworkItemReference>(oldItem.References);
                     AllFields.RemoveAt(restorationIndex);
                     AllFields.Insert(restorationIndex, (CubeItemCache)Utility.CreateFrameworkItemInstance(this, bimlFile, sourceList[i].GetType(), ForceDisableIncrementalChangeTracking));
                     AllFields[restorationIndex].MergeFrom(sourceList[i], unboundReferences, mergeBoundXObjects);
 
-                    if (AllFields[restorationIndex].Name == sourceList[i].Name)
+                    if (oldItem.Name == sourceList[i].Name)
                     {
-                        var sourceReferences = new List<FrameworkItemReference>(AllFields[restorationIndex].References);
-                        foreach (var reference in sourceReferences)
+                        foreach (var reference in oldReferences)
                         {
-                            reference.RedirectReference(sourceList[i]);
+                            reference.RedirectReference(AllFields[restorationIndex]);
                         }
                     }
                 }

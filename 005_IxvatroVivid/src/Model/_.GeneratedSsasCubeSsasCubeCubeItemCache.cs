@@ -1163,18 +1163,19 @@ namespace Ixvatro.Vivid.Model{
 				else
 				{
 					// A type change swaps in a fresh instance of the source's type, since merging
-					// cannot change an object's type.
+					// cannot change an object's type. The old child's references are taken first.
+					var oldChild = Children[i];
+					var refs = new System.Collections.Generic.List<FrameworkItemReference>(oldChild.References);
 					Children.RemoveAt(i);
 					Children.Insert(i, (CubeItemCache) Ixvatro.Flow.FlowFramework.Engine.Utility.CreateFrameworkItemInstance(this, bimlFile, item.GetType(), ForceDisableIncrementalChangeTracking));
 					Children[i].MergeFrom(item, unboundReferences, mergeBoundXObjects);
-					// When the name is unchanged after the swap, the references recorded on the
-					// new child are redirected to the source item.
-					if (Children[i].Name == item.Name)
+					// When the name is unchanged, the references of the old child are redirected
+					// to the new child.
+					if (oldChild.Name == item.Name)
 					{
-						var refs = new System.Collections.Generic.List<FrameworkItemReference>(Children[i].References);
 						foreach (FrameworkItemReference reference in refs)
 						{
-							reference.RedirectReference(item);
+							reference.RedirectReference(Children[i]);
 						}
 					}
 				}
