@@ -32,10 +32,10 @@ namespace Ixvatro.Vivid.Dialogs
     {
         private Microsoft.AnalysisServices.AdomdClient.AdomdConnection adomdConnection;
 
-        private string theCube;
+        private string cubeName;
         internal AdomdMdxAutoCompleteInfo(string cubename, Microsoft.AnalysisServices.AdomdClient.AdomdConnection cn)
         {
-            theCube = cubename;
+            cubeName = cubename;
             adomdConnection = cn;
         }
 
@@ -47,9 +47,9 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         public override MdxType GetTypeInfo(string id)
         {
-            if (adomdConnection != null && theCube != null)
+            if (adomdConnection != null && cubeName != null)
             {
-                foreach (Microsoft.AnalysisServices.AdomdClient.Dimension d in adomdConnection.Cubes[theCube].Dimensions)
+                foreach (Microsoft.AnalysisServices.AdomdClient.Dimension d in adomdConnection.Cubes[cubeName].Dimensions)
                 {
                     foreach (Microsoft.AnalysisServices.AdomdClient.Hierarchy h in d.Hierarchies)
                     {

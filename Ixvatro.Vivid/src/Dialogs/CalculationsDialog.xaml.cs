@@ -258,22 +258,22 @@ namespace Ixvatro.Vivid.Dialogs
                     return null;
 
                 istart = ipos;
-                bool oksofar_QuoteIdentifier = false;
+                bool insideBrackets = false;
                 
                 for (; istart >= 0; istart--)
                 {
                     char c = editor.Text[istart];
                     // Scanning backwards, ']' switches to bracket mode, where every character
                     // belongs to the word until the opening '[' is met.
-                    if (oksofar_QuoteIdentifier)
+                    if (insideBrackets)
                     {
                         if (c == '[')
-                            oksofar_QuoteIdentifier = false;
+                            insideBrackets = false;
                     }
                     else
                     {
                         if (c == ']')
-                            oksofar_QuoteIdentifier = true;
+                            insideBrackets = true;
                         else
                         {
                             if ((stopatdot) && (c == '.'))
@@ -342,7 +342,7 @@ namespace Ixvatro.Vivid.Dialogs
                     // context.
                     AdomdConnection cn = VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable.PivotTableAdomdConnection;
 
-                    string currentCubeDef = VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable.CubeDef.Name;
+                    string currentCubeName = VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable.CubeDef.Name;
 
                     var e = _depressedKey;
 
@@ -361,9 +361,9 @@ namespace Ixvatro.Vivid.Dialogs
                                 cn.Open();
                             }
 
-                            if (!String.IsNullOrEmpty(currentCubeDef))
+                            if (!String.IsNullOrEmpty(currentCubeName))
                             {
-                                CubeDef cube = cn.Cubes[currentCubeDef];
+                                CubeDef cube = cn.Cubes[currentCubeName];
 
                                 foreach (Dimension dim in cube.Dimensions)
                                 {
@@ -401,9 +401,9 @@ namespace Ixvatro.Vivid.Dialogs
                             
                             MdxAutoCompleteInfo ac = null;
                             
-                            if (cn != null && !String.IsNullOrEmpty(currentCubeDef))
+                            if (cn != null && !String.IsNullOrEmpty(currentCubeName))
                             {
-                                ac = new AdomdMdxAutoCompleteInfo(currentCubeDef, cn);
+                                ac = new AdomdMdxAutoCompleteInfo(currentCubeName, cn);
                             }
                             else
                             {
@@ -450,9 +450,9 @@ namespace Ixvatro.Vivid.Dialogs
                                 // becomes ".[Sales Amount]".
                                 if ((preceedingWord.Equals("Measures", StringComparison.OrdinalIgnoreCase) || preceedingWord.Equals("[Measures]", StringComparison.OrdinalIgnoreCase)))
                                 {
-                                    if (cn != null && !String.IsNullOrEmpty(currentCubeDef))
+                                    if (cn != null && !String.IsNullOrEmpty(currentCubeName))
                                     {
-                                        CubeDef cube = cn.Cubes[currentCubeDef];
+                                        CubeDef cube = cn.Cubes[currentCubeName];
 
                                         foreach (Measure obj in cube.Measures)
                                         {
@@ -465,15 +465,15 @@ namespace Ixvatro.Vivid.Dialogs
                                     // For a level, hierarchy or dimension, the matching helper
                                     // appends its members, levels or hierarchies to
                                     // _autoCompleteItems.
-                                    this.PreceedingTypeIsLevel(cn, currentCubeDef, preceedingWord);
+                                    this.PreceedingTypeIsLevel(cn, currentCubeName, preceedingWord);
                                 }
                                 else if (MdxType.Hierarchy == previousType)
                                 {
-                                    this.PreceedingTypeIsHierarchy(cn, currentCubeDef, preceedingWord);
+                                    this.PreceedingTypeIsHierarchy(cn, currentCubeName, preceedingWord);
                                 }
                                 else if (MdxType.Dimension == previousType)
                                 {
-                                    this.PreceedingTypeIsDimension(cn, currentCubeDef, preceedingWord);
+                                    this.PreceedingTypeIsDimension(cn, currentCubeName, preceedingWord);
                                 } 
                             }
                         }
@@ -569,9 +569,9 @@ namespace Ixvatro.Vivid.Dialogs
 
                                 // Autocomplete on dimension names.
 
-                                if (cn != null && !String.IsNullOrEmpty(currentCubeDef))
+                                if (cn != null && !String.IsNullOrEmpty(currentCubeName))
                                 {
-                                    CubeDef cube = cn.Cubes[currentCubeDef];
+                                    CubeDef cube = cn.Cubes[currentCubeName];
 
                                     foreach (Dimension dim in cube.Dimensions)
                                     {

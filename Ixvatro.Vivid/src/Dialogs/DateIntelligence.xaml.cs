@@ -86,10 +86,10 @@ namespace Ixvatro.Vivid.Dialogs
         {
             // Objects other than this control are ignored, so the property has no effect
             // elsewhere.
-            DateIntelligence sv = obj as DateIntelligence;
-            if (sv == null)
+            DateIntelligence window = obj as DateIntelligence;
+            if (window == null)
                 return;
-            sv.OnFinished();
+            window.OnFinished();
         }
 
         public event EventHandler Finished;

@@ -412,11 +412,11 @@ namespace Ixvatro.Vivid.Dialogs
         {
             if (e.PropertyName == "SelectedItem")
             {
-                var memberDayViewModel = sender as ViewMembersViewModel;
+                var viewMembersViewModel = sender as ViewMembersViewModel;
 
-                if (memberDayViewModel != null)
+                if (viewMembersViewModel != null)
                 {
-                    var memberCacheViewModel = memberDayViewModel.SelectedItem as LevelMemberCacheViewModel;
+                    var memberCacheViewModel = viewMembersViewModel.SelectedItem as LevelMemberCacheViewModel;
 
                     return memberCacheViewModel == null ? null : memberCacheViewModel.LevelMemberCache;
                 }

@@ -87,14 +87,14 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         private static void CloseWindowChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var ptb = obj as EditDimensionType;
+            var window = obj as EditDimensionType;
 
-            if (ptb == null)
+            if (window == null)
             {
                 return;
             }
 
-            ptb.OnFinished();
+            window.OnFinished();
         }
         #endregion
 

@@ -63,13 +63,13 @@ namespace Ixvatro.Vivid.Dialogs
         private static void CloseWindowChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             // Set on any other element, the property does nothing.
-            var peekWindow = obj as LastPeriods;
-            if (peekWindow == null)
+            var window = obj as LastPeriods;
+            if (window == null)
             {
                 return;
             }
 
-            peekWindow.OnFinished();
+            window.OnFinished();
         }
 
         public void OnFinished()

@@ -217,15 +217,15 @@ namespace Ixvatro.Vivid.Dialogs
                 this.ViewModel.SelectedItemsChanged();
             }
 
-            TreeView tmp = sender as TreeView;
+            TreeView treeView = sender as TreeView;
 
-            if (tmp == null)
+            if (treeView == null)
                 return;
             // The tree that raised the event decides whether the item is stored as the current
             // measure or dimension; Ctrl-selection can span both trees.
-            if (tmp.Name == "measureListView")
+            if (treeView.Name == "measureListView")
                 this.ViewModel.SelectedMeasureItem = this.ViewModel.SelectedItem;
-            if (tmp.Name == "dimensionListView")
+            if (treeView.Name == "dimensionListView")
                 this.ViewModel.SelectedDimensionItem = this.ViewModel.SelectedItem;
 
             // WPF raises Selected only when the selection changes, so clearing IsSelected lets a

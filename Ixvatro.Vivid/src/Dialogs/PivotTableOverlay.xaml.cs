@@ -71,10 +71,10 @@ namespace Ixvatro.Vivid.Dialogs
             // The device transform turns the WPF units of the drag into device pixels. For
             // example, at 144 DPI M11 is 1.5, so a width of 300 device pixels plus a change of 20
             // gives 300 + 20 × 1.5, which is 330.
-            Matrix worldTransform = PresentationSource.FromVisual(OwnerForm.HostUserControl.WpfChild).CompositionTarget.TransformToDevice;
+            Matrix deviceTransform = PresentationSource.FromVisual(OwnerForm.HostUserControl.WpfChild).CompositionTarget.TransformToDevice;
 
-            OwnerForm.HostUserControl.Width = (int)Math.Max(MinWidth * worldTransform.M11, OwnerForm.HostUserControl.Width + e.HorizontalChange * worldTransform.M11);
-            OwnerForm.HostUserControl.Height = (int)Math.Max(MinHeight * worldTransform.M22, OwnerForm.HostUserControl.Height + e.VerticalChange * worldTransform.M22);
+            OwnerForm.HostUserControl.Width = (int)Math.Max(MinWidth * deviceTransform.M11, OwnerForm.HostUserControl.Width + e.HorizontalChange * deviceTransform.M11);
+            OwnerForm.HostUserControl.Height = (int)Math.Max(MinHeight * deviceTransform.M22, OwnerForm.HostUserControl.Height + e.VerticalChange * deviceTransform.M22);
         }
 
         private void RepeatButton_PreviewDragOver(object sender, DragEventArgs e)

@@ -574,14 +574,14 @@ namespace Ixvatro.Vivid.Dialogs
         /// <summary>
         /// Method to add a time dimension item to the region of the drop zone it was picked from
         /// </summary>
-        /// <param name="showAs">menu item that was clicked</param>
-        public void AddTimeDimensionExecute(object showAs)
+        /// <param name="parameter">menu item that was clicked</param>
+        public void AddTimeDimensionExecute(object parameter)
         {
             try
             {
                 // The parameter must be a MenuItem whose Tag is the ListBox of the drop zone it
                 // came from; the ListBox name picks the target region.
-                var menuItem = showAs as MenuItem;
+                var menuItem = parameter as MenuItem;
                 var defaultRegionName = (menuItem.Tag as ListBox).Name;
 
                 // Pick a region based on the DataContext
@@ -677,7 +677,7 @@ namespace Ixvatro.Vivid.Dialogs
             // Figure out the item's dimension
             var itemName = Helper.GetLevelWithHierarchyName(listItem.Name);
 
-            string itemNameString;
+            string baseFieldName;
 
             // A null result from GetLevelWithHierarchyName sends the name down the attribute path:
             // the name is stripped, looked up in the cube's symbol table, and that item's pivot
@@ -700,7 +700,7 @@ namespace Ixvatro.Vivid.Dialogs
                 }
 
                 var pf = dimension.GetPivotField();
-                itemNameString = pf.Name;
+                baseFieldName = pf.Name;
             }
             else
             {
@@ -713,7 +713,7 @@ namespace Ixvatro.Vivid.Dialogs
                     return;
                 }
 
-                itemNameString = level.Name;
+                baseFieldName = level.Name;
             }
 
             selectedItem.CalculationShowAs = GetPivotFieldCalculation((string)item.Tag);
@@ -727,7 +727,7 @@ namespace Ixvatro.Vivid.Dialogs
                 // Calculation is written before BaseField and BaseItem, which are only meaningful for
                 // calculations that use a base.
                 pField.Calculation = selectedItem.CalculationShowAs;
-                pField.BaseField = itemNameString;
+                pField.BaseField = baseFieldName;
             
                 try
                 {

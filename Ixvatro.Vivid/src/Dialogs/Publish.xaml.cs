@@ -280,9 +280,9 @@ namespace Ixvatro.Vivid.Dialogs
             _contextManager.CurrentContext.ServiceConnector.Sync();
             ReloadCurrentReport();
 
-            var window2 = Helper.GetExcelWindow();
-            System.Windows.Forms.MessageBox.Show(window2, "Report has been published to server.");
-            window2.ReleaseHandle();
+            var excelWindow = Helper.GetExcelWindow();
+            System.Windows.Forms.MessageBox.Show(excelWindow, "Report has been published to server.");
+            excelWindow.ReleaseHandle();
         }
 
         private void Delete_Click(object sender, System.Windows.RoutedEventArgs e)

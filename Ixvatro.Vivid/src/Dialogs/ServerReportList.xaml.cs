@@ -162,8 +162,8 @@ using System.IO.Packaging;
 
             // Deletion uses a new ServiceConnector, while the refresh afterwards goes through the
             // current context's connector.
-            ServiceConnector ws = new ServiceConnector();
-            bool deleteResult = ws.DeleteReport(theReport);
+            ServiceConnector serviceConnector = new ServiceConnector();
+            bool deleteResult = serviceConnector.DeleteReport(theReport);
 
             if (deleteResult)
             {

@@ -637,11 +637,11 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         internal static void InvokePropertyChanged()
         {
-            var tmm = VividGlobals.VividAddIn.ContextManager.PivotTableManagers;
+            var pivotTableManagers = VividGlobals.VividAddIn.ContextManager.PivotTableManagers;
 
-            if (tmm == null) return;
+            if (pivotTableManagers == null) return;
 
-            foreach (PivotTableManager pivotTableManager in tmm.Values)
+            foreach (PivotTableManager pivotTableManager in pivotTableManagers.Values)
             {
                 // A change in this value alters the behavior of the CubeCache, so it requires a repopulate.
                 pivotTableManager.CubeCache.CubeCache.InvokePropertyChangedDimensions("IsLargeHierarchy");

@@ -173,15 +173,15 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
             }
 
-            HierarchyCacheViewModel parentIsHierarchy = ParentOfMembers as HierarchyCacheViewModel;
+            HierarchyCacheViewModel parentHierarchy = ParentOfMembers as HierarchyCacheViewModel;
 
-            if (parentIsHierarchy == null)
+            if (parentHierarchy == null)
             {
                 NotAllResultsShown = false;
                 return;
             }
 
-            if (parentIsHierarchy.HierarchyCache.AllMembersLoaded)
+            if (parentHierarchy.HierarchyCache.AllMembersLoaded)
             {
                 NotAllResultsShown = false;
                 return;
@@ -241,11 +241,11 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         public void LastPeriodsExecute(object currentPeriod)
         {
-            CubeItemCacheViewModel currentPeriodString = currentPeriod as CubeItemCacheViewModel;
+            CubeItemCacheViewModel selectedPeriod = currentPeriod as CubeItemCacheViewModel;
 
             WpfHost wpfHost = new WpfHost("LastPeriodsWindow",
                                           "Last N Periods",
-                                          new LastPeriods(new LastPeriodsViewModel(currentPeriodString)),
+                                          new LastPeriods(new LastPeriodsViewModel(selectedPeriod)),
                                           true,
                                           0.85,
                                           false,
@@ -445,9 +445,9 @@ namespace Ixvatro.Vivid.Dialogs
                 return;
             }
 
-            CubeItemCacheViewModel arguments = tuple.Item1;
+            CubeItemCacheViewModel selectedItem = tuple.Item1;
             PropertyChangedEventHandler onSelectedMemberDelegate = tuple.Item2;
-            ViewMembersButtons addSelectedItemToPivotTable = tuple.Item3;
+            ViewMembersButtons viewMembersButtons = tuple.Item3;
 
             ICollection<LevelMemberCache> members = null;
             string caption = string.Empty;
@@ -455,7 +455,7 @@ namespace Ixvatro.Vivid.Dialogs
             // Hierarchy is tested before attribute because a hierarchy cache is also an attribute
             // cache, as AttributeCacheViewModel.CreateViewModel shows, so otherwise the attribute
             // branch would take it.
-            HierarchyCacheViewModel hierarchyArg = arguments as HierarchyCacheViewModel;
+            HierarchyCacheViewModel hierarchyArg = selectedItem as HierarchyCacheViewModel;
 
             if (hierarchyArg != null)
             {
@@ -465,7 +465,7 @@ namespace Ixvatro.Vivid.Dialogs
             }
             else
             {
-                AttributeCacheViewModel attributeArg = arguments as AttributeCacheViewModel;
+                AttributeCacheViewModel attributeArg = selectedItem as AttributeCacheViewModel;
 
                 if (attributeArg != null)
                 {
@@ -477,7 +477,7 @@ namespace Ixvatro.Vivid.Dialogs
 
             // The level check runs independently of the branches above; if it matches, its members
             // and caption are the ones used.
-            LevelCacheViewModel levelArg = arguments as LevelCacheViewModel;
+            LevelCacheViewModel levelArg = selectedItem as LevelCacheViewModel;
 
             if (levelArg != null)
             {
@@ -508,7 +508,7 @@ namespace Ixvatro.Vivid.Dialogs
                 {
                     WpfHost wpfHost = new WpfHost("ViewMembers",
                                                   "Members of " + caption,
-                                                  new ViewMembers(new ViewMembersViewModel(membersViewModel, arguments, onSelectedMemberDelegate, addSelectedItemToPivotTable)),
+                                                  new ViewMembers(new ViewMembersViewModel(membersViewModel, selectedItem, onSelectedMemberDelegate, viewMembersButtons)),
                                                   true,
                                                   0.85, 
                                                   false,
