@@ -308,9 +308,7 @@ namespace Ixvatro.Vivid.Dialogs
 
             // Example: text "x [Date].[Year]" with the caret at the end and stopatdot false gives
             // istart 2 and ipos 14, so the result is "[Date].[Year]".
-            string strWord = editor.Text.Substring(istart, ipos - istart + 1);
-
-            return strWord;
+            return editor.Text.Substring(istart, ipos - istart + 1);
         } 
 
         /// <summary>

@@ -631,9 +631,7 @@ namespace Ixvatro.Vivid.Dialogs
                         numberFormat = numberFormat.Replace("DECIMALS", ".DECIMALS");
                     }
 
-                    string numberFormatName = numberFormat.Replace("DECIMALS", new string('0', decimalPlaces));
-
-                    return numberFormatName;
+                    return numberFormat.Replace("DECIMALS", new string('0', decimalPlaces));
                 }
             }
             else

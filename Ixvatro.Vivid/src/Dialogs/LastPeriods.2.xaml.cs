@@ -124,9 +124,7 @@ namespace Ixvatro.Vivid.Dialogs
         /// </summary>
         public void LastPeriodsExecute(object notUsed)
         {
-            CubeItemCacheViewModel cicvm = SelectedPeriod;
-
-            TimeFunctions.LastNPeriods(NumberOfPeriods, Name, cicvm.CubeItemCache);
+            TimeFunctions.LastNPeriods(NumberOfPeriods, Name, SelectedPeriod.CubeItemCache);
         }
         /// <summary>
         /// Static and always true, so it never blocks CommitExecute.

@@ -105,8 +105,7 @@ namespace Ixvatro.Vivid.Dialogs
             {
                 // Builds the cross-drill menu root with no target item and an empty name, and
                 // exposes only its children.
-                Ixvatro.Vivid.ContextMenuItem context = CrossDrill.CreateCrossDrillMenuItems(null, string.Empty);
-                return context.Children;
+                return CrossDrill.CreateCrossDrillMenuItems(null, string.Empty).Children;
             }
         }
 
@@ -699,8 +698,7 @@ namespace Ixvatro.Vivid.Dialogs
                     return;
                 }
 
-                var pf = dimension.GetPivotField();
-                baseFieldName = pf.Name;
+                baseFieldName = dimension.GetPivotField().Name;
             }
             else
             {
@@ -812,9 +810,7 @@ namespace Ixvatro.Vivid.Dialogs
         {
             // RollingResult works on the single SelectedItem; when it is not a measure, null is
             // passed on.
-            MeasureCacheViewModel item = SelectedItem as MeasureCacheViewModel;
-
-            PivotTableEditor.ViewModel.RollingResult(item);
+            PivotTableEditor.ViewModel.RollingResult(SelectedItem as MeasureCacheViewModel);
         }
 
         public bool RollingResultCanExecute(object currentPeriodString)
@@ -894,13 +890,10 @@ namespace Ixvatro.Vivid.Dialogs
 
             // Items are matched by Name against the rows, columns and filters regions only; items
             // placed in slicers or values are still returned as unused.
-            var finalItemList =
-                itemList.Where(item => !PivotTableLayout.RowsRegion.IsInRegion(item.Name))
+            return itemList.Where(item => !PivotTableLayout.RowsRegion.IsInRegion(item.Name))
                     .Where(item => !PivotTableLayout.ColumnsRegion.IsInRegion(item.Name))
                     .Where(item => !PivotTableLayout.FiltersRegion.IsInRegion(item.Name))
                     .ToList();
-
-            return finalItemList;
         }
 
         /// <summary>

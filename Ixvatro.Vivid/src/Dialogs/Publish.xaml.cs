@@ -181,8 +181,7 @@ namespace Ixvatro.Vivid.Dialogs
                 {
                     try
                     {
-                        DateTime publish = commentRoots.CurrentPublished;
-                        if (comment.CommentDateTime > publish)
+                        if (comment.CommentDateTime > commentRoots.CurrentPublished)
                         {
                             var cfs = new CommentForService()
                             {

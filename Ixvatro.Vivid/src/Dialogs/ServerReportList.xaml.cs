@@ -163,9 +163,7 @@ using System.IO.Packaging;
             // Deletion uses a new ServiceConnector, while the refresh afterwards goes through the
             // current context's connector.
             ServiceConnector serviceConnector = new ServiceConnector();
-            bool deleteResult = serviceConnector.DeleteReport(theReport);
-
-            if (deleteResult)
+            if (serviceConnector.DeleteReport(theReport))
             {
                 // Update the list of reports from the server
                 _contextManager.CurrentContext.ServiceConnector.Sync();

@@ -500,8 +500,7 @@ namespace Ixvatro.Vivid.Dialogs
 
             try
             {
-                bool commaLocation = (bool)converter.ConvertBack(MdxCommaLocation, typeof(bool), null, CultureInfo.InvariantCulture);
-                return commaLocation;
+                return (bool)converter.ConvertBack(MdxCommaLocation, typeof(bool), null, CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -520,8 +519,7 @@ namespace Ixvatro.Vivid.Dialogs
 
             try
             {
-                string commaLocation = (string)converter.Convert(Settings.Default.MdxQueryCommaBeforeNewLine, typeof(bool), null, CultureInfo.InvariantCulture);
-                return commaLocation;
+                return (string)converter.Convert(Settings.Default.MdxQueryCommaBeforeNewLine, typeof(bool), null, CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
