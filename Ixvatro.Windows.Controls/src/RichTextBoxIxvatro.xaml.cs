@@ -417,25 +417,25 @@ namespace Ixvatro.Windows.Controls
             RTB.Document = new FlowDocument();
         }
 
-        void SaveXamlPackage(string _fileName)
+        void SaveXamlPackage(string fileName)
 		{
 			TextRange range = new TextRange(RTB.Document.ContentStart, RTB.Document.ContentEnd);
 			// FileMode.Create overwrites any existing file at that path.
-			using (FileStream fStream = new FileStream(_fileName, FileMode.Create))
+			using (FileStream fStream = new FileStream(fileName, FileMode.Create))
 			{
 				range.Save(fStream, DataFormats.XamlPackage);
 				fStream.Close();
 			}
 		}
 
-		void LoadXamlPackage(string _fileName)
+		void LoadXamlPackage(string fileName)
 		{
 			// A missing file leaves the current document unchanged. Otherwise the loaded package
 			// replaces the whole document, because the range spans ContentStart to ContentEnd.
-			if (File.Exists(_fileName))
+			if (File.Exists(fileName))
 			{
 				TextRange range = new TextRange(RTB.Document.ContentStart, RTB.Document.ContentEnd);
-				using (FileStream fStream = new FileStream(_fileName, FileMode.OpenOrCreate))
+				using (FileStream fStream = new FileStream(fileName, FileMode.OpenOrCreate))
 				{
 					range.Load(fStream, DataFormats.XamlPackage);
 					fStream.Close();
@@ -515,10 +515,10 @@ namespace Ixvatro.Windows.Controls
 		{
 			// The sender is the element that owns the CommandBinding, that is, this control. The
 			// parameter is the CommandParameter string from the XAML.
-			RichTextBoxIxvatro this_ = sender as RichTextBoxIxvatro;
+			RichTextBoxIxvatro rtb = sender as RichTextBoxIxvatro;
 
-			if (this_ != null)
-				this_.InvokeColorPicker((string)e.Parameter);
+			if (rtb != null)
+				rtb.InvokeColorPicker((string)e.Parameter);
 		}
 
 		private Color InvokeColorPicker(string foreOrBack)

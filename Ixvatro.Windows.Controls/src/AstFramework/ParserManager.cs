@@ -95,12 +95,12 @@ namespace Ixvatro.Windows.Controls.AstFramework
         /// </summary>
         private static void OnInputTextChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            ParserManager editor = o as ParserManager;
-            if (editor != null)
+            ParserManager parserManager = o as ParserManager;
+            if (parserManager != null)
             {
-                lock (editor._inputChangeTrackerLock)
+                lock (parserManager._inputChangeTrackerLock)
                 {
-                    editor.HasPendingInputChanges = true;
+                    parserManager.HasPendingInputChanges = true;
                 }
             }
         }
