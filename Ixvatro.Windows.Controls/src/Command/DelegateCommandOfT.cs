@@ -58,9 +58,7 @@ namespace Ixvatro.Windows.Controls.Command
         /// <returns>Returns <c>true</c> if the command can execute, otherwise <c>false</c>.</returns>
         public bool CanExecute(T parameter)
         {
-            bool tempCanExecute = _canExecuteMethod == null || _canExecuteMethod(parameter);
-
-            return tempCanExecute;
+            return _canExecuteMethod == null || _canExecuteMethod(parameter);
         }
 
         /// <summary>

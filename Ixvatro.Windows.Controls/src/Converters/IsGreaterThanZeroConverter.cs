@@ -13,8 +13,7 @@ namespace Ixvatro.Windows.Controls.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The unboxing cast requires a boxed int.
-            int intValue = (int)value;
-            return intValue > 0;
+            return (int)value > 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

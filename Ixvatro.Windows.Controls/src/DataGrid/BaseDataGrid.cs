@@ -911,8 +911,7 @@ namespace Ixvatro.Windows.Controls.DataGrid
         {
             // Null for rows whose container is not currently generated, which under virtualization
             // means rows out of view.
-            DataGridRow row = (DataGridRow)ItemContainerGenerator.ContainerFromIndex(index);
-            return row;
+            return (DataGridRow)ItemContainerGenerator.ContainerFromIndex(index);
         }
 
         private DataGridRow GetRow(DataGridCellInfo cellInfo)

@@ -124,8 +124,7 @@ namespace Ixvatro.Windows.Controls.DragAndDrop
             // styles so mouse input passes through the window to whatever lies under it.
             _dragVisualWindow.SourceInitialized += (sender, args) =>
             {
-                PresentationSource presentationSource = PresentationSource.FromVisual(_dragVisualWindow);
-                var hwndSource = presentationSource as HwndSource;
+                var hwndSource = PresentationSource.FromVisual(_dragVisualWindow) as HwndSource;
                 if (hwndSource != null)
                 {
                     int extendedStyle = NativeMethods.GetWindowLongPtr(hwndSource.Handle, NativeMethods.GWL_EXSTYLE);
