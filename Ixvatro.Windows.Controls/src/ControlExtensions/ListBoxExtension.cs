@@ -303,7 +303,7 @@ namespace Ixvatro.Windows.Controls.ControlExtensions
             // The lookup uses each object's runtime type, so items of different types match when
             // they expose a property of that name with equal values.
             PropertyInfo prop = obj.GetType().GetProperty(propertyName);
-            if (prop != (PropertyInfo)null)
+            if (prop != null)
             {
                 return prop.GetValue(obj, null);
             }
