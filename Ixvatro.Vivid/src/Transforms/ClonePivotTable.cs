@@ -21,8 +21,8 @@ namespace Ixvatro.Vivid.Transforms
             Workbook workbook = VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook;
 
             PivotTableManager sourcePivotTable = VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable;
-            var temp = new DestinationPivotTable(workbook, null, null, null);
-            PivotTableManager destinationPivotTable = temp.CreatePivotTableAndManager(sourcePivotTable);
+            var destination = new DestinationPivotTable(workbook, null, null, null);
+            PivotTableManager destinationPivotTable = destination.CreatePivotTableAndManager(sourcePivotTable);
 
             DoClone(sourcePivotTable, destinationPivotTable, ctrl.Caption, ctrl.Tag);
         }

@@ -82,9 +82,9 @@ namespace Ixvatro.Vivid.Transforms
 
             // The glyph string is prefixed to the header text to form the second argument. The
             // children added next become the submenu entries.
-            ContextMenuItem screenTypeItem = new ContextMenuItem(headerText, glyph+headerText);
-            EnumerateLevelNamesForContextMenuItemList(cellName, clickedLevelName, screenTypeItem);
-            return screenTypeItem;
+            ContextMenuItem descendantsItem = new ContextMenuItem(headerText, glyph+headerText);
+            EnumerateLevelNamesForContextMenuItemList(cellName, clickedLevelName, descendantsItem);
+            return descendantsItem;
         }
 
         /// <summary>

@@ -31,9 +31,9 @@ namespace Ixvatro.Vivid.Transforms
 
             if (!TransformationsManager.DoInPlaceTransform())
             {
-                var resultValueArea = new DestinationPivotTable(workbook, null, null, null);
+                var destination = new DestinationPivotTable(workbook, null, null, null);
 
-                var destinationPivotTable = resultValueArea.CreatePivotTableAndManager(sourcePivotTable);
+                var destinationPivotTable = destination.CreatePivotTableAndManager(sourcePivotTable);
                 DoSwapDimensions(sourcePivotTable, destinationPivotTable, cmdTitle, cmdTag);
             }
             else

@@ -244,10 +244,10 @@ namespace Ixvatro.Vivid.Utility
 
             string pattern = dayPattern;
 
-            string dateTime = DateParsing.GeneratePartialMemberStringFromDate(date, pattern);
+            string memberKey = DateParsing.GeneratePartialMemberStringFromDate(date, pattern);
             // Wraps the generated text in the key form .&[...]; for 15 March 2012 with yyyymmdd
             // the result is .&[20120315].
-            sb.Append(String.Format(CultureInfo.InvariantCulture, ".&[{0}]", dateTime));
+            sb.Append(String.Format(CultureInfo.InvariantCulture, ".&[{0}]", memberKey));
 
             return sb.ToString();
         }

@@ -381,11 +381,11 @@ namespace Ixvatro.Vivid.Utility
                     // When the source is a ListBox whose DataContext is the overlay view model,
                     // the mouse hook receives that cube and the filter and slicer zones are made
                     // visible. PreviewDrop collapses them again in its finally block.
-                    var sqlText = sender as ListBox;
+                    var listBox = sender as ListBox;
 
-                    if (sqlText != null)
+                    if (listBox != null)
                     {
-                        var pivotTableOverlayViewModel = sqlText.DataContext as Ixvatro.Vivid.Dialogs.PivotTableOverlayViewModel;
+                        var pivotTableOverlayViewModel = listBox.DataContext as Ixvatro.Vivid.Dialogs.PivotTableOverlayViewModel;
 
                         if (pivotTableOverlayViewModel != null)
                         {
@@ -842,9 +842,9 @@ namespace Ixvatro.Vivid.Utility
                     // page filter icon. Anywhere else it is replaced by its parent hierarchy. If the
                     // hierarchy has levels, the first level's members are populated and each member
                     // is told to DrillDownToLevel the dragged level.
-                    Ixvatro.Vivid.ViewModel.LevelCacheViewModel mydraggeditem1 = data as Ixvatro.Vivid.ViewModel.LevelCacheViewModel;
+                    Ixvatro.Vivid.ViewModel.LevelCacheViewModel draggedLevel = data as Ixvatro.Vivid.ViewModel.LevelCacheViewModel;
 
-                    if (mydraggeditem1 != null)
+                    if (draggedLevel != null)
                     {
                         if (targetItemsControl != null ? targetItemsControl.Name == FilterDropZoneName : targetItemControl.Name == "pageFilterIconControl")
                         {
@@ -852,14 +852,14 @@ namespace Ixvatro.Vivid.Utility
                             return;
                         }
                         
-                        Ixvatro.Vivid.ViewModel.HierarchyCacheViewModel _tempParent =
-                            mydraggeditem1.Parent as Ixvatro.Vivid.ViewModel.HierarchyCacheViewModel;
+                        Ixvatro.Vivid.ViewModel.HierarchyCacheViewModel parentHierarchy =
+                            draggedLevel.Parent as Ixvatro.Vivid.ViewModel.HierarchyCacheViewModel;
 
                         // From here on, data is the hierarchy, so the later type checks and
                         // DropItem see a hierarchy, not a level.
-                        data = _tempParent;
+                        data = parentHierarchy;
 
-                        var item = _tempParent.HierarchyCache;
+                        var item = parentHierarchy.HierarchyCache;
 
                         if (item.Levels.Count > 0)
                         {
@@ -867,7 +867,7 @@ namespace Ixvatro.Vivid.Utility
 
                             foreach (Ixvatro.Vivid.Model.LevelMemberCache member in item.Levels[0].Members)
                             {
-                                member.DrillDownToLevel(mydraggeditem1.LevelCache);
+                                member.DrillDownToLevel(draggedLevel.LevelCache);
                             }
                         }
                     }
@@ -1104,15 +1104,15 @@ namespace Ixvatro.Vivid.Utility
 
             if (dimFolder != null)
             {
-                Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel tempDrop = GetDataAtTreeViewLocation(e.Source as Visual) as Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel;
+                Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel treeViewDropTarget = GetDataAtTreeViewLocation(e.Source as Visual) as Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel;
                 
-                if (tempDrop != null)
+                if (treeViewDropTarget != null)
                 {
-                    Ixvatro.Vivid.ViewModel.DimensionCacheViewModel parentDim = tempDrop as Ixvatro.Vivid.ViewModel.DimensionCacheViewModel;
+                    Ixvatro.Vivid.ViewModel.DimensionCacheViewModel parentDim = treeViewDropTarget as Ixvatro.Vivid.ViewModel.DimensionCacheViewModel;
                     
                     if (parentDim == null)
                     {
-                        parentDim = tempDrop.FindParent<Ixvatro.Vivid.ViewModel.DimensionCacheViewModel>() as Ixvatro.Vivid.ViewModel.DimensionCacheViewModel;
+                        parentDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.DimensionCacheViewModel>() as Ixvatro.Vivid.ViewModel.DimensionCacheViewModel;
                     }
 
                     MoveDimensionCacheViewModel(parentDim, dimFolder);
@@ -1125,15 +1125,15 @@ namespace Ixvatro.Vivid.Utility
 
             if (mgFolder != null)
             {
-                Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel tempDrop = GetDataAtTreeViewLocation(e.Source as Visual) as Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel;
+                Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel treeViewDropTarget = GetDataAtTreeViewLocation(e.Source as Visual) as Ixvatro.Vivid.ViewModel.CubeItemCacheViewModel;
                 
-                if (tempDrop != null)
+                if (treeViewDropTarget != null)
                 {
-                    Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel parentMg = tempDrop as Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel;
+                    Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel parentMg = treeViewDropTarget as Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel;
                     
                     if (parentMg == null)
                     {
-                        parentMg = tempDrop.FindParent<Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel>() as Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel;
+                        parentMg = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel>() as Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel;
                     }
 
                     MoveMeasureGroupCacheViewModel(parentMg, mgFolder);

@@ -1045,12 +1045,12 @@ namespace Ixvatro.Vivid.Utility
         public static void Focus(UIElement element)
         {
             // when invoked from own window then focus will work normally (this is more human use):
-            ThreadPool.QueueUserWorkItem(foo => {
+            ThreadPool.QueueUserWorkItem(state => {
                 // The work item runs on a pool thread and marshals back through the element's
                 // dispatcher, so Focus returns at once and the focus change waits its turn in the
                 // dispatcher queue. Dispatcher.Invoke needs a concrete delegate type, hence the
                 // cast to MethodInvoker.
-                UIElement elem = (UIElement)foo;
+                UIElement elem = (UIElement)state;
                 elem.Dispatcher.Invoke(DispatcherPriority.Normal,
                 (MethodInvoker)delegate
                 {
@@ -1091,11 +1091,11 @@ namespace Ixvatro.Vivid.Utility
             foreach (CubeItemCache childDimItem in dimensionItem.Children)
                 FlattenPeriods(childDimItem as DimensionItemCache, periodsFlat);
 
-            HierarchyCache htdimItemsFlat = dimensionItem as HierarchyCache;
-            if (htdimItemsFlat == null)
+            HierarchyCache hierarchy = dimensionItem as HierarchyCache;
+            if (hierarchy == null)
                 return;
 
-            foreach (LevelCache levelCache in htdimItemsFlat.Levels)
+            foreach (LevelCache levelCache in hierarchy.Levels)
                 periodsFlat.Add(levelCache);
         }
 
@@ -2182,8 +2182,8 @@ namespace Ixvatro.Vivid.Utility
             // Repeats until one pass runs without an exception, with no retry limit. Each pass
             // looks for a sheet with exactly this name, then lets the three-argument overload
             // create one when none was found.
-            bool aggregateSheet = false;
-            while (aggregateSheet == false)
+            bool done = false;
+            while (done == false)
                 try
                 {
                     foreach (Worksheet ws in workbook.Worksheets)
@@ -2194,7 +2194,7 @@ namespace Ixvatro.Vivid.Utility
                         }
 
                     newSheet = CreateNewSheetIfNecessary(workbook, newSheet, sheetName);
-                    aggregateSheet = true;
+                    done = true;
                 }
                 catch (Exception)
                 {
@@ -2211,8 +2211,8 @@ namespace Ixvatro.Vivid.Utility
             // without counting. Exceptions sleep one second and count toward the limit. After more
             // than ten, the user is asked whether to keep trying: Yes resets the count, and No
             // ends the loop after one more attempt.
-            bool aggregateWrite = false;
-            while (aggregateWrite == false)
+            bool done = false;
+            while (done == false)
             {
                 try
                 {
@@ -2224,7 +2224,7 @@ namespace Ixvatro.Vivid.Utility
                             System.Windows.Forms.MessageBoxIcon.Error);
 
                         if (result != System.Windows.Forms.DialogResult.Yes)
-                            aggregateWrite = true;
+                            done = true;
                         else
                             loopCount = 0;
                     }
@@ -2235,7 +2235,7 @@ namespace Ixvatro.Vivid.Utility
                     System.Threading.Thread.Sleep(250);
                     if (PivotTableManager.RanSheetChangeHandler == false) continue;
 
-                    aggregateWrite = true;
+                    done = true;
                 }
                 catch (Exception)
                 {

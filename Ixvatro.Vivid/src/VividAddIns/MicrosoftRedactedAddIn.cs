@@ -306,12 +306,12 @@ namespace Ixvatro.Vivid.VividAddIns
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
-                    var measureCache = pivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), pivotField.SourceName] as DimensionItemCache;
-                    if (measureCache != null)
+                    var dimensionItemCache = pivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), pivotField.SourceName] as DimensionItemCache;
+                    if (dimensionItemCache != null)
                     {
                         try
                         {
-                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.RowsRegion.Items, measureCache);
+                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.RowsRegion.Items, dimensionItemCache);
                         }
                         catch (Exception)
                         {
@@ -328,12 +328,12 @@ namespace Ixvatro.Vivid.VividAddIns
             {
                 if (_laborMeasures.Contains(pivotField.Value))
                 {
-                    var measureCache = pivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), pivotField.SourceName] as DimensionItemCache;
-                    if (measureCache != null)
+                    var dimensionItemCache = pivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), pivotField.SourceName] as DimensionItemCache;
+                    if (dimensionItemCache != null)
                     {
                         try
                         {
-                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.RowsRegion.Items, measureCache);
+                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.RowsRegion.Items, dimensionItemCache);
                         }
                         catch (Exception)
                         {
@@ -849,18 +849,18 @@ namespace Ixvatro.Vivid.VividAddIns
         private static void GetPersonnelNumberToCountryMapping(List<long> numbers)
         {
             var unmappedNumbers = new List<long>();
-            foreach (var alias in numbers)
+            foreach (var number in numbers)
             {
                 string region;
-                if (!_personnelToCountryMapping.TryGetValue(alias, out region))
-                    unmappedNumbers.Add(alias);
+                if (!_personnelToCountryMapping.TryGetValue(number, out region))
+                    unmappedNumbers.Add(number);
             }
             if (unmappedNumbers.Count == 0)
                 return;
 
             var whereClauses = new StringBuilder("(");
             var firstTime = true;
-            foreach (var unmappedAlias in unmappedNumbers)
+            foreach (var unmappedNumber in unmappedNumbers)
             {
                 if (!firstTime)
                 {
@@ -868,7 +868,7 @@ namespace Ixvatro.Vivid.VividAddIns
                 }
                 // The numbers are longs and are formatted straight into the clause, for example
                 // "(WFI.PersonnelNumber = 101 or WFI.PersonnelNumber = 202)".
-                whereClauses.AppendFormat(CultureInfo.CurrentCulture, "WFI.PersonnelNumber = {0}", unmappedAlias);
+                whereClauses.AppendFormat(CultureInfo.CurrentCulture, "WFI.PersonnelNumber = {0}", unmappedNumber);
                 firstTime = false;
             }
             whereClauses.Append(")");

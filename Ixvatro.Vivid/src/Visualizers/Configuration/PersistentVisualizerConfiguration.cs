@@ -65,7 +65,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
 
             // Cube cache whose symbol table resolves saved names back into cube items for the
             // mappings and the geography dimension.
-            CubeCache cubeCacheViewModel = visualizerConfiguration.PivotTableLayout.PivotTableManager.CubeCache.CubeCache;
+            CubeCache cubeCache = visualizerConfiguration.PivotTableLayout.PivotTableManager.CubeCache.CubeCache;
 
             visualizerConfiguration.DataPushpinType = _dataPushpinType;
 
@@ -76,7 +76,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
                 // on.
                 VisualPropertyMapping visualPropertyMapping = visualizerConfiguration.VisualPropertyMappings.FirstOrDefault(item => item.Name == persistentVisualPropertyMapping.Name);
 
-                persistentVisualPropertyMapping.ToVisualPropertyMapping(cubeCacheViewModel, visualPropertyMapping);
+                persistentVisualPropertyMapping.ToVisualPropertyMapping(cubeCache, visualPropertyMapping);
             }
 
             // A null or empty saved name leaves GeographyDimension unassigned here.
@@ -84,7 +84,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
             {
                 // Looked up by type and saved NameInCube, then wrapped in a new
                 // DimensionItemCacheViewModel.
-                visualizerConfiguration.GeographyDimension = new DimensionItemCacheViewModel(cubeCacheViewModel.SymbolTable[typeof(DimensionItemCache), _geographyDimensionName] as DimensionItemCache, null, null);
+                visualizerConfiguration.GeographyDimension = new DimensionItemCacheViewModel(cubeCache.SymbolTable[typeof(DimensionItemCache), _geographyDimensionName] as DimensionItemCache, null, null);
             }
 
             visualizerConfiguration.ExcelControlPosition = _excelControlPosition;
