@@ -721,7 +721,7 @@ namespace Ixvatro.Vivid.Utility
             
             if (treeViewDropTarget != null)
             {
-                var virtualDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel>() as Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel;
+                var virtualDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel>();
                 
                 if (virtualDim != null && treeViewDropTarget.Parent != null)
                 {
@@ -761,7 +761,7 @@ namespace Ixvatro.Vivid.Utility
                     return true;
                 }
 
-                virtualDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel>() as Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel;
+                virtualDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.VirtualDimensionCacheViewModel>();
 
                 if (virtualDim != null)
                 {
@@ -1112,7 +1112,7 @@ namespace Ixvatro.Vivid.Utility
                     
                     if (parentDim == null)
                     {
-                        parentDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.DimensionCacheViewModel>() as Ixvatro.Vivid.ViewModel.DimensionCacheViewModel;
+                        parentDim = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.DimensionCacheViewModel>();
                     }
 
                     MoveDimensionCacheViewModel(parentDim, dimFolder);
@@ -1133,7 +1133,7 @@ namespace Ixvatro.Vivid.Utility
                     
                     if (parentMg == null)
                     {
-                        parentMg = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel>() as Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel;
+                        parentMg = treeViewDropTarget.FindParent<Ixvatro.Vivid.ViewModel.MeasureGroupCacheViewModel>();
                     }
 
                     MoveMeasureGroupCacheViewModel(parentMg, mgFolder);

@@ -48,13 +48,12 @@ namespace Ixvatro.Vivid.Utility
 
         public override IEnumerable<TextRange> GetHighlightedTextRanges(ICompletionSession session, ICompletionItem item, string text)
         {
-            ICompletionItem itemIcompletion = item as ICompletionItem;
-            if (itemIcompletion == null )
+            if (item == null )
             {
                 return null;
             }
 
-            int index = itemIcompletion.Text.IndexOf(text, StringComparison.CurrentCultureIgnoreCase);
+            int index = item.Text.IndexOf(text, StringComparison.CurrentCultureIgnoreCase);
             if (index < 0)
             {
                 return null;

@@ -166,7 +166,7 @@ namespace Ixvatro.Vivid.Visualizers.Configuration
             // symbol table returns something other than a MeasureCache, the as cast sets null.
             if (!String.IsNullOrEmpty(_measureCacheName))
             {
-                visualPropertyMapping.MeasureCache = ((Ixvatro.Vivid.Model.CubeCache)cubeCache).SymbolTable[typeof(MeasureCache), _measureCacheName] as MeasureCache;
+                visualPropertyMapping.MeasureCache = cubeCache.SymbolTable[typeof(MeasureCache), _measureCacheName] as MeasureCache;
             }
 
             visualPropertyMapping.VisualPropertyMappingSourceType = _visualPropertyMappingSourceType;
