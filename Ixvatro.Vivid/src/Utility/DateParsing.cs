@@ -242,9 +242,7 @@ namespace Ixvatro.Vivid.Utility
         {
             StringBuilder sb = new StringBuilder();
 
-            string pattern = dayPattern;
-
-            string memberKey = DateParsing.GeneratePartialMemberStringFromDate(date, pattern);
+            string memberKey = DateParsing.GeneratePartialMemberStringFromDate(date, dayPattern);
             // Wraps the generated text in the key form .&[...]; for 15 March 2012 with yyyymmdd
             // the result is .&[20120315].
             sb.Append(String.Format(CultureInfo.InvariantCulture, ".&[{0}]", memberKey));

@@ -172,9 +172,7 @@ namespace Ixvatro.Vivid.Utility
         /// </summary>
         public static string GetDoNotAllowDrop(DependencyObject obj)
         {
-            object o = obj.GetValue(DragDropHelper.DoNotAllowDropProperty);
-            string s = o as string;
-            return s;
+            return obj.GetValue(DragDropHelper.DoNotAllowDropProperty) as string;
         }
 
         public static void SetDoNotAllowDrop(DependencyObject obj, string value)
@@ -1154,9 +1152,7 @@ namespace Ixvatro.Vivid.Utility
             Ixvatro.Vivid.ViewModel.DimensionItemCacheViewModel dragged = draggedItem as Ixvatro.Vivid.ViewModel.DimensionItemCacheViewModel;    
             
             Ixvatro.Vivid.Model.CubeCache cube = dragged.Cube;
-            Ixvatro.Vivid.PresentationEngine.PivotTableLayout retVal = cube.PivotTableManager.CurrentLayout;
-
-            return retVal;
+            return cube.PivotTableManager.CurrentLayout;
         }
 
         /// <summary>

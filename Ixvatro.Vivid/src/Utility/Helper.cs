@@ -1394,9 +1394,7 @@ namespace Ixvatro.Vivid.Utility
                 return null;
 
             // Replace "&amp;" with real "&" symbol
-            string fixedString = cubeFieldPath.Replace("&amp;", "&");
-
-            return fixedString;
+            return cubeFieldPath.Replace("&amp;", "&");
         }
 
         // Bug 6748 - Excel will eliminate a hierarchy in an axis but not in the field list obfuscating the level totals.
@@ -1508,9 +1506,7 @@ namespace Ixvatro.Vivid.Utility
             if (squareBracket2 - squareBracket1 - 1 < 0)
                 throw new ArgumentOutOfRangeException(String.Format(CultureInfo.CurrentCulture, "In GetFirstDimensionNameFromMdx {0} {1}", mdxExpression, squareBracket2 - squareBracket1 - 1));
 
-            string result = mdxExpression.Substring(squareBracket1 + 1, squareBracket2 - squareBracket1 - 1);
-
-            return result;
+            return mdxExpression.Substring(squareBracket1 + 1, squareBracket2 - squareBracket1 - 1);
         }
 
         public static string GetDimensionName(string fullPathName)
@@ -1592,8 +1588,7 @@ namespace Ixvatro.Vivid.Utility
                     throw new ArgumentException("Invalid form of Dimension.Hierarchy.");
                 }
 
-                string ret = fullPathName.Substring(startIndex + 1);
-                return ret;
+                return fullPathName.Substring(startIndex + 1);
             }
 
             // If a '[' has no ']' after it, endIndex is -1, which fails the check and throws
@@ -1602,8 +1597,7 @@ namespace Ixvatro.Vivid.Utility
             if (endIndex - startIndex < 0)
                 throw new ArgumentException(String.Format(CultureInfo.CurrentCulture, "In GetHierarchynName {0} {1}", fullPathName, endIndex - startIndex - 1));
 
-            string result = fullPathName.Substring(startIndex + 1, endIndex - startIndex - 1);
-            return result;
+            return fullPathName.Substring(startIndex + 1, endIndex - startIndex - 1);
         }
 
         public static string GetHierarchyPath(this string fullPathName)
@@ -1625,8 +1619,7 @@ namespace Ixvatro.Vivid.Utility
                 if (currIndex - 1 < 0)
                     throw new ArgumentOutOfRangeException(String.Format(CultureInfo.CurrentCulture, "In GetHierarchyPath: {0} {1}", fullPathName, currIndex - 1));
 
-                string ret = fullPathName.Substring(0, currIndex - 1);
-                return ret;
+                return fullPathName.Substring(0, currIndex - 1);
             }
             catch (Exception)
             {
@@ -1654,8 +1647,7 @@ namespace Ixvatro.Vivid.Utility
                 if (currIndex - 1 < 0)
                     throw new ArgumentOutOfRangeException(String.Format(CultureInfo.CurrentCulture, "In GetLevelWithHierarchyName: {0} {1}", fullPathName, currIndex - 1));
 
-                string ret = fullPathName.Substring(0, currIndex - 1);
-                return ret;
+                return fullPathName.Substring(0, currIndex - 1);
             }
             catch (Exception)
             {
@@ -1674,8 +1666,7 @@ namespace Ixvatro.Vivid.Utility
             if (end - last - 1 < 0)
                 throw new ArgumentOutOfRangeException(String.Format(CultureInfo.CurrentCulture, "In GetValueFromMdxCell: {0} {1}", fullPathName, end - last - 1));
 
-            string result = fullPathName.Substring(last + 1, end - last - 1);
-            return result;
+            return fullPathName.Substring(last + 1, end - last - 1);
         }
 
         // Remove the last member
@@ -1695,8 +1686,7 @@ namespace Ixvatro.Vivid.Utility
             if (currIndex < 2)
                 return fullPathName;
 
-            string ret = fullPathName.Substring(0, currIndex - 2);
-            return ret;
+            return fullPathName.Substring(0, currIndex - 2);
         }
 
         // Unique path should contain the following objects:
