@@ -1383,7 +1383,7 @@ namespace Ixvatro.Vivid.Utility
             return false;
         }
 
-        // Bug 4089 - Carry around an original version of the CUBEFIELD
+        // Carry around an original version of the CUBEFIELD
         // function to allow the correct manipulation of the @ symbol.  Once we 
         // carry around the unadulterated version we should discard it and not
         // pass it around as it will cause multiple "unescaping" problems
@@ -1397,7 +1397,7 @@ namespace Ixvatro.Vivid.Utility
             return cubeFieldPath.Replace("&amp;", "&");
         }
 
-        // Bug 6748 - Excel will eliminate a hierarchy in an axis but not in the field list obfuscating the level totals.
+        // Excel will eliminate a hierarchy in an axis but not in the field list obfuscating the level totals.
         // Using Excel.Range uniquename will result in a bad level because it does not track the hierarchy. This
         // method removes the hierarchy portion from the uniquename which will take the column/levels out of the axis 
         // and not cause them to reappear on the a later refresh.
@@ -1419,7 +1419,6 @@ namespace Ixvatro.Vivid.Utility
             return null;
         }
 
-        // Bug 3190
         // Since PivotField.SourceName always includes the cube name, we just want to remove this.
         // The SourceName will look like: CUBE_NAME.[MeasureName].
         public static string GetMeasureNameOnly(string measureName)
@@ -1437,7 +1436,7 @@ namespace Ixvatro.Vivid.Utility
             return null;
         }
 
-        // Bug 3190 - For Selection
+        // For selections.
         // Returns the name of the last member in a unique name.
         public static string GetLastMemberNameOnly(string uniqueName)
         {
@@ -1454,7 +1453,6 @@ namespace Ixvatro.Vivid.Utility
             return null;
         }
 
-        // Bug 3190
         // Deal with "[Dimension].[Hierarchy].[Level].[Member]".  If (sourceName.Contains(hiarchyName))
         // make sure to use this to get the LevelName.
         public static string GetLevelNameOnly(string uniqueName)

@@ -1,5 +1,5 @@
 /*
- * Tests the report interface over Excel (part 006) on the in-memory Excel, the way the add-in
+ * Tests the report interface over Excel on the in-memory Excel, the way the add-in
  * calls it: the active workbook, sheet, cell and selection, sheets added by name and their
  * visibility, the host's events reaching the report interface's handlers (once each, however many
  * wrappers of a sheet or chart they came through), and context-menu items with their clicks.

@@ -1,5 +1,5 @@
 /*
- * Tests OLAP pivot tables through the report interface over Excel (part 006) on the in-memory
+ * Tests OLAP pivot tables through the report interface over Excel on the in-memory
  * Excel, the way the add-in builds and changes them: a cache over the workbook's cube connection,
  * whose command type changes without touching its connection string, cube fields moved between
  * areas and positions through EnumMapper, and calculated members and sets with their types, the
