@@ -41,8 +41,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override ReportInterface.Application Initialize(object application)
         {
-            Excel.Application excelApplication = application as Excel.Application;
-            _application = excelApplication;
+            _application = application as Excel.Application;
 
             if (_application != null)
             {

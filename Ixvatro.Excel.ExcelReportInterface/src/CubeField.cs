@@ -24,9 +24,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override ReportInterface.CubeField Initialize(object cubeField)
         {
-            var cf = cubeField as Excel.CubeField;
-
-            _cubeField = cf;
+            _cubeField = cubeField as Excel.CubeField;
 
             return this;
         }

@@ -38,8 +38,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// <returns>A cube fields.</returns>
         public sealed override Ixvatro.ReportInterface.CubeFields Initialize(object cubeFields)
         {
-            Microsoft.Office.Interop.Excel.CubeFields val = cubeFields as Microsoft.Office.Interop.Excel.CubeFields;
-            _cubeFields = val;
+            _cubeFields = cubeFields as Microsoft.Office.Interop.Excel.CubeFields;
             return this;
         }
 

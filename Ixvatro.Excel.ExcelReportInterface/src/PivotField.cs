@@ -28,8 +28,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public override sealed Ixvatro.ReportInterface.PivotField Initialize(object pivotField)
         {
-            var excelPivotField = pivotField as Microsoft.Office.Interop.Excel.PivotField;
-            _pivotField = excelPivotField;
+            _pivotField = pivotField as Microsoft.Office.Interop.Excel.PivotField;
 
             return this;
         }

@@ -30,8 +30,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             // An argument that is not an interop PivotFields turns into null through the as-cast
             // and clears the wrapped collection. Returning this lets a caller initialize and use
             // the object in one expression.
-            var pivotFieldsAsExcelInteropType = pivotFields as Microsoft.Office.Interop.Excel.PivotFields;
-            _pivotFields = pivotFieldsAsExcelInteropType;
+            _pivotFields = pivotFields as Microsoft.Office.Interop.Excel.PivotFields;
             return this;
         }
 

@@ -308,9 +308,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             {
                 // Excel's own result is passed through. False is returned both when no table is
                 // wrapped and when the refresh throws, so false alone does not say which happened.
-                bool refreshed = _pivotTable.RefreshTable();
-
-                return refreshed;
+                return _pivotTable.RefreshTable();
             }
             catch (Exception)
             {

@@ -52,8 +52,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         public sealed override Ixvatro.ReportInterface.PivotTables Initialize(object pivotTables)
         {
             // The as cast turns an argument of any other type into null instead of an exception.
-            Microsoft.Office.Interop.Excel.PivotTables val = pivotTables as Microsoft.Office.Interop.Excel.PivotTables;
-            _pivotTables = val;
+            _pivotTables = pivotTables as Microsoft.Office.Interop.Excel.PivotTables;
             return this;
         }
 

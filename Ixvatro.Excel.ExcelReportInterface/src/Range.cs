@@ -27,9 +27,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override ReportInterface.Range Initialize(object range)
         {
-            var r = range as Excel.Range;
-
-            _range = r;
+            _range = range as Excel.Range;
 
             return this;
         }

@@ -30,9 +30,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override ReportInterface.Sheets Initialize(object sheets)
         {
-            var sh = sheets as Excel.Sheets;
-
-            _sheets = sh;
+            _sheets = sheets as Excel.Sheets;
 
             return this;
         }

@@ -40,8 +40,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override ReportInterface.Workbook Initialize(object workbook)
         {
-            Excel.Workbook excelWorkbook = workbook as Excel.Workbook;
-            _workbook = excelWorkbook;
+            _workbook = workbook as Excel.Workbook;
 
             return this;
         }

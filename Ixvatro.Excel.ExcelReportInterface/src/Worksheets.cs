@@ -21,9 +21,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public sealed override R.Worksheets Initialize(object worksheets)
         {
-            X.Worksheets xworksheets = worksheets as X.Worksheets;
-
-            _worksheets = xworksheets;
+            _worksheets = worksheets as X.Worksheets;
             return this;
         }
 
