@@ -32,7 +32,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
         public override int Position
         {
             // The host position is cast to int. Zero is also what an unloaded adapter reports.
-            get { return _pivotItem != null ? (int) _pivotItem.Position : 0; }
+            get { return _pivotItem != null ? _pivotItem.Position : 0; }
         }
 
         public override ReportInterface.PivotField Parent
