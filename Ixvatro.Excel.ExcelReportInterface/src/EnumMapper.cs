@@ -873,8 +873,8 @@ namespace Ixvatro.Excel.ExcelReportInterface {
         /// <summary>
         /// Converts the reporting cell reference style into the spreadsheet's A1 or R1C1 style.
         /// </summary>
-        public static XlReferenceStyle ReferenceStyleToXlReferenceStyle(ReferenceStyle visibility) {
-            switch (visibility) {
+        public static XlReferenceStyle ReferenceStyleToXlReferenceStyle(ReferenceStyle referenceStyle) {
+            switch (referenceStyle) {
                 case ReferenceStyle.XlA1:
                     return XlReferenceStyle.xlA1;
                 case ReferenceStyle.XlR1C1:

@@ -21,7 +21,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             throw new NotSupportedException();
         }
 
-        public override Ixvatro.ReportInterface.ListObject Add(ListObjectSourceType sourceType, object source, bool? linkSource, YesNoGuess tableStyleName, Ixvatro.ReportInterface.Range destination)
+        public override Ixvatro.ReportInterface.ListObject Add(ListObjectSourceType sourceType, object source, bool? linkSource, YesNoGuess hasHeaders, Ixvatro.ReportInterface.Range destination)
         {
             if (_listObjects == null) return null;
 
@@ -36,7 +36,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
                 EnumMapper.ListObjectSourceTypeToXlListObjectSourceType(sourceType),
                 source,
                 linkSource ?? Type.Missing,
-                EnumMapper.YesNoGuessToXlYesNoGuess(tableStyleName),
+                EnumMapper.YesNoGuessToXlYesNoGuess(hasHeaders),
                 excelRange.ExcelRange);
 
             return new ListObject(listObject);

@@ -45,11 +45,11 @@ namespace Ixvatro.Excel.ExcelReportInterface
         {
             Worksheet worksheet = null;
 
-            foreach (Worksheet _worksheet in this)
+            foreach (Worksheet sheet in this)
             {
-                if (_worksheet.Name == name)
+                if (sheet.Name == name)
                 {
-                    worksheet = _worksheet;
+                    worksheet = sheet;
                     break;
                 }
             }

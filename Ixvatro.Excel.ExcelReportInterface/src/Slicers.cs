@@ -57,9 +57,9 @@ namespace Ixvatro.Excel.ExcelReportInterface
         /// </summary>
         public override ReportInterface.Slicer Add(ReportInterface.Worksheet slicerDestinationSheet, object level, string name, string caption, object top, object left, object width, object height)
         {
-            var ssd = slicerDestinationSheet as Worksheet;
+            var destinationSheet = slicerDestinationSheet as Worksheet;
 
-            return new Slicer(_slicers.Add(ssd.ExcelWorksheet, level, name, caption, top, left, width, height));
+            return new Slicer(_slicers.Add(destinationSheet.ExcelWorksheet, level, name, caption, top, left, width, height));
         }
 
         public override IEnumerator GetEnumerator()

@@ -7,6 +7,6 @@ namespace Ixvatro.ReportInterface
     public abstract class ListObjects
     {
         public abstract ListObjects Initialize(object listObjects);
-        public abstract ListObject Add(ListObjectSourceType sourceType, object source, bool? linkSource, YesNoGuess tableStyleName, Range destination);
+        public abstract ListObject Add(ListObjectSourceType sourceType, object source, bool? linkSource, YesNoGuess hasHeaders, Range destination);
     }
 }
