@@ -360,13 +360,13 @@ namespace Ixvatro.Vivid.Model
                }
 
                // Verify the hidden item has the appropriate pivot table name
-               string pivotTableItem = GetHidddenPivotTableName(key);
-               if (pivotTableItem != this.PivotTableManager.PivotTableExcel.Name)
+               string pivotTableName = GetHiddenPivotTableName(key);
+               if (pivotTableName != this.PivotTableManager.PivotTableExcel.Name)
                {
                   continue;
                }
 
-               string cubeCacheItem = GetHidddenCubeCacheItemName(key);
+               string cubeItemName = GetHiddenCubeItemName(key);
 
                // Lookup order is: top-level Measures by Name, then any MeasureCache in the
                // SymbolTable, then a DimensionItemCache, then a KpiCache. The first hit wins, so a
@@ -374,8 +374,8 @@ namespace Ixvatro.Vivid.Model
                // measure.
                MeasureCache item =
                   this.Measures.FirstOrDefault
-                     (measureCache => measureCache.Name == cubeCacheItem) ??
-                   this.SymbolTable[typeof(MeasureCache), cubeCacheItem] as
+                     (measureCache => measureCache.Name == cubeItemName) ??
+                   this.SymbolTable[typeof(MeasureCache), cubeItemName] as
                      MeasureCache;
                if (item != null)
                {
@@ -403,7 +403,7 @@ namespace Ixvatro.Vivid.Model
                else
                {
                   DimensionItemCache dimensionItem =
-                     this.SymbolTable[typeof(DimensionItemCache), cubeCacheItem] as
+                     this.SymbolTable[typeof(DimensionItemCache), cubeItemName] as
                      DimensionItemCache;
                   if (dimensionItem != null)
                   {
@@ -434,7 +434,7 @@ namespace Ixvatro.Vivid.Model
                   {
                      // A KPI is always hidden, whatever the value, so a stored caption for a KPI
                      // is never applied.
-                     KpiCache kpiItem = this.SymbolTable[typeof(KpiCache), cubeCacheItem] as KpiCache;
+                     KpiCache kpiItem = this.SymbolTable[typeof(KpiCache), cubeItemName] as KpiCache;
                      if (kpiItem != null)
                      {
                         kpiItem.Hidden = true;
@@ -458,12 +458,12 @@ namespace Ixvatro.Vivid.Model
          return GetHiddenStringN(hiddenString, 0);
       }
 
-      private static string GetHidddenPivotTableName(string hiddenString)
+      private static string GetHiddenPivotTableName(string hiddenString)
       {
          return GetHiddenStringN(hiddenString, 1);
       }
 
-      private static string GetHidddenCubeCacheItemName(string hiddenString)
+      private static string GetHiddenCubeItemName(string hiddenString)
       {
          return GetHiddenStringN(hiddenString, 2);
       }
@@ -874,16 +874,16 @@ namespace Ixvatro.Vivid.Model
             {
                // The "Values" group is created from the first orphan measure and added to Measures
                // once. Later orphans find it by name and reuse it.
-               var o =
+               var valuesGroup =
                   Measures.FirstOrDefault(measureGroup => measureGroup.Name == "Values") as
                   MeasureGroupCache;
-               if (o == null)
+               if (valuesGroup == null)
                {
-                  o = new MeasureGroupCache(measure, this);
-                  Measures.Add(o);
+                  valuesGroup = new MeasureGroupCache(measure, this);
+                  Measures.Add(valuesGroup);
                }
 
-               parent = o;
+               parent = valuesGroup;
             }
             else
             {
@@ -1272,17 +1272,17 @@ namespace Ixvatro.Vivid.Model
 
          try
          {
-            CubeItemCache dimension;
+            CubeItemCache current;
             if (isDimension)
             {
                // Dimension lookup compares the first part with its brackets still on. Measure
                // lookup strips them first.
-               dimension = Dimensions.FirstOrDefault
+               current = Dimensions.FirstOrDefault
                   (dimensionCache => dimensionCache.Name == keys[0]);
             }
             else
             {
-               dimension = Measures.FirstOrDefault
+               current = Measures.FirstOrDefault
                   (measureCache => measureCache.Name == Helper.StripBrackets(keys[0]));
             }
             CubeItemCache parent = null;
@@ -1291,14 +1291,14 @@ namespace Ixvatro.Vivid.Model
             {
                termFound = false;
                string targetTerm = Helper.StripBrackets(keys[i]);
-               foreach (CubeItemCache node in dimension.Children)
+               foreach (CubeItemCache node in current.Children)
                {
                   if (node.NonUniqueName.Equals(targetTerm) ||
                       node.NonUniqueName.Equals(targetTerm + "_"))
                      //Excel aliases invalid-UniqueNames that end with an underscore
                   {
-                     parent = dimension;
-                     dimension = node;
+                     parent = current;
+                     current = node;
                      termFound = true;
                      break;
                   }

@@ -3055,8 +3055,8 @@ namespace Ixvatro.Vivid.Model{
 
             // When IndexOf finds an entry for this node, it is kept. Only its Formula is
             // refreshed, and only when both are named sets; otherwise nothing changes.
-            var indexOf = item.Children.IndexOf(this);
-            if (indexOf == -1)
+            var index = item.Children.IndexOf(this);
+            if (index == -1)
             {
 
                 ParentItem = item;
@@ -3065,7 +3065,7 @@ namespace Ixvatro.Vivid.Model{
             else
             {
                 var thisSet = this as Bids.NamedDimensionSet;
-                var otherSet = item.Children[indexOf] as Bids.NamedDimensionSet;
+                var otherSet = item.Children[index] as Bids.NamedDimensionSet;
 
                 if (otherSet != null && thisSet != null)
                 {

@@ -620,22 +620,22 @@ namespace Ixvatro.Vivid.Model
                     continue;
                 }
 
-                AttributeCache newCube = new AttributeCache(hierarchyRow, this);
+                AttributeCache newAttribute = new AttributeCache(hierarchyRow, this);
 
-                if (newCube.HierarchyType == HierarchyOrigin.ParentChildHierarchy)
+                if (newAttribute.HierarchyType == HierarchyOrigin.ParentChildHierarchy)
                 {
                     continue;
                 }
 
                 // Items without a display folder go straight under the dimension; the rest are
                 // placed by AddItemToDisplayFolders.
-                if (string.IsNullOrEmpty(newCube.DisplayFolder))
+                if (string.IsNullOrEmpty(newAttribute.DisplayFolder))
                 {
-                    this.Children.Add(newCube);
+                    this.Children.Add(newAttribute);
                 }
                 else
                 {
-                    AddItemToDisplayFolders(newCube);
+                    AddItemToDisplayFolders(newAttribute);
                 }
             }
         }

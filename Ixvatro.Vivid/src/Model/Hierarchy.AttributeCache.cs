@@ -948,7 +948,7 @@ namespace Ixvatro.Vivid.Model
 				// unmarked for emission.
 				if (Int32.TryParse(row["HIERARCHY_ORIGIN"].ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out hierarchyOrigin))
 				{
-					HierarchyType = StringToHierarchyOrigin(hierarchyOrigin);
+					HierarchyType = ToHierarchyOrigin(hierarchyOrigin);
 				}
 
 				var allMember = row["ALL_MEMBER"].ToString();
@@ -1074,17 +1074,17 @@ namespace Ixvatro.Vivid.Model
 		/// <summary>
 		/// Converts the numeric hierarchy origin returned by Analysis Services to its HierarchyOrigin representation.
 		/// </summary>
-		/// <param name="stringRepresentation">The numeric hierarchy origin.</param>
+		/// <param name="hierarchyOrigin">The numeric hierarchy origin.</param>
 		/// <returns></returns>
-		private static HierarchyOrigin StringToHierarchyOrigin(int stringRepresentation)
+		private static HierarchyOrigin ToHierarchyOrigin(int hierarchyOrigin)
 		{
 			// Only the parent-child and user values are recognized; any other number, including
 			// unknown ones, maps to AttributeHierarchy.
-			if (stringRepresentation == (int)HierarchyOrigin.ParentChildHierarchy)
+			if (hierarchyOrigin == (int)HierarchyOrigin.ParentChildHierarchy)
 			{
 				return HierarchyOrigin.ParentChildHierarchy;
 			}
-			if (stringRepresentation == (int)HierarchyOrigin.UserHierarchy)
+			if (hierarchyOrigin == (int)HierarchyOrigin.UserHierarchy)
 			{
 				return HierarchyOrigin.UserHierarchy;
 			}

@@ -357,8 +357,8 @@ namespace Ixvatro.Vivid.Model
 
             // With a ReferenceDateDelta of one day, every formula becomes relative to yesterday
             // instead of today.
-            DateTime nowToDay = DateTime.Now - this.ReferenceDateDelta;
-            string memberName = Vivid.Utility.DateParsing.GenerateMemberStringFromDate(nowToDay, DayPattern);
+            DateTime referenceDate = DateTime.Now - this.ReferenceDateDelta;
+            string memberName = Vivid.Utility.DateParsing.GenerateMemberStringFromDate(referenceDate, DayPattern);
             // The starting member is the day level's name followed by the date text that the
             // parsing helper formats with DayPattern.
             memberName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", DayDateIntelligence.Name, memberName);

@@ -492,23 +492,23 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         private static void PopulateMembersCollection(CubeItemCache levelAttributeOrLevelMemberCache, XmlReader reader)
         {
-            bool isPopulateMembersAlreadyCalled = false;
-            IHasMembers levelMemberCache = levelAttributeOrLevelMemberCache as IHasMembers;
+            bool startedEmpty = false;
+            IHasMembers hasMembers = levelAttributeOrLevelMemberCache as IHasMembers;
             HashSet<LevelMemberCache> currentMembers = null;
-            if (levelMemberCache == null)
+            if (hasMembers == null)
             {
                 return;
             }
             // An empty collection raises this flag, so every parsed member is added with no
             // duplicate check. Otherwise a HashSet snapshot of the existing members (compared by
             // LevelMemberCache equality) filters the rest.
-            if (levelMemberCache.Members.Count == 0)
+            if (hasMembers.Members.Count == 0)
             {
-                isPopulateMembersAlreadyCalled = true;
+                startedEmpty = true;
             }
             else
             {
-                currentMembers = new HashSet<LevelMemberCache>(levelMemberCache.Members);
+                currentMembers = new HashSet<LevelMemberCache>(hasMembers.Members);
             }
 
             HierarchyCache hierarchyCache = levelAttributeOrLevelMemberCache.FirstParent<HierarchyCache>();
@@ -549,9 +549,9 @@ namespace Ixvatro.Vivid.Model
                 // is used.
                 if (previousLevelMembers == null || previousLevelMembers.Count == hierarchyCache.Levels[levelCache.LevelDepth - 1].Members.Count)
                 {
-                    if (isPopulateMembersAlreadyCalled)
+                    if (startedEmpty)
                     {
-                        levelMemberCache.Members.Add(memberResult);
+                        hasMembers.Members.Add(memberResult);
                         // memberCache is the member whose children are being loaded, and null for
                         // a level load. The map lets the new member find its parent among the
                         // level above.
@@ -559,7 +559,7 @@ namespace Ixvatro.Vivid.Model
                     }
                     else if (!currentMembers.Contains(memberResult))
                     {
-                        levelMemberCache.Members.Add(memberResult);
+                        hasMembers.Members.Add(memberResult);
                         memberResult.ConnectChildrenParent(memberCache, hierarchyCache, previousLevelMembers);
                     }
                     //Set reader to beginning of Tuple

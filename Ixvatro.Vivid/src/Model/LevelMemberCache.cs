@@ -125,22 +125,22 @@ namespace Ixvatro.Vivid.Model
             {
                 LevelDepth = returnInt;
             }
-            var cc = (string)null;
-            member.TryGetValue("CHILDREN_CARDINALITY", out cc);
+            var childrenCardinality = (string)null;
+            member.TryGetValue("CHILDREN_CARDINALITY", out childrenCardinality);
             // returnInt is reused from the LNum parse, but ChildCount is assigned only when this
             // parse succeeds, so an earlier value never leaks in. A value above int.MaxValue, such
             // as 3000000000, fails the int parse and leaves ChildCount at 0.
-            if (int.TryParse(cc, out returnInt))
+            if (int.TryParse(childrenCardinality, out returnInt))
             {
                 ChildCount = returnInt;
             }
 
-            var memberPUN = (string)null;
+            var parentUniqueName = (string)null;
 
-            member.TryGetValue("PARENT_UNIQUE_NAME", out memberPUN);
+            member.TryGetValue("PARENT_UNIQUE_NAME", out parentUniqueName);
             // Kept as a plain string so ConnectToMyParentIfCreated and ConnectMyChildrenIfCreated
             // can match members by name before any parent object exists.
-            ParentMemberUniqueName = memberPUN;
+            ParentMemberUniqueName = parentUniqueName;
 
             // The hierarchy is looked up through the parent chain set by the chained constructor;
             // only the member-parent branch below uses it.

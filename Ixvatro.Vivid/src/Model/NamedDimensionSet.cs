@@ -93,8 +93,8 @@ using Ixvatro.Vivid.ViewModel;
         /// routed to the typed overload below.
         /// </summary>
         public override bool Equals(Object obj) {
-            var dimension = obj as NamedDimensionSet;
-            if (dimension != null) return Equals(dimension);
+            var namedSet = obj as NamedDimensionSet;
+            if (namedSet != null) return Equals(namedSet);
             return false;
         }
 
