@@ -457,9 +457,7 @@ namespace Ixvatro.Vivid.Model {
 					
 					// The pivot table manager builds the member from name, Formula and MemberType;
 					// a null return marks failure to callers.
-					Ixvatro.ReportInterface.CalculatedMember calcMember = pivotTableManager.AddCalculatedMemberToUnderlyingPivotTable(name, Formula, MemberType, null);
-
-					return calcMember;
+					return pivotTableManager.AddCalculatedMemberToUnderlyingPivotTable(name, Formula, MemberType, null);
 				}
 
 				/// <summary>

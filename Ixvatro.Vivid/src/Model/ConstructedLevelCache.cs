@@ -241,8 +241,7 @@ namespace Ixvatro.Vivid.Model
         public override IFrameworkItem Duplicate()
         {
             // With no parent given, the copy is placed under the source's current parent.
-            IFrameworkItem p1 = ParentItem;
-            return Duplicate(p1);
+            return Duplicate(ParentItem);
         }
 
         /// <summary>
@@ -252,8 +251,7 @@ namespace Ixvatro.Vivid.Model
         /// <returns></returns>
         public override IFrameworkItem Duplicate(Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
         {
-            IFrameworkItem p1 = ParentItem;
-            return Duplicate(p1, duplicateMapping);
+            return Duplicate(ParentItem, duplicateMapping);
         }
 
         /// <summary>

@@ -713,10 +713,9 @@ namespace Ixvatro.Vivid.Model
          string measureUniqueName = row["MEASURE_UNIQUE_NAME"].ToString();
          string measureGroupName = row["MEASUREGROUP_NAME"].ToString();
 
-         Type measureType = typeof(MeasureCache);
          // The measure is found through the SymbolTable by its unique name, so only measures
          // already defined by LoadMeasures can be linked.
-         MeasureCache measure = SymbolTable[measureType, measureUniqueName] as MeasureCache;
+         MeasureCache measure = SymbolTable[typeof(MeasureCache), measureUniqueName] as MeasureCache;
 
          MeasureGroupCache measureGroupCache =
             Measures.FirstOrDefault
@@ -840,8 +839,7 @@ namespace Ixvatro.Vivid.Model
 
       internal void LoadMeasures(CubeDef cube)
       {
-         DataTable dt = GetMeasuresRowsetTable(cube, this.IsObscured);
-         this.ExecuteLoadMeasures(dt);
+         this.ExecuteLoadMeasures(GetMeasuresRowsetTable(cube, this.IsObscured));
       }
 
       /// <summary>
@@ -850,9 +848,7 @@ namespace Ixvatro.Vivid.Model
       internal static DataTable GetMeasuresRowsetTable(CubeDef cube, bool isObscured)
       {
          DataSet ds = GetSchemaSet(cube, "MDSCHEMA_MEASURES", isObscured);
-         DataTable dt = ds.Tables[0];
-
-         return dt;
+         return ds.Tables[0];
       }
 
       /// <summary>
@@ -1339,8 +1335,7 @@ namespace Ixvatro.Vivid.Model
             fullRestrictions.Add(cubeNameRestriction);
 
 
-            var schemaDataSet = cube.ParentConnection.GetSchemaDataSet(schemaSet, fullRestrictions);
-            return schemaDataSet;
+            return cube.ParentConnection.GetSchemaDataSet(schemaSet, fullRestrictions);
          }
          catch (Exception)
          {
@@ -1379,9 +1374,7 @@ namespace Ixvatro.Vivid.Model
             }
 
 
-            DataSet fullSchema =
-               cube.ParentConnection.GetSchemaDataSet(schemaSet, restrictions);
-            return fullSchema;
+            return cube.ParentConnection.GetSchemaDataSet(schemaSet, restrictions);
          }
          catch (Exception)
          {

@@ -1186,9 +1186,7 @@ namespace Ixvatro.Vivid.Model
 					Cube.PivotTableManager.PivotTableAdomdConnection.Open();
 				}
 
-				DataSet schemaMembers = Cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, restrictionCollection);
-
-				return schemaMembers;
+				return Cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, restrictionCollection);
 			}
 			catch (Exception)
 			{

@@ -573,9 +573,7 @@ namespace Ixvatro.Vivid.Model
                 restrictions.Add(restrictionHier);
 
                 // Retrieve levels from MDSCHEMA_LEVELS
-                DataSet levels = cube.ParentConnection.GetSchemaDataSet(schemaSet, restrictions);
-
-                return levels;
+                return cube.ParentConnection.GetSchemaDataSet(schemaSet, restrictions);
             }
             catch (Exception)
             {

@@ -402,8 +402,7 @@ namespace Ixvatro.Vivid.Model
             DataTable memberRowSet = schemaSet.Tables[0];
             foreach (DataRow memberRow in memberRowSet.Rows)
             {
-                LevelMemberCache memberCache = new LevelMemberCache(null, memberRow);
-                return memberCache;
+                return new LevelMemberCache(null, memberRow);
             }
          
             return null;
@@ -683,8 +682,7 @@ namespace Ixvatro.Vivid.Model
                     cube.PivotTableManager.PivotTableAdomdConnection.Open();
                 }
 
-                DataSet dsLevelInfo = cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, arRestrictions);
-                return dsLevelInfo;
+                return cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, arRestrictions);
             }
             catch (Exception)
             {

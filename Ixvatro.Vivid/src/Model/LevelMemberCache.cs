@@ -373,8 +373,7 @@ namespace Ixvatro.Vivid.Model
                 var levelRestriction = new AdomdRestriction("MEMBER_UNIQUE_NAME", levelUniqueName);
                 var descendantsRestriction = new AdomdRestriction("TREE_OP", 1);
                 var restrictions = new AdomdRestrictionCollection { cubeRestriction, levelRestriction, descendantsRestriction };
-                var ds = Cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, restrictions);
-                return ds;
+                return Cube.PivotTableManager.PivotTableAdomdConnection.GetSchemaDataSet(schemaSet, restrictions);
             }
             catch (Exception)
             {
