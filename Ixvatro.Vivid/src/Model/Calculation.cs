@@ -524,7 +524,7 @@ namespace Ixvatro.Vivid.Model {
 					{
 						// First throws when no measure matches, and the catch below swallows that
 						// exception, so an unmatched path leaves the calculation out of the lists.
-						CubeItemCache cacheItem = (CubeItemCache)cube.Measures.First(measureCache => (measureCache.Name == Utility.Helper.StripBrackets(path[0])));
+						CubeItemCache cacheItem = cube.Measures.First(measureCache => (measureCache.Name == Utility.Helper.StripBrackets(path[0])));
 						MeasureGroupCache measureGroup = cacheItem as MeasureGroupCache;
 						if (measureGroup != null)
 						{
@@ -561,7 +561,7 @@ namespace Ixvatro.Vivid.Model {
 				{
 					Calculation calc = obj as Calculation;
 
-					return (calc == (Calculation)null) ? false : Equals(calc);
+					return (calc == null) ? false : Equals(calc);
 				}
 
 				/// <summary>

@@ -813,7 +813,7 @@ namespace Ixvatro.Vivid.Model
                 // level, so the old child drops this link before the new one gets it.
                 if (_child != null)
                 {
-                    _child.Unreference((IFrameworkItem)this, "Child");
+                    _child.Unreference(this, "Child");
                 }
                 LevelCache oldValue = _child;
                 _child = value;
