@@ -717,39 +717,39 @@ namespace Ixvatro.Vivid.Model
         {
             switch (type)
             {
-                case 3:
+                case (int)DimensionTypeEnum.Other:
                     return DimensionCacheType.Other;
-                case 1:
+                case (int)DimensionTypeEnum.Time:
                     return DimensionCacheType.Time;
-                case 2:
+                case (int)DimensionTypeEnum.Measure:
                     return DimensionCacheType.Measure;
-                case 5:
+                case (int)DimensionTypeEnum.Quantitative:
                     return DimensionCacheType.Quantitative;
-                case 6:
+                case (int)DimensionTypeEnum.Account:
                     return DimensionCacheType.Accounts;
-                case 7:
+                case (int)DimensionTypeEnum.Customer:
                     return DimensionCacheType.Customers;
-                case 8:
+                case (int)DimensionTypeEnum.Product:
                     return DimensionCacheType.Products;
-                case 9:
+                case (int)DimensionTypeEnum.Scenario:
                     return DimensionCacheType.Scenario;
-                case 10:
+                case (int)DimensionTypeEnum.Utility:
                     return DimensionCacheType.Utility;
-                case 11:
+                case (int)DimensionTypeEnum.Currency:
                     return DimensionCacheType.Currency;
-                case 12:
+                case (int)DimensionTypeEnum.Rates:
                     return DimensionCacheType.Rates;
-                case 13:
+                case (int)DimensionTypeEnum.Channel:
                     return DimensionCacheType.Channel;
-                case 14:
+                case (int)DimensionTypeEnum.Promotion:
                     return DimensionCacheType.Promotion;
-                case 15:
+                case (int)DimensionTypeEnum.Organization:
                     return DimensionCacheType.Organization;
-                case 16:
+                case (int)DimensionTypeEnum.BillOfMaterials:
                     return DimensionCacheType.BillOfMaterials;
-                case 17:
+                case (int)DimensionTypeEnum.Geography:
                     return DimensionCacheType.Geography;
-                case 0:
+                case (int)DimensionTypeEnum.Unknown:
                 default:
                     return DimensionCacheType.Unknown;
             }
