@@ -1281,7 +1281,7 @@ namespace Ixvatro.Vivid.Model
             } 
         }
         /// <summary>
-        /// outer holds the source's bindings that are still waiting to be resolved, and it is read
+        /// pendingBindings holds the source's bindings that are still waiting to be resolved, and it is read
         /// before the base merge. A null reference on the source clears the matching property here
         /// only when no pending binding names that property, so an unresolved reference is not
         /// wiped out by the merge. Non-null references are taken from the source, and simple
@@ -1289,7 +1289,7 @@ namespace Ixvatro.Vivid.Model
         /// </summary>
         public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
         {
-            HashSet<BindingItem> outer = unboundReferences[frameworkItem];
+            HashSet<BindingItem> pendingBindings = unboundReferences[frameworkItem];
             base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
 
                 HierarchyCache source = (frameworkItem as HierarchyCache);
@@ -1300,7 +1300,7 @@ namespace Ixvatro.Vivid.Model
                      
                     if ((source.YearDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "YearDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "YearDateIntelligence"))
                         {
                             this.YearDateIntelligence = null;
                         }
@@ -1313,7 +1313,7 @@ namespace Ixvatro.Vivid.Model
                    
                     if ((source.MonthDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "MonthDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "MonthDateIntelligence"))
                         {
                             this.MonthDateIntelligence = null;
                         }
@@ -1326,7 +1326,7 @@ namespace Ixvatro.Vivid.Model
                    
                     if ((source.DayDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "DayDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "DayDateIntelligence"))
                         {
                             this.DayDateIntelligence = null;
                         }
@@ -1396,7 +1396,7 @@ namespace Ixvatro.Vivid.Model
                     this.ReferenceDateDelta =  source.ReferenceDateDelta;
                     if ((source.WeekDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "WeekDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "WeekDateIntelligence"))
                         {
                             this.WeekDateIntelligence = null;
                         }
@@ -1409,7 +1409,7 @@ namespace Ixvatro.Vivid.Model
                    
                     if ((source.QuarterDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "QuarterDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "QuarterDateIntelligence"))
                         {
                             this.QuarterDateIntelligence = null;
                         }
@@ -1422,7 +1422,7 @@ namespace Ixvatro.Vivid.Model
                    
                     if ((source.SemesterDateIntelligence == null))
                     {
-                        if (!outer.Any(item => item.BoundProperty.Name == "SemesterDateIntelligence"))
+                        if (!pendingBindings.Any(item => item.BoundProperty.Name == "SemesterDateIntelligence"))
                         {
                             this.SemesterDateIntelligence = null;
                         }
