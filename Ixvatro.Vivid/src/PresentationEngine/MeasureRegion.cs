@@ -168,7 +168,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 }
                 else
                 {
-                    CubeField kpiField;
+                    CubeField cubeField;
                     var kpiEle = measure as KpiElementCache;
                     // KPI elements are looked up by NameInCube and other measures by Name. A
                     // failed lookup triggers one RefreshTable and a second try; if that also
@@ -177,11 +177,11 @@ namespace Ixvatro.Vivid.PresentationEngine
                     {
                         if (kpiEle == null)
                         {
-                            kpiField = table.CubeFields[measure.Name];
+                            cubeField = table.CubeFields[measure.Name];
                         }
                         else
                         {
-                            kpiField = table.CubeFields[kpiEle.NameInCube];
+                            cubeField = table.CubeFields[kpiEle.NameInCube];
                         }
                     }
                     catch (Exception)
@@ -191,11 +191,11 @@ namespace Ixvatro.Vivid.PresentationEngine
                             table.RefreshTable();
                             if (kpiEle == null)
                             {
-                                kpiField = table.CubeFields[measure.Name];
+                                cubeField = table.CubeFields[measure.Name];
                             }
                             else
                             {
-                                kpiField = table.CubeFields[kpiEle.NameInCube];
+                                cubeField = table.CubeFields[kpiEle.NameInCube];
                             }
                         }
                         catch (Exception)
@@ -204,13 +204,13 @@ namespace Ixvatro.Vivid.PresentationEngine
                         }
                     }
 
-                    if (kpiField != null)
+                    if (cubeField != null)
                     {
                         table.ManualUpdate = true;
                         // The data field takes the cube field's caption, the measure's number
                         // format and the item's show-as calculation, which are the values
                         // ReverseSync reads back.
-                        PivotField dataField = table.AddDataField(kpiField, kpiField.Caption);
+                        PivotField dataField = table.AddDataField(cubeField, cubeField.Caption);
                         dataField.NumberFormat = measure.NumberFormat;
                         dataField.Calculation = item.CalculationShowAs;
 
@@ -327,11 +327,11 @@ namespace Ixvatro.Vivid.PresentationEngine
                 CubeField cubeField = field.CubeField;
                 if (cubeField.CubeFieldSubtype == CubeFieldSubtype.CubeKpiStatus || cubeField.CubeFieldSubtype == CubeFieldSubtype.CubeKpiValue)
                 {
-                    foreach (var measrue in Items)
+                    foreach (var measure in Items)
                     {
-                        if (measrue.Name == cubeField.Value)
+                        if (measure.Name == cubeField.Value)
                         {
-                            cm = measrue.MeasureCache;
+                            cm = measure.MeasureCache;
                             break;
                         }
                     }
@@ -367,42 +367,42 @@ namespace Ixvatro.Vivid.PresentationEngine
 
             // SetFirstPriority moves the new icon set to priority 1, which is why the lines below
             // configure it through FormatConditions[1].
-            var iconSetInt = dataRange.FormatConditions.AddIconSetCondition();
-            iconSetInt.SetFirstPriority();
-            var iconSetInt2 = dataRange.FormatConditions[1];
-            iconSetInt2.ShowIconOnly = true;
+            var addedCondition = dataRange.FormatConditions.AddIconSetCondition();
+            addedCondition.SetFirstPriority();
+            var iconSetCondition = dataRange.FormatConditions[1];
+            iconSetCondition.ShowIconOnly = true;
 
             int numberOfCriterion;
 
             bool isReverse;
-            iconSetInt2.IconSet = GetIconFromIconSet(cubeField.CubeFieldSubtype, kpi, out numberOfCriterion, out isReverse);
+            iconSetCondition.IconSet = GetIconFromIconSet(cubeField.CubeFieldSubtype, kpi, out numberOfCriterion, out isReverse);
 
-            iconSetInt2.ReverseOrder = isReverse;
+            iconSetCondition.ReverseOrder = isReverse;
 
             // Criterion 1 is left as created. Criteria 2 and 3 get the numeric thresholds -0.5 and
             // -0.01, and a five-icon set also gets 0.01 and 0.5 on criteria 4 and 5, giving the
             // cut points -0.5, -0.01, 0.01 and 0.5. All four use the same operator code.
-            IconCriterion iconCriterion = iconSetInt2.IconCriteria[2];
+            IconCriterion iconCriterion = iconSetCondition.IconCriteria[2];
             iconCriterion.Type = ConditionValueTypes.Number;
             iconCriterion.Value = -.5;
             iconCriterion.Operator = 7;
 
 
-            IconCriterion iconCriterion2 = iconSetInt2.IconCriteria[3];
+            IconCriterion iconCriterion2 = iconSetCondition.IconCriteria[3];
             iconCriterion2.Type = ConditionValueTypes.Number;
             iconCriterion2.Value = -.01;
             iconCriterion2.Operator = 7;
 
             if(numberOfCriterion>3 )
             {
-                IconCriterion iconCriterion3 = iconSetInt2.IconCriteria[4];
+                IconCriterion iconCriterion3 = iconSetCondition.IconCriteria[4];
                 iconCriterion3.Type = ConditionValueTypes.Number;
                 iconCriterion3.Value = .01;
                 iconCriterion3.Operator = 7;
 
                 if (numberOfCriterion > 4 )
                 {
-                    IconCriterion iconCriterion4 = iconSetInt2.IconCriteria[5];
+                    IconCriterion iconCriterion4 = iconSetCondition.IconCriteria[5];
                     iconCriterion4.Type = ConditionValueTypes.Number;
                     iconCriterion4.Value = .5;
                     iconCriterion4.Operator = 7;

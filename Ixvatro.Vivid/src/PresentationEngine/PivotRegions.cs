@@ -457,14 +457,14 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// A position of -1 means append. The values cache always gets a new SigmaCacheViewModel,
         /// and the first type check that matches decides the view model for other caches.
         /// </summary>
-        public override void AddViewModelItemToLayout(DimensionItemCache tempItem, int position)
+        public override void AddViewModelItemToLayout(DimensionItemCache dimensionItem, int position)
         {
             if (position == -1)
             {
                 position = this.Items.Count;
             }
 
-            if (tempItem is SigmaCache sigmaCache)
+            if (dimensionItem is SigmaCache sigmaCache)
             {
                 this.Items.Insert(position, new SigmaCacheViewModel(sigmaCache, null, null));
                 return;
@@ -473,7 +473,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             // An existing tree view model with this name is reused, so that its drill-down and
             // visible-item state is kept.
             var viewModelOfTreeItem =
-                Layout.PivotTableManager.CubeCache.FindInDimensionsChildren(tempItem.Name) as
+                Layout.PivotTableManager.CubeCache.FindInDimensionsChildren(dimensionItem.Name) as
                     DimensionItemCacheViewModel;
 
             if (viewModelOfTreeItem != null)
@@ -484,31 +484,31 @@ namespace Ixvatro.Vivid.PresentationEngine
                 return;
             }
 
-            if (tempItem is ConstructedHierarchyCache constructedHierarchyCache)
+            if (dimensionItem is ConstructedHierarchyCache constructedHierarchyCache)
             {
                 this.Items.Insert(position, new ConstructedHierarchyCacheViewModel(constructedHierarchyCache, null, null));
                 return;
             }
 
-            if (tempItem is HierarchyCache hierarchyCache)
+            if (dimensionItem is HierarchyCache hierarchyCache)
             {
                 this.Items.Insert(position, new HierarchyCacheViewModel(hierarchyCache, null, null));
                 return;
             }
 
-            if (tempItem is AttributeCache attributeCache)
+            if (dimensionItem is AttributeCache attributeCache)
             {
                 this.Items.Insert(position, new AttributeCacheViewModel(attributeCache, null, null));
                 return;
             }
 
-            if (tempItem is DimensionCache dimensionCache)
+            if (dimensionItem is DimensionCache dimensionCache)
             {
                 this.Items.Insert(position, new DimensionCacheViewModel(dimensionCache, null, null));
                 return;
             }
 
-            if (tempItem is NamedDimensionSet namedDimensionSetCache)
+            if (dimensionItem is NamedDimensionSet namedDimensionSetCache)
             {
                 this.Items.Insert(position, new NamedDimensionSetViewModel(namedDimensionSetCache, null, null));
                 return;
@@ -518,7 +518,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             // model for any other cache type.
             if (viewModelOfTreeItem == null)
             {
-                this.Items.Insert(position, new DimensionItemCacheViewModel(tempItem, null, null));
+                this.Items.Insert(position, new DimensionItemCacheViewModel(dimensionItem, null, null));
             }
         }
 
@@ -652,17 +652,17 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// Writes a cache's filter state onto the pivot table's cube field. Hierarchies are
         /// filtered per level, and other caches by a visible list or a single page.
         /// </summary>
-        protected static void PopulateVisibleItemsIntoPivotTable(DimensionItemCache attributeCache, CubeField cubeField)
+        protected static void PopulateVisibleItemsIntoPivotTable(DimensionItemCache dimensionItemCache, CubeField cubeField)
         {
-            if (attributeCache is HierarchyCache hierarchyCache)
+            if (dimensionItemCache is HierarchyCache hierarchyCache)
             {
                 // If we are in single select mode, we need to not set the filters.
                 // In single mode, there is always an item that is selected.  Because infrragistics just selects the
                 // items in a single select if nothing was already selected and we do not want to override that behavior.
                 // We check to see if there is a filter currently placed and if so, we respect it.
-                if (!attributeCache.EnableMultiplePageItems && !string.IsNullOrEmpty(attributeCache.CurrentPageName))
+                if (!dimensionItemCache.EnableMultiplePageItems && !string.IsNullOrEmpty(dimensionItemCache.CurrentPageName))
                 {
-                    PivotTableRegion<DimensionItemCacheViewModel>.ChangeFieldVisibleItemsForCurrentPage(attributeCache.CurrentPageName, cubeField);
+                    PivotTableRegion<DimensionItemCacheViewModel>.ChangeFieldVisibleItemsForCurrentPage(dimensionItemCache.CurrentPageName, cubeField);
                 }
 
                 // With one visible item, levels are walked from the top. Each empty level is set
@@ -671,16 +671,16 @@ namespace Ixvatro.Vivid.PresentationEngine
                 // Year is cleared, Quarter gets Q1, and Month is not touched.
                 if (hierarchyCache.NumberOfVisibleItems == 1)
                 {
-                    foreach (LevelCache levelCacheparent in hierarchyCache.Levels)
+                    foreach (LevelCache levelCache in hierarchyCache.Levels)
                     {
-                        if (levelCacheparent.VisibleLevelItems.Count == 0)
+                        if (levelCache.VisibleLevelItems.Count == 0)
                         {
                             PivotTableRegion<DimensionItemCacheViewModel>.ChangeFieldVisibleItemsForCurrentPage(string.Empty,
-                                cubeField, levelCacheparent.Name);
+                                cubeField, levelCache.Name);
                         }
                         else
                         {
-                            PivotTableRegion<DimensionItemCacheViewModel>.ChangeFieldVisibleItemsForCurrentPage(levelCacheparent.VisibleLevelItems[0],
+                            PivotTableRegion<DimensionItemCacheViewModel>.ChangeFieldVisibleItemsForCurrentPage(levelCache.VisibleLevelItems[0],
                                 cubeField);
                             break;
                         }
@@ -689,39 +689,39 @@ namespace Ixvatro.Vivid.PresentationEngine
                 else
                 {
                     // Otherwise every level, including empty ones, gets its full visible list.
-                    foreach (LevelCache levelCacheparent in hierarchyCache.Levels)
+                    foreach (LevelCache levelCache in hierarchyCache.Levels)
                     {
-                        string[] itemList = new string[levelCacheparent.VisibleLevelItems.Count];
+                        string[] itemList = new string[levelCache.VisibleLevelItems.Count];
                         int count = 0;
-                        foreach (string levelItem in levelCacheparent.VisibleLevelItems)
+                        foreach (string levelItem in levelCache.VisibleLevelItems)
                         {
                             itemList[count++] = levelItem;
                         }
 
-                        PivotTableManager.ChangeFieldVisibleItems(cubeField, itemList, levelCacheparent.Name);
+                        PivotTableManager.ChangeFieldVisibleItems(cubeField, itemList, levelCache.Name);
                     }
                 }
             }
-            else if (!attributeCache.AllItemsVisible)
+            else if (!dimensionItemCache.AllItemsVisible)
             {
-                string[] itemList = new string[attributeCache.VisibleItems.Count];
+                string[] itemList = new string[dimensionItemCache.VisibleItems.Count];
                 int count = 0;
-                foreach (string visibleItem in attributeCache.VisibleItems)
+                foreach (string visibleItem in dimensionItemCache.VisibleItems)
                 {
                     itemList[count++] = visibleItem;
                 }
 
                 // The list is built in every case but is written only for multi-select caches.
-                if (attributeCache.EnableMultiplePageItems)
+                if (dimensionItemCache.EnableMultiplePageItems)
                 {
                     PivotTableManager.ChangeFieldVisibleItems(cubeField, itemList);
                 }
             }
-            else if (!attributeCache.EnableMultiplePageItems && !string.IsNullOrEmpty(attributeCache.CurrentPageName))
+            else if (!dimensionItemCache.EnableMultiplePageItems && !string.IsNullOrEmpty(dimensionItemCache.CurrentPageName))
             {
                 // A single-select cache with every item visible still gets its chosen page written
                 // as a one-item list.
-                PivotTableManager.ChangeFieldVisibleItems(cubeField, new string[] { attributeCache.CurrentPageName });
+                PivotTableManager.ChangeFieldVisibleItems(cubeField, new string[] { dimensionItemCache.CurrentPageName });
             }
         }
 

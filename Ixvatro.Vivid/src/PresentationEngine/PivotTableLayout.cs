@@ -504,19 +504,19 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Swap dimensions from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
-        public void SwapDimensions(PivotTableManager sourcePivotTable)
+        public void SwapDimensions(PivotTableManager sourcePivotTableManager)
         {
             // Every transform has this shape: clone when the source layout is another instance,
             // edit items with notifications off, and always sync in finally, even if the edit
             // throws.
             try
             {
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 this.TurnOffCollectionChangedNotifications();
@@ -549,22 +549,22 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Isolate selected row or column from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
-        public void IsolateRowOrColumn(PivotTableManager sourcePivotTable)
+        public void IsolateRowOrColumn(PivotTableManager sourcePivotTableManager)
         {
             // Labels are read from the source manager before cloning. IsColumnHeader decides
             // whether the selected column labels or row labels move to the filter region.
-            PivotTableLabels pivotTableLabels = sourcePivotTable.PivotTableLabels;
+            PivotTableLabels pivotTableLabels = sourcePivotTableManager.PivotTableLabels;
 
             try
             {
                 // Cloning copies the source manager's regions into this layout so the transform
                 // edits a copy when the source is another table.
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 this.TurnOffCollectionChangedNotifications();
@@ -587,19 +587,19 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Isolate cell from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
-        public void IsolateCell(PivotTableManager sourcePivotTable)
+        public void IsolateCell(PivotTableManager sourcePivotTableManager)
         {
             // When the selection is a column header, both column and row labels move to filters.
             // Otherwise no items change and only the sync in finally runs.
-            PivotTableLabels pivotTableLabels = sourcePivotTable.PivotTableLabels;
+            PivotTableLabels pivotTableLabels = sourcePivotTableManager.PivotTableLabels;
             try
             {
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 this.TurnOffCollectionChangedNotifications();
@@ -619,19 +619,19 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Push the selected row or column to the filter from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
-        public void PushToFilter(PivotTableManager sourcePivotTable)
+        public void PushToFilter(PivotTableManager sourcePivotTableManager)
         {
             // Moves the selected header side's labels out of rows or columns and into the filter
             // region, each showing only the selected item.
-            PivotTableLabels pivotTableLabels = sourcePivotTable.PivotTableLabels;
+            PivotTableLabels pivotTableLabels = sourcePivotTableManager.PivotTableLabels;
             try
             {
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 this.TurnOffCollectionChangedNotifications();
@@ -654,18 +654,18 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Drill into the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
-        public void DrillInto(PivotTableManager sourcePivotTable)
+        public void DrillInto(PivotTableManager sourcePivotTableManager)
         {
-            PivotTableLabels pivotTableLabels = sourcePivotTable.PivotTableLabels;
+            PivotTableLabels pivotTableLabels = sourcePivotTableManager.PivotTableLabels;
 
             try
             {
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 // Row labels are used when the selection is a row header, column labels otherwise.
@@ -699,21 +699,21 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Cross drill the selected row or column element from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
         /// <param name="crossDrillItem">
         /// Cross drill item.
         /// </param>
-        public void CrossDrill(PivotTableManager sourcePivotTable, string crossDrillItem)
+        public void CrossDrill(PivotTableManager sourcePivotTableManager, string crossDrillItem)
         {
-            PivotTableLabels pivotTableLabels = sourcePivotTable.PivotTableLabels;
+            PivotTableLabels pivotTableLabels = sourcePivotTableManager.PivotTableLabels;
 
             try
             {
-                if (sourcePivotTable.CurrentLayout != this)
+                if (sourcePivotTableManager.CurrentLayout != this)
                 {
-                    this.CloneLayout(sourcePivotTable);
+                    this.CloneLayout(sourcePivotTableManager);
                 }
 
                 this.TurnOffCollectionChangedNotifications();
@@ -738,8 +738,8 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// <summary>
         /// Clone the layout from the source pivot table.
         /// </summary>
-        /// <param name="sourcePivotTable">
-        /// Source pivot table.
+        /// <param name="sourcePivotTableManager">
+        /// Source pivot table manager.
         /// </param>
         /// <remarks>
         /// One issue with the cube browser is that deleting all of the rows or columns (by choice) causes a new measure dimension to be added (or, MDM). The best behavior is to keep existing
@@ -747,7 +747,7 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// will not be cleared on the sheet. This is slightly different behavior than perhaps Excel as part of the overall design where Vivid-generated PivotTables are supported by Vivid
         /// commands (sort, drill, cross drill, isolate, etc.). The rest should be application generated.
         /// </remarks>
-        public void CloneLayout(PivotTableManager sourcePivotTable)
+        public void CloneLayout(PivotTableManager sourcePivotTableManager)
         {
             // Filters, rows, columns and measures are copied from the source manager's current
             // layout while notifications are off. Notifications are switched off and on again at
@@ -755,10 +755,10 @@ namespace Ixvatro.Vivid.PresentationEngine
             this.TurnOffCollectionChangedNotifications();
             try
             {
-                this.FiltersRegion.CopyToMe(sourcePivotTable.CurrentLayout.FiltersRegion.Items);
-                this.RowsRegion.CopyToMe(sourcePivotTable.CurrentLayout.RowsRegion.Items);
-                this.ColumnsRegion.CopyToMe(sourcePivotTable.CurrentLayout.ColumnsRegion.Items);
-                this.MeasuresRegion.CopyToMe(sourcePivotTable.CurrentLayout.MeasuresRegion.Items);
+                this.FiltersRegion.CopyToMe(sourcePivotTableManager.CurrentLayout.FiltersRegion.Items);
+                this.RowsRegion.CopyToMe(sourcePivotTableManager.CurrentLayout.RowsRegion.Items);
+                this.ColumnsRegion.CopyToMe(sourcePivotTableManager.CurrentLayout.ColumnsRegion.Items);
+                this.MeasuresRegion.CopyToMe(sourcePivotTableManager.CurrentLayout.MeasuresRegion.Items);
 
                 // Do not clone the slicers region, it can cause unexpected behavior when marked as dirty.
             }

@@ -243,8 +243,8 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// Column filters go on COLUMNS. Row filters go on ROWS, or on COLUMNS when there is no
         /// column filter. Page filters take the next free subselect axis: COLUMNS when alone, ROWS
         /// after one other axis, axis 2 after both. Axes shift down this way because MDX numbers
-        /// axes from 0 without gaps. rowCols records that a column filter was written and cols that
-        /// a row filter was written.
+        /// axes from 0 without gaps. hasColumnFilter records that a column filter was written and
+        /// hasRowFilter that a row filter was written.
         /// </summary>
         private void GenerateFilterStringMdx(string rowFilters, string columnFilters, string pageFilters, StringBuilder runningQuery)
         {
@@ -253,39 +253,39 @@ namespace Ixvatro.Vivid.PresentationEngine
                 var filterString = new StringBuilder();
                 filterString.Append("FROM ( SELECT ");
 
-                bool rowCols = false;
-                bool cols = false;
+                bool hasColumnFilter = false;
+                bool hasRowFilter = false;
                 bool finished = false;
                 if (columnFilters.Length > 0)
                 {
                     filterString.AppendFormat(" ({{ {0} }}) ON COLUMNS ", columnFilters);
-                    rowCols = true;
+                    hasColumnFilter = true;
                 }
                 if (rowFilters.Length > 0)
                 {
-                    string dim = "ROWS";
-                    if (rowCols)
+                    string axis = "ROWS";
+                    if (hasColumnFilter)
                     {
                         filterString.Append(",");
                     }
                     else
                     {
-                        dim = "COLUMNS";
+                        axis = "COLUMNS";
                     }
-                    filterString.AppendFormat("({{ {0} }}) ON {1} ", rowFilters, dim);
-                    cols = true;
+                    filterString.AppendFormat("({{ {0} }}) ON {1} ", rowFilters, axis);
+                    hasRowFilter = true;
                 }
                 // if page filters are defined, add them as a "Page" axis filter
                 if (pageFilters.Length > 0)
                 {
-                    if (!cols && !rowCols)
+                    if (!hasRowFilter && !hasColumnFilter)
                     {
                         filterString.AppendFormat(" ( {0} ) ON COLUMNS ", pageFilters);
                         filterString.AppendFormat(" FROM  [{0}]", this.PivotTableManager.CubeDef.Name);
                     }
-                    else if ((cols && rowCols) || (!cols && rowCols) || (cols && !rowCols))
+                    else if ((hasRowFilter && hasColumnFilter) || (!hasRowFilter && hasColumnFilter) || (hasRowFilter && !hasColumnFilter))
                     {
-                        if (!cols || !rowCols)
+                        if (!hasRowFilter || !hasColumnFilter)
                         {
                             filterString.AppendFormat(", ( {0} ) ON ROWS ", pageFilters);
                             filterString.AppendFormat(" FROM  [{0}]", this.PivotTableManager.CubeDef.Name);
@@ -303,7 +303,7 @@ namespace Ixvatro.Vivid.PresentationEngine
 
                     finished = true;
                 }
-                else if (rowCols || finished || cols)
+                else if (hasColumnFilter || finished || hasRowFilter)
                 {
                     // This branch is reached only without page filters, and then at least one axis
                     // filter has been written, so it closes the subselect with the cube name.
@@ -349,16 +349,16 @@ namespace Ixvatro.Vivid.PresentationEngine
             var rowQueryString = GetQueryString(RowsRegion.Items, false, forSingleCell);
             if (!string.IsNullOrEmpty(rowQueryString))
             {
-                var axe = "ROWS";
+                var axis = "ROWS";
                 if (!string.IsNullOrEmpty(colQueryString))
                 {
                     runningQuery.Append(",");
                 }
                 else
                 {
-                    axe = "COLUMNS";
+                    axis = "COLUMNS";
                 }
-                runningQuery.AppendFormat("NON EMPTY {0} ON {1} ", rowQueryString, axe);
+                runningQuery.AppendFormat("NON EMPTY {0} ON {1} ", rowQueryString, axis);
             }
             return runningQuery;
         }
@@ -581,7 +581,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 return queryString ?? string.Empty;
             }
             
-            var internalStack = new StringBuilder();
+            var drilledMembers = new StringBuilder();
             foreach (var level in hierarchy.Levels)
             {
                 var noDrillDown = true;
@@ -591,18 +591,18 @@ namespace Ixvatro.Vivid.PresentationEngine
                     {
                         if (!noDrillDown)
                         {
-                            internalStack.Append(",");
+                            drilledMembers.Append(",");
                         }
-                        internalStack.Append(member);
+                        drilledMembers.Append(member);
                         noDrillDown = false;
                     }
                 }
                 if (!noDrillDown)
                 {
-                    queryString = string.Format(CultureInfo.CurrentCulture, DimensionMemberTemplate, queryString, internalStack);
+                    queryString = string.Format(CultureInfo.CurrentCulture, DimensionMemberTemplate, queryString, drilledMembers);
                     // Clearing the buffer keeps one level's members out of the next level's
                     // DrillDownMember call.
-                    internalStack.Length = 0;
+                    drilledMembers.Length = 0;
                 }
             }
             
@@ -618,20 +618,20 @@ namespace Ixvatro.Vivid.PresentationEngine
             string measuresString = null;
             if (MeasuresRegion.Items.Count > 0)
             {
-                var graphMeasuresString = new StringBuilder("{");
+                var measuresBuilder = new StringBuilder("{");
 
-                graphMeasuresString.Append(MeasuresRegion.Items[0].NameInCube);
+                measuresBuilder.Append(MeasuresRegion.Items[0].NameInCube);
 
                 for (var i = 1; i < MeasuresRegion.Items.Count; i++)
                 {
-                    graphMeasuresString.Append(",");
+                    measuresBuilder.Append(",");
 
-                    graphMeasuresString.Append(MeasuresRegion.Items[i].NameInCube);
+                    measuresBuilder.Append(MeasuresRegion.Items[i].NameInCube);
                 }
 
-                graphMeasuresString.Append("}");
+                measuresBuilder.Append("}");
 
-                measuresString = graphMeasuresString.ToString();
+                measuresString = measuresBuilder.ToString();
             }
             return measuresString;
         }

@@ -244,9 +244,9 @@ namespace Ixvatro.Vivid.PresentationEngine
     }
 
     ///<summary>
-    /// Adds the ViewModel that corresponds to the given tempItem to this region
+    /// Adds the ViewModel that corresponds to the given dimensionItem to this region
     ///</summary>
-    public virtual void AddViewModelItemToLayout(DimensionItemCache tempItem, int position)
+    public virtual void AddViewModelItemToLayout(DimensionItemCache dimensionItem, int position)
     {
     }
 
@@ -279,8 +279,8 @@ namespace Ixvatro.Vivid.PresentationEngine
 
         // The live fields of this region's orientation, in table order, become a list of cube
         // names with the sigma field as SigmaFieldId.
-        PivotFields currentFields2 = GetPivotFields();
-        var currentFields = PivotTableRegion<T>.GetFieldsList(currentFields2);
+        PivotFields pivotFields = GetPivotFields();
+        var currentFields = PivotTableRegion<T>.GetFieldsList(pivotFields);
         Collection<KeyValuePair<string, int>> deltaList;
         Collection<KeyValuePair<string, int>> addList;
         ComputeDiffOnFields(currentFields, out deltaList, out addList);
@@ -378,7 +378,7 @@ namespace Ixvatro.Vivid.PresentationEngine
     {
       // Fields already at their target position; their visible members are synced after the loop
       // instead of in it.
-      var dimensionItemsForVisibl = new HashSet<string>();
+      var dimensionItemsToSyncVisibleItems = new HashSet<string>();
 
       foreach (var diff in deltaList)
       {
@@ -426,7 +426,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 // visible-items sync; if reading Position throws, the entry is skipped.
                 if (field.Position == diff.Value)
                 {
-                  dimensionItemsForVisibl.Add(diff.Key);
+                  dimensionItemsToSyncVisibleItems.Add(diff.Key);
                   continue;
                 }
               }
@@ -437,17 +437,17 @@ namespace Ixvatro.Vivid.PresentationEngine
               field.Position = diff.Value;
               // Looked up by cube name for drill-down and visible-member state; a name missing
               // from the symbol table still gets the move but nothing else.
-              var tempItem = cube.SymbolTable[typeof(DimensionItemCache), diff.Key] as DimensionItemCache;
-              if (tempItem != null)
+              var dimensionItem = cube.SymbolTable[typeof(DimensionItemCache), diff.Key] as DimensionItemCache;
+              if (dimensionItem != null)
               {
-                var hierarchy = tempItem as HierarchyCache;
+                var hierarchy = dimensionItem as HierarchyCache;
                 if (hierarchy != null)
                 {
                   // Drill-down is synced before visible members, in this path and the add path
                   // alike.
                   SyncDrilldownViaDiff(hierarchy, field);
                 }
-                SyncVisibleItemsForLevelsInPivotTable(targetTable, tempItem, field);
+                SyncVisibleItemsForLevelsInPivotTable(targetTable, dimensionItem, field);
               }
             }
           }
@@ -456,7 +456,7 @@ namespace Ixvatro.Vivid.PresentationEngine
 
       // Runs after the loop so that the visible members of unmoved fields are set only once
       // drill-down has been applied to the moved ones.
-      VisibleItemsSyncHierarchies(targetTable, dimensionItemsForVisibl, cube);
+      VisibleItemsSyncHierarchies(targetTable, dimensionItemsToSyncVisibleItems, cube);
     }
 
     private static void VisibleItemsSyncHierarchies(PivotTable targetTable, HashSet<string> dimensionItemsToSyncVisibleItems,
@@ -465,7 +465,7 @@ namespace Ixvatro.Vivid.PresentationEngine
       // Sync multiple page items in drilled levels AFTER drilldown is set
       foreach (var item in dimensionItemsToSyncVisibleItems)
       {
-        var hierarchy =
+        var dimensionItem =
           cube.SymbolTable[typeof(DimensionItemCache), item] as DimensionItemCache;
         CubeField field;
         try
@@ -477,9 +477,9 @@ namespace Ixvatro.Vivid.PresentationEngine
           continue;
         }
         // Entries missing from either the cube symbol table or the pivot table are skipped.
-        if (field != null && hierarchy != null)
+        if (field != null && dimensionItem != null)
         {
-          SyncVisibleItemsForLevelsInPivotTable(targetTable, hierarchy, field);
+          SyncVisibleItemsForLevelsInPivotTable(targetTable, dimensionItem, field);
         }
       }
     }
@@ -496,12 +496,12 @@ namespace Ixvatro.Vivid.PresentationEngine
       var existing = targetTable.ManualUpdate;
       try
       {
-        var pivotCaches = targetTable.PivotCache();
+        var pivotCache = targetTable.PivotCache();
         // The pivot cache must be connected before cube fields can be fetched or added as data
         // fields.
-        if (pivotCaches.IsConnected == false)
+        if (pivotCache.IsConnected == false)
         {
-          pivotCaches.MakeConnection();
+          pivotCache.MakeConnection();
         }
         // Set from the first measure view model whose Name equals the field's Value;
         // SetNumberFormat gets it below.
@@ -608,7 +608,7 @@ namespace Ixvatro.Vivid.PresentationEngine
             }
             else
             {
-              var tempItem = cube.SymbolTable[typeof(DimensionItemCache), item.Key] as DimensionItemCache;
+              var dimensionItem = cube.SymbolTable[typeof(DimensionItemCache), item.Key] as DimensionItemCache;
               bool retried = false;
 
               while (true)
@@ -630,7 +630,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                   {
                     // A second failure shows this message and then throws, ending the add pass.
                     MessageBox.Show("Can't add item to the pivot table");
-                    throw new CacheViewModelItemNotAddedException(new DimensionItemCacheViewModel(tempItem, null, null));
+                    throw new CacheViewModelItemNotAddedException(new DimensionItemCacheViewModel(dimensionItem, null, null));
                   }
 
                   targetTable = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell.PivotTable;
@@ -642,14 +642,14 @@ namespace Ixvatro.Vivid.PresentationEngine
 
               // Drill-down and visible members are only synced for names found in the cube symbol
               // table.
-              if (tempItem != null)
+              if (dimensionItem != null)
               {
-                var hierarchy = tempItem as HierarchyCache;
+                var hierarchy = dimensionItem as HierarchyCache;
                 if (hierarchy != null)
                 {
                   SyncDrilldownViaDiff(hierarchy, field);
                 }
-                PopulateVisibleItemsIntoPivotTableViaDiff(tempItem, field);
+                PopulateVisibleItemsIntoPivotTableViaDiff(dimensionItem, field);
               }
             }
 
@@ -762,10 +762,10 @@ namespace Ixvatro.Vivid.PresentationEngine
           // (C,-1).
           do
           {
-            CubeItemCache temp = GetUnderlyingItemAtPosition(j);
-            if (temp != null)
+            CubeItemCache itemAtPosition = GetUnderlyingItemAtPosition(j);
+            if (itemAtPosition != null)
             {
-              if (fields[i] == temp.NameInCube)
+              if (fields[i] == itemAtPosition.NameInCube)
               {
                 deltaList.Add(new KeyValuePair<string, int>(fields[i], j + 1));
                 found = true;
@@ -785,13 +785,13 @@ namespace Ixvatro.Vivid.PresentationEngine
 
       //add list
       int index = 0;
-      CubeItemCache tempItem;
+      CubeItemCache regionItem;
       // Walks region positions in order; in the example above A is live and skipped, B is not live
       // and gets (B,2), and the null third item ends the walk.
       do
       {
-        tempItem = GetUnderlyingItemAtPosition(index);
-        if (tempItem is SigmaCache)
+        regionItem = GetUnderlyingItemAtPosition(index);
+        if (regionItem is SigmaCache)
         {
           // The sigma is added only when the table has no sigma field at all.
           if (!fields.Contains(SigmaFieldId))
@@ -802,7 +802,7 @@ namespace Ixvatro.Vivid.PresentationEngine
         }
         else
         {
-          if (tempItem == null)
+          if (regionItem == null)
           {
             // In a do-while, continue jumps to the condition, which is false for null, so the
             // first null item ends the walk.
@@ -810,13 +810,13 @@ namespace Ixvatro.Vivid.PresentationEngine
           }
           // Compared by Name here, whereas the delta pass matched on NameInCube; an item counts as
           // missing when its Name is not among the live field names.
-          if (!fields.Contains(tempItem.Name))
+          if (!fields.Contains(regionItem.Name))
           {
-            addList.Add(new KeyValuePair<string, int>(tempItem.Name, index + 1));
+            addList.Add(new KeyValuePair<string, int>(regionItem.Name, index + 1));
           }
           index++;
         }
-      } while (tempItem != null);
+      } while (regionItem != null);
     }
 
     /// <summary>
@@ -932,9 +932,9 @@ namespace Ixvatro.Vivid.PresentationEngine
       }
     }
 
-    protected static void SyncVisibleItemsForLevelsInPivotTable(PivotTable targetTable, DimensionItemCache attributeCache, CubeField cubeField)
+    protected static void SyncVisibleItemsForLevelsInPivotTable(PivotTable targetTable, DimensionItemCache dimensionItemCache, CubeField cubeField)
     {
-      var hierarchy = attributeCache as HierarchyCache;
+      var hierarchy = dimensionItemCache as HierarchyCache;
       if (hierarchy != null)
       {
         // ManualUpdate is switched off for hierarchy fields only, and it stays off when this
@@ -963,13 +963,13 @@ namespace Ixvatro.Vivid.PresentationEngine
       else
       {
         // An attribute with no visible items keeps the table's selection.
-        if (attributeCache.VisibleItems.Count == 0)
+        if (dimensionItemCache.VisibleItems.Count == 0)
         {
           return;
         }
-        var visibleList = new string[attributeCache.VisibleItems.Count];
+        var visibleList = new string[dimensionItemCache.VisibleItems.Count];
         var index = 0;
-        foreach (var item in attributeCache.VisibleItems)
+        foreach (var item in dimensionItemCache.VisibleItems)
         {
           visibleList[index] = item;
           index++;
@@ -1010,19 +1010,19 @@ namespace Ixvatro.Vivid.PresentationEngine
     }
   
 
-    protected static void PopulateVisibleItemsIntoPivotTableViaDiff(DimensionItemCache attributeCache, CubeField cubeField)
+    protected static void PopulateVisibleItemsIntoPivotTableViaDiff(DimensionItemCache dimensionItemCache, CubeField cubeField)
     {
-      var hierarchy = attributeCache as HierarchyCache;
+      var hierarchy = dimensionItemCache as HierarchyCache;
 
       // Hierarchies are compared level by level against the table; attributes use the field's
       // single pivot field.
       if (hierarchy != null)
       {
-        PopulateVisibleItemsIntoPivotTableViaDiffForHierarchies(attributeCache, hierarchy, cubeField);
+        PopulateVisibleItemsIntoPivotTableViaDiffForHierarchies(dimensionItemCache, hierarchy, cubeField);
       }
       else
       {
-        PopulateVisibleItemsIntoPivotTableViaDiffForAttributes(attributeCache, cubeField);        
+        PopulateVisibleItemsIntoPivotTableViaDiffForAttributes(dimensionItemCache, cubeField);        
       }
     }
 
@@ -1114,20 +1114,20 @@ namespace Ixvatro.Vivid.PresentationEngine
       ChangeFieldVisibleItemsForCurrentPage(visibleItem, cubeField, null);
     }
 
-    protected static void PopulateVisibleItemsIntoPivotTableViaDiffForHierarchies(DimensionItemCache attributeCache, HierarchyCache hierarchy, CubeField cubeField)
+    protected static void PopulateVisibleItemsIntoPivotTableViaDiffForHierarchies(DimensionItemCache dimensionItemCache, HierarchyCache hierarchy, CubeField cubeField)
     {
      
       //change current page
       //if multipage item is not enabled then it means we should be on 
       //the last page that is selected by user
-      if (!attributeCache.EnableMultiplePageItems && !string.IsNullOrEmpty(attributeCache.CurrentPageName))
+      if (!dimensionItemCache.EnableMultiplePageItems && !string.IsNullOrEmpty(dimensionItemCache.CurrentPageName))
       {
         // The page is set only when it differs; if reading CurrentPageName throws, the page is set
         // anyway.
-        var visibleItemsArray = new[] { attributeCache.CurrentPageName };
+        var visibleItemsArray = new[] { dimensionItemCache.CurrentPageName };
         try
         {
-          if (cubeField.CurrentPageName != attributeCache.CurrentPageName)
+          if (cubeField.CurrentPageName != dimensionItemCache.CurrentPageName)
           {
             PivotTableManager.ChangeFieldVisibleItems(cubeField, visibleItemsArray);
           }

@@ -193,11 +193,11 @@ namespace Ixvatro.Vivid.PresentationEngine
         /// members, levels without a matching pivot field, and member names that are missing or
         /// fail are skipped one by one.
         /// </summary>
-        private static void SyncDrillDownOverlayItemsInPivotTable(PivotTable targetTable, DimensionItemCache attributeCache, CubeField cubeField)
+        private static void SyncDrillDownOverlayItemsInPivotTable(PivotTable targetTable, DimensionItemCache dimensionItemCache, CubeField cubeField)
         {
             targetTable.ManualUpdate = false;
 
-            HierarchyCache hierarchyCache = attributeCache as HierarchyCache;
+            HierarchyCache hierarchyCache = dimensionItemCache as HierarchyCache;
             if (hierarchyCache != null)
             {
                 targetTable.ManualUpdate = true;
@@ -216,15 +216,15 @@ namespace Ixvatro.Vivid.PresentationEngine
                         continue;
                     }
 
-                    foreach (string unsortedItemName in levelCache.DrilledDownMembers)
+                    foreach (string memberName in levelCache.DrilledDownMembers)
                     {
                         try
                         {
-                            PivotItem unsortedLevelItem        = pivotField.PivotItems(unsortedItemName);
-                            if (unsortedLevelItem == null)
+                            PivotItem pivotItem        = pivotField.PivotItems(memberName);
+                            if (pivotItem == null)
                                 continue;
 
-                            unsortedLevelItem.DrilledDown      = true;
+                            pivotItem.DrilledDown      = true;
                         }
                         catch (System.Exception) { }
                     }

@@ -164,19 +164,19 @@ namespace Ixvatro.Vivid.PresentationEngine
             // is only used when no existing cache matches.
             var slicerCacheName = SlicerCache.CreateSlicerCacheName(Helper.GetDimensionName(SlicerPathName), Helper.GetHierarchyName(SlicerPathName));
 
-            string slicerName = Helper.GetHierarchyPath(SlicerPathName);
+            string hierarchyPath = Helper.GetHierarchyPath(SlicerPathName);
             // An existing workbook cache whose source is this hierarchy is reused, so a second
             // slicer on the same hierarchy returns that cache instead of adding another.
             foreach (var slicerObject in slicerCaches)
             {
                 var slicerCacheInternal = slicerObject as ReportInterface.SlicerCache;
-                if (slicerCacheInternal != null && slicerCacheInternal.SourceName == slicerName)
+                if (slicerCacheInternal != null && slicerCacheInternal.SourceName == hierarchyPath)
                 {
                     return slicerCacheInternal;
                 }
             }
 
-            var cache = slicerCaches.Add(PivotTable, slicerName, slicerCacheName);
+            var cache = slicerCaches.Add(PivotTable, hierarchyPath, slicerCacheName);
             return cache;
         }
 

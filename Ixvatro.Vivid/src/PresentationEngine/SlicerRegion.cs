@@ -175,11 +175,11 @@ namespace Ixvatro.Vivid.PresentationEngine
                 if (slicer.SlicerCache != null && GetItem(slicer.SlicerCache.SourceName) == null)
                 {
                     // look in the cube cache and send off it's reference (instead of recreating it)
-                    DimensionItemCache dimensionCache = Layout.PivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), slicer.SlicerCache.SourceName] as DimensionItemCache;
+                    DimensionItemCache dimensionItemCache = Layout.PivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(DimensionItemCache), slicer.SlicerCache.SourceName] as DimensionItemCache;
 
                     // A source name that resolves to neither a HierarchyCache nor an
                     // AttributeCache adds nothing.
-                    HierarchyCache hierarchyCache = dimensionCache as HierarchyCache;
+                    HierarchyCache hierarchyCache = dimensionItemCache as HierarchyCache;
                     if (hierarchyCache != null)
                     {
                         HierarchyCacheViewModel hierarchy = Layout.PivotTableManager.CubeCache.FindInDimensionsChildren(hierarchyCache.Name) as HierarchyCacheViewModel;
@@ -189,7 +189,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                     }
                     else
                     {
-                        AttributeCache attributeCache = dimensionCache as AttributeCache;
+                        AttributeCache attributeCache = dimensionItemCache as AttributeCache;
                         if (attributeCache != null)
                         {
                             AttributeCacheViewModel attribute = Layout.PivotTableManager.CubeCache.FindInDimensionsChildren(attributeCache.Name) as AttributeCacheViewModel;
