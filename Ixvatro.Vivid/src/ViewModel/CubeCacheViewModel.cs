@@ -1577,9 +1577,9 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         public void SetupDataIntelligenceExecute(object notUsed)
         {
-            HierarchyCacheViewModel _fullHierarchyClick = SelectedItem as HierarchyCacheViewModel;
+            HierarchyCacheViewModel selectedHierarchy = SelectedItem as HierarchyCacheViewModel;
 
-            if (_fullHierarchyClick != null && _fullHierarchyClick.IsDateIntelligenceInitialized)
+            if (selectedHierarchy != null && selectedHierarchy.IsDateIntelligenceInitialized)
             {
                 System.Windows.Forms.MessageBox.Show("Date Intelligence is already set up for this hierarchy", "Setup Date Intelligence", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                 return;
@@ -2151,18 +2151,18 @@ namespace Ixvatro.Vivid.ViewModel
                     wh = new WpfHost("vividCalculationsWindow", "Calculations Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedMember, calcView.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 1.0, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
-                DimensionItemCacheViewModel nsd = SelectedItem as DimensionItemCacheViewModel;
-                if (nsd != null)
+                DimensionItemCacheViewModel dimensionItem = SelectedItem as DimensionItemCacheViewModel;
+                if (dimensionItem != null)
                 {
-                    CalculationViewModel calc2 = (nsd is NamedDimensionSetViewModel ?
-                        new CalculationViewModel(new Calculation((NamedDimensionSet)nsd.DimensionItemCache), null, null) :
-                        new CalculationViewModel(new Calculation(nsd.DimensionItemCache), null, null));
+                    CalculationViewModel namedSetCalcView = (dimensionItem is NamedDimensionSetViewModel ?
+                        new CalculationViewModel(new Calculation((NamedDimensionSet)dimensionItem.DimensionItemCache), null, null) :
+                        new CalculationViewModel(new Calculation(dimensionItem.DimensionItemCache), null, null));
                     InCalculation = true;
 
-                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, calc2.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
+                    wh = new WpfHost("vividCalculationsWindow", "Perpsective Editor", new CalculationsDialog(new CalculationsDialogViewModel(VividGlobals.VividAddIn.ContextManager, VividGlobals.VividAddIn.PivotTableEditor, CalculatedMemberType.CalculatedSet, namedSetCalcView.Calculation, (CubeItemCache)null, true, IsVertipaq)), true, 0.85, false, VividGlobals.VividAddIn.ContextManager, true, false, Helper.GetIcon("VividSymbol.ico"));
                 }
 
-                if (calc == null && nsd == null)
+                if (calc == null && dimensionItem == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Error editing");
                 }
@@ -2261,9 +2261,9 @@ namespace Ixvatro.Vivid.ViewModel
         {
             foreach (TreeViewItem treeViewItem in SelectedItems.Values)
             {
-                CubeItemCacheViewModel cubeItemCache = treeViewItem.Header as CubeItemCacheViewModel;
+                CubeItemCacheViewModel cubeItemCacheViewModel = treeViewItem.Header as CubeItemCacheViewModel;
 
-                if (cubeItemCache != null && cubeItemCache.Hidden == true)
+                if (cubeItemCacheViewModel != null && cubeItemCacheViewModel.Hidden == true)
                 {
                     return false;
                 }

@@ -135,12 +135,12 @@ namespace Ixvatro.Vivid.ViewModel
         public static string GetTypeFilter(string filterText)
         {
             Regex tf = new Regex("<(?<type>[\\w ]+)");
-            var matches = tf.Match(filterText);
+            var match = tf.Match(filterText);
             // Match.Length is zero when the pattern did not match, so this distinguishes a missing
             // type filter from a found one.
-            if (matches.Length > 0)
+            if (match.Length > 0)
             {
-                string typeFilter = matches.Result("${type}");
+                string typeFilter = match.Result("${type}");
                 return typeFilter;
             }
 
@@ -202,44 +202,44 @@ namespace Ixvatro.Vivid.ViewModel
         /// filter, case-sensitively. For example, Double and Float both map to "Floating Point", so
         /// "&lt;Floating Point" matches either. Unsupported or unlisted types map to "Unknown".
         /// </summary>
-        public static bool IsTypeFilterInDataType(MeasureDataType typeFilter, string friendlyDataTypeName)
+        public static bool IsTypeFilterInDataType(MeasureDataType dataType, string typeFilter)
         {
-            string typeFilterString;
-            switch (typeFilter)
+            string friendlyDataTypeName;
+            switch (dataType)
             {
                 case MeasureDataType.Bstr:
                 case MeasureDataType.WideChar:
                 case MeasureDataType.Char:
-                    typeFilterString = "String";
+                    friendlyDataTypeName = "String";
                     break;
                 case MeasureDataType.Currency:
-                    typeFilterString = "Currency";
+                    friendlyDataTypeName = "Currency";
                     break;
                 case MeasureDataType.Date:
-                    typeFilterString = "Date";
+                    friendlyDataTypeName = "Date";
                     break;
                 case MeasureDataType.Float:
                 case MeasureDataType.Double:
-                    typeFilterString = "Floating Point";
+                    friendlyDataTypeName = "Floating Point";
                     break;
                 case MeasureDataType.Long:
                 case MeasureDataType.Short:
                 case MeasureDataType.UnsignedShort:
                 case MeasureDataType.UnsignedLong:
-                    typeFilterString = "Integer";
+                    friendlyDataTypeName = "Integer";
                     break;
                 case MeasureDataType.Variant:
-                    typeFilterString = "Variant";
+                    friendlyDataTypeName = "Variant";
                     break;
                 case MeasureDataType.NotSupported2:
                 case MeasureDataType.NotSupported3:
                 case MeasureDataType.NotSupported:
                 default:
-                    typeFilterString = "Unknown";
+                    friendlyDataTypeName = "Unknown";
                     break;
             }
 
-            if (typeFilterString == friendlyDataTypeName)
+            if (friendlyDataTypeName == typeFilter)
             {
                 return true;
             }
@@ -334,7 +334,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         private void SetFilterStateBasedOnFilterTextUpper(string filterTextUpper)
         {
-            MeasureGroupCacheViewModel cacheViewModel = this as MeasureGroupCacheViewModel;
+            MeasureGroupCacheViewModel measureGroupCacheViewModel = this as MeasureGroupCacheViewModel;
             DisplayFolderCacheViewModel displayFolderCacheViewModel = this as DisplayFolderCacheViewModel;
             DimensionItemCacheViewModel dimensionItemCacheViewModel = this as DimensionItemCacheViewModel;
             LevelMemberCacheViewModel levelMemberCacheViewModel = this as LevelMemberCacheViewModel;
@@ -344,7 +344,7 @@ namespace Ixvatro.Vivid.ViewModel
                 this.FilterState = FilterState.Highlighted;
             }
 
-            if (cacheViewModel != null && cacheViewModel.MeasureGroupName != null && cacheViewModel.MeasureGroupName.ToUpperInvariant().Contains(filterTextUpper))
+            if (measureGroupCacheViewModel != null && measureGroupCacheViewModel.MeasureGroupName != null && measureGroupCacheViewModel.MeasureGroupName.ToUpperInvariant().Contains(filterTextUpper))
             {
                 this.FilterState = FilterState.Highlighted;
             }

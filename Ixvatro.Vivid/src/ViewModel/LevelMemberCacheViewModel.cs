@@ -305,11 +305,11 @@ namespace Ixvatro.Vivid.ViewModel
             if (Members != null)
             {
                 FilterState filteredMemberState;
-                foreach (LevelMemberCacheViewModel members in Members)
+                foreach (LevelMemberCacheViewModel member in Members)
                 {
                     // The loop never stops at the first match, so every child's filter state is
                     // updated on each pass.
-                    filteredMemberState = members.Filter(filterText, parentVisible);
+                    filteredMemberState = member.Filter(filterText, parentVisible);
                     if (filteredMemberState == FilterState.Viewable || filteredMemberState == FilterState.Highlighted)
                     {
                         anySuccessorHighlighted = true;
