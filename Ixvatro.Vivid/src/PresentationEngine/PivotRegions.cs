@@ -91,7 +91,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                             i += constructedHierarchy.Item2 - 1;
                             AddDimensionItemToOverlay(layout, pivotField, constructedHierarchy.Item3);
                         }
-                        else if (pivotField.SourceName.Equals("-2146826246")) // Special Column or Measures
+                        else if (pivotField.SourceName.Equals(Helper.SigmaSourceName)) // Special Column or Measures
                         {
                             // A fresh SigmaCache named "Values" stands for the values field, and
                             // it is added at the field's own position.
@@ -765,8 +765,8 @@ namespace Ixvatro.Vivid.PresentationEngine
 
                 CubeField cubeField = item.CubeField;
 
-                // Any field with a non-zero subtype breaks the match.
-                if (cubeField.CubeFieldSubtype != 0)
+                // Any field that is not an attribute breaks the match.
+                if (cubeField.CubeFieldSubtype != CubeFieldSubtype.CubeAttribute)
                 {
                     return false;
                 }
