@@ -2314,9 +2314,9 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         public void MeasuresFilterExpandCollapseExecute(object notUsed)
         {
-            _measuresExpanded = (CubeItemExpansion)((_measuresExpanded == CubeItemExpansion.CollapseAll)
+            _measuresExpanded = (_measuresExpanded == CubeItemExpansion.CollapseAll)
                                             ? CubeItemExpansion.ExpandAll
-                                            : CubeItemExpansion.CollapseAll);
+                                            : CubeItemExpansion.CollapseAll;
 
             foreach (MeasureCacheViewModel measure in Measures)
             {
