@@ -18,8 +18,7 @@ namespace Ixvatro.Vivid.Converters
             {
                 return false;
             }
-            var result = viewModel.Children.Count == 0;
-            return result;
+            return viewModel.Children.Count == 0;
         }
         
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

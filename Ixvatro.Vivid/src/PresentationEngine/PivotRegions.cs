@@ -737,9 +737,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 {
                     try
                     {
-                        var result = CheckIfConstructedHierarchy(constructedHierarchy, rowOrColFields, i);
-
-                        if (result)
+                        if (CheckIfConstructedHierarchy(constructedHierarchy, rowOrColFields, i))
                         {
                             return i;
                         }

@@ -176,8 +176,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                 }
             }
 
-            var cache = slicerCaches.Add(PivotTable, hierarchyPath, slicerCacheName);
-            return cache;
+            return slicerCaches.Add(PivotTable, hierarchyPath, slicerCacheName);
         }
 
         public ReportInterface.Slicer SlicerInternal { get; set; }

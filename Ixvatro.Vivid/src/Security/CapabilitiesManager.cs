@@ -273,8 +273,7 @@ namespace Ixvatro.Vivid.Security
             Worksheet sheet = VividGlobals.VividAddIn.ApplicationInterface.ActiveSheet;
             Range deniedAssetsCellRange = sheet.GetRange(deniedAsset.CellRange);
             Range argumentsCellRange = sheet.GetRange(arguments.CellRange);
-            Range rangesIntersection = VividGlobals.VividAddIn.ApplicationInterface.Intersect(deniedAssetsCellRange, argumentsCellRange);
-            return rangesIntersection;
+            return VividGlobals.VividAddIn.ApplicationInterface.Intersect(deniedAssetsCellRange, argumentsCellRange);
         }
     }
 }

@@ -18,9 +18,7 @@ namespace Ixvatro.Vivid.ViewModel
         /// </summary>
         public static ConstructedLevelCacheViewModel CreateViewModel(ConstructedLevelCache constructedLevelCache, ViewModelBase logicalParent, ViewModelBase treeParent)
         {
-            var viewModel = new ConstructedLevelCacheViewModel(constructedLevelCache, logicalParent, treeParent);
-
-            return viewModel;
+            return new ConstructedLevelCacheViewModel(constructedLevelCache, logicalParent, treeParent);
         }
 
         private void InitializeViewModel(ConstructedLevelCache constructedLevelCache, ViewModelBase logicalParent)

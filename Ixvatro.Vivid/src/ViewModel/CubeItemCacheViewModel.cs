@@ -140,8 +140,7 @@ namespace Ixvatro.Vivid.ViewModel
             // type filter from a found one.
             if (match.Length > 0)
             {
-                string typeFilter = match.Result("${type}");
-                return typeFilter;
+                return match.Result("${type}");
             }
 
             return null;
