@@ -794,8 +794,8 @@ namespace Ixvatro.Vivid.PresentationEngine
                 return;
             }
 
-            // Defect 3717: Handle cross drill when dimension does not exist
-            // And, Defect 3748: Attribute icon does not show on dimension in cube browser
+            // Handles cross drill when the dimension does not exist in the browser's tree, and
+            // keeps the attribute icon showing on the dimension in the cube browser.
             var treeItem = this.PivotTableManager.CubeCache.FindInDimensionsChildren(cacheAttribute.Name) as DimensionItemCacheViewModel ?? new DimensionItemCacheViewModel(cacheAttribute, null, null);
             // The browser's existing tree item is reused when one is found; otherwise a new view
             // model is built from the cache attribute. Either way it goes at the end of the row or
@@ -888,7 +888,7 @@ namespace Ixvatro.Vivid.PresentationEngine
                     hierarchyLevel.VisibleLevelItems.Clear();
                     hierarchyLevel.VisibleLevelItems.Add(pivotLabel.Name);
 
-                    // Defect 3706: Cross-drilling through leaf level of parent child hierarchy throws error.
+                    // Keeps cross-drilling through the leaf level of a parent-child hierarchy from throwing.
                     var alreadyCrossedOnLeaf = true;
                     // Walking from the deepest level up, levels are kept until the first one with
                     // visible items, and every level above it is cleared. For example, with levels
