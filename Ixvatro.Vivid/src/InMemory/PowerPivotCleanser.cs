@@ -114,12 +114,12 @@ namespace Ixvatro.Vivid.InMemory
 
                             if (!String.IsNullOrEmpty(tag))
                             {
-                                List<ImplicitMeasureData> intMeasures;
-                                // A tag with no entry leaves intMeasures null, and an entry with
+                                List<ImplicitMeasureData> tagMeasures;
+                                // A tag with no entry leaves tagMeasures null, and an entry with
                                 // no measures has a count of zero; both skip the part.
-                                implicitMeasures.TryGetValue(tag, out intMeasures);
+                                implicitMeasures.TryGetValue(tag, out tagMeasures);
 
-                                if (intMeasures != null && intMeasures.Count > 0)
+                                if (tagMeasures != null && tagMeasures.Count > 0)
                                 {
 
                                     // convert the implicit measure data to a valid xml doc and find the 
@@ -141,7 +141,7 @@ namespace Ixvatro.Vivid.InMemory
                                         // The node's text is itself an XML document, so it is
                                         // parsed a second time; a null result means there was
                                         // nothing to edit and the part is not rewritten.
-                                        string xmlSnip = MakeMeasureImplicit(XDocument.Parse(customContent), intMeasures);
+                                        string xmlSnip = MakeMeasureImplicit(XDocument.Parse(customContent), tagMeasures);
 
 
                                         if (xmlSnip != null
@@ -177,7 +177,7 @@ namespace Ixvatro.Vivid.InMemory
         {
             // Keys are pivot table tags, the same values the customization namespaces end with,
             // which lets InjectImplicitMeasures look measures up per part.
-            Dictionary<string, List<ImplicitMeasureData>> rv = new Dictionary<string, List<ImplicitMeasureData>>();
+            Dictionary<string, List<ImplicitMeasureData>> measuresByTag = new Dictionary<string, List<ImplicitMeasureData>>();
 
             // Look through all custom XML parts.
             foreach (CustomXmlPart customXmlPart in excelDoc.WorkbookPart.CustomXmlParts)
@@ -212,7 +212,7 @@ namespace Ixvatro.Vivid.InMemory
 
                             // A repeated tag makes Add throw, with the same effect as a missing
                             // tag: the whole cleanse stops before injection.
-                            rv.Add(pivotTableTag, new List<ImplicitMeasureData>());
+                            measuresByTag.Add(pivotTableTag, new List<ImplicitMeasureData>());
 
                             foreach (XElement implicitMeasure in implicitMeasures)
                             {
@@ -247,7 +247,7 @@ namespace Ixvatro.Vivid.InMemory
                                 if (measureNames.Count() > 0)
                                     measureName = measureNames.First<XElement>().Value;
 
-                                rv[pivotTableTag].Add(new ImplicitMeasureData()
+                                measuresByTag[pivotTableTag].Add(new ImplicitMeasureData()
                                 { 
                                     MeasureName = measureName,
                                     ColumnName = columnName,
@@ -260,7 +260,7 @@ namespace Ixvatro.Vivid.InMemory
                 }
             }
 
-            return rv;
+            return measuresByTag;
         }
 
         /// <summary>
