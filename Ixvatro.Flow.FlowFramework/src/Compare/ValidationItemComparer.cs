@@ -115,24 +115,24 @@ namespace Ixvatro.Flow.FlowFramework.Compare
         /// <returns></returns>
         public ComparisonSummary CheckResource(string xsdPath, string phaseWorkflowPath, string phaseWorkflowName, Assembly resourceAssembly, string resourcePrefix, IEnumerable<string> sources, IEnumerable<string> includes, IList<ValidationItemRegexTemplate> regexTemplates)
         {
-            var sTests = new List<string>();
+            var sourceTests = new List<string>();
             var includeTests = new List<string>();
 
             try
             {
                 // Each named resource is written to a temp file whose path replaces the name; null
                 // lists add nothing.
-                if (sources != null) sTests.AddRange(sources.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
+                if (sources != null) sourceTests.AddRange(sources.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
                 if (includes != null) includeTests.AddRange(includes.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
                     
-                var retVal = CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sTests, includeTests, regexTemplates);
+                var retVal = CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sourceTests, includeTests, regexTemplates);
 
                 return retVal;
             }
             finally
             {
                 // Temp files are deleted once CheckFiles returns or anything above throws.
-                foreach (string item in sTests)
+                foreach (string item in sourceTests)
                     ResourceManager.CleanTempFile(item);
 
                 foreach (string item in includeTests)

@@ -693,10 +693,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 {
                     _lastValidationPassTickCount = Environment.TickCount;
                     AstValidator.ValidateAll();
-                    Dispatcher entryThread = Dispatcher.FromThread(mainThread as Thread);
+                    Dispatcher dispatcher = Dispatcher.FromThread(mainThread as Thread);
 
-                    if (entryThread != null)
-                        entryThread.Invoke(_validationDelegate, null);
+                    if (dispatcher != null)
+                        dispatcher.Invoke(_validationDelegate, null);
                 }
             }
         }
@@ -895,21 +895,21 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             Type type = action.FrameworkItem.GetType();
             PropertyInfo pi = type.GetProperty(action.PropertyName);
 
-            IList v = pi.GetValue(action.FrameworkItem, null) as IList;
+            IList list = pi.GetValue(action.FrameworkItem, null) as IList;
 
-            if (v != null)
+            if (list != null)
             {
                 switch (action.ActionType)
                 {
                     case ActionType.CollectionAdd:
                         foreach (object o in action.NewItems)
                         {
-                            v.Add(o);
+                            list.Add(o);
                         }
                         break;
 
                     case ActionType.CollectionClear:
-                        v.Clear();
+                        list.Clear();
                         break;
 
                     // Removes the old items, then inserts the new ones from NewStartingIndex. For
@@ -918,14 +918,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     case ActionType.CollectionMove:
                         foreach (object o in action.OldItems)
                         {
-                            v.Remove(o);
+                            list.Remove(o);
                         }
 
                         int index = action.NewStartingIndex;
 
                         foreach (object o in action.NewItems)
                         {
-                            v.Insert(index, o);
+                            list.Insert(index, o);
                             ++index;
                         }
                         break;
@@ -933,7 +933,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     case ActionType.CollectionRemove:
                         foreach (object o in action.OldItems)
                         {
-                            v.Remove(o);
+                            list.Remove(o);
                         }
                         break;
 
@@ -944,7 +944,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
                         foreach (object o in action.NewItems)
                         {
-                            v[cIndex] = o;
+                            list[cIndex] = o;
                             ++cIndex;
                         }
                         break;

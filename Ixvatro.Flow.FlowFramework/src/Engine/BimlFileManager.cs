@@ -348,9 +348,9 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     {
                         _bimlFileIncrementalParserContexts[newBimlFile] = new BimlFileIncrementalParserContext(newBimlFile);
                         IEnumerable<BimlFileIncrementalParserContext> referencingIncrementalParserContexts = _bimlFileIncrementalParserContexts.Select(pair => pair.Value).Where(item => item.ReferencedBimlFiles.Contains(newBimlFile.FilePath));
-                        foreach (BimlFileIncrementalParserContext referenceingContext in referencingIncrementalParserContexts)
+                        foreach (BimlFileIncrementalParserContext referencingContext in referencingIncrementalParserContexts)
                         {
-                            _bimlFileIncrementalParserContexts[newBimlFile].ReferencingBimlFiles.Add(referenceingContext.BimlFile.FilePath);
+                            _bimlFileIncrementalParserContexts[newBimlFile].ReferencingBimlFiles.Add(referencingContext.BimlFile.FilePath);
                         }
                     }
 
@@ -1092,15 +1092,15 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
         private IRootItem CreateNewRootNode()
         {
-            var ct = RootItemType.GetConstructor(new[] { typeof(IFrameworkItem) });
-            var rootNode = (IRootItem) ct.Invoke(new IFrameworkItem[] { null });
+            var constructor = RootItemType.GetConstructor(new[] { typeof(IFrameworkItem) });
+            var rootNode = (IRootItem) constructor.Invoke(new IFrameworkItem[] { null });
             return rootNode;
         }
 
         private static ITierFilteredRootItem CreateNewTierFilteredRootItem(IRootItem rootItem)
         {
-            var ct = rootItem.TierFilteredRootItemType.GetConstructor(new[] { typeof(IRootItem) });
-            var rootNode = (ITierFilteredRootItem)ct.Invoke(new object[] { rootItem });
+            var constructor = rootItem.TierFilteredRootItemType.GetConstructor(new[] { typeof(IRootItem) });
+            var rootNode = (ITierFilteredRootItem)constructor.Invoke(new object[] { rootItem });
             return rootNode;
         }
 

@@ -802,17 +802,16 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         // List of properties that need to be copied from a node being replaced
         // after rebinding, but need to be done outside of the 
         // normal rebinding flow
-        private static void PatchSpecialProperties(IFrameworkItem sourceItem, IFrameworkItem targetItem)
+        private static void PatchSpecialProperties(IFrameworkItem newItem, IFrameworkItem oldItem)
         {
-            // The parameter names run opposite to their use: InternalReplaceItem passes the new
-            // item as sourceItem, so Emit flows from the old item to the new one. Nothing happens
-            // unless both items are emittable.
-            IEmittableAstNode eSource = sourceItem as IEmittableAstNode;
-            IEmittableAstNode eTarget = targetItem as IEmittableAstNode;
+            // Emit flows from the old item to the new one. Nothing happens unless both items are
+            // emittable.
+            IEmittableAstNode newEmittable = newItem as IEmittableAstNode;
+            IEmittableAstNode oldEmittable = oldItem as IEmittableAstNode;
 
-            if (eSource != null && eTarget != null)
+            if (newEmittable != null && oldEmittable != null)
             {
-                eSource.Emit = eTarget.Emit;
+                newEmittable.Emit = oldEmittable.Emit;
             }
         }
 

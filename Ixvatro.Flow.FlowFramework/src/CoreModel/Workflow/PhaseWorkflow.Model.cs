@@ -184,20 +184,20 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     {
       base.CopyFrom(frameworkItem, unboundReferences);
       // A source that is not a PhaseWorkflow still gets the base copy but contributes no children.
-      PhaseWorkflow crfi = frameworkItem as PhaseWorkflow;
+      PhaseWorkflow typedItem = frameworkItem as PhaseWorkflow;
       
-      if (crfi != null)
+      if (typedItem != null)
       {
         // The source's own Phase instances are reparented and appended in source order after any
         // phases already present, and the source's list is left as it was.
-        foreach (var item in crfi.Phases)
+        foreach (var item in typedItem.Phases)
         {
           // Re-wire parent pointer
           item.ParentItem = this;
           Phases.Add(item); 
         }
       
-        foreach (var item in crfi.IRFlowVectors)
+        foreach (var item in typedItem.IRFlowVectors)
         {
           // Re-wire parent pointer
           item.ParentItem = this;
@@ -215,12 +215,12 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
       // Unlike CopyFrom, merging reuses instances already in this workflow and creates new ones
       // only where the counts or runtime types require it.
-      PhaseWorkflow crfi = frameworkItem as PhaseWorkflow;
+      PhaseWorkflow typedItem = frameworkItem as PhaseWorkflow;
       
-      if (crfi != null)
+      if (typedItem != null)
       {
-        Phases_MergeCollectionProperty(crfi.Phases, unboundReferences, mergeBoundXObjects);
-        IRFlowVectors_MergeCollectionProperty(crfi.IRFlowVectors, unboundReferences, mergeBoundXObjects);
+        Phases_MergeCollectionProperty(typedItem.Phases, unboundReferences, mergeBoundXObjects);
+        IRFlowVectors_MergeCollectionProperty(typedItem.IRFlowVectors, unboundReferences, mergeBoundXObjects);
       }
     }
     
@@ -491,7 +491,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       // element is appended inside the wrapper instead.
       XElement parentElement = XmlEmitter.GetTargetCollectionXElement(Phases, index);
       var newItem = Phases[index];
-      var xmlns = XName.Get("Phase", "http://schemas.ixvatro.com/FlowModel.xsd");
+      var xConcreteName = XName.Get("Phase", "http://schemas.ixvatro.com/FlowModel.xsd");
       newItem.ParentItem = this;
 
       XObject newItemXObject = null;
@@ -501,7 +501,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       // GetXObjectName.
       if (newItem.BoundXObject.XObject != null)
       {
-        newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xmlns);
+        newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xConcreteName);
       }
       else
       {
@@ -688,10 +688,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       replaceItem = XmlEmitter.GetTargetCollectionXElement(Phases, index, true);
       
       var newItem = Phases[index];
-      var xmlns = XName.Get("Phase", "http://schemas.ixvatro.com/FlowModel.xsd");
+      var xConcreteName = XName.Get("Phase", "http://schemas.ixvatro.com/FlowModel.xsd");
       newItem.ParentItem = this;
       
-      XObject newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xmlns);
+      XObject newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xConcreteName);
       newItem.BoundXObject = new XObjectMapping(newItemXObject, "Phases");
       
       replaceItem.ReplaceWith(newItemXObject);
@@ -744,14 +744,14 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
     {
       XElement parentElement = XmlEmitter.GetTargetCollectionXElement(IRFlowVectors, index);
       var newItem = IRFlowVectors[index];
-      var xmlns = XName.Get("IRFlowVector", "http://schemas.ixvatro.com/FlowModel.xsd");
+      var xConcreteName = XName.Get("IRFlowVector", "http://schemas.ixvatro.com/FlowModel.xsd");
       newItem.ParentItem = this;
 
       XObject newItemXObject = null;
       
       if (newItem.BoundXObject.XObject != null)
       {
-        newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xmlns);
+        newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xConcreteName);
       }
       else
       {
@@ -908,10 +908,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
       replaceItem = XmlEmitter.GetTargetCollectionXElement(IRFlowVectors, index, true);
       
       var newItem = IRFlowVectors[index];
-      var xmlns = XName.Get("IRFlowVector", "http://schemas.ixvatro.com/FlowModel.xsd");
+      var xConcreteName = XName.Get("IRFlowVector", "http://schemas.ixvatro.com/FlowModel.xsd");
       newItem.ParentItem = this;
       
-      XObject newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xmlns);
+      XObject newItemXObject = XmlEmitter.ChangeXObjectName(newItem.BoundXObject.XObject, xConcreteName);
       newItem.BoundXObject = new XObjectMapping(newItemXObject, "IRFlowVectors");
       
       replaceItem.ReplaceWith(newItemXObject);

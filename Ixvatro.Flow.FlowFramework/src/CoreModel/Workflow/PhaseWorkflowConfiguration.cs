@@ -892,17 +892,17 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         /// </summary>
         public void AddRootNode(IFrameworkItem frameworkItem) 
         {
-            var framework = frameworkItem as PhaseWorkflow;
+            var phaseWorkflow = frameworkItem as PhaseWorkflow;
         
-            if(framework != null)
-                PhaseWorkflows.Add(framework);
+            if(phaseWorkflow != null)
+                PhaseWorkflows.Add(phaseWorkflow);
         }
         public bool RemoveRootNode(IFrameworkItem frameworkItem)
         {
-            var framework = frameworkItem as PhaseWorkflow;
+            var phaseWorkflow = frameworkItem as PhaseWorkflow;
         
             // Returns false for an item that is not a PhaseWorkflow or is not in the collection.
-            return framework != null && PhaseWorkflows.Remove(framework);
+            return phaseWorkflow != null && PhaseWorkflows.Remove(phaseWorkflow);
         }
 
         public bool IsRootCollection(object collection)

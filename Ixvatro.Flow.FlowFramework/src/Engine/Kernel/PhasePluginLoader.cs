@@ -61,7 +61,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
 
                 foreach (var constructorInfo in constructorInfos)
                 {
-                    var retvalue = true;
+                    var parametersMatch = true;
                     var parameterInfos = constructorInfo.GetParameters();
                     foreach (var parameterInfo in parameterInfos)
                     {
@@ -70,14 +70,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
                         if (!phaseParameters.ContainsKey(parameterInfo.Name) ||
                             !phaseParameters[parameterInfo.Name].GetType().Equals(parameterInfo.ParameterType))
                         {
-                            retvalue = false;
+                            parametersMatch = false;
                             break;
                         }
                     }
 
                     // Requiring equal counts rejects dictionaries with extra entries;
                     // {"path":"a","depth":3} fits only a constructor (string path, int depth).
-                    if (retvalue && phaseParameters.Count == parameterInfos.Length)
+                    if (parametersMatch && phaseParameters.Count == parameterInfos.Length)
                     {
                         var parametersToPass = new Object[parameterInfos.LongLength];
                         for (int i = 0; i < parameterInfos.LongLength; i++)
