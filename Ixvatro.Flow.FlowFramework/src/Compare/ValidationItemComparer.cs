@@ -125,9 +125,7 @@ namespace Ixvatro.Flow.FlowFramework.Compare
                 if (sources != null) sourceTests.AddRange(sources.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
                 if (includes != null) includeTests.AddRange(includes.Select(resource => ResourceManager.LoadResourceToTempFile(resourceAssembly, resourcePrefix, resource)));
                     
-                var retVal = CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sourceTests, includeTests, regexTemplates);
-
-                return retVal;
+                return CheckFiles(xsdPath, phaseWorkflowPath, phaseWorkflowName, sourceTests, includeTests, regexTemplates);
             }
             finally
             {

@@ -418,15 +418,13 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         private AstEngineAction PopUndoStack()
         {
             _undoStackDescriptions.RemoveAt(0);
-            AstEngineAction returnAction = _undoStack.Pop();
-            return returnAction;
+            return _undoStack.Pop();
         }
 
         private AstEngineAction PopRedoStack()
         {
             _redoStackDescriptions.RemoveAt(0);
-            AstEngineAction returnAction = _redoStack.Pop();
-            return returnAction;
+            return _redoStack.Pop();
         }
 
         /// <summary>
@@ -482,9 +480,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             if (_undoStack.Count == 0)
                 return false;
 
-            bool result = singletonAction.ConcatValueSpan(_undoStack.Peek() as AstEngineSingletonAction);
-
-            return result;
+            return singletonAction.ConcatValueSpan(_undoStack.Peek() as AstEngineSingletonAction);
         }
 
         /// <summary>

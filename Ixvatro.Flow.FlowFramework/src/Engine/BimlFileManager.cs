@@ -1093,15 +1093,13 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         private IRootItem CreateNewRootNode()
         {
             var constructor = RootItemType.GetConstructor(new[] { typeof(IFrameworkItem) });
-            var rootNode = (IRootItem) constructor.Invoke(new IFrameworkItem[] { null });
-            return rootNode;
+            return (IRootItem) constructor.Invoke(new IFrameworkItem[] { null });
         }
 
         private static ITierFilteredRootItem CreateNewTierFilteredRootItem(IRootItem rootItem)
         {
             var constructor = rootItem.TierFilteredRootItemType.GetConstructor(new[] { typeof(IRootItem) });
-            var rootNode = (ITierFilteredRootItem)constructor.Invoke(new object[] { rootItem });
-            return rootNode;
+            return (ITierFilteredRootItem)constructor.Invoke(new object[] { rootItem });
         }
 
         public UnboundReferences UnboundReferences { get; private set; }

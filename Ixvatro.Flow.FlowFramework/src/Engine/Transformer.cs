@@ -71,8 +71,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             // wherever the resolver found it.
             string templateContent = File.ReadAllText(templatePath);
 
-            string result = CallBimlScriptWithContent(validationReporter, templatePath, templateContent, rootItem, targetItem, standardAssemblyReferences, standardImports, properties);
-            return result;
+            return CallBimlScriptWithContent(validationReporter, templatePath, templateContent, rootItem, targetItem, standardAssemblyReferences, standardImports, properties);
         }
 
         /// <summary>
@@ -108,8 +107,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             // error reports and is never read from disk.
             string templatePath = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", assembly.Location, resourceName);
             
-            string result = CallBimlScriptWithContent(validationReporter, templatePath, templateContent, rootItem, targetItem, standardAssemblyReferences, standardImports, properties);
-            return result;
+            return CallBimlScriptWithContent(validationReporter, templatePath, templateContent, rootItem, targetItem, standardAssemblyReferences, standardImports, properties);
         }
 
         /// <summary>
@@ -221,8 +219,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             
             // Runs the compiled template. Exceptions thrown by template code are not caught here
             // and reach the caller.
-            string result = templatingResults.CompiledTemplate.Run();
-            return result;
+            return templatingResults.CompiledTemplate.Run();
         }
 
         /// <summary>
@@ -445,8 +442,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             // The collection test looks at the property's declared type, not its current value, so
             // it gives the same answer when the collection is empty or null.
             bool isAdd = CommonUtility.IsContainerOf(typeof(ICollection<object>), parentItem.GetType().GetProperty(parentPropertyName).PropertyType);
-            System.Type targetType = Utility.GetFrameworkItemType(parentItem.GetType().GetProperty(parentPropertyName), elementName, isAdd);
-            return targetType;
+            return Utility.GetFrameworkItemType(parentItem.GetType().GetProperty(parentPropertyName), elementName, isAdd);
         }
 
         /// <param name="bimlFileManager">
@@ -695,10 +691,9 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     }
                     else
                     {
-                        IScopeBoundary sb = refItem as IScopeBoundary;
                         // An item that is itself a scope boundary provides the prefix; otherwise
                         // its enclosing boundary does, and no boundary gives an empty prefix.
-                        IScopeBoundary parentBoundary = sb ?? refItem.ScopeBoundary;
+                        IScopeBoundary parentBoundary = (refItem as IScopeBoundary) ?? refItem.ScopeBoundary;
                         string parentScopedName = parentBoundary == null ? string.Empty : parentBoundary.ScopedName + ".";
                         relativeName = parentScopedName + relativeName;
                     }
@@ -743,8 +738,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             if (refItem != null)
             {
-                IScopeBoundary sb = refItem as IScopeBoundary;
-                IScopeBoundary parentBoundary = sb ?? refItem.ScopeBoundary;
+                IScopeBoundary parentBoundary = (refItem as IScopeBoundary) ?? refItem.ScopeBoundary;
                 // Without a boundary the prefix is empty, and full scoped names pass through
                 // unchanged.
                 string parentScopedName = parentBoundary == null ? string.Empty : parentBoundary.ScopedName;
@@ -873,8 +867,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                         }
                     }
 
-                    TemplatingResults templatingResults = templateHost.ProcessTemplate(templateCode, templateFileName);
-                    return templatingResults;
+                    return templateHost.ProcessTemplate(templateCode, templateFileName);
                 }
             }
             catch (Ixvatro.Utility.TextTemplating.Engine.Tokens.ParserException exception)

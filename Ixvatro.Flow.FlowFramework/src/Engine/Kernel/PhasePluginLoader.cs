@@ -88,8 +88,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
                             parametersToPass[i] = phaseParameters[parameterName];
                         }
 
-                        var retValue = (IPhase)constructorInfo.Invoke(parametersToPass);
-                        return retValue;
+                        return (IPhase)constructorInfo.Invoke(parametersToPass);
                     }
                 }
             }
