@@ -352,7 +352,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             //If for whatever reason one of the items isn't a graph edge we'll quietly pass.
 
             //One issue with this approach as described is that it implies that the Use Definition is also in the graph.
-            //Control Flow 102 handles the likelihood that a Hat Definition isn't in the primary dataflow graph by saving it in a cache
+            //The slice handles the likelihood that a Hat Definition isn't in the primary dataflow graph by saving it in a cache
             //and mapping as and when it comes in from OnAddDefinition.
 
             //If the definition is not an item then we still need to keep track in order to create the correct mappings downstream
