@@ -441,12 +441,12 @@ namespace Ixvatro.Vivid
                     // For a null instance this keeps the current manager while
                     // PivotTableLayout.InSync is true and yields null otherwise; the result also
                     // becomes CurrentPivotTableManager.
-                    var pivotTable = GetPivotTableManagerFromPivotTable(pivotTableInstance);
+                    var pivotTableManager = GetPivotTableManagerFromPivotTable(pivotTableInstance);
                     // Falls back to the host's own field list and turns the editor off when the
                     // manager is not OLAP, when the editor is disabled in settings, or when a
                     // connection failed before any cube cache was built.
-                    if ((pivotTable != null && !pivotTable.IsOlap) ||
-                        (Settings.Default.DisableVividPte || (pivotTable != null && pivotTable.CubeCache == null && pivotTable.FailedConnection)))
+                    if ((pivotTableManager != null && !pivotTableManager.IsOlap) ||
+                        (Settings.Default.DisableVividPte || (pivotTableManager != null && pivotTableManager.CubeCache == null && pivotTableManager.FailedConnection)))
                     {
                         workbook.ShowPivotTableFieldList = true;
                         TurnOffPte();
@@ -455,45 +455,45 @@ namespace Ixvatro.Vivid
 
                     // The editor is shown only when there is a manager and ExplicitPteVisibility
                     // is set, but the toggle is enabled whenever there is a manager.
-                    Globals.Ribbons.VividRibbon.PivotTableEditorVisibility = ((pivotTable != null) && Settings.Default.ExplicitPteVisibility);
-                    Globals.Ribbons.VividRibbon.PivotTableEditorToggle.Enabled = (pivotTable != null);
+                    Globals.Ribbons.VividRibbon.PivotTableEditorVisibility = ((pivotTableManager != null) && Settings.Default.ExplicitPteVisibility);
+                    Globals.Ribbons.VividRibbon.PivotTableEditorToggle.Enabled = (pivotTableManager != null);
 
                     var contextItem = LookupOrDefault(workbook);
                     // isPivotTableDefinitelyDifferent forces a switch even when the context sees
                     // the same manager; workbook activation and workbook opening pass true.
-                    var isDifferentPivotTable = contextItem.IsDifferentPivotTable(pivotTable);
+                    var isDifferentPivotTable = contextItem.IsDifferentPivotTable(pivotTableManager);
                     isDifferentPivotTable = isDifferentPivotTable || isPivotTableDefinitelyDifferent;
-                    contextItem.CurrentPivotTable = pivotTable;
+                    contextItem.CurrentPivotTable = pivotTableManager;
                     // While LoadingMetadata is set, only the context's current pivot table is
                     // recorded, and sync, notifications and the field-count check are skipped.
-                    if (pivotTable != null && VividGlobals.GlobalProperties.LoadingMetadata)
+                    if (pivotTableManager != null && VividGlobals.GlobalProperties.LoadingMetadata)
                     {
                         return;
                     }
 
-                    SyncToChangedPivotTable(pivotTableInstance, pivotTable, isDifferentPivotTable);
+                    SyncToChangedPivotTable(pivotTableInstance, pivotTableManager, isDifferentPivotTable);
 
-                    if (pivotTable != null && pivotTable.CubeCache != null)
+                    if (pivotTableManager != null && pivotTableManager.CubeCache != null)
                     {
                         // When the host's cube field count no longer matches the stored count, for
                         // example 10 stored and 11 now, calculated items are repopulated and 11 is
                         // stored. This is skipped while the manager itself is changing the
                         // underlying pivot table.
-                        if (!pivotTable.ChangingUnderlyingPivotTable && pivotTable.CubeCache.CubeFieldsCount != pivotTable.PivotTableExcel.CubeFields.Count)
+                        if (!pivotTableManager.ChangingUnderlyingPivotTable && pivotTableManager.CubeCache.CubeFieldsCount != pivotTableManager.PivotTableExcel.CubeFields.Count)
                         {
-                            pivotTable.CubeCache.CubeCache.PopulateCalculatedItems();
-                            pivotTable.CubeCache.CubeFieldsCount = pivotTable.PivotTableExcel.CubeFields.Count;
+                            pivotTableManager.CubeCache.CubeCache.PopulateCalculatedItems();
+                            pivotTableManager.CubeCache.CubeFieldsCount = pivotTableManager.PivotTableExcel.CubeFields.Count;
                         }
 
                         // Dimensions and measures are re-notified on every pass, even when nothing
                         // was repopulated.
-                        pivotTable.CubeCache.ChangeNotifyDimensions();
-                        pivotTable.CubeCache.ChangeNotifyMeasures();
+                        pivotTableManager.CubeCache.ChangeNotifyDimensions();
+                        pivotTableManager.CubeCache.ChangeNotifyMeasures();
 
                         VividGlobals.GlobalProperties.LoadingMetadata = false;
 
                         // PowerPivotCleanse is enabled only for Vertipaq cube caches.
-                        Globals.Ribbons.VividRibbon.PowerPivotCleanse.Enabled = pivotTable.CubeCache.IsVertipaq;
+                        Globals.Ribbons.VividRibbon.PowerPivotCleanse.Enabled = pivotTableManager.CubeCache.IsVertipaq;
                     }
                 }
             }
@@ -508,7 +508,7 @@ namespace Ixvatro.Vivid
         /// unless a layout push is in progress (InSync), the layout disables full reverse sync or
         /// is in a partial sync, or the call came from a selection change.
         /// </summary>
-        private void SyncToChangedPivotTable(PivotTable pivotTableInstance, PivotTableManager pivotTable, bool isDifferentPivotTable)
+        private void SyncToChangedPivotTable(PivotTable pivotTableInstance, PivotTableManager pivotTableManager, bool isDifferentPivotTable)
         {
             if (isDifferentPivotTable && pivotTableInstance != null && pivotTableInstance.Parent.Name == VividGlobals.VividAddIn.ApplicationInterface.ActiveSheet.Name)
             {
@@ -516,9 +516,9 @@ namespace Ixvatro.Vivid
                 return;
             }
             // Sync changes to the pivot table in excel back to the layout
-            if (!PresentationEngine.PivotTableLayout.InSync && pivotTable != null && pivotTable.CurrentLayout != null && !pivotTable.CurrentLayout.DisableFullReverseSync && !pivotTable.CurrentLayout.InPartialSync() && !_isInSelectionChanged)
+            if (!PresentationEngine.PivotTableLayout.InSync && pivotTableManager != null && pivotTableManager.CurrentLayout != null && !pivotTableManager.CurrentLayout.DisableFullReverseSync && !pivotTableManager.CurrentLayout.InPartialSync() && !_isInSelectionChanged)
             {
-                pivotTable.CurrentLayout.Sync(pivotTableInstance, PresentationEngine.PivotTableUpdatee.CubeCacheList);
+                pivotTableManager.CurrentLayout.Sync(pivotTableInstance, PresentationEngine.PivotTableUpdatee.CubeCacheList);
             }
         }
 

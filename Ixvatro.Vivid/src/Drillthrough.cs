@@ -90,7 +90,7 @@ namespace Ixvatro.Vivid
         /// unknown measure, no constituents or no MDX). Returns true otherwise, including when the
         /// drillthrough-columns check stops the run after its warning.
         /// </summary>
-        public static bool DoDrillthrough(PivotTableManager pivotTable, PivotTableManager notUsed, string caption, string tag)
+        public static bool DoDrillthrough(PivotTableManager pivotTableManager, PivotTableManager notUsed, string caption, string tag)
         {
             if (VividGlobals.GlobalProperties.LoadingMetadata)
             {
@@ -120,7 +120,7 @@ namespace Ixvatro.Vivid
             // The cell's pivot field value is looked up among the cached measures by name;
             // anything that is not a MeasureCache comes back null through the as cast and ends the
             // drillthrough without a message.
-            var cubeCachedItem = pivotTable.CubeCache.CubeCache.SymbolTable[typeof(MeasureCache), fieldName] as MeasureCache;
+            var cubeCachedItem = pivotTableManager.CubeCache.CubeCache.SymbolTable[typeof(MeasureCache), fieldName] as MeasureCache;
 
             // KpiElementCache is tested on the result of the MeasureCache cast, so a KPI element
             // is refused with a message before the null check below.
@@ -149,12 +149,12 @@ namespace Ixvatro.Vivid
 
             // The ADOMD connection is opened on demand and is not closed here, so later queries
             // reuse it.
-            if (pivotTable.PivotTableAdomdConnection.State != ConnectionState.Open)
-                pivotTable.PivotTableAdomdConnection.Open();
+            if (pivotTableManager.PivotTableAdomdConnection.State != ConnectionState.Open)
+                pivotTableManager.PivotTableAdomdConnection.Open();
 
             // Working on a clone lets multiselected filters be stripped for query generation
             // without touching the live pivot table layout.
-            var layoutClone = pivotTable.CurrentLayout.Clone();
+            var layoutClone = pivotTableManager.CurrentLayout.Clone();
             List<DimensionItemCache> multiSelects = new List<DimensionItemCache>();
             // Fills multiSelects with the filter hierarchies and attributes that have several
             // visible items; these are later added as RETURN columns and used to filter rows
@@ -189,7 +189,7 @@ namespace Ixvatro.Vivid
 
                 // Each constituent is handled on its own; its errors are caught inside and written
                 // to its own sheet, so a failing measure group does not stop the others.
-                PerformDrillthroughOnMeasureGroupConstituent(pivotTable, fieldName, worksheet, workbook, multiSelects, newMdxQuery, constituent, theExpression);
+                PerformDrillthroughOnMeasureGroupConstituent(pivotTableManager, fieldName, worksheet, workbook, multiSelects, newMdxQuery, constituent, theExpression);
                 count++;
             }
 
@@ -309,12 +309,12 @@ namespace Ixvatro.Vivid
         /// rows against the filter and slicer selections, raises the event and writes the headers
         /// and the table.
         /// </summary>
-        private static void PerformDrillthroughOnMeasureGroupConstituent(PivotTableManager pivotTable, string fieldName, Worksheet worksheet,
+        private static void PerformDrillthroughOnMeasureGroupConstituent(PivotTableManager pivotTableManager, string fieldName, Worksheet worksheet,
             Workbook workbook, List<DimensionItemCache> multiSelects, string newMdxQuery, MeasureCache constituent, string theExpression)
         {
             try
             {
-                string drillthroughColumns = GetDrillthroughColumnList(constituent, multiSelects, pivotTable.PivotTableExcel.Slicers);
+                string drillthroughColumns = GetDrillthroughColumnList(constituent, multiSelects, pivotTableManager.PivotTableExcel.Slicers);
 
                 // The clicked measure name is swapped for this constituent so the query returns
                 // rows of this constituent's measure group.
@@ -322,7 +322,7 @@ namespace Ixvatro.Vivid
 
                 // The first fetch is capped at Settings.Default.DrillthroughMaxRows through the
                 // MAXROWS clause of the DRILLTHROUGH statement.
-                DataSet dataset = GetDataset(mdxWithConstituent, pivotTable, string.Format(CultureInfo.CurrentCulture, "MAXROWS {0}", Settings.Default.DrillthroughMaxRows));
+                DataSet dataset = GetDataset(mdxWithConstituent, pivotTableManager, string.Format(CultureInfo.CurrentCulture, "MAXROWS {0}", Settings.Default.DrillthroughMaxRows));
 
                 DataTable table = dataset.Tables[0];
 
@@ -339,7 +339,7 @@ namespace Ixvatro.Vivid
 
                     if (result == DialogResult.Yes)
                     {
-                        dataset = GetDataset(mdxWithConstituent, pivotTable, "MAXROWS 1073741824");
+                        dataset = GetDataset(mdxWithConstituent, pivotTableManager, "MAXROWS 1073741824");
                         table = dataset.Tables[0];
                     }
                 }
@@ -349,12 +349,12 @@ namespace Ixvatro.Vivid
                 var dimensionItemMultiSelectDictionary = MakeMultiSelectDictionary(multiSelects);
                 RemoveNonMultiSelectRows(table, dimensionItemMultiSelectDictionary);
 
-                var slicerMultiSelectDictionaryList = MakeMultiSelectDictionary(pivotTable.PivotTableExcel.Slicers, pivotTable.CubeCache.CubeCache);
+                var slicerMultiSelectDictionaryList = MakeMultiSelectDictionary(pivotTableManager.PivotTableExcel.Slicers, pivotTableManager.CubeCache.CubeCache);
                 RemoveNonMultiSelectRows(table, slicerMultiSelectDictionaryList);
 
                 // Subscribers get the table after pruning and before it becomes a recordset, so
                 // the rows they see are the rows written to the sheet.
-                OnDrillthroughSheetComplete(table, pivotTable);
+                OnDrillthroughSheetComplete(table, pivotTableManager);
 
                 // ListObjects.Add with the Recordset source type takes an ADO recordset, so the
                 // DataTable is converted first.
@@ -931,9 +931,9 @@ namespace Ixvatro.Vivid
         /// DataSet through AdomdDataAdapter on the pivot table's connection; callers read the rows
         /// from Tables[0].
         /// </summary>
-        private static DataSet GetDataset(string mdxWithConstituent, PivotTableManager pivotTable, string maxRows)
+        private static DataSet GetDataset(string mdxWithConstituent, PivotTableManager pivotTableManager, string maxRows)
         {
-            AdomdCommand command = new AdomdCommand(string.Format(CultureInfo.CurrentCulture,"DRILLTHROUGH {0} {1}", maxRows, mdxWithConstituent), pivotTable.PivotTableAdomdConnection);
+            AdomdCommand command = new AdomdCommand(string.Format(CultureInfo.CurrentCulture,"DRILLTHROUGH {0} {1}", maxRows, mdxWithConstituent), pivotTableManager.PivotTableAdomdConnection);
             AdomdDataAdapter da = new AdomdDataAdapter(command);
 
             DataSet theDataSet = new DataSet();

@@ -61,19 +61,19 @@ namespace Ixvatro.Vivid
         {
             // Only a pivot chart is handled, because its PivotLayout supplies the pivot table name
             // used to find the manager; the layout of any other chart holds no pivot table.
-            var channel = VividGlobals.VividAddIn.ApplicationInterface.ActiveChart;
-            if (channel == null || channel.PivotLayout == null || channel.PivotLayout.PivotTable == null)
+            var chart = VividGlobals.VividAddIn.ApplicationInterface.ActiveChart;
+            if (chart == null || chart.PivotLayout == null || chart.PivotLayout.PivotTable == null)
             {
                 return;
             }
             // Managers are keyed by the workbook paired with "SheetName!PivotTableName", for
             // example "Sales!PivotTable1". The active sheet's name is used, so the pivot table is
             // expected to be on the same sheet as the chart.
-            var pivotTable = VividGlobals.VividAddIn.ContextManager.PivotTableManagers[new System.Collections.Generic.KeyValuePair<Workbook, string>(
+            var pivotTableManager = VividGlobals.VividAddIn.ContextManager.PivotTableManagers[new System.Collections.Generic.KeyValuePair<Workbook, string>(
                    VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook,
                    VividGlobals.VividAddIn.ApplicationInterface.ActiveSheet.Name + "!" +
-                   channel.PivotLayout.PivotTable.Name)];
-            var pl = channel.PivotLayout;
+                   chart.PivotLayout.PivotTable.Name)];
+            var pl = chart.PivotLayout;
             var prows = pl.PivotTable.PivotRowAxis;
             var pCols = pl.PivotTable.PivotColumnAxis;
          
@@ -128,10 +128,10 @@ namespace Ixvatro.Vivid
                                 
                 // Assigning the labels to the manager makes them available to code that later acts
                 // on the hidden-sheet entry.
-                pivotTable.PivotTableLabels = pLabels;
+                pivotTableManager.PivotTableLabels = pLabels;
                 // The entry stores "SheetName!PivotTableName" under DoIsolateRowOrColumn. The
                 // cancel flag is never set, so Excel's own double-click action still runs.
-                VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.WriteValueOnHiddenSheet("DoIsolateRowOrColumn", pivotTable.Worksheet.Name + "!" + pivotTable.PivotTableExcel.Name);
+                VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook.WriteValueOnHiddenSheet("DoIsolateRowOrColumn", pivotTableManager.Worksheet.Name + "!" + pivotTableManager.PivotTableExcel.Name);
            
         }
 

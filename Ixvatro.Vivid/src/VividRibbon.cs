@@ -382,7 +382,7 @@ namespace Ixvatro.Vivid
             this.ReloadSearchScopeItems();
          }
 
-         var layout = _contextManager.CurrentContext.CurrentPivotTable;
+         var pivotTableManager = _contextManager.CurrentContext.CurrentPivotTable;
 
          // The editor toggle needs both an active pivot table and the DisableVividPte setting to
          // be off. The geography button depends only on an active pivot table.
@@ -399,20 +399,20 @@ namespace Ixvatro.Vivid
             this.SearchTerms.Enabled = _contextManager.CurrentContext.IsPivotTableActive;
             this.SearchResults.Enabled = _contextManager.CurrentContext.IsPivotTableActive;
 
-            this.EnableDisablePerspectivesButtons(layout);
+            this.EnableDisablePerspectivesButtons(pivotTableManager);
          }
    }
 
       /// <summary>
       /// Enable or disable perspective buttons.
       /// </summary>
-      /// <param name="pivotTable">Current pivot table.</param>
-      public void EnableDisablePerspectivesButtons(PivotTableManager pivotTable)
+      /// <param name="pivotTableManager">Current pivot table.</param>
+      public void EnableDisablePerspectivesButtons(PivotTableManager pivotTableManager)
       {
          // With no pivot table, no current layout, or DisableVividPte set, every perspective
          // button is turned off at once, and the selection-based rules in
          // EnableDisablePerspectiveButtons2 are skipped.
-         if (pivotTable == null || pivotTable.CurrentLayout == null || Ixvatro.Vivid.Properties.Settings.Default.DisableVividPte)
+         if (pivotTableManager == null || pivotTableManager.CurrentLayout == null || Ixvatro.Vivid.Properties.Settings.Default.DisableVividPte)
          {
             this.DeleteItemButton.Enabled = false;
             this.AddItemSplitButton.Enabled = false;
@@ -429,7 +429,7 @@ namespace Ixvatro.Vivid
 
          // Delegates to the selection-aware rules, passing the cube cache, which may itself be
          // null.
-         this.EnableDisablePerspectiveButtons2(pivotTable.CubeCache);
+         this.EnableDisablePerspectiveButtons2(pivotTableManager.CubeCache);
       }
 
       /// <summary>
