@@ -438,11 +438,11 @@ namespace Ixvatro.Vivid
         /// </summary>
         private static Worksheet CreateNewWorksheet(Workbook workbook, out Range statusRange)
         {
-            Worksheet myVstoWorksheet = workbook.Sheets.Add(null, null, 1, 0) as Worksheet;
-            Worksheet worksheet = myVstoWorksheet.GetVstoObject(Globals.Factory);
-            statusRange = myVstoWorksheet.GetRange("A1");
+            Worksheet newWorksheet = workbook.Sheets.Add(null, null, 1, 0) as Worksheet;
+            Worksheet vstoWorksheet = newWorksheet.GetVstoObject(Globals.Factory);
+            statusRange = newWorksheet.GetRange("A1");
             statusRange.Value = "Beginning computation of drillthrough results...";
-            return worksheet;
+            return vstoWorksheet;
         }
 
         /// <summary>
@@ -856,10 +856,10 @@ namespace Ixvatro.Vivid
                 {
                     bool isInSet = false;
 
-                    foreach (KeyValuePair<int, HashSet<string>> leList in mylist)
+                    foreach (KeyValuePair<int, HashSet<string>> columnAndSet in mylist)
                     {
-                        int columnNum = leList.Key;
-                        HashSet<string> mySet = leList.Value;
+                        int columnNum = columnAndSet.Key;
+                        HashSet<string> mySet = columnAndSet.Value;
 
                         // Values are compared as ToString text, so DBNull becomes an empty string
                         // and matches only an empty entry.

@@ -402,9 +402,9 @@ namespace Ixvatro.Vivid
                 // can later tell whether the user changed either one.
                 if (_pivotTable != null)
                 {
-                    Excel.PivotCache cha = _pivotTable.PivotCache();
-                    CommandTextCached = cha.CommandText;
-                    ConnectionStringCached = cha.Connection.ToString();
+                    Excel.PivotCache pivotCache = _pivotTable.PivotCache();
+                    CommandTextCached = pivotCache.CommandText;
+                    ConnectionStringCached = pivotCache.Connection.ToString();
                 }
 
                 // With no caller-supplied cache, the metadata saved in the workbook under this
@@ -630,7 +630,7 @@ namespace Ixvatro.Vivid
             }
 
             LoadCubeCacheLock.EnterWriteLock();
-            CubeCache test = null;
+            CubeCache cubeCache = null;
             try
             {
                 if (CubeDef == null)
@@ -639,7 +639,7 @@ namespace Ixvatro.Vivid
                     return null; 
                 }
 
-                test = new CubeCache(CubeDef, _loadWorkbook, this);
+                cubeCache = new CubeCache(CubeDef, _loadWorkbook, this);
             }
             catch (Exception ex)
             {
@@ -650,7 +650,7 @@ namespace Ixvatro.Vivid
                 LoadCubeCacheLock.ExitWriteLock();
             }
 
-            return test;
+            return cubeCache;
         }
         internal void LoadCubeCache()
         {
@@ -845,8 +845,8 @@ namespace Ixvatro.Vivid
             {
                 // Any failure reading the pivot table under the active cell, such as a cell
                 // outside any pivot, is ignored and leaves the current context unchanged.
-                var activeCell = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell.PivotTable;
-                if (activeCell.Tag != pivotTableManager.Tag)
+                var activePivotTable = VividGlobals.VividAddIn.ApplicationInterface.ActiveCell.PivotTable;
+                if (activePivotTable.Tag != pivotTableManager.Tag)
                 {
                     VividGlobals.VividAddIn.ContextManager.OnCurrentPivotTableChanged();
                 }
@@ -1514,17 +1514,17 @@ namespace Ixvatro.Vivid
             var rowsRegion = this.CurrentLayout.RowsRegion;
 
             int index;
-            bool isSpecial = false;
+            bool found = false;
             for (index = 0; index < rowsRegion.Items.Count; index++)
             {
                 if (rowsRegion.Items[index].Name == firstRow.Parent.CubeField.Value || 
                     rowsRegion.Items[index].Name == Helper.StripBrackets(firstRow.Parent.CubeField.Value))
                 {
-                    isSpecial = true;
+                    found = true;
                     break;
                 }
             }
-            if (isSpecial)
+            if (found)
             {
                 index--;
             }
@@ -1986,14 +1986,14 @@ namespace Ixvatro.Vivid
                 return null;
             }
 
-            var CubeFieldIndex = (int)memoryStream.ToArray()[4];
-            var valueFilteringIndex = (int)memoryStream.ToArray()[5];
+            var indexLowByte = (int)memoryStream.ToArray()[4];
+            var indexHighByte = (int)memoryStream.ToArray()[5];
 
             var cubeFields = _pivotTable.CubeFields;
             Excel.CubeField field = null;
             try
             {
-                field = cubeFields[valueFilteringIndex * 256 + CubeFieldIndex + 1];
+                field = cubeFields[indexHighByte * 256 + indexLowByte + 1];
             }
             catch (System.Runtime.InteropServices.COMException)
             {

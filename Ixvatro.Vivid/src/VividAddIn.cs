@@ -828,8 +828,8 @@ namespace Ixvatro.Vivid
             List<object> persistentConfigurations = new List<object>();
             foreach (Worksheet sheet in workbook.Worksheets)
             {
-                Worksheet nativeSheet = sheet.GetVstoObject(Globals.Factory);
-                foreach (object control in nativeSheet.Controls)
+                Worksheet vstoSheet = sheet.GetVstoObject(Globals.Factory);
+                foreach (object control in vstoSheet.Controls)
                 {
                     WpfHostControl hostControl = control as WpfHostControl;
                     if (hostControl == null)

@@ -65,16 +65,16 @@ namespace Ixvatro.Vivid
 
             // Both subscriptions are optional: a child that implements neither IFinishable nor
             // ISelectable never finishes or selects this host.
-            IFinishable finalWpfChild = wpfChild as IFinishable;
-            if (finalWpfChild != null)
+            IFinishable finishableChild = wpfChild as IFinishable;
+            if (finishableChild != null)
             {
-                finalWpfChild.Finished += ChildFinished;
+                finishableChild.Finished += ChildFinished;
             }
             
-            ISelectable finalSelectableWpfChild = wpfChild as ISelectable;
-            if (finalSelectableWpfChild != null)
+            ISelectable selectableChild = wpfChild as ISelectable;
+            if (selectableChild != null)
             {
-                finalSelectableWpfChild.Select += ChildSelected;
+                selectableChild.Select += ChildSelected;
             }
 
             _contextManager = contextManager;
