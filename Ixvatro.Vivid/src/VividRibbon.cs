@@ -411,7 +411,7 @@ namespace Ixvatro.Vivid
       {
          // With no pivot table, no current layout, or DisableVividPte set, every perspective
          // button is turned off at once, and the selection-based rules in
-         // EnableDisablePerspectiveButtons2 are skipped.
+         // EnableDisablePerspectiveButtonsForSelection are skipped.
          if (pivotTableManager == null || pivotTableManager.CurrentLayout == null || Ixvatro.Vivid.Properties.Settings.Default.DisableVividPte)
          {
             this.DeleteItemButton.Enabled = false;
@@ -429,14 +429,14 @@ namespace Ixvatro.Vivid
 
          // Delegates to the selection-aware rules, passing the cube cache, which may itself be
          // null.
-         this.EnableDisablePerspectiveButtons2(pivotTableManager.CubeCache);
+         this.EnableDisablePerspectiveButtonsForSelection(pivotTableManager.CubeCache);
       }
 
       /// <summary>
       /// Enable or disable the pivot table editor.
       /// </summary>
       /// <param name="cubeCacheViewModel">Current cache view.</param>
-      public void EnableDisablePerspectiveButtons2(Ixvatro.Vivid.ViewModel.CubeCacheViewModel cubeCacheViewModel)
+      public void EnableDisablePerspectiveButtonsForSelection(Ixvatro.Vivid.ViewModel.CubeCacheViewModel cubeCacheViewModel)
       {
          // Restore mode and refresh depend only on whether a pivot table is active. Delete, add
          // and edit also need a non-null cube cache with a selected item.
@@ -496,7 +496,7 @@ namespace Ixvatro.Vivid
                return;
             }
 
-            this.EnableDisablePerspectiveButtons2(cubeCacheViewModel);
+            this.EnableDisablePerspectiveButtonsForSelection(cubeCacheViewModel);
          }
       }
 

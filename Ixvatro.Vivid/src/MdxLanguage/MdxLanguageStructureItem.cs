@@ -12,23 +12,23 @@ namespace Ixvatro.Vivid.MdxLanguage
     {
         public string Name { get; set; }
         public Construct Construct { get; set; }
-        public MdxType MyType { get; set; }
+        public MdxType ResultType { get; set; }
         public MdxType PreceedingType { get; set; }
 
 
         /// <summary>
         /// The shorter constructor sets PreceedingType to MdxType.Empty.
         /// </summary>
-        internal MdxLanguageStructureItem(string name, Construct construct, MdxType myType)
-            : this(name, construct, myType, MdxType.Empty)
+        internal MdxLanguageStructureItem(string name, Construct construct, MdxType resultType)
+            : this(name, construct, resultType, MdxType.Empty)
         {
         }
 
-        internal MdxLanguageStructureItem(string name, Construct construct, MdxType myType, MdxType preceedingType)
+        internal MdxLanguageStructureItem(string name, Construct construct, MdxType resultType, MdxType preceedingType)
         {
             Name = name;
             Construct = construct;
-            MyType = myType;
+            ResultType = resultType;
             PreceedingType = preceedingType;
         }
     }
