@@ -55,8 +55,7 @@ namespace Ixvatro.Vivid
         /// </summary>
         static public void DrillDetailMenuItemClick(VividCommandBarButton ctrl, ref bool cancelDefault)
         {
-            var tempPivotTableManager = VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable;
-            DoDrillthrough(tempPivotTableManager, null, null, null);
+            DoDrillthrough(VividGlobals.VividAddIn.ContextManager.CurrentContext.CurrentPivotTable, null, null, null);
         }
 
         /// <summary>
@@ -922,8 +921,7 @@ namespace Ixvatro.Vivid
                 attibuteName = columnName.Substring(dot + 1, columnName.Length - dot - 2);
             }
 
-            var leTableColumnNameWithoutHierarchy = String.Format(CultureInfo.CurrentCulture, "[{0}].[{1}]", dimensionName, attibuteName);
-            return leTableColumnNameWithoutHierarchy;
+            return String.Format(CultureInfo.CurrentCulture, "[{0}].[{1}]", dimensionName, attibuteName);
         }    
 
         /// <summary>

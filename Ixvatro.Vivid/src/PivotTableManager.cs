@@ -1058,9 +1058,7 @@ namespace Ixvatro.Vivid
         {
             get
             {
-                var workbook = PivotTableExcel.Parent.Parent as Excel.Workbook;
-
-                return workbook;
+                return PivotTableExcel.Parent.Parent as Excel.Workbook;
             }
         }
 
@@ -1137,9 +1135,7 @@ namespace Ixvatro.Vivid
             {
                 if (_pivotTable != null)
                 {
-                    var calculatedMemebers = _pivotTable.CalculatedMembers;
-                    var calculatedMember = calculatedMemebers[name];
-                    return calculatedMember;
+                    return _pivotTable.CalculatedMembers[name];
                 }
             }
             catch (System.Exception)
@@ -1623,13 +1619,11 @@ namespace Ixvatro.Vivid
                 pvCache.CommandText = manager.CubeDef.Name;
                 pvCache.CommandType = Excel.CmdType.CmdCube;
                 
-                var pivotToReinitializeAfterConnectionRefreshed = pivotTableSheet.PivotTables.Add(pvCache,
+                return pivotTableSheet.PivotTables.Add(pvCache,
                                                                                                     pivotTableSheet.GetRange(pivotTableCellCoordinate, "A1"),
                                                                                                     pivotTableName,
                                                                                                     null,
                                                                                                     Excel.PivotTableVersionList.PivotTableVersion12);
-
-                return pivotToReinitializeAfterConnectionRefreshed;
             }
             catch (Exception)
             {

@@ -798,11 +798,9 @@ namespace Ixvatro.Vivid
         /// </summary>
         private static int InitializeVividAddIns()
         {
-            Assembly m = Assembly.GetExecutingAssembly();
             List<IVividAddIn> vividAddIns = new List<IVividAddIn>();
-            Type[] list = m.GetTypes();
 
-            foreach (var type in list)
+            foreach (var type in Assembly.GetExecutingAssembly().GetTypes())
             {
                 if (type.Namespace == "Ixvatro.Vivid.VividAddIns")
                 {
