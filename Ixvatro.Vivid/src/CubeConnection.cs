@@ -228,7 +228,7 @@ namespace Ixvatro.Vivid
                 return;
             }
 
-            // When we attempt to establish a connection, we get a group of ReportInterface PivotCaches in a Microsoft.Office.Interop.Excel PivotTables
+            // When we attempt to establish a connection, we get a group of Excel PivotCaches in a Microsoft.Office.Interop.Excel PivotTables
             // When we check the individual PivotCaches in that group, sometimes we get an RPC_E_CALL exception
             // Inside this exception block, we try again.
             PivotCache pivotCache = null;
@@ -299,21 +299,21 @@ namespace Ixvatro.Vivid
             bool stop = false;
             OleDBConnection oleDbConnection = null;
 
-            // When we attempt to establish a connection, we get a group of ReportInterface PivotCaches in a Microsoft.Office.Interop.Excel PivotTables
+            // When we attempt to establish a connection, we get a group of Excel PivotCaches in a Microsoft.Office.Interop.Excel PivotTables
             // When we check the individual PivotCaches in that group, sometimes we get an RPC_E_CALL exception
             // Inside this exception block, we refresh and try again.
             while (!stop)
             {
                 try
                 {
-                    // Calling WorkbookConnection checks if ReportInterface is REALLY connected and returns an exception if not.
+                    // Calling WorkbookConnection checks if Excel is REALLY connected and returns an exception if not.
                     WorkbookConnection workbookConnection = pivotCache.WorkbookConnection;
                     oleDbConnection = workbookConnection.OleDBConnection;
                     stop = true;
                 }
                 catch (Exception)
                 {
-                    // Tell ReportInterface to do a refresh.
+                    // Tell Excel to do a refresh.
                     pivotCache.WorkbookConnection.Refresh();
                 }
             }
