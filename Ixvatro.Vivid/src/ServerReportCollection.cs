@@ -123,15 +123,15 @@ namespace Ixvatro.Vivid
         {
             // Example: report 7 with BaseReportID -1 opens group 7, and report 12 with
             // BaseReportID 7 then joins group 7.
-            var hashCode = report.BaseReportID == -1 ? report.ReportID : report.BaseReportID;
+            var groupId = report.BaseReportID == -1 ? report.ReportID : report.BaseReportID;
 
             NestedReports nestedReport;
-            if (!_byReportBaseId.TryGetValue(hashCode, out nestedReport))
+            if (!_byReportBaseId.TryGetValue(groupId, out nestedReport))
             {
                 // The first report seen for a key becomes the group's main report with nothing to
                 // compare against.
                 nestedReport = new NestedReports(report);
-                _byReportBaseId[hashCode] = nestedReport;
+                _byReportBaseId[groupId] = nestedReport;
                 return;
             }
 

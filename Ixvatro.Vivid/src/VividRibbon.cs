@@ -698,8 +698,8 @@ namespace Ixvatro.Vivid
                reportOrBaseId = r.ReportID;
             }
 
-            Report testReportRecord;
-            if (!reports.TryGetValue(reportOrBaseId, out testReportRecord))
+            Report keptReport;
+            if (!reports.TryGetValue(reportOrBaseId, out keptReport))
             {
                reports[reportOrBaseId] = r;
             }
@@ -709,7 +709,7 @@ namespace Ixvatro.Vivid
                // LastModifiedDate. For example, reports 12 and 15 that both have base 7 are
                // collapsed under key 7, keeping whichever was modified later, while report 9 with
                // base -1 is listed under key 9.
-               if (r.LastModifiedDate > testReportRecord.LastModifiedDate)
+               if (r.LastModifiedDate > keptReport.LastModifiedDate)
                {
                   reports[reportOrBaseId] = r;
                }
