@@ -5,7 +5,7 @@
  * WpfHostControl. That last constructor applies the transparency settings, the icon and the form
  * layout. It also disposes the form when the hosted control raises Finished, and hands the form to
  * children that implement IOwnerForm. Dragging is driven by the mouse handlers: the button-down
- * handler records the cursor offset and claims a static slot, and MoveTheMouse repositions the
+ * handler records the cursor offset and claims a static slot, and FollowMouse repositions the
  * form from that offset.
  */
 using System;
@@ -24,7 +24,7 @@ namespace Ixvatro.Vivid
 
         /// <summary>
         /// The offset from the cursor to the form's top-left corner, recorded when the mouse button
-        /// goes down and reused by MoveTheMouse.
+        /// goes down and reused by FollowMouse.
         /// </summary>
         private int _deltaX;
         private int _deltaY;
@@ -35,7 +35,7 @@ namespace Ixvatro.Vivid
         /// This is static and so shared by all hosts, which means at most one form owns a drag at a
         /// time. It is cleared on mouse-up.
         /// </summary>
-        public static WpfHost MyMouseButtonIsPressed { get; set; }
+        public static WpfHost DraggedHost { get; set; }
 
         /// <summary>
         /// The name-only overload uses the name as the title and hides the title bar, while the
@@ -371,23 +371,23 @@ namespace Ixvatro.Vivid
 
             // A second press while another host is already dragging does not take over the slot or
             // set the hook again.
-            if (MyMouseButtonIsPressed == null)
+            if (DraggedHost == null)
             {
-                MyMouseButtonIsPressed = this;
+                DraggedHost = this;
                 Utility.MouseHook.SetMouseHookThumb();
             }
         }
 
         internal void MouseLeftButtonUp(Object sender, System.Windows.Input.MouseButtonEventArgs e)
         {            
-            MyMouseButtonIsPressed = null;
+            DraggedHost = null;
         }
 
         /// <summary>
         /// Continuing the example, a cursor at (180,260) moves the form to (150,250), so the grab
         /// point stays under the cursor. It relies on the offsets saved by MouseLeftButtonDown.
         /// </summary>
-        public void MoveTheMouse()
+        public void FollowMouse()
         {
             System.Drawing.Point pMousePosition = MousePosition;
             Location = new System.Drawing.Point(pMousePosition.X + _deltaX, pMousePosition.Y + _deltaY);

@@ -1,6 +1,6 @@
 /*
  * Drives a drag through a process-wide low-level mouse hook. SetMouseHookThumb installs the hook.
- * While WpfHost.MyMouseButtonIsPressed is set, each mouse move is forwarded to it, and the first
+ * While WpfHost.DraggedHost is set, each mouse move is forwarded to it, and the first
  * left-button release clears it and removes the hook, so one install serves one drag.
  */
 using System;
@@ -44,7 +44,7 @@ namespace Ixvatro.Vivid.Utility
         public static void RemoveHookThumb()
         {
             // Clearing the pressed target first means no further moves are forwarded.
-            WpfHost.MyMouseButtonIsPressed = null;
+            WpfHost.DraggedHost = null;
             NativeMethods.UnhookWindowsHookEx(_hookThumb);
         }
 
@@ -72,9 +72,9 @@ namespace Ixvatro.Vivid.Utility
             // hook rules require.
             if (code >= 0 && (int)NativeMethods.MouseMessage.WM_MOUSEMOVE == (int)param1)
             {
-                if (WpfHost.MyMouseButtonIsPressed != null)
+                if (WpfHost.DraggedHost != null)
                 {
-                    WpfHost.MyMouseButtonIsPressed.MoveTheMouse();
+                    WpfHost.DraggedHost.FollowMouse();
                 }
             }
 
@@ -82,9 +82,9 @@ namespace Ixvatro.Vivid.Utility
             // progress leave the hook installed.
             if (code >= 0 && (int)NativeMethods.MouseMessage.WM_LBUTTONUP == (int)param1)
             {
-                if (WpfHost.MyMouseButtonIsPressed != null)
+                if (WpfHost.DraggedHost != null)
                 {
-                    WpfHost.MyMouseButtonIsPressed = null;
+                    WpfHost.DraggedHost = null;
                     RemoveHookThumb();
                 }
             }
