@@ -41,11 +41,7 @@ namespace Ixvatro.Vivid
         /// </summary>
         public void Start()
         {
-            if (_timer != null)
-            {
-                _timer.Dispose();
-            }
-
+            Stop();
             _timer = new Timer(Poll, null, _interval, _interval);
         }
 
