@@ -4,6 +4,8 @@ namespace Ixvatro.Excel.ExcelDataStore
     using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
+    using System.Linq;
+    using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
     using System.Xml;
 
@@ -72,6 +74,7 @@ namespace Ixvatro.Excel.ExcelDataStore
                 foreach (MemoryStream memoryStream in LoadStreamsFromExcelWorkbook(workbook, namespaceKey))
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new StoredTypeBinder();
                     deserializedObjects.Add(binaryFormatter.Deserialize(memoryStream));
                 }
             }
@@ -225,6 +228,49 @@ namespace Ixvatro.Excel.ExcelDataStore
             serializedObjects.Add(serializedObject);
 
             SaveStringsToExcelWorkbook(serializedObjects, namespaceKey, reportWorkbook.ExcelWorkbook);
+        }
+
+        /// <summary>
+        /// Lets a stored part name only the product's own types and the plain framework types that
+        /// its saved objects hold, so a tampered part can't have any other type built.
+        /// </summary>
+        private sealed class StoredTypeBinder : SerializationBinder
+        {
+            private static readonly HashSet<string> FrameworkTypeNames = new HashSet<string>
+            {
+                "System.String", "System.Decimal", "System.DateTime", "System.TimeSpan", "System.Guid",
+                "System.UnitySerializationHolder", "System.IO.MemoryStream", "System.Drawing.Bitmap", "System.Windows.Rect",
+                "System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2", "System.Collections.Generic.HashSet`1",
+                "System.Collections.Generic.KeyValuePair`2", "System.Collections.Generic.GenericEqualityComparer`1",
+                "System.Collections.Generic.ObjectEqualityComparer`1", "System.Collections.Generic.EnumEqualityComparer`1",
+                "System.Collections.ObjectModel.ObservableCollection`1", "System.Collections.ObjectModel.ObservableCollection`1+SimpleMonitor"
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsStoredType(type))
+                {
+                    throw new SerializationException("The stored type " + typeName + " is not allowed.");
+                }
+
+                return type;
+            }
+
+            private static bool IsStoredType(Type type)
+            {
+                if (type.HasElementType)
+                {
+                    return IsStoredType(type.GetElementType());
+                }
+
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return IsStoredType(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsStoredType);
+                }
+
+                return type.IsPrimitive || type.IsEnum || type.FullName.StartsWith("Ixvatro.", StringComparison.Ordinal) || FrameworkTypeNames.Contains(type.FullName);
+            }
         }
     }
 }

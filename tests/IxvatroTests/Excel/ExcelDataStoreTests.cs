@@ -28,6 +28,19 @@ namespace IxvatroTests.Excel
         }
 
         [Fact]
+        public void OnlyTheKindsOfObjectTheAddInStoresLoadBack()
+        {
+            var workbook = new InMemoryExcel().Application.ActiveWorkbook;
+            var drillthroughMappings = new Dictionary<string, HashSet<string>> { { "[Sales]", new HashSet<string> { "[Region]" } } };
+
+            ExcelDataStore.SaveObjectToExcelWorkbook(drillthroughMappings, Namespace, workbook);
+            ExcelDataStore.SaveObjectToExcelWorkbook(new System.Version(1, 2), "urn:ixvatro-tests:other", workbook);
+
+            Assert.Equal(drillthroughMappings, ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, Namespace));
+            Assert.Null(ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, "urn:ixvatro-tests:other"));
+        }
+
+        [Fact]
         public void WorkbookWithoutThePartGivesNothing()
         {
             var excel = new InMemoryExcel();
