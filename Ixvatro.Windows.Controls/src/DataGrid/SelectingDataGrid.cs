@@ -450,22 +450,22 @@ namespace Ixvatro.Windows.Controls.DataGrid
                 rowWasSelected = this.RowToSelectionCountMap[rowIndexRemoved] > 0;
 
                 this.RowToSelectionCountMap.Remove(rowIndexRemoved);
+            }
 
-                SortedDictionary<int, int> updatedMap = new SortedDictionary<int, int>(this.RowToSelectionCountMap);
-                foreach(KeyValuePair<int, int> kvp in updatedMap)
+            SortedDictionary<int, int> updatedMap = new SortedDictionary<int, int>(this.RowToSelectionCountMap);
+            foreach(KeyValuePair<int, int> kvp in updatedMap)
+            {
+                if(kvp.Key > rowIndexRemoved)
                 {
-                    if(kvp.Key > rowIndexRemoved)
+                    if(this.RowToSelectionCountMap.ContainsKey(kvp.Key - 1))
                     {
-                        if(this.RowToSelectionCountMap.ContainsKey(kvp.Key - 1))
-                        {
-                            this.RowToSelectionCountMap[kvp.Key - 1] = this.RowToSelectionCountMap[kvp.Key];
-                        }
-                        else
-                        {
-                            this.RowToSelectionCountMap.Add(kvp.Key - 1, this.RowToSelectionCountMap[kvp.Key]);
-                        }
-                        this.RowToSelectionCountMap.Remove(kvp.Key);
+                        this.RowToSelectionCountMap[kvp.Key - 1] = this.RowToSelectionCountMap[kvp.Key];
                     }
+                    else
+                    {
+                        this.RowToSelectionCountMap.Add(kvp.Key - 1, this.RowToSelectionCountMap[kvp.Key]);
+                    }
+                    this.RowToSelectionCountMap.Remove(kvp.Key);
                 }
             }
 
