@@ -365,34 +365,34 @@ namespace Ixvatro.Windows.Controls.DataGrid
         {
             bool columnWasSelected = false;
 
-            // A column absent from the map had no selection recorded, so the column map is left
-            // untouched.
+            // A column absent from the map had no selection recorded, so it has no key to
+            // remove, but the keys above it still shift down.
             if(this.ColumnToSelectionCountMap.ContainsKey(columnIndexRemoved))
             {
                 columnWasSelected = this.ColumnToSelectionCountMap[columnIndexRemoved] > 0;
 
                 this.ColumnToSelectionCountMap.Remove(columnIndexRemoved);
+            }
 
-                // The loop iterates a copy so it can move keys in the live map, which cannot be
-                // changed while it is being enumerated. Ascending order means each lower slot is
-                // vacated before a higher key moves into it. Example: removing column 1 from {1:2,
-                // 3:1, 4:5} deletes key 1, then key 3 becomes 2 and key 4 becomes 3, giving {2:1,
-                // 3:5}.
-                SortedDictionary<int, int> updatedMap = new SortedDictionary<int, int>(this.ColumnToSelectionCountMap);
-                foreach(KeyValuePair<int, int> kvp in updatedMap)
+            // The loop iterates a copy so it can move keys in the live map, which cannot be
+            // changed while it is being enumerated. Ascending order means each lower slot is
+            // vacated before a higher key moves into it. Example: removing column 1 from {1:2,
+            // 3:1, 4:5} deletes key 1, then key 3 becomes 2 and key 4 becomes 3, giving {2:1,
+            // 3:5}.
+            SortedDictionary<int, int> updatedMap = new SortedDictionary<int, int>(this.ColumnToSelectionCountMap);
+            foreach(KeyValuePair<int, int> kvp in updatedMap)
+            {
+                if(kvp.Key > columnIndexRemoved)
                 {
-                    if(kvp.Key > columnIndexRemoved)
+                    if(this.ColumnToSelectionCountMap.ContainsKey(kvp.Key - 1))
                     {
-                        if(this.ColumnToSelectionCountMap.ContainsKey(kvp.Key - 1))
-                        {
-                            this.ColumnToSelectionCountMap[kvp.Key - 1] = this.ColumnToSelectionCountMap[kvp.Key];
-                        }
-                        else
-                        {
-                            this.ColumnToSelectionCountMap.Add(kvp.Key - 1, this.ColumnToSelectionCountMap[kvp.Key]);
-                        }
-                        this.ColumnToSelectionCountMap.Remove(kvp.Key);
+                        this.ColumnToSelectionCountMap[kvp.Key - 1] = this.ColumnToSelectionCountMap[kvp.Key];
                     }
+                    else
+                    {
+                        this.ColumnToSelectionCountMap.Add(kvp.Key - 1, this.ColumnToSelectionCountMap[kvp.Key]);
+                    }
+                    this.ColumnToSelectionCountMap.Remove(kvp.Key);
                 }
             }
 
