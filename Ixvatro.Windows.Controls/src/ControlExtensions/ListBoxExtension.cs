@@ -226,7 +226,7 @@ namespace Ixvatro.Windows.Controls.ControlExtensions
                 IList sourceList = GetSelectedItemsSource(listBox);
 
                 // In Single mode the list may hold zero or one item. Zero clears the selection,
-                // one selects that object, and two or more throw.
+                // one selects the ListBox item that matches it, and two or more throw.
                 if (listBox.SelectionMode == SelectionMode.Single)
                 {
                     listBox.SelectedItem = null;
@@ -242,9 +242,9 @@ namespace Ixvatro.Windows.Controls.ControlExtensions
                         }
                         else if (sourceList.Count == 1)
                         {
-                            // The list's object itself is assigned here, without the
-                            // CompareMemberName matching that multiple selection uses.
-                            listBox.SelectedItem = sourceList[0];
+                            // The ListBox's own item is matched the same way multiple
+                            // selection matches, so CompareMemberName is honoured here too.
+                            listBox.SelectedItem = listBox.Items.Cast<object>().FirstOrDefault(listItem => Compare(listBox, sourceList[0], listItem));
                         }
                     }
                 }
