@@ -184,6 +184,32 @@ namespace IxvatroTests.FlowFramework
         }
 
         [Fact]
+        public void DataflowKeepsTheLastDefinitionForTheNextBlockWhenAnEarlierTupleGainsAUse()
+        {
+            var defining = new ItemGraph();
+            var reading = new ItemGraph();
+            var model = new ItemGraph();
+            model.AddEdge(defining, reading);
+            var first = new Tuple(Opcode.AssignNew, defining);
+            first.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var middle = new Tuple(Opcode.StoreIntoDestination, defining);
+            var last = new Tuple(Opcode.AssignReplace, defining);
+            last.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var read = new Tuple(Opcode.StoreIntoDestination, reading);
+            var use = new Use(new Identifier("x"));
+            read.RightHandSide.Add(use);
+
+            var blocks = new TupleDataflowGraph(new FlattenedDataflowGraph(model));
+            blocks.AddEdge(new BasicBlock<TupleSequence> { new TupleSequence { first, middle, last } }, new BasicBlock<TupleSequence> { new TupleSequence { read } });
+            Assert.Same(last.LeftHandSide[0], use.Definition);
+
+            var middleUse = new Use(new Identifier("x"));
+            middle.RightHandSide.Add(middleUse);
+            Assert.Same(first.LeftHandSide[0], middleUse.Definition);
+            Assert.Same(last.LeftHandSide[0], use.Definition);
+        }
+
+        [Fact]
         public void SliceKeepsATupleWhileOneOfItsTwoTargetedDefinitionsRemains()
         {
             var defining = new ItemGraph();

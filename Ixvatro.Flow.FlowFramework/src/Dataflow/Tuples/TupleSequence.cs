@@ -68,9 +68,9 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
         public ObservableDictionary<Identifier, ObservableHashSet<Definition>> ExternalDefinitions { get; private set; }
 
         /// <summary>
-        /// Holds the definition most recently added or found by a backward search for each
-        /// identifier. It is cleared only when the identifier's last defining tuple leaves the
-        /// sequence.
+        /// Holds the definition most recently added, or found by a backward search from past the
+        /// last defining tuple, for each identifier. It is cleared only when the identifier's last
+        /// defining tuple leaves the sequence.
         /// </summary>
         public ObservableDictionary<Identifier, Definition> LastIdentifierDefinition { get; private set; }
 
@@ -404,7 +404,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
 
             // Scans backward from the tuple just before the given index and takes the first
             // matching definition within a tuple. The match is also recorded as the latest
-            // definition for the identifier.
+            // definition for the identifier when no tuple from the given index on defines it.
             for (int i = indexOfTuple - 1; i >= 0; i--)
             {
                 foreach (Definition definition in this[i].LeftHandSide)
@@ -412,7 +412,10 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
                     if (definition.Identifier.Equals(identifier))
                     {
                         replacementDefinition = definition;
-                        LastIdentifierDefinition[identifier] = definition;
+                        if (!this.Skip(indexOfTuple).Any(tuple => tuple.LeftHandSide.Any(item => item.Identifier.Equals(identifier))))
+                        {
+                            LastIdentifierDefinition[identifier] = definition;
+                        }
                         break;
                     }
                 }
