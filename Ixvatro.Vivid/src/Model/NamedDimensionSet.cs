@@ -167,8 +167,8 @@ using Ixvatro.Vivid.ViewModel;
         }
 
         /// <summary>
-        /// Copies a stored calculation's name, formula and caption; FullPath is left unset here, so
-        /// FindItem cannot match this item by path until FullPath is assigned.
+        /// Copies a stored calculation's name, formula, caption and associated item; FullPath is left
+        /// unset here, so FindItem cannot match this item by path until FullPath is assigned.
         /// </summary>
         public NamedDimensionSet(Calculation calculation, CubeCache cube) : this(cube as IFrameworkItem) {
             InitializeAstNode();
@@ -177,7 +177,7 @@ using Ixvatro.Vivid.ViewModel;
             Formula = calculation.Formula;
             _dimensionName = Helper.GetFirstDimensionNameFromMdx(Formula);
             Caption = calculation.Caption;
-            AssociatedCubeItemCache = AssociatedCubeItemCache;
+            AssociatedCubeItemCache = calculation.AssociatedCubeItemCache;
             // Name takes the calculation's own fully qualified form rather than this item's
             // FullyQualifiedName, which would lack the dimension part.
             Name = calculation.FullyQualifiedName;
