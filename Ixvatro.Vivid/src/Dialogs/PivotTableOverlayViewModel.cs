@@ -928,7 +928,8 @@ namespace Ixvatro.Vivid.Dialogs
                 case "% of Parent Column Total":
                     return PivotFieldCalculation.PercentOfParentColumn;
                 case "% Of Parent Total":
-                    return PivotFieldCalculation.PercentOfTotal;
+                case "% of Parent Total":
+                    return PivotFieldCalculation.PercentOfParent;
                 case "Difference From":
                     return PivotFieldCalculation.DifferenceFrom;
                 case "% Difference From":
