@@ -179,7 +179,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         void ApplicationWorkbookBeforeClose(Excel.Workbook workbook, ref bool cancel)
         {
-            base.OnWorkbookBeforeClose(new Ixvatro.Excel.ExcelReportInterface.Workbook(workbook), cancel);
+            base.OnWorkbookBeforeClose(new Ixvatro.Excel.ExcelReportInterface.Workbook(workbook), ref cancel);
         }
 
         void ApplicationWorkbookPivotTableOpenConnection(Excel.Workbook workbook, Excel.PivotTable target)

@@ -403,10 +403,10 @@ namespace Ixvatro.ReportInterface
         }
 
         /// <summary>
-        /// Forwards the workbook and the cancel value to each subscriber in order; with no
-        /// subscribers nothing is called.
+        /// Forwards the workbook and the cancel flag to each subscriber in order; cancel travels by
+        /// ref, so the caller reads the final value. With no subscribers nothing is called.
         /// </summary>
-        public void OnWorkbookBeforeClose(Workbook workbook, bool cancel)
+        public void OnWorkbookBeforeClose(Workbook workbook, ref bool cancel)
         {
             if (this.WorkbookBeforeCloseEvent != null)
             {

@@ -72,6 +72,17 @@ namespace IxvatroTests.Excel
         }
 
         [Fact]
+        public void AHandlerThatCancelsACloseKeepsTheWorkbookOpen()
+        {
+            var app = new InMemoryExcel().Application;
+            app.WorkbookBeforeClose += (R.Workbook workbook, ref bool cancel) => cancel = true;
+
+            app.ActiveWorkbook.Close();
+
+            Assert.Equal("Book1", app.ActiveWorkbook.Name);
+        }
+
+        [Fact]
         public void SheetEventsReachTheReportInterfaceHandlers()
         {
             var excel = new InMemoryExcel();
