@@ -174,7 +174,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         void ApplicationWorkbookBeforeSave(Excel.Workbook workbook, bool saveAsUi, ref bool cancel)
         {
-            base.OnWorkbookBeforeSave(new Ixvatro.Excel.ExcelReportInterface.Workbook(workbook), saveAsUi, cancel);
+            base.OnWorkbookBeforeSave(new Ixvatro.Excel.ExcelReportInterface.Workbook(workbook), saveAsUi, ref cancel);
         }
 
         void ApplicationWorkbookBeforeClose(Excel.Workbook workbook, ref bool cancel)

@@ -446,10 +446,10 @@ namespace Ixvatro.ReportInterface
         }
 
         /// <summary>
-        /// saveAsUI goes to every handler with the workbook and the cancel value; with no
-        /// subscribers nothing is called.
+        /// saveAsUI goes to every handler with the workbook and the cancel flag; cancel travels by
+        /// ref, so the caller reads the final value. With no subscribers nothing is called.
         /// </summary>
-        public void OnWorkbookBeforeSave(Workbook workbook, bool saveAsUI, bool cancel)
+        public void OnWorkbookBeforeSave(Workbook workbook, bool saveAsUI, ref bool cancel)
         {
             if (this.WorkbookBeforeSaveEvent != null)
             {

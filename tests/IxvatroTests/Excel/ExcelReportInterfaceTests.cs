@@ -83,6 +83,18 @@ namespace IxvatroTests.Excel
         }
 
         [Fact]
+        public void AHandlerThatCancelsASaveKeepsTheWorkbookUnsaved()
+        {
+            var app = new InMemoryExcel().Application;
+            app.WorkbookBeforeSave += (R.Workbook workbook, bool saveAsUi, ref bool cancel) => cancel = true;
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+
+            app.ActiveWorkbook.SaveAs(path, null, null, null, null, null, R.SaveAsAccessMode.NoChange, null, null, null, null, null);
+
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
         public void SheetEventsReachTheReportInterfaceHandlers()
         {
             var excel = new InMemoryExcel();
