@@ -70,12 +70,12 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
         /// <summary>
         /// The signature matches the Office button's click event: the control plus a by-ref cancel
-        /// flag. Only the flag's current value is passed to OnClicked, so any change OnClicked
-        /// makes to its copy does not reach Office's cancelDefault.
+        /// flag. The flag is passed on to OnClicked by ref, so a handler that sets it cancels
+        /// Office's default action.
         /// </summary>
         private void CommandBarButtonClick(Microsoft.Office.Core.CommandBarButton ctrl, ref bool cancelDefault)
         {
-            OnClicked(cancelDefault);
+            OnClicked(ref cancelDefault);
         }
 
         /// <summary>

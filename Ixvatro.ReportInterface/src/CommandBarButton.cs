@@ -62,7 +62,7 @@ namespace Ixvatro.ReportInterface
 		/// <summary>
 		/// Calls the event of the same name if it is not null.
 		/// </summary>
-		protected virtual void OnClicked(bool cancel)
+		protected virtual void OnClicked(ref bool cancel)
 		{
 			// The null check avoids a NullReferenceException when nothing is subscribed, and the
 			// button itself is passed as the sender. OnClicked is protected and virtual, so only

@@ -194,5 +194,18 @@ namespace IxvatroTests.Excel
             menu["Vivid"].Delete();
             Assert.Null(app.CommandBars.FindControlButton(null, 1, "drill-into", null).Caption);
         }
+
+        [Fact]
+        public void AClickHandlerThatCancelsStopsTheButtonsDefaultAction()
+        {
+            var excel = new InMemoryExcel();
+            var button = excel.Application.CommandBars["PivotTable Context Menu"].Controls.AddButton(R.ControlType.Button);
+            button.Tag = "drill-into";
+            button.Click += (R.CommandBarButton control, ref bool cancel) => cancel = true;
+
+            var pressed = (OfficeStandIn.OfficeCommandBarButton)excel.Host.CommandBars.FindControl(null, 1, "drill-into", null);
+
+            Assert.True(pressed.Press());
+        }
     }
 }
