@@ -1,7 +1,7 @@
 /*
  * Wraps a host conditional-format rule so that SetFirstPriority can move it to the top of its
  * range's evaluation order. An adapter made with the parameterless constructor holds no rule and
- * ignores the call.
+ * ignores the call; the icon-set adapter holds its own rule and overrides it.
  */
 namespace Ixvatro.Excel.ExcelReportInterface
 {
@@ -20,7 +20,7 @@ namespace Ixvatro.Excel.ExcelReportInterface
             _formatCondition = formatCondition;
         }
 
-        public void SetFirstPriority()
+        public virtual void SetFirstPriority()
         {
             if (_formatCondition != null)
             {

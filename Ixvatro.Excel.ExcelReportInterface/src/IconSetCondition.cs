@@ -15,6 +15,12 @@ namespace Ixvatro.Excel.ExcelReportInterface
 			_iconSetCondition = iconSetCondition;
 		}
 
+		public override void SetFirstPriority()
+		{
+			if (_iconSetCondition == null) return;
+			_iconSetCondition.SetFirstPriority();
+		}
+
 		public bool ReverseOrder
 		{
 			get

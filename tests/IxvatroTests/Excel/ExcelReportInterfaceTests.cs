@@ -51,6 +51,19 @@ namespace IxvatroTests.Excel
         }
 
         [Fact]
+        public void AnIconSetConditionSetFirstTakesPriorityOne()
+        {
+            var conditions = new InMemoryExcel().Application.ActiveSheet.GetRange("A1:A3", null).FormatConditions;
+            conditions.AddIconSetCondition();
+            var added = conditions.AddIconSetCondition();
+            added.ShowIconOnly = true;
+
+            added.SetFirstPriority();
+
+            Assert.True(conditions[1].ShowIconOnly);
+        }
+
+        [Fact]
         public void WorkbookEventsReachTheReportInterfaceHandlers()
         {
             var excel = new InMemoryExcel();
