@@ -38,7 +38,9 @@ namespace Ixvatro.Excel.ExcelReportInterface
         public override object Add(ReportInterface.Worksheet before, ReportInterface.Worksheet after, int count, ReportInterface.SheetType type)
         {
             if (_sheets == null) return null;
-            return new Worksheet(_sheets.Add(before ?? System.Type.Missing, after ?? System.Type.Missing, count, EnumMapper.SheetTypeToXlSheetType(type)) as Excel.Worksheet);
+            Worksheet beforeSheet = before as Worksheet;
+            Worksheet afterSheet = after as Worksheet;
+            return new Worksheet(_sheets.Add(beforeSheet != null ? beforeSheet.ExcelWorksheet : System.Type.Missing, afterSheet != null ? afterSheet.ExcelWorksheet : System.Type.Missing, count, EnumMapper.SheetTypeToXlSheetType(type)) as Excel.Worksheet);
         }
 
         public override ReportInterface.Worksheet Add(string name)

@@ -51,6 +51,16 @@ namespace IxvatroTests.Excel
         }
 
         [Fact]
+        public void ASheetAddedBeforeAnotherTakesItsPlace()
+        {
+            var sheets = new InMemoryExcel().Application.ActiveWorkbook.Sheets;
+
+            var added = (R.Worksheet)sheets.Add(sheets["Sheet1"], null, 1, R.SheetType.Worksheet);
+
+            Assert.Equal(added.Name, sheets[1].Name);
+        }
+
+        [Fact]
         public void AnIconSetConditionSetFirstTakesPriorityOne()
         {
             var conditions = new InMemoryExcel().Application.ActiveSheet.GetRange("A1:A3", null).FormatConditions;
