@@ -211,9 +211,21 @@ namespace Ixvatro.Vivid.Comments
             }
         }
 
+        /// <summary>
+        /// Taken from the absolute address that Equals compares, so equal assets hash alike
+        /// whichever range objects they hold. Without a range, or when the address can't be read,
+        /// the asset is equal to nothing and hashes to 0.
+        /// </summary>
         public override int GetHashCode()
         {
-            return this.CellRange.GetHashCode();
+            try
+            {
+                return this.cellRange.GetAddress(true, true, ReferenceStyle.XlA1, null, null).GetHashCode();
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
         }
     }
 }
