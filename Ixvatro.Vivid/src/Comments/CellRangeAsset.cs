@@ -99,10 +99,14 @@ namespace Ixvatro.Vivid.Comments
 
         /// <summary>
         /// Called from Asset's OnSerializing callback; it fills the two strings that
-        /// MakeCellRangeFromStrings uses after loading.
+        /// MakeCellRangeFromStrings uses after loading. Without a range, or when the range still
+        /// can't be read after the retries, the strings keep the values they had.
         /// </summary>
-        public void MakeStringsFromCellRange()
+        public void MakeStringsFromCellRange(int retries = 5)
         {
+            if (this.CellRange == null)
+                return;
+
             try
             {
                 this.cellRangeString = this.CellRange.GetAddress(true, true, ReferenceStyle.XlA1, null, null);
@@ -111,8 +115,10 @@ namespace Ixvatro.Vivid.Comments
             catch (Exception)
             {
                 //After a save, the worksheet name may not be available yet; wait and retry
+                if (retries == 0)
+                    return;
                 System.Threading.Thread.Sleep(2000);
-                this.MakeStringsFromCellRange();
+                this.MakeStringsFromCellRange(retries - 1);
             }
         }
 

@@ -1,9 +1,13 @@
 /*
  * Tests the workbook data store: objects saved into a workbook's custom XML part under a namespace
- * and loaded back, through the report interface's workbook.
+ * and loaded back, through the report interface's workbook, and a comment's cell asset loaded
+ * back outside the add-in saved again.
  */
+using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Ixvatro.Excel.ExcelDataStore;
+using Ixvatro.Vivid.Comments;
 using Xunit;
 
 namespace IxvatroTests.Excel
@@ -38,6 +42,21 @@ namespace IxvatroTests.Excel
 
             Assert.Equal(drillthroughMappings, ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, Namespace));
             Assert.Null(ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, "urn:ixvatro-tests:other"));
+        }
+
+        [Fact]
+        public void ACellAssetLoadedOutsideTheAddInSavesAgainWithItsSheet()
+        {
+            var excel = new InMemoryExcel();
+            var workbook = excel.Application.ActiveWorkbook;
+            ExcelDataStore.SaveObjectToExcelWorkbook(new CellRangeAsset(workbook.ActiveSheet.GetRange("B2:D5", Type.Missing)), Namespace, workbook);
+            var loaded = (CellRangeAsset)ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, Namespace);
+
+            // Outside the add-in's domain the range is not rebuilt, so the asset is saved without one.
+            Task save = Task.Run(() => ExcelDataStore.SaveObjectToExcelWorkbook(loaded, Namespace, workbook));
+
+            Assert.True(save.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("Sheet1", ((CellRangeAsset)ExcelDataStore.LoadFirstObjectFromExcelWorkbook(workbook, Namespace)).WorksheetName);
         }
 
         [Fact]
