@@ -38,9 +38,9 @@ namespace Ixvatro.Vivid
             string tempFile = Path.GetTempFileName();
             try
             {
-                // The name is read before the temp save so it is still at hand for the second
-                // SaveAs that follows.
-                string filename = worksheet.Name;
+                // The workbook's full name is read before the temp save so it is still at hand for
+                // the second SaveAs that follows.
+                string filename = ((Workbook)worksheet.Parent).FullName;
                 worksheet.SaveAs(tempFile);
                 worksheet.SaveAs(filename); // return to original position
                 // A missing temp file at this point ends in null without reading anything.

@@ -2,10 +2,12 @@
  * Tests the add-in's reports against the stand-in report service: publishing a workbook as a
  * report, fetching it by id with its workbook (and nothing for a missing id), updating, tagging and
  * deleting it, the report lists behind the ribbon's browse menus and the report list, and
- * geocoding a place name for the map. The context manager, which opens a fetched report and binds
+ * geocoding a place name for the map; a sheet serialized for a report leaves its workbook at its
+ * file. The context manager, which opens a fetched report and binds
  * it and which the map's data points ask for geocodes, can't be made here: it reaches the add-in
  * through VividGlobals, whose VividAddIn holds WPF panes.
  */
+using System.IO;
 using System.Linq;
 using Ixvatro.Vivid;
 using Ixvatro.Vivid.DataContracts;
@@ -64,6 +66,20 @@ namespace IxvatroTests.Vivid.Service
             Assert.True(connector.DeleteReport(published));
             connector.Sync();
             Assert.Empty(connector.Reports);
+        }
+
+        [Fact]
+        public void ASheetSerializedForAReportLeavesItsWorkbookAtItsFile()
+        {
+            var workbook = _excel.Application.ActiveWorkbook;
+            string path = Path.Combine(Path.GetTempPath(), "serialcube-" + System.Guid.NewGuid().ToString("N") + ".xlsx");
+            workbook.SaveAs(path, null, null, null, null, null, Ixvatro.ReportInterface.SaveAsAccessMode.NoChange, null, null, null, null, null);
+
+            ReportSerialization serialization = SerialCube.Serialize(workbook.ActiveSheet);
+            File.Delete(path);
+
+            Assert.NotEmpty(serialization.WorkbookData);
+            Assert.Equal(Path.GetFullPath(path), workbook.FullName);
         }
 
         [Fact]
