@@ -1154,7 +1154,8 @@ namespace Ixvatro.Vivid
             ChartArea chartArea = null;
 
             // The range selection is read only when there is an active cell. The chart and range
-            // branches below take the worksheet from this range.
+            // branches below take the worksheet from this range; a chart sheet has no active cell,
+            // so its chart asset gets no worksheet.
             if (VividGlobals.VividAddIn.ApplicationInterface.ActiveCell != null)
             {
                 range = VividGlobals.VividAddIn.ApplicationInterface.RangeSelection;
@@ -1175,7 +1176,7 @@ namespace Ixvatro.Vivid
             }
             else if (chartArea != null)
             {
-                asset = new ChartAsset(chart) {Worksheet = range.Worksheet, WorksheetName = range.Worksheet.Name};
+                asset = range == null ? new ChartAsset(chart) : new ChartAsset(chart) {Worksheet = range.Worksheet, WorksheetName = range.Worksheet.Name};
             }
             else
             {
