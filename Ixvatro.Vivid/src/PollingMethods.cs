@@ -67,11 +67,11 @@ namespace Ixvatro.Vivid
                 return;
             }
             // Managers are keyed by the workbook paired with "SheetName!PivotTableName", for
-            // example "Sales!PivotTable1". The active sheet's name is used, so the pivot table is
-            // expected to be on the same sheet as the chart.
+            // example "Sales!PivotTable1". The pivot table's own sheet is used, so the chart may
+            // sit on another sheet than its pivot table.
             var pivotTableManager = VividGlobals.VividAddIn.ContextManager.PivotTableManagers[new System.Collections.Generic.KeyValuePair<Workbook, string>(
                    VividGlobals.VividAddIn.ApplicationInterface.ActiveWorkbook,
-                   VividGlobals.VividAddIn.ApplicationInterface.ActiveSheet.Name + "!" +
+                   chart.PivotLayout.PivotTable.Parent.Name + "!" +
                    chart.PivotLayout.PivotTable.Name)];
             var pl = chart.PivotLayout;
             var prows = pl.PivotTable.PivotRowAxis;
