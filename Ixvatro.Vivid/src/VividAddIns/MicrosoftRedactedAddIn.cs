@@ -321,8 +321,8 @@ namespace Ixvatro.Vivid.VividAddIns
                 }
             }
 
-            // Labor fields on columns go through the same dimension-item lookup and removal as row
-            // fields.
+            // Labor fields on columns go through the same dimension-item lookup as row fields and
+            // are removed from the layout's column region.
             dataFields = pivotTableManager.PivotTableExcel.GetColumnFields;
             foreach (PivotField pivotField in dataFields)
             {
@@ -333,7 +333,7 @@ namespace Ixvatro.Vivid.VividAddIns
                     {
                         try
                         {
-                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.RowsRegion.Items, dimensionItemCache);
+                            Helper.FindAndRemove(pivotTableManager.CurrentLayout.ColumnsRegion.Items, dimensionItemCache);
                         }
                         catch (Exception)
                         {
