@@ -95,9 +95,11 @@ namespace Ixvatro.Vivid.VividAddIns
             if (_inRedaction)
                 return;
 
-            // The finally block turns screen updating and events back on and clears the guard even
-            // when a step throws; the exception itself still propagates to
-            // PivotTableLayout_SyncComplete, which swallows it.
+            // The finally block restores ManualUpdate, turns screen updating and events back on and
+            // clears the guard even when a step throws, for example when the warehouse can't be
+            // reached; the exception itself still propagates to PivotTableLayout_SyncComplete,
+            // which swallows it.
+            var originalManualUpdate = pivotTableManager.PivotTableExcel.ManualUpdate;
             try
             {
                 _inRedaction = true;
@@ -122,7 +124,6 @@ namespace Ixvatro.Vivid.VividAddIns
                 // Set ManualUpdate to true so that the changes we are about to make
                 // will not trigger an update cycle (which would lead to an infinite
                 // recursive loop).  We'll set it back at the end of this TCB.
-                var originalManualUpdate = pivotTableManager.PivotTableExcel.ManualUpdate;
                 pivotTableManager.PivotTableExcel.ManualUpdate = true;
 
                 // Get alias list of visible people in the pivot table
@@ -208,6 +209,7 @@ namespace Ixvatro.Vivid.VividAddIns
             }
             finally
             {
+                pivotTableManager.PivotTableExcel.ManualUpdate = originalManualUpdate;
                 // Restored unconditionally to true rather than to their earlier values.
                 VividGlobals.VividAddIn.ApplicationInterface.ScreenUpdating = true;
                 VividGlobals.VividAddIn.ApplicationInterface.EnableEvents = true;
