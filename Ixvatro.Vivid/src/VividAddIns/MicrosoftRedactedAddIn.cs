@@ -1064,11 +1064,15 @@ namespace Ixvatro.Vivid.VividAddIns
         }
 
         /// <summary>
-        /// Unlike the public DrillthroughSheetComplete, labor is detected by an exact column name
-        /// in _laborMeasures, and up to three alias columns can be redacted in each row.
+        /// Like the other handlers, it acts only when ChecksToContinueRedaction allows. Unlike the
+        /// public DrillthroughSheetComplete, labor is detected by an exact column name in
+        /// _laborMeasures, and up to three alias columns can be redacted in each row.
         /// </summary>
         private static void Drillthrough_DrillthroughSheetComplete(DataTable table, PivotTableManager pivotTableManager)
         {
+            if (!ChecksToContinueRedaction())
+                return;
+
             PopulateLaborMeasuresList(pivotTableManager);
             var laborInResult = false;
             var aliasPositions = new List<int>();
