@@ -32,7 +32,9 @@ namespace Ixvatro.Excel.ExcelReportInterface
 
             // The new sheet is cast to an interop Worksheet, so a sheet of another kind gives a
             // wrapper holding null.
-            return new Worksheet(_worksheets.Add(before, after, count, type) as X.Worksheet);
+            Worksheet beforeSheet = before as Worksheet;
+            Worksheet afterSheet = after as Worksheet;
+            return new Worksheet(_worksheets.Add(beforeSheet != null ? beforeSheet.ExcelWorksheet : System.Type.Missing, afterSheet != null ? afterSheet.ExcelWorksheet : System.Type.Missing, count, EnumMapper.SheetTypeToXlSheetType(type)) as X.Worksheet);
         }
 
         /// <summary>

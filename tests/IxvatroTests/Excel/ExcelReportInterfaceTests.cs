@@ -53,11 +53,17 @@ namespace IxvatroTests.Excel
         [Fact]
         public void ASheetAddedBeforeAnotherTakesItsPlace()
         {
-            var sheets = new InMemoryExcel().Application.ActiveWorkbook.Sheets;
+            var excel = new InMemoryExcel();
+            var sheets = excel.Application.ActiveWorkbook.Sheets;
 
             var added = (R.Worksheet)sheets.Add(sheets["Sheet1"], null, 1, R.SheetType.Worksheet);
 
             Assert.Equal(added.Name, sheets[1].Name);
+
+            var worksheets = new X.Worksheets((M.Worksheets)excel.Host.ActiveWorkbook.Worksheets);
+            added = (R.Worksheet)worksheets.Add(null, sheets[1], 1, R.SheetType.Worksheet);
+
+            Assert.Equal(added.Name, sheets[2].Name);
         }
 
         [Fact]
