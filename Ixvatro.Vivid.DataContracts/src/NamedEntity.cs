@@ -1,6 +1,7 @@
 /*
  * Base for named contract objects: it holds the serialized Name and raises PropertyChanged through
- * OnPropertyChanged, which subclasses call from their own setters so bound views refresh.
+ * OnPropertyChanged, which subclasses call from their own setters so bound views refresh. Entities
+ * are serialized by reference, so the Parent and Children trees of roles and organizations can be sent.
  */
 using System;
 using System.Runtime.Serialization;
@@ -9,7 +10,7 @@ using System.ComponentModel;
 namespace Ixvatro.Vivid.DataContracts
 {
     [Serializable()]
-    [DataContract]
+    [DataContract(IsReference = true)]
     public class NamedEntity : INotifyPropertyChanged
     {
         private string _name;

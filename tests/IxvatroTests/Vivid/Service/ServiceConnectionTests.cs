@@ -28,7 +28,9 @@ namespace IxvatroTests.Vivid.Service
         public void ConnectingSynchronizesUserRolesOrganizationsAdminFlagAndCapabilities()
         {
             Role admins = _service.Store.AddRole("Administrators");
-            _service.Store.AddRole("Sales");
+            Role sales = _service.Store.AddRole("Sales");
+            sales.Parent = admins;
+            admins.Children.Add(sales);
             Organization north = _service.Store.AddOrganization("North");
             _service.Store.AddOrganization("South");
             _service.Me.Roles.Add(admins);
@@ -41,6 +43,7 @@ namespace IxvatroTests.Vivid.Service
             Assert.Equal(@"CORP\ana", connector.ConnectedAs.UserName);
             Assert.Equal(new[] { "Administrators" }, connector.MyRoles.Select(r => r.Name));
             Assert.Equal(new[] { "Administrators", "Sales" }, connector.Roles.Select(r => r.Name));
+            Assert.Same(connector.Roles[0], connector.Roles[1].Parent);
             Assert.Equal(new[] { "North" }, connector.MyOrganizations.Select(o => o.Name));
             Assert.Equal(2, connector.Organizations.Count);
             Assert.True(connector.IsAdmin());
