@@ -108,18 +108,29 @@ namespace Ixvatro.Vivid
             bool madeConnection;
 
             // sometimes when we open the Diagnostic excel file we run into a 'RPC_E_CALL_REJECTED' error
-            // therefore retrying until the pivot cache is returned
+            // therefore retrying a few times until the pivot cache is returned
 
+            int retries = 5;
             while (pivotCache == null)
             {
-                // Any exception is swallowed and the call repeated with no delay or limit, so this
-                // loop only ends once Excel returns a cache.
+                // Any exception is swallowed and the call repeated after a short wait. When Excel
+                // still gives no cache after five retries, the connection is recorded as failed.
                 try
                 {
                     pivotCache = _pivotTable.PivotCache();
                 }
                 catch (Exception)
                 {
+                }
+
+                if (pivotCache == null)
+                {
+                    if (retries-- == 0)
+                    {
+                        _isConnected = false;
+                        return;
+                    }
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
 
@@ -231,7 +242,9 @@ namespace Ixvatro.Vivid
             // When we attempt to establish a connection, we get a group of Excel PivotCaches in a Microsoft.Office.Interop.Excel PivotTables
             // When we check the individual PivotCaches in that group, sometimes we get an RPC_E_CALL exception
             // Inside this exception block, we try again.
+            // After five retries without a cache, the connection is recorded as failed.
             PivotCache pivotCache = null;
+            int retries = 5;
 
             while (pivotCache == null)
             {
@@ -241,6 +254,16 @@ namespace Ixvatro.Vivid
                 }
                 catch (Exception)
                 {
+                }
+
+                if (pivotCache == null)
+                {
+                    if (retries-- == 0)
+                    {
+                        _isConnected = false;
+                        return;
+                    }
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
 
