@@ -297,7 +297,7 @@ namespace Ixvatro.Vivid.VividAddIns
             // collection being walked is not changed during the loop.
             foreach (var revertedField in revertedFields)
             {
-                revertedField.CubeField.Orientation = PivotFieldOrientation.ColumnField;
+                revertedField.CubeField.Orientation = PivotFieldOrientation.Hidden;
             }
 
 
