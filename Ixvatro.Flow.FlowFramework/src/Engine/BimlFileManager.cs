@@ -216,7 +216,6 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                         RegisterBimlFileEvent(BimlFileEventType.StartCompile, bimlFile, bimlFileCount, false, "items");
                         SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
                         AstParser.ParseDocument(bimlFile, RootItem, UnboundReferences, LanguageSettings);
-                        SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
                     }
                     catch (Exception)
                     {
@@ -224,6 +223,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     }
                     finally
                     {
+                        SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
                         RegisterBimlFileEvent(BimlFileEventType.EndCompile, bimlFile, bimlFileCount, false, "items");
                     }
 
@@ -896,7 +896,6 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     rootNode.ForceDisableIncrementalChangeTracking = true;
                     AstParser.ParseDocument(bimlFile, rootNode, sourceUnboundReferences, BackgroundLanguageSettings);
                     rootNode.BimlFile = bimlFile;
-                    SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
                 }
                 catch (Exception)
                 {
@@ -905,6 +904,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 }
                 finally
                 {
+                    SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
                     RegisterBimlFileEvent(BimlFileEventType.EndCompile, bimlFile);
                 }
 

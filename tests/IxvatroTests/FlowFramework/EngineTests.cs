@@ -12,6 +12,7 @@ using Ixvatro.Flow.FlowFramework.CoreModel;
 using Ixvatro.Flow.FlowFramework.CoreModel.Workflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.ComponentModel;
@@ -133,6 +134,33 @@ namespace IxvatroTests.FlowFramework
             Assert.Same(build, root.PhaseWorkflows[0]);
             Assert.Same(build, root.DefaultPhaseWorkflow);
             Assert.Equal(0, manager.UnboundReferences.Count);
+        }
+
+        [Fact]
+        public void AFileThatFailsToParseLeavesConsistencySideEffectsOn()
+        {
+            string path = CopyToTemp("Model.biml");
+            File.WriteAllText(path, "<KeyedConfiguration Key=\"none\" xmlns=\"" + FlowTestData.Namespace + "\" />");
+
+            var manager = new BimlFileManager(FlowTestData.Namespace, Path.GetDirectoryName(path), typeof(KeyedConfiguration), null, new[] { path }, null, null);
+            manager.TerminateBackgroundProcessing();
+
+            Assert.False(manager.BimlFiles.Single().IsParseable);
+            Assert.Equal(AstSideEffectMode.ConsistencySideEffects, SideEffectManager.SideEffectMode);
+        }
+
+        /// <summary>
+        /// Workflow configuration whose markup must give its key as a GUID.
+        /// </summary>
+        public class KeyedConfiguration : PhaseWorkflowConfiguration
+        {
+            public KeyedConfiguration(IFrameworkItem parentItem)
+                : base(parentItem)
+            {
+            }
+
+            [AstXNameBinding("Key", PropertyRole.Definition, SchemaType.Attribute, false)]
+            public Guid Key { get; set; }
         }
 
         [Fact]
